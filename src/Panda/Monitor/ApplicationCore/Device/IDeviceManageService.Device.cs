@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public partial interface IDeviceManageService
+    {
+        Task<bool> IsInfluxdbApiStr();
+        Task<List<SensorsDataModel>> GetSensorsDataForStation(IotSensorsStationSearch search);
+    }
+}

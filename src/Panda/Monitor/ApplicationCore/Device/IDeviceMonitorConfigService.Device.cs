@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public partial interface IDeviceMonitorConfigService
+    {
+        Task<IEnumerable<Quota>> GetQuotaListByAccountNameAsync(string accountName, string addrSchemeID, bool flag);
+    }
+}

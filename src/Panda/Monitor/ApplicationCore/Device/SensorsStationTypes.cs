@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public class AcrossTableSensor
+    {
+        public string accountName { get; set; }
+        public string deviceCode { get; set; }
+        public List<string> sensorNames { get; set; }
+    }
+
+    public class SensorsStationSearch
+    {
+        public List<AcrossTableSensor> acrossTables { get; set; }
+        public string dateFrom { get; set; }
+        public string dateTo { get; set; }
+        public int? HourPartFrom { get; set; }
+        public int? HourPartTo { get; set; }
+        public bool ignoreOutliers { get; set; }
+        public bool isBoxPlots { get; set; }
+        public bool isDilute { get; set; }
+        public string unit { get; set; }
+        public int zoom { get; set; }
+        public string algorithmName { get; set; }
+        public string algorithmType { get; set; }
+        public string algorithmValue { get; set; }
+        public string dataBaseName { get; set; }
+        public bool isInterpolation { get; set; }
+        public bool isFill { get; set; }
+        public int limitSize { get; set; }
+    }
+
+    public class IotSensorsStationSearch
+    {
+        public List<AcrossTableSensor> acrossTables { get; set; }
+        public string dateFrom { get; set; }
+        public string dateTo { get; set; }
+        public int? HourPartFrom { get; set; }
+        public int? HourPartTo { get; set; }
+        public bool ignoreOutliers { get; set; }
+        public bool isBoxPlots { get; set; }
+        public bool isDilute { get; set; }
+        public string unit { get; set; }
+        public int zoom { get; set; }
+        public string algorithmName { get; set; }
+        public string algorithmType { get; set; }
+        public string algorithmValue { get; set; }
+        public string dataBaseName { get; set; }
+        public bool isInterpolation { get; set; }
+        public bool isFill { get; set; }
+        public int limitSize { get; set; }
+    }
+
+    public class SensorsStationCleanSearch
+    {
+        public List<AcrossTableSensor> acrossTables { get; set; }
+        public string dateFrom { get; set; }
+        public string dateTo { get; set; }
+    }
+
+    public class SensorsDataModel { }
+    public class SensorsCleanDataModel { }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IAcrossTableService
+    {
+        Task<List<DeviceSumStatus>> DevicesStatisAnalysis(Q_DevicesStatisAnalysis query);
+        Task<string> ExportDeviceRealInfo(AccountFieldParamData paramData);
+    }
+}

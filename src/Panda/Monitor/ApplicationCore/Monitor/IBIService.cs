@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IBIService
+    {
+        Task<MinDatas> GetNigitMinDatas(string deviceType, string sensorName, DateTime dateFrom, DateTime dateTo, int userID, bool userAccess);
+    }
+}

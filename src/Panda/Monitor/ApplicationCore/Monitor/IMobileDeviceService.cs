@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+using Panda.Common;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IMobileDeviceService
+    {
+        Task<PagedList<IndicatorDevice>> RealIndicatorDevice(Q_RealIndicator query);
+        Task<DeviceTotal> DeviceStatusStatics(IndicatorStatusStatic search);
+        Task<PagedList<AlarmStatic>> GetAlarmStatic(Q_AlarmStatic query);
+    }
+}

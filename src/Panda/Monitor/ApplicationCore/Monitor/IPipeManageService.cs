@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Panda.Common;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IPipeManageService
+    {
+        Task<object> GetRealPressureInfo(Q_Pressure query);
+        Task<List<PressureStaticResult>> GetRealPressureStaticResult(RealPressureParam query);
+        Task<PagedList<PressureStaticM>> GetPressureStaticList(Q_PressureStatic q);
+    }
+}

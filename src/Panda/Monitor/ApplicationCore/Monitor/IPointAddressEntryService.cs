@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IPointAddressEntryService
+    {
+        Task<IEnumerable<PointAddressEntryModel>> GetPointAddressEntryModelAsync(int versionId, int id, string deviceType);
+        Task<IEnumerable<PointAddressModel>> GetPointAddressModelAsync(string code, int id);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IStationAttentionService
+    {
+        Task<bool> AddAttention(int userId, string deviceCode);
+        Task<bool> CancelAttention(int userId, string deviceCode);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IWaterWorksService
+    {
+        Task<WaterLoss> GetWaterLossStatic(Q_WaterWorks q);
+    }
+}

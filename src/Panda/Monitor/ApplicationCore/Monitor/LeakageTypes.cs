@@ -1,0 +1,10 @@
+namespace Panda.Monitor.ApplicationCore
+{
+    public class TotalLeakage
+    {
+    }
+
+    public class LeakageData
+    {
+    }
+}

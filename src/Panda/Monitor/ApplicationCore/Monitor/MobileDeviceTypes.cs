@@ -1,0 +1,39 @@
+namespace Panda.Monitor.ApplicationCore
+{
+    public class Q_RealIndicator
+    {
+        public string DeviceType { get; set; }
+        public string SensorName { get; set; }
+        public int UserID { get; set; }
+        public bool UserAccess { get; set; }
+        public int PageIndex { get; set; } = 1;
+        public int PageSize { get; set; } = 20;
+    }
+
+    public class IndicatorDevice
+    {
+    }
+
+    public class IndicatorStatusStatic
+    {
+        public string DeviceType { get; set; }
+        public string SensorName { get; set; }
+        public int UserID { get; set; }
+        public bool UserAccess { get; set; }
+    }
+
+    public class Q_AlarmStatic
+    {
+        public string DeviceType { get; set; }
+        public string DateFrom { get; set; }
+        public string DateTo { get; set; }
+        public int UserID { get; set; }
+        public bool UserAccess { get; set; }
+        public int PageIndex { get; set; } = 1;
+        public int PageSize { get; set; } = 20;
+    }
+
+    public class AlarmStatic
+    {
+    }
+}

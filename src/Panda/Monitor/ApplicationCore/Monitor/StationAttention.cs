@@ -1,0 +1,7 @@
+namespace Panda.Monitor.ApplicationCore
+{
+    public class StationAttention
+    {
+        public int ID { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Panda.Monitor.ApplicationCore
+{
+    public class DeviceTypeInfo { }
+
+    public class ResultDevice { }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Panda.Common;
+
+namespace Panda.Monitor.ApplicationCore
+{
+    public interface IFenmeViaService
+    {
+        Task<List<DeviceTypeInfo>> GetMapTipInfo(string theme, string user);
+        Task<ResultDevice> DeviceRealInfoNew(Q_DeviceRealInfo query);
+        Task<List<PagedList<EquipmentData>>> GetRunLogHistorys(List<Q_DeviceReport> querys);
+    }
+}
