@@ -115,4 +115,19 @@ namespace Panda.Monitor.Infrastructure
         public virtual Task<IEnumerable<AlarmCountStatics>> GetAlarmHistoryCurve(string deviceType, string dateFrom, string dateTo, string dateType, int userID, bool userAccess) => throw new System.NotImplementedException();
         public virtual Task<AlarmStatics> GetAlarmTypeStatics(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) => throw new System.NotImplementedException();
     }
+    public abstract class DeviceManageServicePending
+    {
+        public virtual Task<string> AddOrUpdatePandaDevice(DeviceParam model) => throw new System.NotImplementedException();
+        public virtual Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll) => throw new System.NotImplementedException();
+        public virtual Task<string> ImportDeviceInfos(string deviceType, string accountName, Stream file, string userID, string userName, string importGroup, bool isCheck) => throw new System.NotImplementedException();
+        public virtual Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess) => throw new System.NotImplementedException();
+        public virtual Task<List<AbnormalDevice>> CheckDeviceList(string device, string fields) => throw new System.NotImplementedException();
+        public virtual Task FixDeviceInfo(List<AbnormalDevice> data) => throw new System.NotImplementedException();
+        public virtual Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) => throw new System.NotImplementedException();
+        public virtual Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys) => throw new System.NotImplementedException();
+        public virtual Task SetAccoutType() => throw new System.NotImplementedException();
+        public virtual Task<List<FieldValues>> GetAccountFieldValues(string tableName, string fields) => throw new System.NotImplementedException();
+        public virtual Task<bool> IsInfluxdbApiStr() => throw new System.NotImplementedException();
+        public virtual Task<List<SensorsDataModel>> GetSensorsDataForStation(IotSensorsStationSearch search) => throw new System.NotImplementedException();
+    }
 }
