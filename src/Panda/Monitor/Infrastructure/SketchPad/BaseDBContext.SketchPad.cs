@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+using Panda.Monitor.ApplicationCore;
+
+namespace Panda.Monitor.Infrastructure
+{
+    public partial class BaseDBContext
+    {
+        public DbSet<SketchPadType> SketchPadType { get; set; }
+        public DbSet<SketchPad> SketchPad { get; set; }
+        public DbSet<SketchPadRecord> SketchPadRecord { get; set; }
+        public DbSet<ResourceModel> SketchPadResource { get; set; }
+    }
+}
