@@ -1,18 +1,69 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class SchemeAdd { }
+    public class SchemeAdd
+    {
+        public string Name { get; set; }
+        public bool CheckOnline { get; set; }
+        public bool CheckAlarm { get; set; }
+        public bool CheckIndicator { get; set; }
+        /// <summary>
+        /// 巡检周期（分钟）
+        /// </summary>
+        public int Period { get; set; }
+        public bool IsOpen { get; set; }
+        [NotMapped]
+        public List<string> DeviceCodes { get; set; }
+    }
 
-    public class SchemeInfo { }
+    public class SchemeInfo : SchemeAdd
+    {
+        public int ID { get; set; }
+    }
 
-    public class SchemeListResult { }
+    public class SchemeListResult : SchemeInfo
+    {
+        public int DeviceCount { get; set; }
+    }
 
-    public class PatrolDevices { }
+    public class PatrolSchemeDevice
+    {
+        public int ID { get; set; }
+        public int SchemeID { get; set; }
+        public string DeviceCode { get; set; }
+    }
 
-    public class PatrolJobLog { }
+    public class PatrolDevices
+    {
+        public int SchemeID { get; set; }
+        public string SchemeName { get; set; }
+        public List<PandaDevice> Devices { get; set; }
+    }
 
-    public class PatrolRecord { }
+    public class PatrolJobLog
+    {
+        public int ID { get; set; }
+        public int SchemeID { get; set; }
+        public bool IsAuto { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
+        public string Outcome { get; set; }
+    }
+
+    public class PatrolRecord
+    {
+        public int ID { get; set; }
+        public int SchemeID { get; set; }
+        public string SchemeName { get; set; }
+        public DateTime Time { get; set; }
+        public bool IsAuto { get; set; }
+        public bool Result { get; set; }
+        public int DeviceCount { get; set; }
+        public int FailCount { get; set; }
+    }
 
     public class Q_PatrolRecord
     {
@@ -24,10 +75,21 @@ namespace Panda.Monitor.ApplicationCore
         public int pageSize { get; set; }
     }
 
-    public class PatrolDetail { }
+    public class PatrolDetail
+    {
+        public int ID { get; set; }
+        public int RecordID { get; set; }
+        public string DeviceCode { get; set; }
+        public string DeviceName { get; set; }
+        public string Item { get; set; }
+        public bool Result { get; set; }
+        public string Content { get; set; }
+    }
 
     public class Q_PatrolDetail
     {
         public int recordId { get; set; }
+        public string deviceCode { get; set; }
+        public bool onlyFailed { get; set; }
     }
 }
