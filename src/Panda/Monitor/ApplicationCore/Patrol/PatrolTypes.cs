@@ -10,9 +10,6 @@ namespace Panda.Monitor.ApplicationCore
         public bool CheckOnline { get; set; }
         public bool CheckAlarm { get; set; }
         public bool CheckIndicator { get; set; }
-        /// <summary>
-        /// 巡检周期（分钟）
-        /// </summary>
         public int Period { get; set; }
         public bool IsOpen { get; set; }
         [NotMapped]
@@ -26,7 +23,7 @@ namespace Panda.Monitor.ApplicationCore
 
     public class SchemeListResult : SchemeInfo
     {
-        public int DeviceCount { get; set; }
+        public int DeviceCount => DeviceCodes.Count;
     }
 
     public class PatrolSchemeDevice

@@ -10,9 +10,6 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 巡检方案、执行巡检、job日志与巡检记录
-    /// </summary>
     public class PatrolService : IPatrolService
     {
         private readonly BaseDBContext _db;
@@ -40,21 +37,12 @@ namespace Panda.Monitor.Infrastructure
             await SaveDevices(info);
         }
 
-        public async Task<List<SchemeListResult>> GetInspectionSchemeList(string schemeName)
-        {
-            var list = new List<SchemeListResult>();
-            foreach (var s in await _db.PatrolScheme.Where(s => s.Name.Contains(schemeName ?? "")).ToListAsync())
-            {
-                var r = StoredFiles.To<SchemeListResult>(await Load(s));
-                r.DeviceCount = r.DeviceCodes.Count;
-                list.Add(r);
-            }
-            return list;
-        }
+        public Task<List<SchemeListResult>> GetInspectionSchemeList(string schemeName) =>
+            Task.FromResult(_db.PatrolScheme.Where(s => s.Name.Contains(schemeName ?? "")).ToList().Select(s => StoredFiles.To<SchemeListResult>(Load(s))).ToList());
 
-        private async Task<SchemeInfo> Load(SchemeInfo s)
+        private SchemeInfo Load(SchemeInfo s)
         {
-            s.DeviceCodes = await _db.PatrolSchemeDevice.Where(d => d.SchemeID == s.ID).Select(d => d.DeviceCode).ToListAsync();
+            s.DeviceCodes = _db.PatrolSchemeDevice.Where(d => d.SchemeID == s.ID).Select(d => d.DeviceCode).ToList();
             return s;
         }
 
@@ -70,7 +58,7 @@ namespace Panda.Monitor.Infrastructure
             await _db.SaveChangesAsync();
         }
 
-        public async Task<SchemeInfo> GetInspectionSchemeInfo(int id) => await Load(await _db.PatrolScheme.FindAsync(id));
+        public Task<SchemeInfo> GetInspectionSchemeInfo(int id) => Task.FromResult(Load(_db.PatrolScheme.Find(id)));
 
         public async Task SettingInspectionSchemeState(int id)
         {
@@ -79,42 +67,37 @@ namespace Panda.Monitor.Infrastructure
             await _db.SaveChangesAsync();
         }
 
-        /// <summary>
-        /// 按方案检查各设备的在线、未结束报警与指标是否在配置范围内，写巡检记录、明细与job日志
-        /// </summary>
         public async Task ExcutePatrolJob(int schemeId, bool isAuto)
         {
             var s = await _db.PatrolScheme.FindAsync(schemeId);
             if (isAuto && !s.IsOpen) return;
-            var start = DateTime.Now;
             var devices = await Devices(schemeId);
             var codes = devices.Select(d => d.Code).ToList();
             var online = _db.OnlineCodes(codes);
-            var alarms = await _db.AlarmRecord.Where(a => a.EndTime == null && codes.Contains(a.DeviceCode)).GroupBy(a => a.DeviceCode).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(a => a.Key, a => a.N);
+            var alarms = await _db.AlarmRecord.Where(a => a.EndTime == null && codes.Contains(a.DeviceCode)).Select(a => a.DeviceCode).ToListAsync();
             var sensors = await (from x in _db.DeviceSensor
                                  join d in _db.PandaDevice on x.DeviceCode equals d.Code
                                  join c in _db.DeviceIndicatorConfig on new { d.DeviceType, x.Name } equals new { c.DeviceType, c.Name }
                                  where codes.Contains(x.DeviceCode) && (x.Value < c.MinValue || x.Value > c.MaxValue)
                                  select new { x.DeviceCode, x.Name, x.Value }).ToListAsync();
-            var details = new List<PatrolDetail>();
-            foreach (var d in devices)
+            var details = devices.SelectMany(d => new[]
             {
-                void Add(string item, bool ok, string content) => details.Add(new PatrolDetail { DeviceCode = d.Code, DeviceName = d.Name, Item = item, Result = ok, Content = content });
-                var n = alarms.GetValueOrDefault(d.Code);
-                var bad = sensors.Where(x => x.DeviceCode == d.Code).Select(x => $"{x.Name}:{x.Value}").ToList();
-                if (s.CheckOnline) Add("在线", online.Contains(d.Code), online.Contains(d.Code) ? "在线" : "离线");
-                if (s.CheckAlarm) Add("报警", n == 0, $"{n}条未结束报警");
-                if (s.CheckIndicator) Add("指标", bad.Count == 0, string.Join(",", bad));
-            }
+                s.CheckOnline ? Detail(d, "在线", online.Contains(d.Code) ? null : "离线") : null,
+                s.CheckAlarm ? Detail(d, "报警", alarms.Contains(d.Code) ? $"{alarms.Count(c => c == d.Code)}条未结束报警" : null) : null,
+                s.CheckIndicator ? Detail(d, "指标", string.Join(",", sensors.Where(x => x.DeviceCode == d.Code).Select(x => $"{x.Name}:{x.Value}"))) : null
+            }).Where(x => x != null).ToList();
             var failed = details.Where(x => !x.Result).Select(x => x.DeviceCode).Distinct().Count();
-            var record = new PatrolRecord { SchemeID = s.ID, SchemeName = s.Name, Time = start, IsAuto = isAuto, Result = failed == 0, DeviceCount = devices.Count, FailCount = failed };
+            var record = new PatrolRecord { SchemeID = s.ID, SchemeName = s.Name, Time = DateTime.Now, IsAuto = isAuto, Result = failed == 0, DeviceCount = devices.Count, FailCount = failed };
             _db.Add(record);
             await _db.SaveChangesAsync();
             details.ForEach(x => x.RecordID = record.ID);
             _db.AddRange(details);
-            _db.Add(new PatrolJobLog { SchemeID = s.ID, IsAuto = isAuto, StartTime = start, EndTime = DateTime.Now, Outcome = failed == 0 ? "通过" : $"{failed}台设备异常" });
+            _db.Add(new PatrolJobLog { SchemeID = s.ID, IsAuto = isAuto, StartTime = DateTime.Now, EndTime = DateTime.Now, Outcome = record.Result ? "通过" : $"{failed}台设备异常" });
             await _db.SaveChangesAsync();
         }
+
+        private static PatrolDetail Detail(PandaDevice d, string item, string fault) =>
+            new PatrolDetail { DeviceCode = d.Code, DeviceName = d.Name, Item = item, Result = string.IsNullOrEmpty(fault), Content = fault };
 
         public async Task<IEnumerable<PatrolJobLog>> GetPatrolJobLogs(string schemeIds)
         {
