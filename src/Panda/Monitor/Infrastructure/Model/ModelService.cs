@@ -10,9 +10,6 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 模型类型与模型文件；文件在wwwroot/model
-    /// </summary>
     public class ModelService : IModelService
     {
         private readonly BaseDBContext _db;

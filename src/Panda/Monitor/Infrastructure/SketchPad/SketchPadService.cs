@@ -10,9 +10,6 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 画板及其类型、使用记录、编辑器资源；文件在wwwroot/sketchpad
-    /// </summary>
     public class SketchPadService : ISketchPadService
     {
         private readonly BaseDBContext _db;
@@ -36,12 +33,9 @@ namespace Panda.Monitor.Infrastructure
         private List<T> Named<T>(IQueryable<SketchPad> pads) where T : SketchPadQueryModel
         {
             var types = _db.SketchPadType.ToDictionary(t => t.ID, t => t.Name);
-            return pads.OrderByDescending(p => p.ID).AsEnumerable().Select(p =>
-            {
-                var m = StoredFiles.To<T>(p);
-                m.TypeName = types.GetValueOrDefault(p.TypeID);
-                return m;
-            }).ToList();
+            var list = pads.OrderByDescending(p => p.ID).AsEnumerable().Select(StoredFiles.To<T>).ToList();
+            list.ForEach(p => p.TypeName = types.GetValueOrDefault(p.TypeID));
+            return list;
         }
 
         public PagedList<SketchPadQueryModel> GetSketchPadList(int pageIndex, int pageSize, string siteCode, bool? isTemplate, string name, string dimension, string queryInfo, string siteInfo, int typeID, string version) =>
@@ -56,19 +50,19 @@ namespace Panda.Monitor.Infrastructure
         public async Task<IEnumerable<SketchpadDetailListDTO>> GetPointDetails()
         {
             var devices = await _db.PandaDevice.ToListAsync();
-            var pads = await _db.SketchPad.Where(p => p.FileName != null).ToListAsync();
-            return pads.Where(p => File.Exists(Path.Combine(_dir, p.FileName))).SelectMany(p =>
-            {
-                var text = File.ReadAllText(Path.Combine(_dir, p.FileName));
-                return devices.Where(d => text.Contains($"\"{d.Code}\"")).Select(d => new SketchpadDetailListDTO { SketchPadID = p.ID, DeviceCode = d.Code, DeviceName = d.Name, DeviceType = d.DeviceType });
-            }).ToList();
+            return from p in await _db.SketchPad.ToListAsync()
+                   let path = Path.Combine(_dir, p.FileName ?? "-")
+                   let text = File.Exists(path) ? File.ReadAllText(path) : ""
+                   from d in devices
+                   where text.Contains($"\"{d.Code}\"")
+                   select new SketchpadDetailListDTO { SketchPadID = p.ID, DeviceCode = d.Code, DeviceName = d.Name, DeviceType = d.DeviceType };
         }
 
         public async Task<IEnumerable<DeviceTypeDTO>> SketchpadByDeviceTypeName()
         {
-            var types = (await GetPointDetails()).GroupBy(p => p.DeviceType).ToList();
-            var icons = _db.IotDeviceTypeConfig.Where(t => types.Select(g => g.Key).Contains(t.Name)).ToDictionary(t => t.Name, t => t.Icon);
-            return types.Select(g => new DeviceTypeDTO { Name = g.Key, Icon = icons.GetValueOrDefault(g.Key ?? ""), Count = g.Select(p => p.DeviceCode).Distinct().Count() });
+            var icons = await _db.IotDeviceTypeConfig.ToListAsync();
+            return (await GetPointDetails()).GroupBy(p => p.DeviceType)
+                .Select(g => new DeviceTypeDTO { Name = g.Key, Icon = icons.FirstOrDefault(i => i.Name == g.Key)?.Icon, Count = g.Select(p => p.DeviceCode).Distinct().Count() });
         }
 
         public async Task<string> SaveSketchPad(SketchPadSaveDTO sketchPad)
@@ -97,15 +91,12 @@ namespace Panda.Monitor.Infrastructure
         {
             var p = await _db.SketchPad.FindAsync(id);
             (p.Name, p.Dimension, p.ThreeName, p.PanoramicModel) = (name ?? p.Name, dimension ?? p.Dimension, threeName ?? p.ThreeName, panoramicModel ?? p.PanoramicModel);
-            p.TypeID = int.TryParse(typeId, out var t) ? t : p.TypeID;
+            if (int.TryParse(typeId, out var t)) p.TypeID = t;
             await _db.SaveChangesAsync();
         }
 
-        public async Task<byte[]> GetSketchAsBytes(string dimension, string siteCode, string fileName)
-        {
-            var p = await _db.SketchPad.FirstAsync(p => p.Dimension == dimension && p.FileName == fileName && (siteCode == null || p.SiteCode == siteCode));
-            return await File.ReadAllBytesAsync(Path.Combine(_dir, p.FileName));
-        }
+        public async Task<byte[]> GetSketchAsBytes(string dimension, string siteCode, string fileName) =>
+            await File.ReadAllBytesAsync(Path.Combine(_dir, (await _db.SketchPad.FirstAsync(p => p.Dimension == dimension && p.FileName == fileName && (siteCode == null || p.SiteCode == siteCode))).FileName));
 
         public async Task<string> GetSketchAsContent(string dimension, string siteCode, string fileName) => Encoding.UTF8.GetString(await GetSketchAsBytes(dimension, siteCode, fileName));
 
