@@ -40,6 +40,7 @@ namespace Panda.Monitor.Infrastructure
             var old = row.FileName;
             db.Entry(row).CurrentValues.SetValues(form);
             row.FileName = file == null ? old : await Save(file, dir);
+            if (file != null && old != null) File.Delete(Path.Combine(dir, old));
             await db.SaveChangesAsync();
         }
 
