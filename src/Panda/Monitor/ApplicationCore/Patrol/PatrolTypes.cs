@@ -44,7 +44,6 @@ namespace Panda.Monitor.ApplicationCore
     {
         public int ID { get; set; }
         public int SchemeID { get; set; }
-        public bool IsAuto { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
         public string Outcome { get; set; }

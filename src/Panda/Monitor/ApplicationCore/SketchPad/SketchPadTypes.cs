@@ -77,7 +77,6 @@ namespace Panda.Monitor.ApplicationCore
         public int PageIndex { get; set; }
         public int PageSize { get; set; }
         public int? SketchPadID { get; set; }
-        public string UserName { get; set; }
         public DateTime? StartTime { get; set; }
         public DateTime? EndTime { get; set; }
     }

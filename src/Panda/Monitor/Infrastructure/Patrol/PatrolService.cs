@@ -92,7 +92,7 @@ namespace Panda.Monitor.Infrastructure
             await _db.SaveChangesAsync();
             details.ForEach(x => x.RecordID = record.ID);
             _db.AddRange(details);
-            _db.Add(new PatrolJobLog { SchemeID = s.ID, IsAuto = isAuto, StartTime = DateTime.Now, EndTime = DateTime.Now, Outcome = record.Result ? "通过" : $"{failed}台设备异常" });
+            _db.Add(new PatrolJobLog { SchemeID = s.ID, StartTime = DateTime.Now, EndTime = DateTime.Now, Outcome = record.Result ? "通过" : $"{failed}台设备异常" });
             await _db.SaveChangesAsync();
         }
 

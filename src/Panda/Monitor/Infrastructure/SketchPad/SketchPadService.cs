@@ -109,7 +109,7 @@ namespace Panda.Monitor.Infrastructure
         }
 
         public Task<PagedList<SketchPadRecord>> GetSketchPadRecordPages(Q_SketchPad q) => Task.FromResult(_db.SketchPadRecord.Where(r => (q.SketchPadID == null || r.SketchPadID == q.SketchPadID)
-            && (q.UserName == null || r.UserName == q.UserName) && (q.StartTime == null || r.Time >= q.StartTime) && (q.EndTime == null || r.Time <= q.EndTime))
+            && (q.StartTime == null || r.Time >= q.StartTime) && (q.EndTime == null || r.Time <= q.EndTime))
             .OrderByDescending(r => r.Time).ToPagedList(q.PageIndex, q.PageSize));
 
         public async Task SaveResource(ResourceModel model)
