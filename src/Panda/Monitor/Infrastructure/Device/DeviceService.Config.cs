@@ -8,11 +8,9 @@ namespace Panda.Monitor.Infrastructure
 {
     public partial class DeviceService
     {
-        private static readonly string[] NormTypes = { "节能", "经济" };
-
         public async Task<IEnumerable<IotDeviceTypeConfig>> GetDeviceTypeList(int userId, bool userAccess)
         {
-            var types = _db.VisibleDevices(userId, userAccess).Select(d => d.DeviceType).Distinct();
+            var types = _db.VisibleDevices(userId, userAccess).Select(d => d.DeviceType);
             return await _db.IotDeviceTypeConfig.Where(t => types.Contains(t.Name)).OrderBy(t => t.SortIndex).ToListAsync();
         }
 
@@ -21,20 +19,17 @@ namespace Panda.Monitor.Infrastructure
         /// </summary>
         public async Task<List<NormInfo>> GetQutaList(string accountName, int addrSchemeID, bool flag, bool isCommonTag)
         {
-            var list = await _db.Quotas<NormInfo>(accountName, addrSchemeID, flag).Where(q => NormTypes.Contains(q.Type)).ToListAsync();
-            if (!isCommonTag) return list;
             var entries = _db.PointAddressEntry.Where(e => e.DeviceType == accountName);
-            var n = await entries.Select(e => e.VersionID).Distinct().CountAsync();
-            var common = await entries.GroupBy(e => e.SensorName).Where(g => g.Select(e => e.VersionID).Distinct().Count() == n).Select(g => g.Key).ToListAsync();
-            return list.Where(q => common.Contains(q.Name)).ToList();
+            var n = entries.Select(e => e.VersionID).Distinct().Count();
+            var common = entries.GroupBy(e => e.SensorName).Where(g => g.Select(e => e.VersionID).Distinct().Count() == n).Select(g => g.Key);
+            return await _db.Quotas<NormInfo>(accountName, addrSchemeID, flag)
+                .Where(q => (q.Type == "节能" || q.Type == "经济") && (!isCommonTag || common.Contains(q.Name))).ToListAsync();
         }
 
         public async Task SetDeviceAttention(int userId, string deviceCode)
         {
-            var row = await _db.StationAttention.FirstOrDefaultAsync(a => a.UserID == userId && a.DeviceCode == deviceCode);
-            if (row == null) _db.StationAttention.Add(new StationAttention { UserID = userId, DeviceCode = deviceCode });
-            else _db.StationAttention.Remove(row);
-            await _db.SaveChangesAsync();
+            var s = new StationAttentionService(_db);
+            if (!await s.AddAttention(userId, deviceCode)) await s.CancelAttention(userId, deviceCode);
         }
     }
 }

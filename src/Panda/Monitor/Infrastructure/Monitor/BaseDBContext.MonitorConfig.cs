@@ -15,12 +15,34 @@ namespace Panda.Monitor.Infrastructure
         public DbSet<PointAddressEntry> PointAddressEntry { get; set; }
 
         /// <summary>
-        /// 删除查询到的行，返回删除数（MariaDB不支持ExecuteDelete生成的别名语法）
+        /// 新增（ID为0）或修改各行，返回保存数
         /// </summary>
-        public async Task<int> RemoveWhere<T>(IQueryable<T> rows) where T : class
+        public Task<int> Save(params object[] rows)
+        {
+            UpdateRange(rows);
+            return SaveChangesAsync();
+        }
+
+        /// <summary>
+        /// 删除查询到的行（MariaDB不接受ExecuteDelete的别名语法）
+        /// </summary>
+        public Task<int> RemoveWhere<T>(IQueryable<T> rows) where T : class
         {
             RemoveRange(rows);
-            return await SaveChangesAsync();
+            return SaveChangesAsync();
         }
+
+        /// <summary>
+        /// 设备类型的指标，versionID大于0时限于该点表，controlOnly时仅可控指标
+        /// </summary>
+        public IQueryable<T> Quotas<T>(string deviceType, int versionID, bool controlOnly) where T : Quota, new() =>
+            from c in DeviceIndicatorConfig
+            where c.DeviceType == deviceType && (!controlOnly || c.IsControl)
+            join e in PointAddressEntry.Where(e => e.VersionID == versionID) on c.Name equals e.SensorName into es
+            from e in es.DefaultIfEmpty()
+            where versionID <= 0 || e != null
+            orderby c.SortIndex
+            select new T { ID = c.ID, DeviceType = c.DeviceType, Name = c.Name, Unit = c.Unit, Type = c.Type, MinValue = c.MinValue,
+                MaxValue = c.MaxValue, IsControl = c.IsControl, SortIndex = c.SortIndex, TagName = e.TagName };
     }
 }

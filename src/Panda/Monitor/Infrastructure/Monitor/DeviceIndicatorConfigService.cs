@@ -7,35 +7,23 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    public class DeviceIndicatorConfigService : IDeviceIndicatorConfigService
+    public class DeviceIndicatorConfigService(BaseDBContext db) : IDeviceIndicatorConfigService
     {
-        private readonly BaseDBContext _db;
-
-        public DeviceIndicatorConfigService(BaseDBContext db) => _db = db;
-
         public Task<PagedList<DeviceIndicatorConfig>> GetDeviceIndicatorConfigs(string deviceType, int pageIndex, int pageSize) =>
-            Task.FromResult(_db.DeviceIndicatorConfig.Where(c => string.IsNullOrEmpty(deviceType) || c.DeviceType == deviceType)
+            Task.FromResult(db.DeviceIndicatorConfig.Where(c => string.IsNullOrEmpty(deviceType) || c.DeviceType == deviceType)
                 .OrderBy(c => c.SortIndex).ThenBy(c => c.ID).ToPagedList(pageIndex, pageSize));
 
-        public async Task AddRangeDeviceIndicatorConfig(List<DeviceIndicatorConfig> deviceIndicatorConfigs)
-        {
-            _db.AddRange(deviceIndicatorConfigs);
-            await _db.SaveChangesAsync();
-        }
+        public Task AddRangeDeviceIndicatorConfig(List<DeviceIndicatorConfig> deviceIndicatorConfigs) => db.Save(deviceIndicatorConfigs.ToArray());
 
-        public async Task UpdateRangeDeviceIndicatorConfig(List<DeviceIndicatorConfig> deviceIndicatorConfigs)
-        {
-            _db.UpdateRange(deviceIndicatorConfigs);
-            await _db.SaveChangesAsync();
-        }
+        public Task UpdateRangeDeviceIndicatorConfig(List<DeviceIndicatorConfig> deviceIndicatorConfigs) => db.Save(deviceIndicatorConfigs.ToArray());
 
-        public async Task DeleteDeviceIndicatorConfig(int id) => await _db.RemoveWhere(_db.DeviceIndicatorConfig.Where(c => c.ID == id));
+        public Task DeleteDeviceIndicatorConfig(int id) => db.RemoveWhere(db.DeviceIndicatorConfig.Where(c => c.ID == id));
 
         public async Task<List<IndicatorResult>> GetDeviceSensors(string deviceTypes, string keyWord)
         {
-            var types = (deviceTypes ?? "").Split(',', System.StringSplitOptions.RemoveEmptyEntries);
-            var rows = await _db.DeviceIndicatorConfig.Where(c => (types.Length == 0 || types.Contains(c.DeviceType))
-                && (string.IsNullOrEmpty(keyWord) || c.Name.Contains(keyWord))).OrderBy(c => c.SortIndex).ToListAsync();
+            var types = deviceTypes?.Split(',');
+            var rows = await db.DeviceIndicatorConfig.Where(c => (types == null || types.Contains(c.DeviceType))
+                && (keyWord == null || c.Name.Contains(keyWord))).OrderBy(c => c.SortIndex).ToListAsync();
             return rows.GroupBy(c => c.DeviceType).Select(g => new IndicatorResult { DeviceType = g.Key, Sensors = g.ToList() }).ToList();
         }
     }

@@ -6,13 +6,9 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    public class ScadaSensorTypeService : IScadaSensorTypeService
+    public class ScadaSensorTypeService(BaseDBContext db) : IScadaSensorTypeService
     {
-        private readonly BaseDBContext _db;
-
-        public ScadaSensorTypeService(BaseDBContext db) => _db = db;
-
         public async Task<IEnumerable<ScadaSensorType>> GetSensorTypeListAsync(int? id) =>
-            await _db.ScadaSensorType.Where(t => id == null || t.ID == id).ToListAsync();
+            await db.ScadaSensorType.Where(t => id == null || t.ID == id).ToListAsync();
     }
 }
