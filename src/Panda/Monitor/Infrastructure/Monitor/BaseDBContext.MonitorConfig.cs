@@ -14,9 +14,6 @@ namespace Panda.Monitor.Infrastructure
         public DbSet<ScadaSensorType> ScadaSensorType { get; set; }
         public DbSet<PointAddressEntry> PointAddressEntry { get; set; }
 
-        /// <summary>
-        /// 新增（ID为0）或修改各行，返回保存数
-        /// </summary>
         public Task<int> Save(params object[] rows)
         {
             UpdateRange(rows);
@@ -32,9 +29,7 @@ namespace Panda.Monitor.Infrastructure
             return SaveChangesAsync();
         }
 
-        /// <summary>
-        /// 设备类型的指标，versionID大于0时限于该点表，controlOnly时仅可控指标
-        /// </summary>
+        // 设备类型的指标：versionID>0时限于该点表，controlOnly（调用方的flag）时仅可控指标
         public IQueryable<T> Quotas<T>(string deviceType, int versionID, bool controlOnly) where T : Quota, new() =>
             from c in DeviceIndicatorConfig
             where c.DeviceType == deviceType && (!controlOnly || c.IsControl)
