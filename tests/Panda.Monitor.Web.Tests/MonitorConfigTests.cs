@@ -10,7 +10,8 @@ namespace Panda.Monitor.Web.Tests
     [Collection("app")]
     public class MonitorConfigTests(AppFixture app)
     {
-        async Task<JsonElement> Get(string url, object body = null)
+        Task<JsonElement> Get(string url, object body = null) => Call(app, url, body);
+        internal static async Task<JsonElement> Call(AppFixture app, string url, object body = null)
         {
             var r = await (body == null ? app.CreateClient().GetAsync("/api/" + url) : app.CreateClient().PostAsJsonAsync("/api/" + url, body));
             var s = await r.Content.ReadAsStringAsync();

@@ -2,11 +2,23 @@ namespace Panda.Monitor.ApplicationCore
 {
     public class UserList : PandaUser { }
 
-    public class GroupDeviceInfo : PandaDevice { }
+    public class GroupDeviceInfo : PandaDevice
+    {
+        public bool Online { get; set; }
+    }
 
-    public class GroupDeviceInfoAll { }
+    public class GroupDeviceInfoAll
+    {
+        public int OnlineCount { get; set; }
+        public int OfflineCount { get; set; }
+        public Panda.Common.PagedList<GroupDeviceInfo> Devices { get; set; }
+    }
 
-    public class DeviceGroupNum { }
+    public class DeviceGroupNum
+    {
+        public string Name { get; set; }
+        public int Count { get; set; }
+    }
 
-    public class DeviceTypeNum { }
+    public class DeviceTypeNum : DeviceGroupNum { }
 }

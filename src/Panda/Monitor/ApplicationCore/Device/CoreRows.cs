@@ -84,6 +84,11 @@ namespace Panda.Monitor.ApplicationCore
     {
         public int ID { get; set; }
         public string Name { get; set; }
+        public int CreateUserID { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+        public System.Collections.Generic.List<int> UserIDs { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+        public System.Collections.Generic.List<string> DeviceCodes { get; set; }
     }
 
     public class DeviceAccessUser

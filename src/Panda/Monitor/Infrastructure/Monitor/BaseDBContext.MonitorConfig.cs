@@ -23,9 +23,9 @@ namespace Panda.Monitor.Infrastructure
         /// <summary>
         /// 删除查询到的行（MariaDB不接受ExecuteDelete的别名语法）
         /// </summary>
-        public Task<int> RemoveWhere<T>(IQueryable<T> rows) where T : class
+        public Task<int> RemoveWhere(params IQueryable<object>[] rows)
         {
-            RemoveRange(rows);
+            foreach (var r in rows) RemoveRange(r);
             return SaveChangesAsync();
         }
 
@@ -39,5 +39,16 @@ namespace Panda.Monitor.Infrastructure
             orderby c.SortIndex
             select new T { ID = c.ID, DeviceType = c.DeviceType, Name = c.Name, Unit = c.Unit, Type = c.Type, MinValue = c.MinValue,
                 MaxValue = c.MaxValue, IsControl = c.IsControl, SortIndex = c.SortIndex, TagName = e.TagName };
+    }
+
+    public static class RowExtensions
+    {
+        // 把一行复制为由它派生的结果类型
+        public static T As<T>(this object row) where T : new()
+        {
+            var t = new T();
+            foreach (var p in row.GetType().GetProperties().Where(p => p.CanWrite)) p.SetValue(t, p.GetValue(row));
+            return t;
+        }
     }
 }
