@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -17,6 +18,12 @@ namespace Panda.Monitor.Web.Tests
             var s = await r.Content.ReadAsStringAsync();
             Assert.True(r.IsSuccessStatusCode, s);
             return JsonDocument.Parse(s == "" ? "0" : s).RootElement;
+        }
+        internal static async Task<string> At(AppFixture app, string url, string path)
+        {
+            var e = await Call(app, url);
+            foreach (var k in path.Split('.', StringSplitOptions.RemoveEmptyEntries)) e = int.TryParse(k, out var i) ? e[i] : e.GetProperty(k);
+            return e.ToString();
         }
         async Task<string> Names(string url, string p = "name") => string.Join(",", (await Get(url)).EnumerateArray().Select(x => x.GetProperty(p)));
         static DeviceIndicatorConfig I(string n, string t = null) => new() { DeviceType = "B1-Q", Name = n, Type = t, IsControl = t == "节能" };

@@ -9,9 +9,7 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 设备权限组；userAccess为登录用户是否系统管理员，非管理员只见自己创建、所属的组和自己有权限的设备
-    /// </summary>
+    // userAccess：登录用户是否系统管理员
     public class DeviceAccessService(BaseDBContext db) : IDeviceAccessService
     {
         public Task<PagedList<DeviceAccessGroup>> GetGroupsInfo(string groupName, int userID, int loginUserId, bool userAccess, string deviceCode, int pageIndex, int pageSize) =>
@@ -29,7 +27,7 @@ namespace Panda.Monitor.Infrastructure
 
         public Task<GroupDeviceInfoAll> GetGroupDevicesInfo(int groupID, int userID, int loginUserId, bool userAccess, string deviceType, string query, int pageIndex, int pageSize, string state, string queryField)
         {
-            var list = WithState(Devices(groupID, userID, deviceType, query, queryField, loginUserId, userAccess));
+            var list = WithState(Devices(groupID, Who(userID, loginUserId, userAccess), deviceType, query, queryField));
             return Task.FromResult(new GroupDeviceInfoAll { OnlineCount = list.Count(d => d.Online), OfflineCount = list.Count(d => !d.Online),
                 Devices = list.Where(d => Is(d, state)).ToPagedList(pageIndex, pageSize) });
         }
@@ -52,7 +50,7 @@ namespace Panda.Monitor.Infrastructure
             return g.ID;
         }
 
-        // groupType：用户（groupKey为用户ID）、设备（设备编码），其他为权限组ID；statisticType：用户按部门计人数，否则按设备类型计设备数
+        // groupKey随groupType为用户ID、设备编码或权限组ID；statisticType为用户时按部门计人数，否则按类型计设备数
         public Task<List<DeviceGroupNum>> GetAccessStatistic(string groupKey, string groupType, string statisticType, string query)
         {
             int.TryParse(groupKey, out var id);
@@ -61,13 +59,13 @@ namespace Panda.Monitor.Infrastructure
         }
 
         public Task<List<DeviceTypeNum>> GetDeiceTypeStatistic(int groupID, int userID, int loginUserId, bool userAccess, string deviceType, string query, string queryField) =>
-            Count<DeviceTypeNum>(Devices(groupID, userID, deviceType, query, queryField, loginUserId, userAccess).Select(d => d.DeviceType));
+            Count<DeviceTypeNum>(Devices(groupID, Who(userID, loginUserId, userAccess), deviceType, query, queryField).Select(d => d.DeviceType));
 
         public Task<(Stream stream, string fileName)> ExportAccessDeviceList(int groupID, int userID, string deviceType, string query, string state, string queryField)
         {
             var s = new MemoryStream();
             s.SaveAs(WithState(Devices(groupID, userID, deviceType, query, queryField)).Where(d => Is(d, state))
-                .Select(d => new { 设备编码 = d.Code, 设备名称 = d.Name, 设备类型 = d.DeviceType, 地址 = d.Address, 状态 = d.Online ? "在线" : "离线" }));
+                .Select(d => new { d.Code, d.Name, d.DeviceType, d.Address, d.Online }));
             s.Position = 0;
             return Task.FromResult<(Stream, string)>((s, "授权设备.xlsx"));
         }
@@ -89,13 +87,14 @@ namespace Panda.Monitor.Infrastructure
         private static Task<PagedList<UserList>> UserPage(IQueryable<PandaUser> users, int pageIndex, int pageSize) =>
             Task.FromResult(users.OrderBy(u => u.ID).AsEnumerable().Select(u => u.As<UserList>()).ToPagedList(pageIndex, pageSize));
 
-        // 权限组（或用户经全部权限组）的设备，都为0时全部；非管理员的登录用户只见自己有权限的设备；queryField指定模糊查询的字段
-        private IQueryable<PandaDevice> Devices(int groupID, int userID, string deviceType, string query, string queryField, int loginUserId = 0, bool userAccess = true)
+        // 未指定组和用户时，非管理员看自己的授权设备
+        private static int Who(int userID, int loginUserId, bool userAccess) => userID > 0 || userAccess ? userID : loginUserId;
+
+        // 权限组（或用户经全部权限组，都为0时全部）的设备；queryField为模糊查询的字段
+        private IQueryable<PandaDevice> Devices(int groupID, int userID, string deviceType, string query, string queryField)
         {
             var q = (groupID > 0 ? db.PandaDevice.Where(d => db.DeviceAccessDevice.Any(a => a.GroupID == groupID && a.DeviceCode == d.Code))
                 : db.VisibleDevices(userID, true)).Where(d => deviceType == null || d.DeviceType == deviceType);
-            var mine = db.VisibleDevices(loginUserId, !userAccess).Select(d => d.Code);
-            if (!userAccess && loginUserId > 0) q = q.Where(d => mine.Contains(d.Code));
             return query == null ? q : queryField == null ? q.Where(d => d.Code.Contains(query) || d.Name.Contains(query))
                 : q.Where(d => EF.Property<string>(d, queryField).Contains(query));
         }

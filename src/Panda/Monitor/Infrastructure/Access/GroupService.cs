@@ -19,11 +19,10 @@ namespace Panda.Monitor.Infrastructure
         {
             var groups = await Groups(groupsID).ToListAsync();
             var ids = groups.Select(g => g.ID).ToList();
-            var rows = await db.GroupInfoDevice.Where(r => ids.Contains(r.GroupID)).ToListAsync();
-            var codes = rows.Select(r => r.DeviceCode).ToList();
-            var info = getInfo ? await db.PandaDevice.Where(d => codes.Contains(d.Code)).ToDictionaryAsync(d => d.Code) : new();
-            groups.ForEach(g => g.Devices = rows.Where(r => r.GroupID == g.ID)
-                .Select(r => info.TryGetValue(r.DeviceCode, out var d) ? d.As<DeviceModel>() : new DeviceModel { Code = r.DeviceCode }).ToList());
+            var rows = await (from r in db.GroupInfoDevice where ids.Contains(r.GroupID) join d in db.PandaDevice on r.DeviceCode equals d.Code into ds
+                              from d in ds.DefaultIfEmpty() select new { r, d }).ToListAsync();
+            groups.ForEach(g => g.Devices = rows.Where(x => x.r.GroupID == g.ID)
+                .Select(x => getInfo && x.d != null ? x.d.As<DeviceModel>() : new DeviceModel { Code = x.r.DeviceCode }).ToList());
             return groups;
         }
 
