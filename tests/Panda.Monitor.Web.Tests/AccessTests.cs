@@ -14,7 +14,7 @@ namespace Panda.Monitor.Web.Tests
     public class AccessTests(AppFixture app)
     {
         const string Pg = "&pageIndex=1&pageSize=9";
-        Task<string> At(string url, string path) => MonitorConfigTests.At(app, url, path);
+        async Task<string> At(string url, string path) => (await MonitorConfigTests.Call(app, url, null, path)).ToString();
         async Task<string> Pairs(string url) => string.Join(",", (await MonitorConfigTests.Call(app, url)).EnumerateArray().Select(x => $"{x.GetProperty("name")}:{x.GetProperty("count")}").Order());
         static PandaDevice D(string code, string type = "B1-AT") => new() { Code = code, DeviceType = type };
         int U(string account) => app.Query(db => db.PandaUser.Single(u => u.Account == account).ID);

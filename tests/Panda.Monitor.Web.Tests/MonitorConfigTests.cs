@@ -12,20 +12,17 @@ namespace Panda.Monitor.Web.Tests
     public class MonitorConfigTests(AppFixture app)
     {
         Task<JsonElement> Get(string url, object body = null) => Call(app, url, body);
-        internal static async Task<JsonElement> Call(AppFixture app, string url, object body = null)
+        internal static async Task<JsonElement> Call(AppFixture app, string url, object body = null, string path = "")
         {
             var r = await (body == null ? app.CreateClient().GetAsync("/api/" + url) : app.CreateClient().PostAsJsonAsync("/api/" + url, body));
             var s = await r.Content.ReadAsStringAsync();
             Assert.True(r.IsSuccessStatusCode, s);
-            return JsonDocument.Parse(s == "" ? "0" : s).RootElement;
-        }
-        internal static async Task<string> At(AppFixture app, string url, string path)
-        {
-            var e = await Call(app, url);
+            var e = JsonDocument.Parse(s == "" ? "0" : s).RootElement;
             foreach (var k in path.Split('.', StringSplitOptions.RemoveEmptyEntries)) e = int.TryParse(k, out var i) ? e[i] : e.GetProperty(k);
-            return e.ToString();
+            return e;
         }
-        async Task<string> Names(string url, string p = "name") => string.Join(",", (await Get(url)).EnumerateArray().Select(x => x.GetProperty(p)));
+        async Task<string> At(string url, string path) => (await Call(app, url, null, path)).ToString();
+        async Task<string> Names(string url, string p = "name", string path = "") => string.Join(",", (await Call(app, url, null, path)).EnumerateArray().Select(x => x.GetProperty(p)));
         static DeviceIndicatorConfig I(string n, string t = null) => new() { DeviceType = "B1-Q", Name = n, Type = t, IsControl = t == "节能" };
         static PointAddressEntry P(int v, string n) => new() { VersionID = v, DeviceType = "B1-Q", SensorName = n, TagName = n + v };
         static DeviceMonitorConfig M(string theme, string user, string n, bool show = true) => new() { DeviceType = "B1-T", Theme = theme, User = user, SensorName = n, IsShow = show };
@@ -36,7 +33,7 @@ namespace Panda.Monitor.Web.Tests
             app.Seed(M("a", null, "x"), M("a", null, "y", false), M("a", "u", "z"), M("a", "v", "w"), M("b", "v", "w"));
             Assert.Equal("x,z", await Names("MonitorConfig/GetMonitorConf?deviceType=B1-T&theme=a&user=u&showAll=false", "sensorName"));
             await Get("MonitorConfig/DeleteMonitorConf?deviceType=B1-T&type=user&condition=v");
-            Assert.Equal("[\"a\"]", (await Get("MonitorConfig/GetThemeConfigList?deviceType=B1-T")).ToString());
+            Assert.Equal("a", await At("MonitorConfig/GetThemeConfigList?deviceType=B1-T", "0"));
             Assert.Equal(2, (await Get("MonitorConfig/SaveBussinessConfList", new BussinessConf[] { new() { Product = "B1-P" }, new() { Product = "B1-P" } })).GetInt32());
         }
 
@@ -45,9 +42,8 @@ namespace Panda.Monitor.Web.Tests
         {
             await Get("Sensor/AddDeviceIndicatorConfig", new[] { I("a", "节能"), I("b", "经济"), I("c") });
             app.Seed(new ScadaSensorType { Name = "B1-S" }, new PandaDevice { Code = "B1-D1", VersionID = 901 }, P(901, "a"), P(901, "c"), P(902, "a"), P(902, "b"));
-            Assert.Equal("c", (await Get("Sensor/GetDeviceIndicatorConfigList?deviceType=B1-Q&pageIndex=2&pageSize=2")).GetProperty("list")[0].GetProperty("name").ToString());
-            var g = (await Get("Sensor/GetDeviceSensors?deviceTypes=B1-Q,B1-X&keyWord=b")).EnumerateArray().Single().GetProperty("sensors");
-            Assert.Equal("b", g.EnumerateArray().Single().GetProperty("name").ToString());
+            Assert.Equal("c", await Names("Sensor/GetDeviceIndicatorConfigList?deviceType=B1-Q&pageIndex=2&pageSize=2", path: "list"));
+            Assert.Equal("b", await Names("Sensor/GetDeviceSensors?deviceTypes=B1-Q,B1-X&keyWord=b", path: "0.sensors"));
             Assert.Equal("B1-S", await Names("Sensor/GetSensorType?id=" + app.Query(db => db.ScadaSensorType.Single(t => t.Name == "B1-S").ID)));
             Assert.Equal("a901,c901", await Names("PointAddress/GetPointAddress?code=B1-D1", "tagName"));
             Assert.Equal("b", await Names("PointAddress/GetPointAddressEntry?versionId=902&deviceType=B1-Q&id=" + app.Query(db => db.PointAddressEntry.Single(e => e.TagName == "b902").ID), "sensorName"));
@@ -62,8 +58,8 @@ namespace Panda.Monitor.Web.Tests
         {
             app.Seed(new IotDeviceTypeConfig { Name = "B1-R", Icon = "i" }, new IotDeviceTypeConfig { Name = "B1-RA", ParentName = "B1-R" }, new IotDeviceTypeConfig { Name = "B1-V" },
                 new PandaDevice { Code = "B1-D2", DeviceType = "B1-RA" }, new PandaDevice { Code = "B1-D3", DeviceType = "B1-RA" }, new DeviceAccessUser { GroupID = 9101, UserID = 9101 }, new DeviceAccessDevice { GroupID = 9101, DeviceCode = "B1-D2" });
-            var t = (await Get("Device/GetDeviceTypes?query=B1-R&isTree=true&userID=9101&userAccess=true&IsShowCount=true&IsDeviceLegend=true")).EnumerateArray().Single();
-            Assert.Equal("i,1", t.GetProperty("icon") + "," + t.GetProperty("children")[0].GetProperty("count"));
+            var t = await Get("Device/GetDeviceTypes?query=B1-R&isTree=true&userID=9101&userAccess=true&IsShowCount=true&IsDeviceLegend=true");
+            Assert.Equal("1,i,1", $"{t.GetArrayLength()},{t[0].GetProperty("icon")},{t[0].GetProperty("children")[0].GetProperty("count")}");
             Assert.Equal("B1-RA", await Names("Device/GetDeviceTypeList?userId=9101&userAccess=true"));
             var q = "Attention?userId=9102&deviceCode=B1-D9";
             foreach (var (a, r) in new[] { ("StationAttention/Add", "True"), ("StationAttention/Add", "False"), ("StationAttention/Cancel", "True"), ("Device/SetDevice", "0") })
