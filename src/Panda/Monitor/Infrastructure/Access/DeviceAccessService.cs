@@ -45,8 +45,8 @@ namespace Panda.Monitor.Infrastructure
             await db.Save(g);
             db.RemoveRange(db.DeviceAccessUser.Where(u => u.GroupID == g.ID));
             db.RemoveRange(db.DeviceAccessDevice.Where(d => d.GroupID == g.ID));
-            await db.Save(data.UserIDs.Select(u => new DeviceAccessUser { GroupID = g.ID, UserID = u })
-                .Concat<object>(data.DeviceCodes.Select(c => new DeviceAccessDevice { GroupID = g.ID, DeviceCode = c })).ToArray());
+            await db.Save((data.UserIDs ?? new()).Select(u => new DeviceAccessUser { GroupID = g.ID, UserID = u })
+                .Concat<object>((data.DeviceCodes ?? new()).Select(c => new DeviceAccessDevice { GroupID = g.ID, DeviceCode = c })).ToArray());
             return g.ID;
         }
 
