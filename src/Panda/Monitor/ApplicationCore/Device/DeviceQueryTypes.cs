@@ -58,6 +58,8 @@ namespace Panda.Monitor.ApplicationCore
         public string direction { get; set; }
         public int pageIndex { get; set; }
         public int pageSize { get; set; }
+        public string statType { get; set; }
+        public int interval { get; set; } = 60;
     }
 
     public class Q_DeviceReports
@@ -69,6 +71,8 @@ namespace Panda.Monitor.ApplicationCore
 
     public class Q_DeviceHisReport
     {
+        public string statType { get; set; }
+        public int interval { get; set; } = 60;
         public string accountName { get; set; }
         public string deviceCodes { get; set; }
         public string sensorNames { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Panda.Monitor.ApplicationCore
 {
@@ -27,6 +28,23 @@ namespace Panda.Monitor.ApplicationCore
     public class ErrorCorrectionRecord
     {
         public int ID { get; set; }
+        public string DeviceCode { get; set; }
+        public string SensorName { get; set; }
+        public string OperaType { get; set; }
+        public DateTime Time { get; set; }
+        public double? OldValue { get; set; }
+        public double? NewValue { get; set; }
+        public string UserName { get; set; }
+        public DateTime CreateTime { get; set; } = DateTime.Now;
+    }
+
+    public class DeviceDayStat
+    {
+        public int ID { get; set; }
+        public string DeviceCode { get; set; }
+        public string SensorName { get; set; }
+        public DateTime Day { get; set; }
+        public double? Value { get; set; }
     }
 
     public class RemoteOperationLog
@@ -47,6 +65,9 @@ namespace Panda.Monitor.ApplicationCore
     public class HisRecord
     {
         public string DeviceCode { get; set; }
+        public string SensorName { get; set; }
+        public string UserName { get; set; }
+        public List<SensorHistory> Records { get; set; }
     }
 
     public class CorrectStatModel
@@ -54,5 +75,8 @@ namespace Panda.Monitor.ApplicationCore
         public string DeviceCode { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
+        public string SensorName { get; set; }
+        public double? Value { get; set; }
+        public string UserName { get; set; }
     }
 }

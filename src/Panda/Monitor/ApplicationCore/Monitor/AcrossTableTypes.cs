@@ -9,8 +9,9 @@ namespace Panda.Monitor.ApplicationCore
         public bool UserAccess { get; set; }
     }
 
-    public class DeviceSumStatus
+    public class DeviceSumStatus : DeviceTotal
     {
+        public string DeviceType { get; set; }
     }
 
     public class AccountFieldParamData

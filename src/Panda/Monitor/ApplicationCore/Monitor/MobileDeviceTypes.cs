@@ -1,3 +1,5 @@
+using System;
+
 namespace Panda.Monitor.ApplicationCore
 {
     public class Q_RealIndicator
@@ -12,6 +14,15 @@ namespace Panda.Monitor.ApplicationCore
 
     public class IndicatorDevice
     {
+        public string DeviceCode { get; set; }
+        public string DeviceName { get; set; }
+        public string BelongArea { get; set; }
+        public double? Lon { get; set; }
+        public double? Lat { get; set; }
+        public double? Value { get; set; }
+        public string Unit { get; set; }
+        public DateTime? Time { get; set; }
+        public string State { get; set; }
     }
 
     public class IndicatorStatusStatic
@@ -35,5 +46,7 @@ namespace Panda.Monitor.ApplicationCore
 
     public class AlarmStatic
     {
+        public string Area { get; set; }
+        public int Count { get; set; }
     }
 }

@@ -20,6 +20,8 @@ namespace Panda.Monitor.ApplicationCore
 
     public class PressureStaticResult
     {
+        public string Band { get; set; }
+        public int Count { get; set; }
     }
 
     public class Q_PressureStatic
@@ -34,5 +36,8 @@ namespace Panda.Monitor.ApplicationCore
 
     public class PressureStaticM
     {
+        public string Area { get; set; }
+        public int Count { get; set; }
+        public string Text { get; set; }
     }
 }

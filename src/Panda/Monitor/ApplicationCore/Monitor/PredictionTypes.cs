@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Panda.Monitor.ApplicationCore
 {
     public class Q_Predict
@@ -6,15 +9,15 @@ namespace Panda.Monitor.ApplicationCore
         public string SensorName { get; set; }
         public int UserID { get; set; }
         public bool UserAccess { get; set; }
+        public int Days { get; set; } = 7;
     }
 
     public class PredictIntelligent
     {
+        public List<PredictDataResult> Devices { get; set; }
     }
 
-    public class RealDeviceM
-    {
-    }
+    public class RealDeviceM : IndicatorDevice { }
 
     public class Q_PredictCurve
     {
@@ -22,9 +25,14 @@ namespace Panda.Monitor.ApplicationCore
         public string SensorName { get; set; }
         public string DateFrom { get; set; }
         public string DateTo { get; set; }
+        public int Days { get; set; } = 7;
     }
 
     public class PredictDto
     {
+        public DateTime Time { get; set; }
+        public double? Predict { get; set; }
+        public double? Actual { get; set; }
+        public double? Error { get; set; }
     }
 }

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Panda.Common;
+using Panda.Monitor.ApplicationCore;
+
+namespace Panda.Monitor.Infrastructure
+{
+    /// <summary>
+    /// 物联平台历史数据接口
+    /// </summary>
+    public partial class DeviceManageService
+    {
+        public Task<bool> IsInfluxdbApiStr() => Task.FromResult(bool.TryParse(ConfigHelper.Get("IsInfluxdbApi"), out var b) && b);
+
+        public Task<List<SensorsDataModel>> GetSensorsDataForStation(IotSensorsStationSearch search) =>
+            _db.Station<SensorsDataModel>(search, (c, n, f, t) => IotPlatformClient.History(_httpClientFactory, c, n, f, t));
+    }
+}
