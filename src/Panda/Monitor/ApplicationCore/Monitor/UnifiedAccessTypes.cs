@@ -3,9 +3,8 @@ using System.Collections.Generic;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class IotDevices : DeviceTotal
+    public class IotDevices : VmsDevices
     {
-        public int Online { get; set; }
         public List<VmsDevices> Types { get; set; }
     }
 

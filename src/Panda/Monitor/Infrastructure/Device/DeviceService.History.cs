@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Panda.Common;
 using Panda.Monitor.ApplicationCore;
@@ -39,8 +38,7 @@ namespace Panda.Monitor.Infrastructure
         async Task<List<T>> Report<T>(Q_DeviceReport q, bool byBack = false, bool platform = false, bool real = false) where T : EquipmentData, new()
         {
             var codes = Split(q.deviceCodes);
-            var devs = _db.VisibleDevices(q.userID, q.userAccess).Where(d => (q.accountName == null || d.DeviceType == q.accountName) && (codes.Count == 0 || codes.Contains(d.Code))
-                && (q.queryInfo == null || d.Code.Contains(q.queryInfo) || d.Name.Contains(q.queryInfo))).ToDictionary(d => d.Code, d => d.Name);
+            var devs = _db.Devices(q.accountName, q.userID, q.userAccess, q.queryInfo).Where(d => codes.Count == 0 || codes.Contains(d.Code)).ToDictionary(d => d.Code, d => d.Name);
             var keys = devs.Keys.ToList();
             var sensors = Split(q.sensorNames);
             DateTime from = Time(q.dateFrom, DateTime.Today), to = Time(q.dateTo, DateTime.Now);
@@ -122,13 +120,12 @@ namespace Panda.Monitor.Infrastructure
             var large = days > 0 ? DateTime.Now.AddDays(-days) : Time(largeTime);
             var small = days > 0 ? large.AddDays(-days) : Time(smallTime);
             days = Math.Max(days, 1);
-            var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType && (queryInfo == null || d.Code.Contains(queryInfo) || d.Name.Contains(queryInfo))).ToList();
+            var devs = _db.Devices(deviceType, userID, userAccess, queryInfo);
             var codes = devs.Select(d => d.Code).ToList();
             var l = Period(codes, sensorName, large, large.AddDays(days)); var s = Period(codes, sensorName, small, small.AddDays(days));
             var rows = devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code) }).ToList();
             rows.ForEach(r => r.Difference = r.LargeValue - r.SmallValue);
-            var p = typeof(EquipmentDataCompare).GetProperty(orderField ?? "DeviceCode", BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
-            return Task.FromResult((direction == "desc" ? rows.OrderByDescending(p.GetValue) : rows.OrderBy(p.GetValue)).ToList());
+            return Task.FromResult(rows.Sort(orderField ?? "DeviceCode", direction));
         }
 
         public Task<IndexStatSum> GetIndexStat(string BussinessIndicator, string dType, string deviceCodes, string computeType, string startTime, string endTime, string dateType, string staticType, int userID, bool userAccess)
@@ -157,5 +154,8 @@ namespace Panda.Monitor.Infrastructure
             return Task.FromResult(Enumerable.Range(0, (DateTime.Today - from).Days + 1).Select(i => from.AddDays(i))
                 .Select(d => new NameData { Name = name, Time = d.ToString("yyyy-MM-dd"), Value = Math.Round(hours.Where(x => x.Day == d).Sum(x => x.H), 2) }).ToList());
         }
+
+        public Task<PredictDataResult> GetDevicePredictData(PredictSearch search) =>
+            Task.FromResult(_db.Forecast(search.DeviceCode, search.SensorName, Time(search.StartTime, DateTime.Today), Time(search.EndTime, DateTime.Now), 7));
     }
 }

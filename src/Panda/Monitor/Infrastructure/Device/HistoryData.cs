@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using MiniExcelLibs;
 using Panda.Monitor.ApplicationCore;
@@ -21,6 +22,15 @@ namespace Panda.Monitor.Infrastructure
         {
             var c = codes.ToList(); var n = sensors?.ToList() ?? new List<string>();
             return db.SensorHistory.Where(h => c.Contains(h.DeviceCode) && (n.Count == 0 || n.Contains(h.SensorName)) && h.Time >= from && h.Time <= to && h.Value != null);
+        }
+
+        public static List<PandaDevice> Devices(this BaseDBContext db, string type, int userID, bool userAccess, string queryInfo = null) =>
+            db.VisibleDevices(userID, userAccess).Where(d => (type == null || d.DeviceType == type) && (queryInfo == null || d.Code.Contains(queryInfo) || d.Name.Contains(queryInfo))).ToList();
+
+        public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
+        {
+            var p = typeof(T).GetProperty(field, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
+            return (direction == "desc" ? rows.OrderByDescending(r => p.GetValue(r)) : rows.OrderBy(r => p.GetValue(r))).ToList();
         }
 
         public static double? Agg(this IEnumerable<double?> v, string f)
@@ -57,7 +67,7 @@ namespace Panda.Monitor.Infrastructure
         /// <summary>
         /// 某类设备某指标的实时值与状态
         /// </summary>
-        public static List<IndicatorDevice> Real(this BaseDBContext db, string deviceType, string sensor, int userID, bool userAccess)
+        public static List<T> Real<T>(this BaseDBContext db, string deviceType, string sensor, int userID, bool userAccess) where T : IndicatorDevice, new()
         {
             var rows = (from d in db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType)
                         join s in db.DeviceSensor.Where(s => s.Name == sensor) on d.Code equals s.DeviceCode into g
@@ -65,7 +75,7 @@ namespace Panda.Monitor.Infrastructure
                         select new { d, s }).ToList();
             var online = db.OnlineCodes(rows.Select(r => r.d.Code));
             db.Ranges(deviceType).TryGetValue(sensor, out var c);
-            return rows.Select(r => new IndicatorDevice
+            return rows.Select(r => new T
             {
                 DeviceCode = r.d.Code, DeviceName = r.d.Name, BelongArea = r.d.BelongArea, Lon = r.d.Lon, Lat = r.d.Lat,
                 Value = r.s?.Value, Unit = r.s?.Unit, Time = r.s?.Time, State = State(r.s?.Value, c, online.Contains(r.d.Code))
@@ -79,6 +89,17 @@ namespace Panda.Monitor.Infrastructure
             var file = $"{name}_{DateTime.Now:yyyyMMddHHmmssfff}.xlsx";
             MiniExcel.SaveAs(Path.Combine(dir, file), rows.ToList());
             return "/exports/" + file;
+        }
+
+        public static PredictDataResult Forecast(this BaseDBContext db, string code, string sensor, DateTime from, DateTime to, int days)
+        {
+            from = from.Date.AddHours(from.Hour);
+            var h = db.His(new[] { code }, new[] { sensor }, from.AddDays(-days), to.AddHours(1)).ToList();
+            double? Mean(DateTime t) => h.Where(x => x.Time >= t && x.Time < t.AddHours(1)).Select(x => x.Value).Agg("avg");
+            var list = Enumerable.Range(0, (int)(to - from).TotalHours + 1).Select(i => from.AddHours(i))
+                .Select(t => new PredictDto { Time = t, Predict = Enumerable.Range(1, days).Select(k => Mean(t.AddDays(-k))).Agg("avg"), Actual = Mean(t) }).ToList();
+            list.ForEach(p => p.Error = p.Actual - p.Predict);
+            return new PredictDataResult { DeviceCode = code, SensorName = sensor, List = list, MeanError = list.Select(p => p.Error.HasValue ? Math.Abs(p.Error.Value) : (double?)null).Agg("avg") };
         }
 
         /// <summary>
