@@ -44,22 +44,13 @@ namespace Panda.Monitor.ApplicationCore
         public string dateTo { get; set; }
     }
 
-    public class Q_DeviceReport
+    public class Q_DeviceReport : Q_DeviceHisReport
     {
-        public string accountName { get; set; }
-        public string deviceCodes { get; set; }
-        public string sensorNames { get; set; }
         public string queryInfo { get; set; }
-        public string dateFrom { get; set; }
-        public string dateTo { get; set; }
         public int userID { get; set; }
         public bool userAccess { get; set; }
         public string orderField { get; set; }
         public string direction { get; set; }
-        public int pageIndex { get; set; }
-        public int pageSize { get; set; }
-        public string statType { get; set; }
-        public int interval { get; set; } = 60;
     }
 
     public class Q_DeviceReports

@@ -8,132 +8,103 @@ using static Panda.Monitor.Infrastructure.HistoryData;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 综合报表、运行日志、历史曲线与对比统计
-    /// </summary>
     public partial class DeviceService
     {
-        public async Task<PagedList<EquipmentData>> EquipmentDataReport(Q_DeviceReport query) => Page(query, await Report<EquipmentData>(query));
+        public async Task<PagedList<EquipmentData>> EquipmentDataReport(Q_DeviceReport query) => (await Report<EquipmentData>(query)).ToPagedList(query.pageIndex, query.pageSize);
 
-        public async Task<PagedList<EquipmentData>> EquipmentDataReportByBack(Q_DeviceReport query) => Page(query, await Report<EquipmentData>(query, byBack: true));
+        public async Task<PagedList<EquipmentData>> EquipmentDataReportByBack(Q_DeviceReport query) => (await Report<EquipmentData>(query, byBack: true)).ToPagedList(query.pageIndex, query.pageSize);
 
-        public async Task<PagedList<EquipmentData>> EquipmentDataReportV2(Q_DeviceReport query) => Page(query, await Report<EquipmentData>(query, platform: true));
+        public async Task<PagedList<EquipmentData>> EquipmentDataReportV2(Q_DeviceReport query) => (await Report<EquipmentData>(query, platform: true)).ToPagedList(query.pageIndex, query.pageSize);
+
+        public async Task<PagedList<EquipmentHisData>> EquipmentDataHisReport(Q_DeviceHisReport querys) => (await Report<EquipmentHisData>(querys)).ToPagedList(querys.pageIndex, querys.pageSize);
 
         public async Task<PagedList<EquipmentData>> EquipmentDataReports(Q_DeviceReports querys)
         {
             var rows = new List<EquipmentData>();
-            foreach (var q in querys.querys ?? new List<Q_DeviceReport>()) rows.AddRange(await Report<EquipmentData>(q, real: true));
+            foreach (var q in querys.querys ?? new()) rows.AddRange(await Report<EquipmentData>(q, real: true));
             return rows.ToPagedList(querys.pageIndex, querys.pageSize);
         }
 
-        public async Task<PagedList<EquipmentHisData>> EquipmentDataHisReport(Q_DeviceHisReport q) =>
-            (await Report<EquipmentHisData>(new Q_DeviceReport { accountName = q.accountName, deviceCodes = q.deviceCodes, sensorNames = q.sensorNames, dateFrom = q.dateFrom, dateTo = q.dateTo, statType = q.statType, interval = q.interval }))
-            .ToPagedList(q.pageIndex, q.pageSize);
-
-        static PagedList<EquipmentData> Page(Q_DeviceReport q, List<EquipmentData> rows) => rows.ToPagedList(q.pageIndex, q.pageSize);
-
-        /// <summary>
-        /// 每台设备每个时间步长一行，各指标按统计方式取值；byBack取设备当前点表的指标，platform时物联平台的设备向平台取历史，real时在线设备取实时值
-        /// </summary>
-        async Task<List<T>> Report<T>(Q_DeviceReport q, bool byBack = false, bool platform = false, bool real = false) where T : EquipmentData, new()
+        // 每台设备每个步长一行：byBack只取设备当前点表的指标；platform时物联平台的设备向平台取历史；real时在线设备取实时值
+        async Task<List<T>> Report<T>(Q_DeviceHisReport h, bool byBack = false, bool platform = false, bool real = false) where T : EquipmentData, new()
         {
-            var codes = Split(q.deviceCodes);
-            var devs = _db.Devices(q.accountName, q.userID, q.userAccess, q.queryInfo).Where(d => codes.Count == 0 || codes.Contains(d.Code)).ToDictionary(d => d.Code, d => d.Name);
+            var q = h as Q_DeviceReport ?? new();
+            var codes = Split(h.deviceCodes); var sensors = Split(h.sensorNames);
+            var devs = _db.Devices(h.accountName, q.userID, q.userAccess, q.queryInfo).Where(d => codes.Count == 0 || codes.Contains(d.Code)).ToDictionary(d => d.Code, d => d.Name);
             var keys = devs.Keys.ToList();
-            var sensors = Split(q.sensorNames);
-            DateTime from = Time(q.dateFrom, DateTime.Today), to = Time(q.dateTo, DateTime.Now);
-            var online = real ? _db.OnlineCodes(keys).ToList() : new List<string>();
-            var served = platform ? await IotPlatformClient.Devices(_httpClientFactory) : new HashSet<string>();
-            var pts = _db.His(devs.Keys.Where(c => !online.Contains(c) && !served.Contains(c)), sensors, from, to).ToList();
-            foreach (var c in devs.Keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
-            if (byBack)
-            {
-                var cur = _db.DeviceSensor.Where(s => keys.Contains(s.DeviceCode)).Select(s => s.DeviceCode + "|" + s.Name).ToHashSet();
-                pts = pts.Where(h => cur.Contains(h.DeviceCode + "|" + h.SensorName)).ToList();
-            }
-            var rows = Pivot<T>(pts, devs, from, q.interval, q.statType);
-            rows.AddRange(_db.DeviceSensor.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).ToList().GroupBy(s => s.DeviceCode)
-                .Select(g => new T { DeviceCode = g.Key, DeviceName = devs[g.Key], Time = g.Max(s => s.Time) ?? to, Values = g.ToDictionary(s => s.Name, s => s.Value) }));
-            if (q.orderField == null) return rows;
-            Func<T, double?> key = r => r.Values.GetValueOrDefault(q.orderField);
-            return (q.direction == "desc" ? rows.OrderByDescending(key) : rows.OrderBy(key)).ToList();
+            DateTime from = Time(h.dateFrom, DateTime.Today), to = Time(h.dateTo, DateTime.Now);
+            var online = real ? _db.OnlineCodes(keys) : new();
+            var served = platform ? await IotPlatformClient.Devices(_httpClientFactory) : new();
+            var pts = _db.His(keys.Where(c => !online.Contains(c) && !served.Contains(c)), sensors, from, to).ToList();
+            foreach (var c in keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
+            var cur = _db.DeviceSensor.Where(s => keys.Contains(s.DeviceCode)).ToList();
+            if (byBack) pts = pts.Where(p => cur.Any(s => s.DeviceCode == p.DeviceCode && s.Name == p.SensorName)).ToList();
+            var rows = Pivot<T>(pts, devs, from, h.interval, h.statType).Concat(cur.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).GroupBy(s => s.DeviceCode)
+                .Select(g => new T { DeviceCode = g.Key, DeviceName = devs[g.Key], Time = g.Max(s => s.Time) ?? to, Values = g.ToDictionary(s => s.Name, s => s.Value) })).ToList();
+            if (q.orderField != null) rows = rows.OrderBy(r => r.Values.GetValueOrDefault(q.orderField)).ToList();
+            if (q.direction == "desc") rows.Reverse();
+            return rows;
         }
 
         static List<T> Pivot<T>(IEnumerable<SensorHistory> pts, Dictionary<string, string> names, DateTime from, int interval, string stat) where T : EquipmentData, new() =>
-            pts.GroupBy(h => (h.DeviceCode, Time: interval > 0 ? from.AddMinutes((int)((h.Time - from).TotalMinutes / interval) * interval) : h.Time))
-                .OrderBy(g => g.Key.DeviceCode).ThenBy(g => g.Key.Time)
+            pts.GroupBy(h => (h.DeviceCode, Time: interval > 0 ? from.AddMinutes((int)((h.Time - from).TotalMinutes / interval) * interval) : h.Time)).OrderBy(g => g.Key)
                 .Select(g => new T { DeviceCode = g.Key.DeviceCode, DeviceName = names.GetValueOrDefault(g.Key.DeviceCode), Time = g.Key.Time, Values = g.GroupBy(h => h.SensorName).ToDictionary(s => s.Key, s => s.Select(h => h.Value).Agg(stat)) }).ToList();
 
-        public Task<PagedList<RunLogHistory>> GetRunLogHistory(QueryRunLog query) => Task.FromResult(
-            Pivot<RunLogHistory>(_db.His(new[] { query.DeviceCode }, null, Time(query.StartTime, DateTime.Today), Time(query.EndTime, DateTime.Now)).ToList(),
-                _db.PandaDevice.Where(d => d.Code == query.DeviceCode).ToDictionary(d => d.Code, d => d.Name), default, 0, null).ToPagedList(query.PageIndex, query.PageSize));
+        public Task<PagedList<RunLogHistory>> GetRunLogHistory(QueryRunLog query) => Task.FromResult(Pivot<RunLogHistory>(_db.His(new[] { query.DeviceCode }, null, Time(query.StartTime), Time(query.EndTime, DateTime.Now)).ToList(),
+            _db.PandaDevice.Where(d => d.Code == query.DeviceCode).ToDictionary(d => d.Code, d => d.Name), default, 0, null).ToPagedList(query.PageIndex, query.PageSize));
 
         public async Task<string> ExportDeviceHistoryInfo(ExportRunLog exportRunLog)
         {
             var rows = (await GetRunLogHistory(exportRunLog)).List;
             var names = rows.SelectMany(r => r.Values.Keys).Distinct().ToList();
-            return Export(rows.Select(r =>
-            {
-                var d = new Dictionary<string, object> { ["设备编码"] = r.DeviceCode, ["设备名称"] = r.DeviceName, ["时间"] = r.Time };
-                names.ForEach(n => d[n] = r.Values.GetValueOrDefault(n));
-                return d;
-            }), "历史数据");
+            return Export(rows.Select(r => names.Aggregate(new Dictionary<string, object> { ["设备编码"] = r.DeviceCode, ["设备名称"] = r.DeviceName, ["时间"] = r.Time }, (d, n) => { d[n] = r.Values.GetValueOrDefault(n); return d; })), "历史数据");
         }
 
         public Task<List<SensorsDataModel>> GetSensorsDataForStation(SensorsStationSearch search) => Station<SensorsDataModel>(search);
 
         Task<List<T>> Station<T>(SensorsStationSearch s) where T : SensorsDataModel, new() => _db.Station<T>(s, (c, n, f, t) => Task.FromResult(_db.His(new[] { c }, n, f, t).ToList()));
 
-        public async Task<IEnumerable<OneSensorValue>> GetDeviceHisData(DeviceHisSearch search) => await Station<OneSensorValue>(new SensorsStationSearch
+        public async Task<IEnumerable<OneSensorValue>> GetDeviceHisData(DeviceHisSearch search) => await Station<OneSensorValue>(new()
         {
             dateFrom = search.StartTime?.ToString("s"), dateTo = search.EndTime?.ToString("s"),
-            acrossTables = new List<AcrossTableSensor> { new AcrossTableSensor { accountName = search.DeviceType, deviceCode = search.DeviceCode,
-                sensorNames = search.SensorName != null ? Split(search.SensorName) : _db.DeviceSensor.Where(s => s.DeviceCode == search.DeviceCode).Select(s => s.Name).ToList() } }
+            acrossTables = new() { new() { accountName = search.DeviceType, deviceCode = search.DeviceCode, sensorNames = search.SensorName != null ? Split(search.SensorName) : _db.DeviceSensor.Where(s => s.DeviceCode == search.DeviceCode).Select(s => s.Name).ToList() } }
         });
 
         public Task<List<SensorsCleanDataModel>> GetSensorsCleanDataForStation(SensorsStationCleanSearch search) =>
-            Station<SensorsCleanDataModel>(new SensorsStationSearch { acrossTables = search.acrossTables, dateFrom = search.dateFrom, dateTo = search.dateTo, ignoreOutliers = true });
+            Station<SensorsCleanDataModel>(new() { acrossTables = search.acrossTables, dateFrom = search.dateFrom, dateTo = search.dateTo, ignoreOutliers = true });
 
         public Task<PagedList<DeviceMonitorData>> GetDevicesCleanHisotryDatas(DeviceMonitorSerach serach)
         {
             var devs = _db.PandaDevice.Where(d => d.DeviceType == serach.DeviceType).ToDictionary(d => d.Code, d => d.Name);
-            var codes = Split(serach.DeviceCodes);
-            var r = _db.Ranges(serach.DeviceType);
-            return Task.FromResult(_db.His(codes.Count > 0 ? codes : devs.Keys, Split(serach.SensorNames), Time(serach.StartTime, DateTime.Today), Time(serach.EndTime, DateTime.Now))
-                .OrderBy(h => h.DeviceCode).ThenBy(h => h.Time).ToList()
+            var codes = Split(serach.DeviceCodes); var r = _db.Ranges(serach.DeviceType);
+            return Task.FromResult(_db.His(codes.Count > 0 ? codes : devs.Keys, Split(serach.SensorNames), Time(serach.StartTime), Time(serach.EndTime, DateTime.Now)).OrderBy(h => h.DeviceCode).ThenBy(h => h.Time).ToList()
                 .Where(h => !r.TryGetValue(h.SensorName, out var c) || !(h.Value < c.MinValue || h.Value > c.MaxValue))
-                .Select(h => new DeviceMonitorData { ID = h.ID, DeviceCode = h.DeviceCode, DeviceName = devs.GetValueOrDefault(h.DeviceCode), SensorName = h.SensorName, Time = h.Time, Value = h.Value })
-                .ToPagedList(serach.PageIndex, serach.PageSize));
+                .Select(h => new DeviceMonitorData { ID = h.ID, DeviceCode = h.DeviceCode, DeviceName = devs.GetValueOrDefault(h.DeviceCode), SensorName = h.SensorName, Time = h.Time, Value = h.Value }).ToPagedList(serach.PageIndex, serach.PageSize));
         }
 
-        /// <summary>
-        /// 各设备在时段内的值：累计指标取增量，其余取平均
-        /// </summary>
-        Dictionary<string, double?> Period(IEnumerable<string> codes, string sensor, DateTime from, DateTime to) =>
-            _db.His(codes, new[] { sensor }, from, to).ToList().GroupBy(h => h.DeviceCode).ToDictionary(g => g.Key, g => DayValue(sensor, g.Select(h => h.Value)));
+        Dictionary<string, double?> Period(IEnumerable<string> codes, string sensor, DateTime from, int days) =>
+            _db.His(codes, new[] { sensor }, from, from.AddDays(days)).ToList().GroupBy(h => h.DeviceCode).ToDictionary(g => g.Key, g => DayValue(sensor, g.Select(h => h.Value)));
 
         static int Days(string t) => t switch { "1" or "day" => 1, "2" or "week" => 7, "3" or "month" => 30, "4" or "year" => 365, _ => 0 };
 
+        // dateType 1-4：近1天/周/月/年与其前一段对比；0：largeTime与smallTime起各1天
         public Task<List<EquipmentDataCompare>> GetSensorDataCompare(string deviceType, string sensorName, string supplyType, string dateType, string largeTime, string smallTime, string queryInfo, string orderField, string direction, int userID, bool userAccess)
         {
             var days = Days(dateType);
             var large = days > 0 ? DateTime.Now.AddDays(-days) : Time(largeTime);
             var small = days > 0 ? large.AddDays(-days) : Time(smallTime);
             days = Math.Max(days, 1);
-            var devs = _db.Devices(deviceType, userID, userAccess, queryInfo);
-            var codes = devs.Select(d => d.Code).ToList();
-            var l = Period(codes, sensorName, large, large.AddDays(days)); var s = Period(codes, sensorName, small, small.AddDays(days));
-            var rows = devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code) }).ToList();
-            rows.ForEach(r => r.Difference = r.LargeValue - r.SmallValue);
-            return Task.FromResult(rows.Sort(orderField ?? "DeviceCode", direction));
+            var devs = _db.Devices(deviceType, userID, userAccess, queryInfo); var codes = devs.Select(d => d.Code).ToList();
+            var l = Period(codes, sensorName, large, days); var s = Period(codes, sensorName, small, days);
+            return Task.FromResult(devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code), Difference = l.GetValueOrDefault(d.Code) - s.GetValueOrDefault(d.Code) })
+                .Sort(orderField ?? "DeviceCode", direction));
         }
 
+        // 由日统计按日/月/年（dateType）与设备或区域（staticType=area）汇总
         public Task<IndexStatSum> GetIndexStat(string BussinessIndicator, string dType, string deviceCodes, string computeType, string startTime, string endTime, string dateType, string staticType, int userID, bool userAccess)
         {
-            var asked = Split(deviceCodes);
-            var area = staticType == "area";
-            var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == dType && (asked.Count == 0 || asked.Contains(area ? d.BelongArea : d.Code)))
-                .ToDictionary(d => d.Code, d => area ? d.BelongArea : d.Name);
+            var asked = Split(deviceCodes); var area = staticType == "area";
+            var devs = _db.Devices(dType, userID, userAccess).Where(d => asked.Count == 0 || asked.Contains(area ? d.BelongArea : d.Code)).ToDictionary(d => d.Code, d => area ? d.BelongArea : d.Name);
             DateTime from = Time(startTime, DateTime.Today.AddDays(-30)), to = Time(endTime, DateTime.Now);
             var keys = devs.Keys.ToList();
             var stats = _db.DeviceDayStat.Where(s => keys.Contains(s.DeviceCode) && s.SensorName == BussinessIndicator && s.Day >= from && s.Day <= to).ToList();
@@ -141,11 +112,11 @@ namespace Panda.Monitor.Infrastructure
             return Task.FromResult(new IndexStatSum
             {
                 Total = stats.Select(s => s.Value).Agg(computeType),
-                List = stats.GroupBy(s => (Name: devs[s.DeviceCode], Time: s.Day.ToString(fmt))).OrderBy(g => g.Key.Name).ThenBy(g => g.Key.Time)
-                    .Select(g => new NameData { Name = g.Key.Name, Time = g.Key.Time, Value = g.Select(s => s.Value).Agg(computeType) }).ToList()
+                List = stats.GroupBy(s => (Name: devs[s.DeviceCode], Time: s.Day.ToString(fmt))).OrderBy(g => g.Key).Select(g => new NameData { Name = g.Key.Name, Time = g.Key.Time, Value = g.Select(s => s.Value).Agg(computeType) }).ToList()
             });
         }
 
+        // 运行状态值大于0的时段累加为每日运行时长，type为day/week/month/year
         public Task<List<NameData>> GetRunHourDataReport(string accountName, string code, string name, string type)
         {
             var from = DateTime.Today.AddDays(1 - Math.Max(Days(type), 1));
@@ -155,7 +126,6 @@ namespace Panda.Monitor.Infrastructure
                 .Select(d => new NameData { Name = name, Time = d.ToString("yyyy-MM-dd"), Value = Math.Round(hours.Where(x => x.Day == d).Sum(x => x.H), 2) }).ToList());
         }
 
-        public Task<PredictDataResult> GetDevicePredictData(PredictSearch search) =>
-            Task.FromResult(_db.Forecast(search.DeviceCode, search.SensorName, Time(search.StartTime, DateTime.Today), Time(search.EndTime, DateTime.Now), 7));
+        public Task<PredictDataResult> GetDevicePredictData(PredictSearch search) => Task.FromResult(_db.Forecast(search.DeviceCode, search.SensorName, Time(search.StartTime, DateTime.Today), Time(search.EndTime, DateTime.Now), 7));
     }
 }

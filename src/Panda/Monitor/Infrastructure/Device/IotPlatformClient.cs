@@ -8,9 +8,7 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 物联平台的历史数据接口与统计重算
-    /// </summary>
+    // 物联平台的历史数据接口与统计重算
     public static class IotPlatformClient
     {
         static HttpClient Client(IHttpClientFactory f)
@@ -20,15 +18,12 @@ namespace Panda.Monitor.Infrastructure
             return c;
         }
 
-        public static async Task<HashSet<string>> Devices(IHttpClientFactory f) =>
-            await Client(f).GetFromJsonAsync<HashSet<string>>("/history/devices");
+        public static Task<HashSet<string>> Devices(IHttpClientFactory f) => Client(f).GetFromJsonAsync<HashSet<string>>("/history/devices");
 
-        public static async Task<List<SensorHistory>> History(IHttpClientFactory f, string code, IEnumerable<string> sensors, DateTime from, DateTime to) =>
-            await Client(f).GetFromJsonAsync<List<SensorHistory>>($"/history/data?deviceCode={Uri.EscapeDataString(code)}&sensorNames={Uri.EscapeDataString(string.Join(",", sensors ?? new string[0]))}&from={from:s}&to={to:s}");
+        public static Task<List<SensorHistory>> History(IHttpClientFactory f, string code, IEnumerable<string> sensors, DateTime from, DateTime to) =>
+            Client(f).GetFromJsonAsync<List<SensorHistory>>($"/history/data?deviceCode={Uri.EscapeDataString(code)}&sensorNames={Uri.EscapeDataString(string.Join(",", sensors ?? new string[0]))}&from={from:s}&to={to:s}");
 
-        /// <summary>
-        /// 请求平台重算统计，成功返回null，否则返回原因
-        /// </summary>
+        // 成功返回null，否则返回平台给出的原因
         public static async Task<string> Recompute(IHttpClientFactory f, DateTime from, DateTime to, string deviceType, string deviceCode)
         {
             var r = await Client(f).PostAsJsonAsync("/statistics/recompute", new { startTime = from, endTime = to, deviceType, deviceCode });

@@ -5,9 +5,6 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 物联平台历史数据接口
-    /// </summary>
     public partial class DeviceManageService
     {
         public Task<bool> IsInfluxdbApiStr() => Task.FromResult(bool.TryParse(ConfigHelper.Get("IsInfluxdbApi"), out var b) && b);

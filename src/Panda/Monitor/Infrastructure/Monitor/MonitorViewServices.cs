@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Panda.Common;
 using Panda.Monitor.ApplicationCore;
@@ -12,27 +11,23 @@ namespace Panda.Monitor.Infrastructure
 {
     public class AcrossTableService(BaseDBContext db) : IAcrossTableService
     {
+        // 每类设备：离线，或任一指标超上限/超下限，否则正常
         public Task<List<DeviceSumStatus>> DevicesStatisAnalysis(Q_DevicesStatisAnalysis query) => Task.FromResult(Split(query.DeviceTypes).Select(t =>
         {
             var codes = db.Devices(t, query.UserID, query.UserAccess).Select(d => d.Code).ToList();
-            var r = db.Ranges(t); var online = db.OnlineCodes(codes);
-            var vals = db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
-            return new DeviceSumStatus { DeviceType = t }.Count(codes.Select(c => !online.Contains(c) ? "离线"
-                : vals[c].Select(s => State(s.Value, r.GetValueOrDefault(s.Name), true)).FirstOrDefault(x => x != "正常") ?? "正常"));
+            var r = db.Ranges(t); var on = db.OnlineCodes(codes);
+            var v = db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+            return new DeviceSumStatus { DeviceType = t }.Count(codes.Select(c => !on.Contains(c) ? "离线" : v[c].Select(s => State(s.Value, r.GetValueOrDefault(s.Name), true)).FirstOrDefault(x => x != "正常") ?? "正常"));
         }).ToList());
 
         public Task<string> ExportDeviceRealInfo(AccountFieldParamData paramData)
         {
             var types = Split(paramData.AccountName);
-            var devs = db.VisibleDevices(paramData.UserID, paramData.UserAccess).Where(d => types.Contains(d.DeviceType)).ToList();
+            var devs = db.Devices(null, paramData.UserID, paramData.UserAccess).Where(d => types.Contains(d.DeviceType)).ToList();
             var codes = devs.Select(d => d.Code).ToList();
-            var vals = db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList();
-            return Task.FromResult(Export(devs.Select(d =>
-            {
-                var row = new Dictionary<string, object> { ["设备编码"] = d.Code, ["设备名称"] = d.Name, ["设备类型"] = d.DeviceType };
-                paramData.Fields?.ForEach(f => row[f] = vals.FirstOrDefault(s => s.DeviceCode == d.Code && s.Name == f)?.Value);
-                return row;
-            }), "实时数据"));
+            var v = db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+            return Task.FromResult(Export(devs.Select(d => (paramData.Fields ?? new()).Aggregate(new Dictionary<string, object> { ["设备编码"] = d.Code, ["设备名称"] = d.Name, ["设备类型"] = d.DeviceType },
+                (r, f) => { r[f] = v[d.Code].FirstOrDefault(s => s.Name == f)?.Value; return r; })), "实时数据"));
         }
     }
 
@@ -42,34 +37,26 @@ namespace Panda.Monitor.Infrastructure
         {
             var devs = db.Devices(deviceType, userID, userAccess);
             var h = db.His(devs.Select(d => d.Code), new[] { sensorName }, dateFrom, dateTo).OrderBy(x => x.Time).ToList().ToLookup(x => x.DeviceCode);
-            return Task.FromResult(new MinDatas
-            {
-                Devices = devs.Select(d => new MinData { DeviceCode = d.Code, DeviceName = d.Name, SensorName = sensorName, Data = h[d.Code].ToList(),
-                    Min = h[d.Code].Min(x => x.Value), Max = h[d.Code].Max(x => x.Value), Avg = h[d.Code].Select(x => x.Value).Agg("avg") }).ToList()
-            });
+            return Task.FromResult(new MinDatas { Devices = devs.Select(d => new MinData { DeviceCode = d.Code, DeviceName = d.Name, SensorName = sensorName, Data = h[d.Code].ToList(),
+                Min = h[d.Code].Min(x => x.Value), Max = h[d.Code].Max(x => x.Value), Avg = h[d.Code].Select(x => x.Value).Agg("avg") }).ToList() });
         }
     }
 
     public class LeakageService(BaseDBContext db) : ILeakageService
     {
-        static DateTime Parse(string s) => s.Length == 4 ? new DateTime(int.Parse(s), 1, 1) : DateTime.Parse(s);
-
         static T Rate<T>(T t, double supply, double night, double days) where T : TotalLeakage
         {
-            t.Supply = supply; t.NightFlow = Math.Round(night, 4);
-            t.LeakageRate = supply > 0 ? Math.Round(night * 24 * days / supply * 100, 2) : 0;
+            (t.Supply, t.NightFlow, t.LeakageRate) = (supply, Math.Round(night, 4), supply > 0 ? Math.Round(night * 24 * days / supply * 100, 2) : 0);
             return t;
         }
 
-        /// <summary>
-        /// 每台设备：供水量（累计流量增量）、每日02:00-04:00最小瞬时流量的平均值、漏损率（夜间流量×24h/日均供水量）
-        /// </summary>
+        // 供水量为累计流量增量；夜间流量为每日02:00-04:00最小瞬时流量的均值；漏损率=夜间流量×24h/日均供水量
         (List<LeakageData>, double) Rows(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string queryInfo, string totalFlowName, string instanceFlowName)
         {
-            var from = Parse(dateFrom); var to = Parse(dateTo);
+            DateTime P(string s) => s.Length == 4 ? new(int.Parse(s), 1, 1) : DateTime.Parse(s);
+            DateTime from = P(dateFrom), to = P(dateTo);
             to = dateType == "year" ? to.AddYears(1) : dateType == "month" ? to.AddMonths(1) : to.AddDays(1);
-            var devs = db.Devices(deviceType, userID, userAccess, queryInfo);
-            var codes = devs.Select(d => d.Code).ToList();
+            var devs = db.Devices(deviceType, userID, userAccess, queryInfo); var codes = devs.Select(d => d.Code).ToList();
             var supply = db.Rise(codes, totalFlowName, from, to);
             var night = db.His(codes, new[] { instanceFlowName }, from, to).ToList().Where(h => h.Time.Hour is >= 2 and < 4).GroupBy(h => h.DeviceCode)
                 .ToDictionary(g => g.Key, g => g.GroupBy(h => h.Time.Date).Average(d => d.Min(h => h.Value.Value)));
@@ -86,8 +73,7 @@ namespace Panda.Monitor.Infrastructure
         public Task<PagedList<LeakageData>> GetDeviceLeakageAnalysis(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string queryInfo, string sortFields, int pageIndex, int pageSize, string totalFlowName, string instanceFlowName)
         {
             var sort = (sortFields ?? "LeakageRate desc").Split(' ');
-            return Task.FromResult(Rows(deviceType, dateType, dateFrom, dateTo, userID, userAccess, queryInfo, totalFlowName, instanceFlowName).Item1
-                .Sort(sort[0], sort.ElementAtOrDefault(1)).ToPagedList(pageIndex, pageSize));
+            return Task.FromResult(Rows(deviceType, dateType, dateFrom, dateTo, userID, userAccess, queryInfo, totalFlowName, instanceFlowName).Item1.Sort(sort[0], sort.ElementAtOrDefault(1)).ToPagedList(pageIndex, pageSize));
         }
     }
 
@@ -101,12 +87,10 @@ namespace Panda.Monitor.Infrastructure
 
         public Task<PagedList<AlarmStatic>> GetAlarmStatic(Q_AlarmStatic query)
         {
-            DateTime f = Time(query.DateFrom, DateTime.Today), t = Time(query.DateTo, DateTime.Now);
-            return Task.FromResult((from a in db.AlarmRecord
-                                    join d in db.VisibleDevices(query.UserID, query.UserAccess) on a.DeviceCode equals d.Code
-                                    where (query.DeviceType == null || d.DeviceType == query.DeviceType) && a.AlarmTime >= f && a.AlarmTime <= t
-                                    select d.BelongArea).ToList().GroupBy(a => a).Select(g => new AlarmStatic { Area = g.Key, Count = g.Count() })
-                                    .OrderByDescending(a => a.Count).ToPagedList(query.PageIndex, query.PageSize));
+            var areas = db.Devices(query.DeviceType, query.UserID, query.UserAccess).ToDictionary(d => d.Code, d => d.BelongArea); var codes = areas.Keys.ToList();
+            DateTime from = Time(query.DateFrom, DateTime.Today), to = Time(query.DateTo, DateTime.Now);
+            return Task.FromResult(db.AlarmRecord.Where(a => codes.Contains(a.DeviceCode) && a.AlarmTime >= from && a.AlarmTime <= to).Select(a => a.DeviceCode).ToList()
+                .GroupBy(c => areas[c]).Select(g => new AlarmStatic { Area = g.Key, Count = g.Count() }).OrderByDescending(a => a.Count).ToPagedList(query.PageIndex, query.PageSize));
         }
     }
 
@@ -115,27 +99,20 @@ namespace Panda.Monitor.Infrastructure
         public Task<object> GetRealPressureInfo(Q_Pressure query) =>
             Task.FromResult<object>(db.Real<IndicatorDevice>(query.DeviceType, query.SensorName, query.UserID, query.UserAccess).ToPagedList(query.PageIndex, query.PageSize));
 
-        /// <summary>
-        /// 按0.1宽的压力区间计数
-        /// </summary>
+        // 按0.1宽的压力区间计数
         static List<PressureStaticResult> Bands(IEnumerable<IndicatorDevice> devs) => devs.GroupBy(d => d.Value == null ? "无数据" : $"{Math.Floor(d.Value.Value * 10) / 10:0.0}-{Math.Floor(d.Value.Value * 10) / 10 + .1:0.0}")
             .OrderBy(g => g.Key).Select(g => new PressureStaticResult { Band = g.Key, Count = g.Count() }).ToList();
 
-        public Task<List<PressureStaticResult>> GetRealPressureStaticResult(RealPressureParam query) =>
-            Task.FromResult(Bands(db.Real<IndicatorDevice>(query.DeviceType, query.SensorName, query.UserID, query.UserAccess)));
+        public Task<List<PressureStaticResult>> GetRealPressureStaticResult(RealPressureParam query) => Task.FromResult(Bands(db.Real<IndicatorDevice>(query.DeviceType, query.SensorName, query.UserID, query.UserAccess)));
 
-        public Task<PagedList<PressureStaticM>> GetPressureStaticList(Q_PressureStatic q) =>
-            Task.FromResult(db.Real<IndicatorDevice>(q.DeviceType, q.SensorName, q.UserID, q.UserAccess).GroupBy(d => d.BelongArea)
-                .Select(g => new PressureStaticM { Area = g.Key, Count = g.Count(), Text = string.Join("；", Bands(g).Select(b => $"{b.Band}：{b.Count}台")) }).ToPagedList(q.PageIndex, q.PageSize));
+        public Task<PagedList<PressureStaticM>> GetPressureStaticList(Q_PressureStatic q) => Task.FromResult(db.Real<IndicatorDevice>(q.DeviceType, q.SensorName, q.UserID, q.UserAccess).GroupBy(d => d.BelongArea)
+            .Select(g => new PressureStaticM { Area = g.Key, Count = g.Count(), Text = string.Join("；", Bands(g).Select(b => $"{b.Band}：{b.Count}台")) }).ToPagedList(q.PageIndex, q.PageSize));
     }
 
     public class PredictionService(BaseDBContext db) : IPredictionService
     {
-        public Task<PredictIntelligent> GetIntelligentPredict(Q_Predict q)
-        {
-            var from = DateTime.Now;
-            return Task.FromResult(new PredictIntelligent { Devices = db.Devices(q.DeviceType, q.UserID, q.UserAccess).Select(d => db.Forecast(d.Code, q.SensorName, from, from.AddHours(23), q.Days)).ToList() });
-        }
+        public Task<PredictIntelligent> GetIntelligentPredict(Q_Predict q) =>
+            Task.FromResult(new PredictIntelligent { Devices = db.Devices(q.DeviceType, q.UserID, q.UserAccess).Select(d => db.Forecast(d.Code, q.SensorName, DateTime.Now, DateTime.Now.AddHours(23), q.Days)).ToList() });
 
         public Task<IEnumerable<RealDeviceM>> GetRealDeviceList(string deviceType, string sensorName, int userId, bool userAccess, string deviceName, string status) =>
             Task.FromResult(db.Real<RealDeviceM>(deviceType, sensorName, userId, userAccess).Where(d => (deviceName == null || d.DeviceName.Contains(deviceName)) && (status == null || d.State == status)));
@@ -145,30 +122,27 @@ namespace Panda.Monitor.Infrastructure
 
     public class UnifiedAccessService(BaseDBContext db) : IUnifiedAccessService
     {
-        static T Count<T>(string type, ICollection<string> codes, HashSet<string> online) where T : VmsDevices, new()
+        T Count<T>(string type, List<string> codes) where T : VmsDevices, new()
         {
-            var n = codes.Count(online.Contains);
+            var n = db.OnlineCodes(codes).Count;
             return new T { Type = type, Total = codes.Count, Online = n, Offline = codes.Count - n };
         }
 
+        // 按接收日志中的接入类型统计
         public Task<IotDevices> GetIotDevieSum(int userID, bool userAccess)
         {
-            var codes = db.VisibleDevices(userID, userAccess).Select(d => d.Code).ToList();
-            var online = db.OnlineCodes(codes);
-            var sum = Count<IotDevices>(null, codes, online);
+            var codes = db.Devices(null, userID, userAccess).Select(d => d.Code).ToList();
+            var sum = Count<IotDevices>(null, codes);
             sum.Types = db.DeviceReceiveLog.Where(l => codes.Contains(l.DeviceCode)).Select(l => new { l.Type, l.DeviceCode }).Distinct().ToList()
-                .GroupBy(l => l.Type).Select(g => Count<VmsDevices>(g.Key, g.Select(l => l.DeviceCode).ToList(), online)).ToList();
+                .GroupBy(l => l.Type).Select(g => Count<VmsDevices>(g.Key, g.Select(l => l.DeviceCode).ToList())).ToList();
             return Task.FromResult(sum);
         }
 
-        public Task<PlatformSum> GetPlatformSum() => Task.FromResult(new PlatformSum
-        {
-            Devices = db.PandaDevice.Count(), Indicators = db.DeviceSensor.Count(), TodayValues = db.SensorHistory.Count(h => h.Time >= DateTime.Today)
-        });
+        public Task<PlatformSum> GetPlatformSum() => Task.FromResult(new PlatformSum { Devices = db.PandaDevice.Count(), Indicators = db.DeviceSensor.Count(), TodayValues = db.SensorHistory.Count(h => h.Time >= DateTime.Today) });
 
-        Dictionary<string, string> Video(int userID, bool userAccess) =>
-            db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType.Contains("视频")).ToDictionary(d => d.Code, d => d.Name);
+        Dictionary<string, string> Video(int userID, bool userAccess) => db.Devices(null, userID, userAccess).Where(d => d.DeviceType.Contains("视频")).ToDictionary(d => d.Code, d => d.Name);
 
+        // 视频设备近24小时的接收日志
         public Task<List<VmsLog>> GetVmsList(int userID, bool userAccess)
         {
             var v = Video(userID, userAccess); var codes = v.Keys.ToList(); var from = DateTime.Now.AddDays(-1);
@@ -176,37 +150,26 @@ namespace Panda.Monitor.Infrastructure
                 .Select(l => new VmsLog { DeviceCode = l.DeviceCode, DeviceName = v[l.DeviceCode], Content = l.Content, Time = l.Time }).ToList());
         }
 
-        public Task<VmsDevices> GetVmsStatic(int userID, bool userAccess)
-        {
-            var codes = Video(userID, userAccess).Keys.ToList();
-            return Task.FromResult(Count<VmsDevices>("视频", codes, db.OnlineCodes(codes)));
-        }
+        public Task<VmsDevices> GetVmsStatic(int userID, bool userAccess) => Task.FromResult(Count<VmsDevices>("视频", Video(userID, userAccess).Keys.ToList()));
 
-        /// <summary>
-        /// 本机CPU（/proc/stat两次采样）、内存（/proc/meminfo）与根分区磁盘，单位GB
-        /// </summary>
+        // 本机CPU（/proc/stat两次采样）、内存（/proc/meminfo）、根分区磁盘，单位GB
         public PerformaceMonitor PerformanceMonitoring()
         {
             static long[] Cpu() => File.ReadLines("/proc/stat").First().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(long.Parse).ToArray();
-            var a = Cpu(); Thread.Sleep(200);
+            var a = Cpu(); System.Threading.Thread.Sleep(200);
             var d = Cpu().Zip(a, (x, y) => x - y).ToArray();
-            var mem = File.ReadLines("/proc/meminfo").Select(l => l.Split(':')).ToDictionary(l => l[0], l => long.Parse(l[1].Trim().Split(' ')[0]) / 1048576.0);
-            var disk = new DriveInfo("/");
-            const double G = 1 << 30;
-            return new PerformaceMonitor
-            {
-                Cpu = Math.Round(100.0 * (1 - (double)(d[3] + d[4]) / Math.Max(1, d.Sum())), 2), MemoryTotal = Math.Round(mem["MemTotal"], 2),
-                MemoryUsed = Math.Round(mem["MemTotal"] - mem["MemAvailable"], 2), DiskTotal = Math.Round(disk.TotalSize / G, 2), DiskUsed = Math.Round((disk.TotalSize - disk.AvailableFreeSpace) / G, 2)
-            };
+            var m = File.ReadLines("/proc/meminfo").Select(l => l.Split(':')).ToDictionary(l => l[0], l => Math.Round(long.Parse(l[1].Trim().Split(' ')[0]) / 1048576.0, 2));
+            var disk = new DriveInfo("/"); const double G = 1 << 30;
+            return new PerformaceMonitor { Cpu = Math.Round(100 - 100.0 * (d[3] + d[4]) / Math.Max(1, d.Sum()), 2), MemoryTotal = m["MemTotal"], MemoryUsed = m["MemTotal"] - m["MemAvailable"],
+                DiskTotal = Math.Round(disk.TotalSize / G, 2), DiskUsed = Math.Round((disk.TotalSize - disk.AvailableFreeSpace) / G, 2) };
         }
 
-        public Task<PagedList<DeviceReceiveLog>> GetDeviceReciveLog(string type, string subclass, DateTime? dateFrom, DateTime? dateTo, string name, int userID, bool userAccess, int pageIndex, int pageSize) =>
-            Task.FromResult((from l in db.DeviceReceiveLog
-                             join d in db.VisibleDevices(userID, userAccess) on l.DeviceCode equals d.Code
-                             where (type == null || l.Type == type) && (subclass == null || l.Subclass == subclass) && (dateFrom == null || l.Time >= dateFrom)
-                                && (dateTo == null || l.Time <= dateTo) && (name == null || d.Name.Contains(name) || d.Code.Contains(name))
-                             orderby l.Time descending
-                             select l).ToPagedList(pageIndex, pageSize));
+        public Task<PagedList<DeviceReceiveLog>> GetDeviceReciveLog(string type, string subclass, DateTime? dateFrom, DateTime? dateTo, string name, int userID, bool userAccess, int pageIndex, int pageSize)
+        {
+            var codes = db.Devices(null, userID, userAccess, name).Select(d => d.Code).ToList();
+            return Task.FromResult(db.DeviceReceiveLog.Where(l => codes.Contains(l.DeviceCode) && (type == null || l.Type == type) && (subclass == null || l.Subclass == subclass)
+                && (dateFrom == null || l.Time >= dateFrom) && (dateTo == null || l.Time <= dateTo)).OrderByDescending(l => l.Time).ToPagedList(pageIndex, pageSize));
+        }
 
         public Task<List<LogSelect>> GetLogSelect() => Task.FromResult(db.DeviceReceiveLog.Select(l => new { l.Type, l.Subclass }).Distinct().ToList()
             .GroupBy(l => l.Type).Select(g => new LogSelect { Type = g.Key, Subclasses = g.Select(l => l.Subclass).ToList() }).ToList());
