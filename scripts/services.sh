@@ -9,7 +9,7 @@ if ! command -v mariadbd >/dev/null 2>&1 || [ ! -f /usr/share/fonts/truetype/dro
 fi
 if ! mariadb-admin ping >/dev/null 2>&1; then
   mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
-  (mysqld_safe --bind-address=127.0.0.1 >/dev/null 2>&1 &)
+  (mysqld_safe --bind-address=127.0.0.1 &) >/dev/null 2>&1 </dev/null
   for i in $(seq 1 60); do mariadb-admin ping >/dev/null 2>&1 && break; sleep 1; done
 fi
 mariadb -e "CREATE USER IF NOT EXISTS 'monitor'@'localhost' IDENTIFIED BY 'monitor';
@@ -18,6 +18,6 @@ mariadb -e "CREATE USER IF NOT EXISTS 'monitor'@'localhost' IDENTIFIED BY 'monit
   CREATE DATABASE IF NOT EXISTS panda_monitor CHARACTER SET utf8mb4;"
 if [ -d "$ROOT/stubs/PlatformStandIn" ] && ! curl -s -o /dev/null http://127.0.0.1:5100/; then
   dotnet build -v q "$ROOT/stubs/PlatformStandIn" >/dev/null
-  (cd "$ROOT/stubs/PlatformStandIn" && nohup dotnet run --no-build --urls http://127.0.0.1:5100 >/tmp/platform-standin.log 2>&1 &)
+  (cd "$ROOT/stubs/PlatformStandIn" && nohup dotnet run --no-build --urls http://127.0.0.1:5100 &) >/tmp/platform-standin.log 2>&1 </dev/null
   for i in $(seq 1 60); do curl -s -o /dev/null http://127.0.0.1:5100/ && break; sleep 1; done
 fi
