@@ -1,10 +1,19 @@
+using System;
+using System.Collections.Generic;
+
 namespace Panda.Monitor.ApplicationCore
 {
     public class DeviceTreeModel { }
     public class NDevice { }
-    public class EquipmentData { }
-    public class EquipmentHisData { }
-    public class RunLogHistory { }
+    public class EquipmentData
+    {
+        public string DeviceCode { get; set; }
+        public string DeviceName { get; set; }
+        public DateTime Time { get; set; }
+        public Dictionary<string, double?> Values { get; set; } = new Dictionary<string, double?>();
+    }
+    public class EquipmentHisData : EquipmentData { }
+    public class RunLogHistory : EquipmentData { }
     public class VideoInfoVM { }
     public class DeviceSensorDataAnalysis { }
     public class EquipmentDataCompare { }
