@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class DeviceTreeModel { }
-    public class NDevice { }
     public class EquipmentData
     {
         public string DeviceCode { get; set; }
@@ -15,7 +13,6 @@ namespace Panda.Monitor.ApplicationCore
     public class EquipmentHisData : EquipmentData { }
     public class RunLogHistory : EquipmentData { }
     public class VideoInfoVM { }
-    public class DeviceSensorDataAnalysis { }
     public class EquipmentDataCompare { }
     public class IndexStatSum { }
     public class NameData { }
@@ -24,24 +21,24 @@ namespace Panda.Monitor.ApplicationCore
         public int? Count { get; set; }
         public System.Collections.Generic.List<DeviceType> Children { get; set; }
     }
-    public class DeviceTotal { }
-    public class DeviceOnLineStat { }
-    public class DeviceInfo { }
-    public class DeviceSensorData { }
-    public class DeviceState { }
-    public class DeviceListModel { }
+    public class DeviceTotal
+    {
+        public string DeviceType { get; set; }
+        public int Total { get; set; }
+        public int OnLine { get; set; }
+        public int OffLine { get; set; }
+        public int Alarm { get; set; }
+        public List<DeviceTotal> Types { get; set; }
+    }
     public class DeviceCheckedModel { }
     public class AuthTotal { }
-    public class DeviceInfoModel { }
     public class NormInfo : Quota { }
     public class Quota : DeviceIndicatorConfig
     {
         public string TagName { get; set; }
     }
-    public class DeviceSensorValue { }
     public class OneSensorValue { }
     public class OperationalAnalysis { }
-    public class SensorValueModel { }
     public class OperationMonitor { }
     public class OperatingCondition { }
     public class FaultRepairModel { }
