@@ -12,7 +12,6 @@ namespace Panda.Monitor.ApplicationCore
     }
     public class EquipmentHisData : EquipmentData { }
     public class RunLogHistory : EquipmentData { }
-    public class VideoInfoVM { }
     public class EquipmentDataCompare { }
     public class IndexStatSum { }
     public class NameData { }

@@ -1,10 +1,28 @@
+using System.Collections.Generic;
+
 namespace Panda.Monitor.ApplicationCore
 {
-    public class SaveVideoAttentionParam { }
+    public class SaveVideoAttentionParam
+    {
+        public int ID { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public int Channel { get; set; }
+        public string Platform { get; set; }
+        public string Url { get; set; }
+        public string Area { get; set; }
+        public bool Online { get; set; }
+    }
 
-    public class SaveDeviceVideoRelationshipParam { }
+    public class SaveDeviceVideoRelationshipParam
+    {
+        public int ID { get; set; }
+        public string DeviceCode { get; set; }
+        public int VideoID { get; set; }
+        public string Type { get; set; }
+    }
 
-    public class SaveDeviceVideoMenJinParam { }
+    public class SaveDeviceVideoMenJinParam : SaveDeviceVideoRelationshipParam { }
 
     public class QueryVideoDeviceRelationshipParam
     {
@@ -16,21 +34,41 @@ namespace Panda.Monitor.ApplicationCore
         public string DeviceCode { get; set; }
     }
 
-    public class QueryVideoNumParam { }
+    public class QueryVideoNumParam
+    {
+        public string Type { get; set; }
+    }
 
     public class QueryVideoParam
     {
+        public string QueryInfo { get; set; }
+        public string Area { get; set; }
         public int PageIndex { get; set; }
         public int PageSize { get; set; }
     }
 
-    public class DeviceTreeResult { }
+    public class DeviceTreeResult
+    {
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public List<VideoPlayChannelListResult> Children { get; set; }
+    }
 
-    public class VideoPlayChannelListResult { }
+    public class VideoInfoVM : DeviceTreeResult { }
 
-    public class VideoNumResult { }
+    public class VideoPlayChannelListResult : SaveVideoAttentionParam { }
 
-    public class BandVideoResult { }
+    public class VideoListResult : SaveVideoAttentionParam { }
 
-    public class VideoListResult { }
+    public class BandVideoResult : SaveVideoAttentionParam
+    {
+        public int RelationID { get; set; }
+        public string Type { get; set; }
+    }
+
+    public class VideoNumResult
+    {
+        public string Name { get; set; }
+        public int Count { get; set; }
+    }
 }

@@ -14,13 +14,6 @@ namespace Panda.Monitor.Infrastructure
     {
         static List<string> Names(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
 
-        public static T Copy<T>(object src) where T : new()
-        {
-            var t = new T();
-            foreach (var p in src.GetType().GetProperties()) typeof(T).GetProperty(p.Name)?.SetValue(t, p.GetValue(src));
-            return t;
-        }
-
         // 设备及其实时值（fields为空时全部指标）、在线、未结束报警数、是否关注
         List<T> Real<T>(int userID, bool userAccess, string types, string text, IEnumerable<string> fields = null, string online = null, string area = null, string water = null) where T : NDevice, new()
         {
@@ -34,10 +27,10 @@ namespace Panda.Monitor.Infrastructure
             var att = _db.StationAttention.Where(a => a.UserID == userID && codes.Contains(a.DeviceCode)).Select(a => a.DeviceCode).ToHashSet();
             return devs.Select(d =>
             {
-                var t = Copy<T>(d);
+                var t = d.As<T>();
                 (t.LastTime, t.AlarmCount, t.IsAttention) = (times.GetValueOrDefault(d.Code), alarms.GetValueOrDefault(d.Code), att.Contains(d.Code));
                 t.Online = DeviceScope.IsOnline(t.LastTime);
-                t.Sensors = sensors.Where(s => s.DeviceCode == d.Code).Select(Copy<SensorValueModel>).ToList();
+                t.Sensors = sensors.Where(s => s.DeviceCode == d.Code).Select(s => s.As<SensorValueModel>()).ToList();
                 return t;
             }).Where(r => string.IsNullOrEmpty(online) || r.Online == online is "1" or "在线" or "online").ToList();
         }
@@ -94,7 +87,7 @@ namespace Panda.Monitor.Infrastructure
             var cfg = _db.DeviceIndicatorConfig.Where(c => c.DeviceType == deviceType).ToList();
             return Task.FromResult(_db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToList().Select(s =>
             {
-                var r = Copy<DeviceSensorValue>(s);
+                var r = s.As<DeviceSensorValue>();
                 var c = cfg.FirstOrDefault(c => c.Name == s.Name);
                 (r.MinValue, r.MaxValue, r.IsOver) = (c?.MinValue, c?.MaxValue, s.Value < c?.MinValue || s.Value > c?.MaxValue);
                 return r;
@@ -102,7 +95,7 @@ namespace Panda.Monitor.Infrastructure
         }
 
         public Task<List<SensorValueModel>> GetDeivceAllSensorValue(string deviceCode) =>
-            Task.FromResult(_db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToList().Select(Copy<SensorValueModel>).ToList());
+            Task.FromResult(_db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToList().Select(s => s.As<SensorValueModel>()).ToList());
 
         public Task<DeviceTotal> DevicesStatisAnalysis(DeviceStatisSearch s) => Task.FromResult(Stat<DeviceTotal>(Real<NDevice>(s.UserID, s.UserAccess, s.DeviceTypes, null)));
 

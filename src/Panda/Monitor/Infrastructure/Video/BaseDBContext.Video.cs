@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore;
+using Panda.Monitor.ApplicationCore;
+
+namespace Panda.Monitor.Infrastructure
+{
+    public partial class BaseDBContext
+    {
+        public DbSet<SaveVideoAttentionParam> VideoCamera { get; set; }
+        public DbSet<SaveDeviceVideoRelationshipParam> DeviceVideo { get; set; }
+    }
+}
