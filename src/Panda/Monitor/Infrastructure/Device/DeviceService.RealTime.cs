@@ -32,7 +32,7 @@ namespace Panda.Monitor.Infrastructure
                 t.Online = DeviceScope.IsOnline(t.LastTime);
                 t.Sensors = sensors.Where(s => s.DeviceCode == d.Code).Select(s => s.As<SensorValueModel>()).ToList();
                 return t;
-            }).Where(r => string.IsNullOrEmpty(online) || r.Online == online is "1" or "在线" or "online").ToList();
+            }).Where(r => string.IsNullOrEmpty(online) || r.Online == online is "1" or "在线").ToList();
         }
 
         // 按"字段 方向,字段 方向"排序，字段为指标名或设备属性
@@ -80,7 +80,7 @@ namespace Panda.Monitor.Infrastructure
 
         public Task<List<SensorsDataModel>> SensorsDataForStation(Q_SensorsData q) =>
             Task.FromResult(q.stream.SelectMany(st => _db.DeviceSensor.Where(s => s.DeviceCode == st.deviceCode).ToList().Where(s => st.sensorName == null || Names(st.sensorName).Contains(s.Name))).Select(s => new SensorsDataModel
-                { DeviceCode = s.DeviceCode, SensorName = s.Name, Unit = s.Unit, Data = new() { new SensorHistory { DeviceCode = s.DeviceCode, SensorName = s.Name, Time = s.Time ?? default, Value = s.Value } } }).ToList());
+                { DeviceCode = s.DeviceCode, SensorName = s.Name, Unit = s.Unit, Data = new() { new SensorHistory { Time = s.Time ?? default, Value = s.Value } } }).ToList());
 
         public Task<IEnumerable<DeviceSensorValue>> GetAllSensorRealTime(string deviceType, string deviceCode)
         {
