@@ -37,10 +37,10 @@ namespace Panda.Monitor.Web.Tests
         [Fact]
         public async Task IndicatorStatesCountPerTypeMobileAndPressureBands()
         {
-            Assert.Equal("3,1,1,0,1", S((await Post("AcrossTable/DevicesStatisAnalysis", new { DeviceTypes = "B3-站" }))[0], "total", "over", "normal", "under", "offline"));
+            Assert.Equal("3,1,1,0,1", S((await Post("AcrossTable/DevicesStatisAnalysis", new { DeviceTypes = "B3-站" }))[0], "total", "over", "normal", "under", "offLine"));
             var url = await (await _app.CreateClient().PostAsJsonAsync("/api/AcrossTable/ExportDeviceRealInfo", new { AccountName = "B3-站", Fields = new[] { "压力" } })).Content.ReadAsStringAsync();
             Assert.True(File.Exists(Directory.GetCurrentDirectory() + "/wwwroot" + url));
-            Assert.Equal("1,1", S(await Post("MobileDevice/DeviceStatusStatics", Q), "over", "offline"));
+            Assert.Equal("1,1", S(await Post("MobileDevice/DeviceStatusStatics", Q), "over", "offLine"));
             Assert.Equal("超上限", S((await Post("MobileDevice/RealIndicatorDevice", Q)).GetProperty("list")[0], "state"));
             Assert.Equal("A1,2", S((await Post("MobileDevice/GetAlarmStatic", new { DeviceType = "B3-站" })).GetProperty("list")[0], "area", "count"));
             Assert.Equal("0.3-0.4,2.0-2.1,5.0-5.1", string.Join(",", (await Post("PipeManage/GetRealPressureStaticResult", Q)).EnumerateArray().Select(b => S(b, "band"))));

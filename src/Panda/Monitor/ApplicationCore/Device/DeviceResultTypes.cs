@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class DeviceTreeModel { }
-    public class NDevice { }
     public class EquipmentData
     {
         public string DeviceCode { get; set; }
@@ -14,8 +12,6 @@ namespace Panda.Monitor.ApplicationCore
     }
     public class EquipmentHisData : EquipmentData { }
     public class RunLogHistory : EquipmentData { }
-    public class VideoInfoVM { }
-    public class DeviceSensorDataAnalysis { }
     public class EquipmentDataCompare
     {
         public string DeviceCode { get; set; }
@@ -42,29 +38,25 @@ namespace Panda.Monitor.ApplicationCore
     }
     public class DeviceTotal
     {
+        public string DeviceType { get; set; }
         public int Total { get; set; }
+        public int OnLine { get; set; }
+        public int OffLine { get; set; }
+        public int Alarm { get; set; }
         public int Normal { get; set; }
         public int Over { get; set; }
         public int Under { get; set; }
-        public int Offline { get; set; }
+        public List<DeviceTotal> Types { get; set; }
     }
-    public class DeviceOnLineStat { }
-    public class DeviceInfo { }
-    public class DeviceSensorData { }
-    public class DeviceState { }
-    public class DeviceListModel { }
     public class DeviceCheckedModel { }
     public class AuthTotal { }
-    public class DeviceInfoModel { }
     public class NormInfo : Quota { }
     public class Quota : DeviceIndicatorConfig
     {
         public string TagName { get; set; }
     }
-    public class DeviceSensorValue { }
     public class OneSensorValue : SensorsDataModel { }
     public class OperationalAnalysis { }
-    public class SensorValueModel { }
     public class OperationMonitor { }
     public class OperatingCondition { }
     public class FaultRepairModel { }

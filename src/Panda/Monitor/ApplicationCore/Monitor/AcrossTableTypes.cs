@@ -9,10 +9,7 @@ namespace Panda.Monitor.ApplicationCore
         public bool UserAccess { get; set; }
     }
 
-    public class DeviceSumStatus : DeviceTotal
-    {
-        public string DeviceType { get; set; }
-    }
+    public class DeviceSumStatus : DeviceTotal { }
 
     public class AccountFieldParamData
     {

@@ -49,7 +49,7 @@ namespace Panda.Monitor.Infrastructure
         public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal
         {
             var s = states.ToList();
-            (t.Total, t.Normal, t.Over, t.Under, t.Offline) = (s.Count, s.Count("正常".Equals), s.Count("超上限".Equals), s.Count("超下限".Equals), s.Count("离线".Equals));
+            (t.Total, t.Normal, t.Over, t.Under, t.OffLine) = (s.Count, s.Count("正常".Equals), s.Count("超上限".Equals), s.Count("超下限".Equals), s.Count("离线".Equals));
             return t;
         }
 
