@@ -19,6 +19,7 @@ namespace Panda.Monitor.ApplicationCore
         public int? VersionID { get; set; }
         public string Brand { get; set; }
         public string Pictures { get; set; }
+        public string DataSource { get; set; }
         public DateTime CreateTime { get; set; } = DateTime.Now;
     }
 

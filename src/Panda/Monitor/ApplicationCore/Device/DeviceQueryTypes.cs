@@ -187,6 +187,7 @@ namespace Panda.Monitor.ApplicationCore
     public class PumpLogSearch : OperationLogSearch
     {
         public string DeviceType { get; set; }
+        public string SensorName { get; set; }
     }
 
     public class DeviceRunLogSearch : OperationLogSearch

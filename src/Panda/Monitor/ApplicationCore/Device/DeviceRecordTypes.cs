@@ -1,27 +1,47 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class ControlRole
-    {
-        public int ID { get; set; }
-    }
+    public class ControlRole : ControllerConf { }
 
     public class UserMenuModel
     {
+        public int ID { get; set; }
         public int UserId { get; set; }
+        public string Menus { get; set; }
     }
 
     public class NoticeModel
     {
         public int ID { get; set; }
+        public string Title { get; set; }
+        public string Content { get; set; }
+        public string Publisher { get; set; }
+        public DateTime Time { get; set; }
+        [NotMapped]
+        public int ReadCount { get; set; }
     }
 
     public class NoticeInfo : NoticeModel { }
 
+    public class NoticeRead
+    {
+        public int ID { get; set; }
+        public int NoticeID { get; set; }
+        public int UserID { get; set; }
+        public DateTime Time { get; set; }
+    }
+
     public class DeviceLifeCycle
     {
         public int ID { get; set; }
+        public string DeviceCode { get; set; }
+        public string Type { get; set; }
+        public string Content { get; set; }
+        public string Person { get; set; }
+        public DateTime Time { get; set; }
     }
 
     public class ErrorCorrectionRecord
@@ -32,16 +52,18 @@ namespace Panda.Monitor.ApplicationCore
     public class RemoteOperationLog
     {
         public int ID { get; set; }
+        public string DeviceCode { get; set; }
+        public string Content { get; set; }
+        public string UserName { get; set; }
+        public DateTime OperateTime { get; set; }
     }
 
-    public class DeviceRunLog
-    {
-        public int ID { get; set; }
-    }
+    public class DeviceRunLog : DeviceIndicatorConfig { }
 
     public class StationAttribute
     {
         public string DeviceCode { get; set; }
+        public Dictionary<string, string> Fields { get; set; }
     }
 
     public class HisRecord

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Panda.Monitor.ApplicationCore
 {
     public class DeviceTreeModel { }
@@ -17,20 +20,64 @@ namespace Panda.Monitor.ApplicationCore
     public class DeviceSensorData { }
     public class DeviceState { }
     public class DeviceListModel { }
-    public class DeviceCheckedModel { }
-    public class AuthTotal { }
+    public class DeviceCheckedModel : DeviceControlInfo { }
+    public class AuthTotal
+    {
+        public int Total { get; set; }
+        public Dictionary<string, int> Types { get; set; }
+    }
     public class DeviceInfoModel { }
     public class NormInfo { }
     public class Quota { }
     public class DeviceSensorValue { }
     public class OneSensorValue { }
-    public class OperationalAnalysis { }
+    public class OperationalAnalysis
+    {
+        public double ThisSupply { get; set; }
+        public double ThisEnergy { get; set; }
+        public double ThisUnit { get; set; }
+        public double LastSupply { get; set; }
+        public double LastEnergy { get; set; }
+        public double LastUnit { get; set; }
+    }
     public class SensorValueModel { }
-    public class OperationMonitor { }
-    public class OperatingCondition { }
-    public class FaultRepairModel { }
+    public class OperationMonitor
+    {
+        public string Type { get; set; }
+        public List<SensorState> Sensors { get; set; }
+    }
+    public class SensorState : DeviceSensor
+    {
+        public string State { get; set; }
+    }
+    public class OperatingCondition
+    {
+        public string SensorName { get; set; }
+        public double RunHours { get; set; }
+        public int StartCount { get; set; }
+        public int AlarmCount { get; set; }
+    }
+    public class FaultRepairModel
+    {
+        public List<AlarmRecord> Alarms { get; set; }
+        public List<DeviceLifeCycle> Repairs { get; set; }
+        public List<DeviceLifeCycle> Maintains { get; set; }
+        public int AlarmCount { get; set; }
+        public int RepairCount { get; set; }
+        public int MaintainCount { get; set; }
+    }
     public class DeviceMonitorData { }
     public class PredictDataResult { }
-    public class PumpLogModel { }
-    public class DeviceRunLogs { }
+    public class PumpLogModel
+    {
+        public string DeviceCode { get; set; }
+        public string SensorName { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime? StopTime { get; set; }
+        public double RunMinutes { get; set; }
+    }
+    public class DeviceRunLogs : SensorHistory
+    {
+        public double? LastValue { get; set; }
+    }
 }

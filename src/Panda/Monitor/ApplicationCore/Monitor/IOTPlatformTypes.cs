@@ -1,15 +1,21 @@
+using System.Collections.Generic;
+
 namespace Panda.Monitor.ApplicationCore
 {
-    public class DeviceControlInfo
+    public class DeviceControlInfo : PandaDevice
     {
+        public List<DeviceSensor> Sensors { get; set; }
     }
 
     public class TypeInfo
     {
+        public string Name { get; set; }
+        public int Count { get; set; }
     }
 
-    public class ControllerRole
+    public class ControllerRole : ControllerConf
     {
+        public string DeviceName { get; set; }
     }
 
     public class ControllerConf
@@ -17,6 +23,8 @@ namespace Panda.Monitor.ApplicationCore
         public int ID { get; set; }
         public int? GroupID { get; set; }
         public int? UserID { get; set; }
+        public string DeviceCode { get; set; }
+        public string SensorName { get; set; }
         public string CreatPeople { get; set; }
         public string EditPeople { get; set; }
     }
