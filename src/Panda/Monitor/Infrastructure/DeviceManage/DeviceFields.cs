@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Panda.Monitor.ApplicationCore;
+
+namespace Panda.Monitor.Infrastructure
+{
+    /// <summary>
+    /// 按名称选取设备台账字段（反射，名称不进入SQL）与行复制
+    /// </summary>
+    public static class DeviceFields
+    {
+        public static readonly PropertyInfo[] All = typeof(PandaDevice).GetProperties();
+
+        public static PropertyInfo Find(string name) => All.FirstOrDefault(p => p.Name.Equals(name?.Trim(), StringComparison.OrdinalIgnoreCase));
+
+        public static PropertyInfo[] List(string fields) => string.IsNullOrEmpty(fields) ? All
+            : fields.Split(',').Select(f => Find(f) ?? throw new Exception($"未知字段{f}")).ToArray();
+
+        public static void Set(object row, PropertyInfo p, object value) =>
+            p.SetValue(row, value == null || value as string == "" ? null : Convert.ChangeType(value, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType));
+
+        public static T To<T>(this object src, IEnumerable<PropertyInfo> props = null) where T : new()
+        {
+            var t = new T();
+            foreach (var p in props ?? src.GetType().GetProperties())
+                typeof(T).GetProperty(p.Name)?.SetValue(t, p.GetValue(src));
+            return t;
+        }
+
+        public static IQueryable<PandaDevice> Match(this IQueryable<PandaDevice> q, string text) =>
+            string.IsNullOrEmpty(text) ? q : q.Where(d => d.Code.Contains(text) || d.Name.Contains(text));
+    }
+}
