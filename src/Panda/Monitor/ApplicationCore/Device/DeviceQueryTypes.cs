@@ -190,10 +190,8 @@ namespace Panda.Monitor.ApplicationCore
         public string SensorName { get; set; }
     }
 
-    public class DeviceRunLogSearch : OperationLogSearch
+    public class DeviceRunLogSearch : PumpLogSearch
     {
-        public string DeviceType { get; set; }
-        public string SensorName { get; set; }
     }
 
     public class PredictSearch

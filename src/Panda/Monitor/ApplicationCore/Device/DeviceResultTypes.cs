@@ -62,9 +62,9 @@ namespace Panda.Monitor.ApplicationCore
         public List<AlarmRecord> Alarms { get; set; }
         public List<DeviceLifeCycle> Repairs { get; set; }
         public List<DeviceLifeCycle> Maintains { get; set; }
-        public int AlarmCount { get; set; }
-        public int RepairCount { get; set; }
-        public int MaintainCount { get; set; }
+        public int AlarmCount => Alarms.Count;
+        public int RepairCount => Repairs.Count;
+        public int MaintainCount => Maintains.Count;
     }
     public class DeviceMonitorData { }
     public class PredictDataResult { }

@@ -13,10 +13,7 @@ namespace Panda.Monitor.ApplicationCore
         public int Count { get; set; }
     }
 
-    public class ControllerRole : ControllerConf
-    {
-        public string DeviceName { get; set; }
-    }
+    public class ControllerRole : ControllerConf { }
 
     public class ControllerConf
     {

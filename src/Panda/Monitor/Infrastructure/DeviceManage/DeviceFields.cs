@@ -21,11 +21,12 @@ namespace Panda.Monitor.Infrastructure
         public static void Set(object row, PropertyInfo p, object value) =>
             p.SetValue(row, value == null || value as string == "" ? null : Convert.ChangeType(value, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType));
 
-        public static T To<T>(this object src, IEnumerable<PropertyInfo> props = null) where T : new()
+        public static T To<T>(this object src, Action<T> then = null, IEnumerable<PropertyInfo> props = null) where T : new()
         {
             var t = new T();
             foreach (var p in props ?? src.GetType().GetProperties())
                 typeof(T).GetProperty(p.Name)?.SetValue(t, p.GetValue(src));
+            then?.Invoke(t);
             return t;
         }
 

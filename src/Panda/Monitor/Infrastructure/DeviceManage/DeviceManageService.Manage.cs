@@ -35,7 +35,7 @@ namespace Panda.Monitor.Infrastructure
                 list = s.Trim().EndsWith(" desc", StringComparison.OrdinalIgnoreCase) ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
             }
             var props = DeviceFields.List(fields);
-            return Task.FromResult(list.Select(d => d.To<DeviceManageModel>(props)).ToPagedList(pageIndex, pageSize));
+            return Task.FromResult(list.Select(d => d.To<DeviceManageModel>(null, props)).ToPagedList(pageIndex, pageSize));
         }
 
         public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
