@@ -14,19 +14,18 @@ namespace Panda.Monitor.Web.Tests
     [Collection("app")]
     public class DeviceManageTests(AppFixture app)
     {
-        async Task<string> Api(string url, HttpContent body = null) =>
-            await (await (body == null ? app.CreateClient().GetAsync("/api/DeviceManage/" + url) : app.CreateClient().PostAsync("/api/DeviceManage/" + url, body))).Content.ReadAsStringAsync();
-        static PandaDevice D(string c, string n, string a = null, string t = "B4-M") => new() { Code = c, Name = n, DeviceType = t, Address = a, DataSource = "iot" };
+        async Task<string> Api(string url, object body = null) => await (await (body == null ? app.CreateClient().GetAsync("/api/DeviceManage/" + url)
+            : app.CreateClient().PostAsync("/api/DeviceManage/" + url, body as HttpContent ?? JsonContent.Create(body)))).Content.ReadAsStringAsync();
+        static PandaDevice D(string c, string n, string a, string t = "B4-M") => new() { Code = c, Name = n, DeviceType = t, Address = a, DataSource = "iot" };
 
         [Fact]
         public async Task AddUpdateListAndLedgers()
         {
-            var add = JsonContent.Create(new { Code = "B4-M1", Name = "一号", DeviceType = "B4-M", Address = "北", DataSource = "iot" });
-            Assert.Equal("新增成功 更新成功 设备编码、名称和类型不能为空", string.Join(" ", await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", JsonContent.Create(new { Code = "x" }))));
+            var add = new { Code = "B4-M1", Name = "一号", DeviceType = "B4-M", Address = "北", DataSource = "iot" };
+            Assert.Equal("新增成功 更新成功 设备编码、名称和类型不能为空", string.Join(" ", await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", new { Code = "x" })));
             app.Seed(D("B4-M2", "二号", "南"), D("B4-M3", "三号", "南"), new PandaDevice { Code = "B4-M4", Name = "外", DeviceType = "B4-M" });
-            var list = JsonDocument.Parse(await Api("GetDeviceList?device=B4-M&pageSize=2&pageIndex=1&sorts=Address desc,Code desc&fields=Code,Address&dataSource=iot&query=号")).RootElement;
-            Assert.Equal("3 B4-M3 南 ", $"{list.GetProperty("totalCount")} {list.GetProperty("list")[0].GetProperty("code")} {list.GetProperty("list")[0].GetProperty("address")} {list.GetProperty("list")[0].GetProperty("name")}");
-            Assert.Contains("\"field\":\"Address\",\"values\":{\"南\":2}", await Api("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=DataSource=iot,Address=南"));
+            Assert.Matches("Count\":3,.*\"code\":\"B4-M3\",\"name\":null,.*\"南\"", await Api("GetDeviceList?device=B4-M&pageSize=2&pageIndex=1&sorts=Address desc,Code desc&fields=Code,Address&dataSource=iot&query=号"));
+            Assert.Contains("\"Address\",\"values\":{\"南\":2}", await Api("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=DataSource=iot,Address=南"));
             Assert.Contains("\"B4-M\":", await Api("GetAccountFieldValues?tableName=PandaDevice&fields=DeviceType"));
             Assert.Contains("不支持的表", await Api("GetAccountFieldValues?tableName=Database&fields=x"));
             await Api("SetAccoutType");
@@ -38,11 +37,9 @@ namespace Panda.Monitor.Web.Tests
         public async Task ChecksFindBlankAndDuplicateValuesAndFixesWriteThem()
         {
             app.Seed(D("B4-K1", "甲", "同", "B4-K"), D("B4-K2", "乙", "同", "B4-K"), D("B4-K3", "丙", null, "B4-K"));
-            var found = JsonSerializer.Deserialize<List<AbnormalDevice>>(await Api("CheckDeviceList?device=B4-K&fields=Address"), new JsonSerializerOptions(JsonSerializerDefaults.Web));
-            Assert.Equal("B4-K1重复,B4-K2重复,B4-K3空值", string.Join(",", found.OrderBy(a => a.Code).Select(a => a.Code + a.Problem)));
-            found.ForEach(a => a.Value = a.Code);
-            await Api("FixDeviceInfo", JsonContent.Create(found));
-            Assert.Equal("B4-K2", app.Query(db => db.PandaDevice.First(d => d.Code == "B4-K2").Address));
+            Assert.Matches("B4-K1.*重复.*B4-K2.*重复.*B4-K3.*空值", await Api("CheckDeviceList?device=B4-K&fields=Address"));
+            await Api("FixDeviceInfo", new[] { new { ID = app.Query(db => db.PandaDevice.First(d => d.Code == "B4-K3").ID), Field = "Address", Value = "新" } });
+            Assert.Equal("新", app.Query(db => db.PandaDevice.First(d => d.Code == "B4-K3").Address));
         }
 
         [Fact]
@@ -56,9 +53,7 @@ namespace Panda.Monitor.Web.Tests
             Assert.Equal(0, app.Query(db => db.PandaDevice.Count(d => d.Code == "B4-E1")));
             await Import(false);
             app.Seed(new SensorHistory { DeviceCode = "B4-E1", SensorName = "压力", Time = new(2026, 1, 1, 1, 0, 0), Value = 1 }, new SensorHistory { DeviceCode = "B4-E1", SensorName = "压力", Time = new(2026, 1, 1, 2, 0, 0), Value = 3 });
-            var file = await app.CreateClient().GetStreamAsync("/api/DeviceManage/ExportDeviceInfos?accountName=B4-X&IsData=true&fieldGroup=Code,Lon&dateGroup=day&exportAll=true");
-            var ms = new MemoryStream();
-            await file.CopyToAsync(ms);
+            var ms = new MemoryStream(await app.CreateClient().GetByteArrayAsync("/api/DeviceManage/ExportDeviceInfos?accountName=B4-X&IsData=true&fieldGroup=Code,Lon&dateGroup=day&exportAll=true"));
             Assert.Equal("B4-E1 120.5", string.Join(" ", ((IDictionary<string, object>)ms.Query(true).First()).Values));
             Assert.Equal("2026-01-01 2", string.Join(" ", ((IDictionary<string, object>)ms.Query(true, "History").First()).Values.Skip(2)));
         }

@@ -55,6 +55,7 @@ namespace Panda.Monitor.Web.Tests
             app.Seed(new PandaDevice { Code = "B4-F" }, E("安装", 1), E("维修", 3), E("保养", 5), E("维修", 9), new AlarmRecord { DeviceCode = "B4-F", AlarmTime = new DateTime(2026, 1, 4) });
             Assert.Contains("alarmCount\":1,\"repairCount\":1,\"maintainCount\":1", await Api("Device/GetFaultRepairMaintenance?deviceCode=B4-F&startDate=2026-01-02&endDate=2026-01-06"));
             Assert.Matches("B4-9.*B4-5.*B4-3.*B4-1", await Api("Device/GetDeviceLifeCycleList?deviceCode=B4-F"));
+            Assert.Contains("repairCount\":2", await Api("Device/GetFaultRepairMaintenance?deviceCode=B4-F"));
             Assert.Contains("0000", await Api("Device/UpdateStationAttribute", new { DeviceCode = "B4-F", Fields = new { Address = "B4-A", Lon = "120.5" } }));
             Assert.Equal(120.5, app.Query(db => db.PandaDevice.First(d => d.Address == "B4-A").Lon));
             Assert.Contains("0001", await Api("Device/UpdateStationAttribute", new { DeviceCode = "B4-none" }));

@@ -30,15 +30,11 @@ namespace Panda.Monitor.Infrastructure
         public async Task<OperationalAnalysis> GetDeviceOperationalAnalysis(string deviceType, string deviceCode)
         {
             var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
-            var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-1).AddDays(-1) && (h.SensorName.Contains("累计流量") || h.SensorName.Contains("累计电量"))).OrderBy(h => h.Time).ToListAsync();
-            // 各日末值之差，按日所在月份累加
-            double Use(string kind, DateTime from) => his.Where(h => h.SensorName.Contains(kind)).GroupBy(h => h.SensorName).Sum(g =>
-            {
-                var days = g.GroupBy(h => h.Time.Date).Select(d => (d.Key, V: d.Last().Value ?? 0)).ToList();
-                return days.Zip(days.Skip(1), (a, b) => b.Key >= from && b.Key < from.AddMonths(1) ? b.V - a.V : 0).Sum();
-            });
+            var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
+            // 累计值在t前的末值：各日差值之和即两端末值之差
+            double V(string kind, DateTime t) => (his.LastOrDefault(h => h.Time < t && h.SensorName.Contains(kind)) ?? his.FirstOrDefault(h => h.SensorName.Contains(kind)))?.Value ?? 0;
             double Unit(double e, double w) => w > 0 ? Math.Round(e / w, 3) : 0;
-            double ws = Use("累计流量", m), es = Use("累计电量", m), wl = Use("累计流量", m.AddMonths(-1)), el = Use("累计电量", m.AddMonths(-1));
+            double ws = V("累计流量", DateTime.MaxValue) - V("累计流量", m), es = V("累计电量", DateTime.MaxValue) - V("累计电量", m), wl = V("累计流量", m) - V("累计流量", m.AddMonths(-1)), el = V("累计电量", m) - V("累计电量", m.AddMonths(-1));
             return new OperationalAnalysis { ThisSupply = ws, ThisEnergy = es, ThisUnit = Unit(es, ws), LastSupply = wl, LastEnergy = el, LastUnit = Unit(el, wl) };
         }
 

@@ -41,15 +41,14 @@ namespace Panda.Monitor.Infrastructure
         public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
         {
             var q = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == accountName);
-            var chosen = (ids ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
-            var devices = await (chosen.Count > 0 ? q.Where(d => chosen.Contains(d.ID)) : exportAll ? q : q.Match(info)).OrderBy(d => d.Code).ToListAsync();
+            var devices = (await (exportAll ? q : q.Match(info)).OrderBy(d => d.Code).ToListAsync()).Where(d => ids == null || ids.Split(',').Contains($"{d.ID}")).ToList();
             var props = DeviceFields.List(fieldGroup);
             var sheets = new Dictionary<string, object> { ["Devices"] = devices.Select(d => props.ToDictionary(p => p.Name, p => p.GetValue(d))).ToList() };
             if (IsData)
             {
                 var codes = devices.Select(d => d.Code).ToList();
                 var format = dateGroup == "hour" ? "yyyy-MM-dd HH:00" : dateGroup == "month" ? "yyyy-MM" : "yyyy-MM-dd";
-                sheets["History"] = (await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && (timeFrom == null || h.Time >= timeFrom) && (timeTo == null || h.Time <= timeTo)).ToListAsync())
+                sheets["History"] = (await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && !(h.Time < timeFrom) && !(h.Time > timeTo)).ToListAsync())
                     .GroupBy(h => (h.DeviceCode, h.SensorName, Time: h.Time.ToString(format))).OrderBy(g => g.Key)
                     .Select(g => new { g.Key.DeviceCode, g.Key.SensorName, g.Key.Time, Value = g.Average(h => h.Value) }).ToList();
             }
