@@ -35,10 +35,10 @@ namespace Panda.Monitor.ApplicationCore
     {
         public double ThisSupply { get; set; }
         public double ThisEnergy { get; set; }
-        public double ThisUnit { get; set; }
+        public double ThisUnit => ThisSupply > 0 ? Math.Round(ThisEnergy / ThisSupply, 3) : 0;
         public double LastSupply { get; set; }
         public double LastEnergy { get; set; }
-        public double LastUnit { get; set; }
+        public double LastUnit => LastSupply > 0 ? Math.Round(LastEnergy / LastSupply, 3) : 0;
     }
     public class SensorValueModel { }
     public class OperationMonitor

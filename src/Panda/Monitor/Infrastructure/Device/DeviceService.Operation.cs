@@ -31,11 +31,10 @@ namespace Panda.Monitor.Infrastructure
         {
             var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
             var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
-            // 累计值在t前的末值：各日差值之和即两端末值之差
+            // 累计值在t前的末值；各日差值之和即两端末值之差
             double V(string kind, DateTime t) => (his.LastOrDefault(h => h.Time < t && h.SensorName.Contains(kind)) ?? his.FirstOrDefault(h => h.SensorName.Contains(kind)))?.Value ?? 0;
-            double Unit(double e, double w) => w > 0 ? Math.Round(e / w, 3) : 0;
-            double ws = V("累计流量", DateTime.MaxValue) - V("累计流量", m), es = V("累计电量", DateTime.MaxValue) - V("累计电量", m), wl = V("累计流量", m) - V("累计流量", m.AddMonths(-1)), el = V("累计电量", m) - V("累计电量", m.AddMonths(-1));
-            return new OperationalAnalysis { ThisSupply = ws, ThisEnergy = es, ThisUnit = Unit(es, ws), LastSupply = wl, LastEnergy = el, LastUnit = Unit(el, wl) };
+            double Use(string kind, DateTime from, DateTime to) => V(kind, to) - V(kind, from);
+            return new OperationalAnalysis { ThisSupply = Use("累计流量", m, DateTime.MaxValue), ThisEnergy = Use("累计电量", m, DateTime.MaxValue), LastSupply = Use("累计流量", m.AddMonths(-1), m), LastEnergy = Use("累计电量", m.AddMonths(-1), m) };
         }
 
         public async Task<List<OperationMonitor>> GetDeviceOperationMonitor(string deviceCode, string deviceType, int versionId)
@@ -112,12 +111,13 @@ namespace Panda.Monitor.Infrastructure
 
         public async Task<NoticeInfo> GetNoticeInfo(int id, int userId)
         {
+            if (await _db.Notice.FindAsync(id) == null) throw new Exception("公告不存在");
             if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId))
             {
                 _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId, Time = DateTime.Now });
                 await _db.SaveChangesAsync();
             }
-            return ((await GetNoticeList()).FirstOrDefault(n => n.ID == id) ?? throw new Exception("公告不存在")).To<NoticeInfo>();
+            return (await GetNoticeList()).First(n => n.ID == id).To<NoticeInfo>();
         }
 
         public async Task SetUserMenuList(UserMenuModel model)

@@ -19,8 +19,8 @@ namespace Panda.Monitor.Infrastructure
         public async Task<string> AddOrUpdatePandaDevice(DeviceParam model)
         {
             if (string.IsNullOrWhiteSpace(model.Code) || string.IsNullOrWhiteSpace(model.Name) || string.IsNullOrWhiteSpace(model.DeviceType)) return "设备编码、名称和类型不能为空";
-            var row = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == model.Code);
-            foreach (var p in DeviceFields.All.Where(p => p.Name is not ("ID" or "CreateTime"))) p.SetValue(row ??= _db.PandaDevice.Add(new PandaDevice()).Entity, p.GetValue(model));
+            var row = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == model.Code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
+            foreach (var p in DeviceFields.All.Where(p => p.Name is not ("ID" or "CreateTime"))) p.SetValue(row, p.GetValue(model));
             var added = _db.Entry(row).State == EntityState.Added;
             await _db.SaveChangesAsync();
             return added ? "新增成功" : "更新成功";
@@ -28,11 +28,11 @@ namespace Panda.Monitor.Infrastructure
 
         public Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess)
         {
-            var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (string.IsNullOrEmpty(dataSource) || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
-            foreach (var s in (sorts ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+            var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (dataSource == null || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
+            foreach (var s in (sorts ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().Split(' ')))
             {
-                var p = DeviceFields.List(s.Trim().Split(' ')[0])[0];
-                list = s.Trim().EndsWith(" desc", StringComparison.OrdinalIgnoreCase) ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
+                var p = DeviceFields.List(s[0])[0];
+                list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
             }
             var props = DeviceFields.List(fields);
             return Task.FromResult(list.Select(d => d.To<DeviceManageModel>(null, props)).ToPagedList(pageIndex, pageSize));
