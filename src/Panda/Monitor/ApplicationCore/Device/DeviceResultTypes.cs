@@ -13,7 +13,11 @@ namespace Panda.Monitor.ApplicationCore
     public class EquipmentDataCompare { }
     public class IndexStatSum { }
     public class NameData { }
-    public class DeviceType { }
+    public class DeviceType : IotDeviceTypeConfig
+    {
+        public int? Count { get; set; }
+        public System.Collections.Generic.List<DeviceType> Children { get; set; }
+    }
     public class DeviceTotal { }
     public class DeviceOnLineStat { }
     public class DeviceInfo { }
@@ -27,8 +31,11 @@ namespace Panda.Monitor.ApplicationCore
         public Dictionary<string, int> Types { get; set; }
     }
     public class DeviceInfoModel { }
-    public class NormInfo { }
-    public class Quota { }
+    public class NormInfo : Quota { }
+    public class Quota : DeviceIndicatorConfig
+    {
+        public string TagName { get; set; }
+    }
     public class DeviceSensorValue { }
     public class OneSensorValue { }
     public class OperationalAnalysis

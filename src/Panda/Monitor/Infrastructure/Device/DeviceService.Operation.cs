@@ -48,7 +48,7 @@ namespace Panda.Monitor.Infrastructure
             return rows.GroupBy(r => r.c?.Type).Select(g => new OperationMonitor
             {
                 Type = g.Key,
-                Sensors = g.Select(r => (r.s ?? new DeviceSensor { DeviceCode = deviceCode, Name = r.SensorName, Unit = r.c?.Unit }).To<SensorState>(x =>
+                Sensors = g.Select(r => (r.s ?? new DeviceSensor { DeviceCode = deviceCode, Name = r.SensorName, Unit = r.c?.Unit }).As<SensorState>().With(x =>
                     x.State = x.Value == null ? "无数据" : x.Value < r.c?.MinValue ? "偏低" : x.Value > r.c?.MaxValue ? "偏高" : "正常")).ToList()
             }).ToList();
         }
@@ -117,7 +117,7 @@ namespace Panda.Monitor.Infrastructure
                 _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId, Time = DateTime.Now });
                 await _db.SaveChangesAsync();
             }
-            return (await GetNoticeList()).First(n => n.ID == id).To<NoticeInfo>();
+            return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
         }
 
         public async Task SetUserMenuList(UserMenuModel model)
@@ -155,13 +155,13 @@ namespace Panda.Monitor.Infrastructure
 
         private IQueryable<DeviceIndicatorConfig> Triggers(string deviceType) => _db.DeviceIndicatorConfig.Where(c => c.DeviceType == deviceType && c.Type == "状态");
 
-        public async Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => (await Triggers(deviceType).ToListAsync()).Select(c => c.To<DeviceRunLog>()).ToList();
+        public async Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => (await Triggers(deviceType).ToListAsync()).Select(c => c.As<DeviceRunLog>()).ToList();
 
         public async Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
         {
             var names = Triggers(s.DeviceType).Select(c => c.Name);
             return (await Logged(s, h => names.Contains(h.SensorName))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(g => g.Zip(g.Skip(1)))
-                .Where(p => p.First.Value != p.Second.Value).Select(p => p.Second.To<DeviceRunLogs>(x => x.LastValue = p.First.Value)).OrderByDescending(x => x.Time).ToPagedList(s.PageIndex, s.PageSize);
+                .Where(p => p.First.Value != p.Second.Value).Select(p => p.Second.As<DeviceRunLogs>().With(x => x.LastValue = p.First.Value)).OrderByDescending(x => x.Time).ToPagedList(s.PageIndex, s.PageSize);
         }
     }
 }

@@ -7,7 +7,7 @@ using Panda.Monitor.ApplicationCore;
 namespace Panda.Monitor.Infrastructure
 {
     /// <summary>
-    /// 按名称选取设备台账字段（反射，名称不进入SQL）与行复制
+    /// 按名称选取设备台账字段（反射，名称不进入SQL）
     /// </summary>
     public static class DeviceFields
     {
@@ -21,13 +21,10 @@ namespace Panda.Monitor.Infrastructure
         public static void Set(object row, PropertyInfo p, object value) =>
             p.SetValue(row, value == null || value as string == "" ? null : Convert.ChangeType(value, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType));
 
-        public static T To<T>(this object src, Action<T> then = null, IEnumerable<PropertyInfo> props = null) where T : new()
+        public static T With<T>(this T row, Action<T> set)
         {
-            var t = new T();
-            foreach (var p in props ?? src.GetType().GetProperties())
-                typeof(T).GetProperty(p.Name)?.SetValue(t, p.GetValue(src));
-            then?.Invoke(t);
-            return t;
+            set(row);
+            return row;
         }
 
         public static IQueryable<PandaDevice> Match(this IQueryable<PandaDevice> q, string text) =>

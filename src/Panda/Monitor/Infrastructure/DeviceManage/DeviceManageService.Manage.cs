@@ -35,7 +35,7 @@ namespace Panda.Monitor.Infrastructure
                 list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
             }
             var props = DeviceFields.List(fields);
-            return Task.FromResult(list.Select(d => d.To<DeviceManageModel>(null, props)).ToPagedList(pageIndex, pageSize));
+            return Task.FromResult(list.Select(d => new DeviceManageModel().With(m => props.ToList().ForEach(p => p.SetValue(m, p.GetValue(d))))).ToPagedList(pageIndex, pageSize));
         }
 
         public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
@@ -97,7 +97,7 @@ namespace Panda.Monitor.Infrastructure
 
         public async Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) =>
             (await _db.PandaDevice.Where(d => (string.IsNullOrEmpty(accountName) || d.DeviceType == accountName) && (string.IsNullOrEmpty(name) || d.Name.Contains(name))
-                && (string.IsNullOrEmpty(deviceType) || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.To<DeviceDetailInfo>()).ToList();
+                && (string.IsNullOrEmpty(deviceType) || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.As<DeviceDetailInfo>()).ToList();
 
         public async Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
         {

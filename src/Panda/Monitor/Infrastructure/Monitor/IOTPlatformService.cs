@@ -29,14 +29,14 @@ namespace Panda.Monitor.Infrastructure
             .GroupBy(c => c.Type).Select(g => new TypeInfo { Name = g.Key, Count = g.Count() }).ToListAsync();
 
         public async Task<List<ControllerRole>> GetControlRole(int? UserID, int? RoleID) =>
-            (await _db.ControllerConf.Where(c => (UserID == null || c.UserID == UserID) && (RoleID == null || c.GroupID == RoleID)).ToListAsync()).Select(c => c.To<ControllerRole>()).ToList();
+            (await _db.ControllerConf.Where(c => (UserID == null || c.UserID == UserID) && (RoleID == null || c.GroupID == RoleID)).ToListAsync()).Select(c => c.As<ControllerRole>()).ToList();
 
         public Task SaveControlRole(string option, ControllerConf conf) => SaveRight(_db, option, conf);
 
         internal static async Task SaveRight(BaseDBContext db, string option, ControllerConf conf)
         {
             if (option == "edit") db.Entry(await db.ControllerConf.FindAsync(conf.ID) ?? throw new Exception("控制权限不存在")).CurrentValues.SetValues(conf);
-            else if (option == "add") db.Add(conf.To<ControllerConf>());
+            else if (option == "add") db.Add(conf.As<ControllerConf>());
             else throw new Exception($"未知操作{option}");
             db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = conf.DeviceCode, Content = $"控制权限{option}:{conf.SensorName}", UserName = conf.EditPeople ?? conf.CreatPeople, OperateTime = DateTime.Now });
             await db.SaveChangesAsync();
@@ -49,7 +49,7 @@ namespace Panda.Monitor.Infrastructure
         // 有可控指标的设备分页，附各指标当前值
         internal static PagedList<T> ControlPage<T>(BaseDBContext db, IQueryable<PandaDevice> devices, int pageIndex, int pageSize, Func<PandaDevice, IEnumerable<string>> names) where T : DeviceControlInfo, new()
         {
-            var page = devices.OrderBy(d => d.Code).ToList().Where(d => names(d).Any()).Select(d => d.To<T>()).ToPagedList(pageIndex, pageSize);
+            var page = devices.OrderBy(d => d.Code).ToList().Where(d => names(d).Any()).Select(d => d.As<T>()).ToPagedList(pageIndex, pageSize);
             foreach (var d in page.List)
                 d.Sensors = names(d).Distinct().Select(n => db.DeviceSensor.FirstOrDefault(s => s.DeviceCode == d.Code && s.Name == n) ?? new DeviceSensor { DeviceCode = d.Code, Name = n }).ToList();
             return page;
