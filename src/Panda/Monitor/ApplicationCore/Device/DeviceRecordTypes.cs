@@ -31,7 +31,6 @@ namespace Panda.Monitor.ApplicationCore
         public int ID { get; set; }
         public int NoticeID { get; set; }
         public int UserID { get; set; }
-        public DateTime Time { get; set; }
     }
 
     public class DeviceLifeCycle
@@ -40,7 +39,6 @@ namespace Panda.Monitor.ApplicationCore
         public string DeviceCode { get; set; }
         public string Type { get; set; }
         public string Content { get; set; }
-        public string Person { get; set; }
         public DateTime Time { get; set; }
     }
 

@@ -75,11 +75,8 @@ namespace Panda.Monitor.ApplicationCore
     }
     public class DeviceMonitorData { }
     public class PredictDataResult { }
-    public class PumpLogModel
+    public class PumpLogModel : SensorHistory
     {
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public DateTime StartTime { get; set; }
         public DateTime? StopTime { get; set; }
         public double RunMinutes { get; set; }
     }

@@ -39,17 +39,12 @@ namespace Panda.Monitor.Infrastructure
 
         public async Task<List<OperationMonitor>> GetDeviceOperationMonitor(string deviceCode, string deviceType, int versionId)
         {
-            var rows = await (from p in _db.PointAddressEntry.Where(p => p.VersionID == versionId && p.DeviceType == deviceType)
-                              join c in _db.DeviceIndicatorConfig.Where(c => c.DeviceType == deviceType) on p.SensorName equals c.Name into cg
-                              from c in cg.DefaultIfEmpty()
-                              join s in _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode) on p.SensorName equals s.Name into sg
-                              from s in sg.DefaultIfEmpty()
-                              select new { p.SensorName, c, s }).ToListAsync();
-            return rows.GroupBy(r => r.c?.Type).Select(g => new OperationMonitor
+            var now = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
+            return (await _db.Quotas<Quota>(deviceType, versionId, false).ToListAsync()).GroupBy(c => c.Type).Select(g => new OperationMonitor
             {
                 Type = g.Key,
-                Sensors = g.Select(r => (r.s ?? new DeviceSensor { DeviceCode = deviceCode, Name = r.SensorName, Unit = r.c?.Unit }).As<SensorState>().With(x =>
-                    x.State = x.Value == null ? "无数据" : x.Value < r.c?.MinValue ? "偏低" : x.Value > r.c?.MaxValue ? "偏高" : "正常")).ToList()
+                Sensors = g.Select(c => (now.FirstOrDefault(s => s.Name == c.Name) ?? new DeviceSensor { DeviceCode = deviceCode, Name = c.Name, Unit = c.Unit }).As<SensorState>()
+                    .With(x => x.State = x.Value == null ? "无数据" : x.Value < c.MinValue ? "偏低" : x.Value > c.MaxValue ? "偏高" : "正常")).ToList()
             }).ToList();
         }
 
@@ -114,7 +109,7 @@ namespace Panda.Monitor.Infrastructure
             if (await _db.Notice.FindAsync(id) == null) throw new Exception("公告不存在");
             if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId))
             {
-                _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId, Time = DateTime.Now });
+                _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId });
                 await _db.SaveChangesAsync();
             }
             return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
@@ -132,8 +127,7 @@ namespace Panda.Monitor.Infrastructure
 
         public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
             (await Logged(s, h => h.SensorName.Contains("运行状态"))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs)
-                .Select(r => new PumpLogModel { DeviceCode = r.On.DeviceCode, SensorName = r.On.SensorName, StartTime = r.On.Time, StopTime = r.Off, RunMinutes = Math.Round(Minutes(r), 1) })
-                .OrderByDescending(p => p.StartTime).ToPagedList(s.PageIndex, s.PageSize);
+                .Select(r => r.On.As<PumpLogModel>().With(p => (p.StopTime, p.RunMinutes) = (r.Off, Math.Round(Minutes(r), 1)))).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
 
         private static (DateTime, DateTime) Span(OperationLogSearch s) =>
             (DateTime.TryParse(s.StartTime, out var f) ? f : new DateTime(1900, 1, 1), DateTime.TryParse(s.EndTime, out var t) ? t : new DateTime(9999, 1, 1));
