@@ -91,7 +91,7 @@ namespace Panda.Monitor.Infrastructure
         {
             var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == data.DeviceCode);
             if (device == null) return new JSONResult.Status { statusCode = "0001", errMsg = $"设备{data.DeviceCode}不存在" };
-            foreach (var f in data.Fields ?? new()) DeviceFields.Set(device, DeviceFields.List(f.Key)[0], f.Value);
+            foreach (var f in data.Fields ?? new()) DeviceFields.Set(device, DeviceFields.Field(f.Key), f.Value);
             await _db.SaveChangesAsync();
             return new JSONResult.Status();
         }

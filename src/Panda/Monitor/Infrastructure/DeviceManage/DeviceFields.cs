@@ -15,8 +15,9 @@ namespace Panda.Monitor.Infrastructure
 
         public static PropertyInfo Find(string name) => All.FirstOrDefault(p => p.Name.Equals(name?.Trim(), StringComparison.OrdinalIgnoreCase));
 
-        public static PropertyInfo[] List(string fields) => string.IsNullOrEmpty(fields) ? All
-            : fields.Split(',').Select(f => Find(f) ?? throw new Exception($"未知字段{f}")).ToArray();
+        public static PropertyInfo Field(string name) => Find(name) ?? throw new Exception($"未知字段{name}");
+
+        public static PropertyInfo[] List(string fields) => fields == null ? All : fields.Split(',').Select(Field).ToArray();
 
         public static void Set(object row, PropertyInfo p, object value) =>
             p.SetValue(row, value == null || value as string == "" ? null : Convert.ChangeType(value, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType));

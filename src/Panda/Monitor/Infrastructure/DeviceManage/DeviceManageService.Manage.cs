@@ -31,7 +31,7 @@ namespace Panda.Monitor.Infrastructure
             var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (dataSource == null || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
             foreach (var s in (sorts ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().Split(' ')))
             {
-                var p = DeviceFields.List(s[0])[0];
+                var p = DeviceFields.Field(s[0]);
                 list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
             }
             var props = DeviceFields.List(fields);
@@ -91,19 +91,19 @@ namespace Panda.Monitor.Infrastructure
 
         public async Task FixDeviceInfo(List<AbnormalDevice> data)
         {
-            foreach (var a in data) DeviceFields.Set(await _db.PandaDevice.FindAsync(a.ID) ?? throw new Exception($"设备{a.Code}不存在"), DeviceFields.List(a.Field)[0], a.Value);
+            foreach (var a in data) DeviceFields.Set(await _db.PandaDevice.FindAsync(a.ID) ?? throw new Exception($"设备{a.Code}不存在"), DeviceFields.Field(a.Field), a.Value);
             await _db.SaveChangesAsync();
         }
 
         public async Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) =>
-            (await _db.PandaDevice.Where(d => (string.IsNullOrEmpty(accountName) || d.DeviceType == accountName) && (string.IsNullOrEmpty(name) || d.Name.Contains(name))
-                && (string.IsNullOrEmpty(deviceType) || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.As<DeviceDetailInfo>()).ToList();
+            (await _db.PandaDevice.Where(d => (accountName == null || d.DeviceType == accountName) && (name == null || d.Name.Contains(name))
+                && (deviceType == null || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.As<DeviceDetailInfo>()).ToList();
 
         public async Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
         {
             var devices = await _db.PandaDevice.Where(d => d.DeviceType == accountName).ToListAsync();
             foreach (var c in (querys ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')))
-                devices = devices.Where(d => DeviceFields.List(c[0])[0].GetValue(d)?.ToString() == c[1]).ToList();
+                devices = devices.Where(d => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1]).ToList();
             return Count(devices, DeviceFields.List(fields));
         }
 
@@ -113,9 +113,9 @@ namespace Panda.Monitor.Infrastructure
         public Task<List<FieldValues>> GetAccountFieldValues(string tableName, string fields)
         {
             var set = typeof(BaseDBContext).GetProperty(tableName);
-            if (set?.PropertyType.IsGenericType != true || set.PropertyType.GetGenericTypeDefinition() != typeof(DbSet<>)) throw new Exception($"不支持的表{tableName}");
-            var type = set.PropertyType.GetGenericArguments()[0];
-            return Task.FromResult(Count(((IEnumerable<object>)set.GetValue(_db)).ToList(), fields.Split(',').Select(f => type.GetProperty(f.Trim()) ?? throw new Exception($"未知字段{f}"))));
+            if (set?.GetValue(_db) is not IEnumerable<object> rows) throw new Exception($"不支持的表{tableName}");
+            var type = set.PropertyType.GenericTypeArguments[0];
+            return Task.FromResult(Count(rows.ToList(), fields.Split(',').Select(f => type.GetProperty(f.Trim()) ?? throw new Exception($"未知字段{f}"))));
         }
 
         private static List<FieldValues> Count(IEnumerable<object> rows, IEnumerable<PropertyInfo> props) =>
