@@ -56,25 +56,24 @@ namespace Panda.Monitor.Infrastructure
             return (await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).Select(s => s.Name).ToListAsync()).Select(n =>
             {
                 var runs = Runs(his.Where(h => h.SensorName == n)).ToList();
-                return new OperatingCondition { SensorName = n, RunHours = Math.Round(runs.Sum(r => Minutes(r) / 60), 2), StartCount = runs.Count, AlarmCount = alarms.Count(a => a == n) };
+                return new OperatingCondition { SensorName = n, RunHours = Math.Round(runs.Sum(r => r.RunMinutes) / 60, 2), StartCount = runs.Count, AlarmCount = alarms.Count(a => a == n) };
             }).ToList();
         }
 
-        // 运行段：同一指标按时间排序的历史中，值大于0起至值不大于0止
-        private static IEnumerable<(SensorHistory On, DateTime? Off)> Runs(IEnumerable<SensorHistory> rows)
+        // 运行段：同一指标按时间排序的历史中，值大于0起至值不大于0止（末尾的null结束仍在运行的一段）
+        private static IEnumerable<PumpLogModel> Runs(IEnumerable<SensorHistory> rows)
         {
-            SensorHistory on = null;
-            foreach (var h in rows)
-                if (h.Value > 0 && on == null) on = h;
-                else if (!(h.Value > 0) && on != null)
+            PumpLogModel on = null;
+            foreach (var h in rows.Append(null))
+                if (h?.Value > 0 && on == null) on = h.As<PumpLogModel>();
+                else if (!(h?.Value > 0) && on != null)
                 {
-                    yield return (on, h.Time);
+                    on.StopTime = h?.Time;
+                    on.RunMinutes = Math.Round(((h?.Time ?? DateTime.Now) - on.Time).TotalMinutes, 1);
+                    yield return on;
                     on = null;
                 }
-            if (on != null) yield return (on, null);
         }
-
-        private static double Minutes((SensorHistory On, DateTime? Off) r) => ((r.Off ?? DateTime.Now) - r.On.Time).TotalMinutes;
 
         public async Task<FaultRepairModel> GetFaultRepairMaintenance(string deviceCode, DateTime? startDate, DateTime? endDate)
         {
@@ -126,24 +125,22 @@ namespace Panda.Monitor.Infrastructure
         public async Task<UserMenuModel> GetUserMenuList(int userId) => await _db.UserMenu.FirstOrDefaultAsync(m => m.UserId == userId) ?? new UserMenuModel { UserId = userId };
 
         public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
-            (await Logged(s, h => h.SensorName.Contains("运行状态"))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs)
-                .Select(r => r.On.As<PumpLogModel>().With(p => (p.StopTime, p.RunMinutes) = (r.Off, Math.Round(Minutes(r), 1)))).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
+            (await Logged(s, h => h.SensorName.Contains("运行状态"))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
 
-        private static (DateTime, DateTime) Span(OperationLogSearch s) =>
-            (DateTime.TryParse(s.StartTime, out var f) ? f : new DateTime(1900, 1, 1), DateTime.TryParse(s.EndTime, out var t) ? t : new DateTime(9999, 1, 1));
+        private static (DateTime?, DateTime?) Span(OperationLogSearch s) => (DateTime.TryParse(s.StartTime, out var f) ? f : null, DateTime.TryParse(s.EndTime, out var t) ? t : null);
 
         // 按设备、设备类型、指标和时段取历史，按时间排序
         private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
         {
             var (from, to) = Span(s);
-            return await _db.SensorHistory.Where(which).Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && h.Time >= from && h.Time <= to
+            return await _db.SensorHistory.Where(which).Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
                 && (s.DeviceType == null || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
         }
 
         public Task<PagedList<RemoteOperationLog>> GetRemoteOperationLog(OperationLogSearch s)
         {
             var (from, to) = Span(s);
-            return Task.FromResult(_db.RemoteOperationLog.Where(l => (s.DeviceCode == null || l.DeviceCode == s.DeviceCode) && l.OperateTime >= from && l.OperateTime <= to)
+            return Task.FromResult(_db.RemoteOperationLog.Where(l => (s.DeviceCode == null || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
                 .OrderByDescending(l => l.OperateTime).ToPagedList(s.PageIndex, s.PageSize));
         }
 
