@@ -14,7 +14,7 @@ namespace Panda.Monitor.Infrastructure
         public async Task<PagedList<DeviceCheckedModel>> GetDeviceCheckedList(DeviceCheckedSearch s)
         {
             var rights = await IOTPlatformService.Rights(_db, s.UserID).ToListAsync();
-            return IOTPlatformService.ControlPage<DeviceCheckedModel>(_db, _db.VisibleDevices(s.UserID, s.UserAccess).Where(d => s.DeviceType == null || d.DeviceType == s.DeviceType).Match(s.QueryInfo),
+            return IOTPlatformService.ControlPage<DeviceCheckedModel>(_db, _db.VisibleDevices(s.UserID, s.UserAccess).Where(d => string.IsNullOrEmpty(s.DeviceType) || d.DeviceType == s.DeviceType).Match(s.QueryInfo),
                 s.PageIndex, s.PageSize, d => rights.Where(r => r.DeviceCode == d.Code).Select(r => r.SensorName));
         }
 
@@ -133,14 +133,14 @@ namespace Panda.Monitor.Infrastructure
         private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
         {
             var (from, to) = Span(s);
-            return await _db.SensorHistory.Where(which).Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
-                && (s.DeviceType == null || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
+            return await _db.SensorHistory.Where(which).Where(h => (string.IsNullOrEmpty(s.DeviceCode) || h.DeviceCode == s.DeviceCode) && (string.IsNullOrEmpty(s.SensorName) || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
+                && (string.IsNullOrEmpty(s.DeviceType) || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
         }
 
         public Task<PagedList<RemoteOperationLog>> GetRemoteOperationLog(OperationLogSearch s)
         {
             var (from, to) = Span(s);
-            return Task.FromResult(_db.RemoteOperationLog.Where(l => (s.DeviceCode == null || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
+            return Task.FromResult(_db.RemoteOperationLog.Where(l => (string.IsNullOrEmpty(s.DeviceCode) || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
                 .OrderByDescending(l => l.OperateTime).ToPagedList(s.PageIndex, s.PageSize));
         }
 

@@ -18,7 +18,7 @@ namespace Panda.Monitor.Infrastructure
     {
         public async Task<string> AddOrUpdatePandaDevice(DeviceParam model)
         {
-            if (string.IsNullOrWhiteSpace(model.Code) || string.IsNullOrWhiteSpace(model.Name) || string.IsNullOrWhiteSpace(model.DeviceType)) return "设备编码、名称和类型不能为空";
+            if (new[] { model.Code, model.Name, model.DeviceType }.Any(string.IsNullOrWhiteSpace)) return "设备编码、名称和类型不能为空";
             var row = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == model.Code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
             foreach (var p in DeviceFields.All.Where(p => p.Name is not ("ID" or "CreateTime"))) p.SetValue(row, p.GetValue(model));
             var added = _db.Entry(row).State == EntityState.Added;
@@ -35,7 +35,7 @@ namespace Panda.Monitor.Infrastructure
                 list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
             }
             var props = DeviceFields.List(fields);
-            return Task.FromResult(list.Select(d => new DeviceManageModel().With(m => props.ToList().ForEach(p => p.SetValue(m, p.GetValue(d))))).ToPagedList(pageIndex, pageSize));
+            return Task.FromResult(list.Select(d => new DeviceManageModel().With(m => Array.ForEach(props, p => p.SetValue(m, p.GetValue(d))))).ToPagedList(pageIndex, pageSize));
         }
 
         public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
