@@ -11,27 +11,23 @@ namespace Panda.Monitor.Infrastructure
     /// <summary>
     /// 设备控制权限：ControllerConf 行给用户或权限组(GroupID)可控制的设备指标
     /// </summary>
-    public class IOTPlatformService : IIOTPlatformService
+    public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
     {
-        private readonly BaseDBContext _db;
-
-        public IOTPlatformService(BaseDBContext db) => _db = db;
-
         public async Task<PagedList<DeviceControlInfo>> DeviceControlList(string accountTypes, string controlType, string queryWhere, int pageIndex, int pageSize, int userID, bool userAccess)
         {
             var types = accountTypes.Split(',');
-            var cfg = await _db.DeviceIndicatorConfig.Where(c => c.IsControl && types.Contains(c.DeviceType) && (controlType == null || c.Type == controlType)).ToListAsync();
-            return ControlPage<DeviceControlInfo>(_db, _db.VisibleDevices(userID, userAccess).Where(d => types.Contains(d.DeviceType)).Match(queryWhere), pageIndex, pageSize,
+            var cfg = await db.DeviceIndicatorConfig.Where(c => c.IsControl && types.Contains(c.DeviceType) && (controlType == null || c.Type == controlType)).ToListAsync();
+            return ControlPage<DeviceControlInfo>(db, db.VisibleDevices(userID, userAccess).Where(d => types.Contains(d.DeviceType)).Match(queryWhere), pageIndex, pageSize,
                 d => cfg.Where(c => c.DeviceType == d.DeviceType).Select(c => c.Name));
         }
 
-        public async Task<List<TypeInfo>> GetControlList(string typeName) => await _db.DeviceIndicatorConfig.Where(c => c.IsControl && (typeName == null || c.Type.Contains(typeName)))
+        public async Task<List<TypeInfo>> GetControlList(string typeName) => await db.DeviceIndicatorConfig.Where(c => c.IsControl && (typeName == null || c.Type.Contains(typeName)))
             .GroupBy(c => c.Type).Select(g => new TypeInfo { Name = g.Key, Count = g.Count() }).ToListAsync();
 
         public async Task<List<ControllerRole>> GetControlRole(int? UserID, int? RoleID) =>
-            (await _db.ControllerConf.Where(c => (UserID == null || c.UserID == UserID) && (RoleID == null || c.GroupID == RoleID)).ToListAsync()).Select(c => c.As<ControllerRole>()).ToList();
+            (await db.ControllerConf.Where(c => (UserID == null || c.UserID == UserID) && (RoleID == null || c.GroupID == RoleID)).ToListAsync()).Select(c => c.As<ControllerRole>()).ToList();
 
-        public Task SaveControlRole(string option, ControllerConf conf) => SaveRight(_db, option, conf);
+        public Task SaveControlRole(string option, ControllerConf conf) => SaveRight(db, option, conf);
 
         internal static async Task SaveRight(BaseDBContext db, string option, ControllerConf conf)
         {
