@@ -182,12 +182,11 @@ namespace Panda.Monitor.ApplicationCore
     public class PumpLogSearch : OperationLogSearch
     {
         public string DeviceType { get; set; }
+        public string SensorName { get; set; }
     }
 
-    public class DeviceRunLogSearch : OperationLogSearch
+    public class DeviceRunLogSearch : PumpLogSearch
     {
-        public string DeviceType { get; set; }
-        public string SensorName { get; set; }
     }
 
     public class PredictSearch

@@ -48,18 +48,18 @@ namespace Panda.Monitor.ApplicationCore
         public int Under { get; set; }
         public List<DeviceTotal> Types { get; set; }
     }
-    public class DeviceCheckedModel { }
-    public class AuthTotal { }
+    public class DeviceCheckedModel : DeviceControlInfo { }
+    public class AuthTotal
+    {
+        public int Total { get; set; }
+        public Dictionary<string, int> Types { get; set; }
+    }
     public class NormInfo : Quota { }
     public class Quota : DeviceIndicatorConfig
     {
         public string TagName { get; set; }
     }
     public class OneSensorValue : SensorsDataModel { }
-    public class OperationalAnalysis { }
-    public class OperationMonitor { }
-    public class OperatingCondition { }
-    public class FaultRepairModel { }
     public class DeviceMonitorData : SensorHistory
     {
         public string DeviceName { get; set; }
@@ -71,6 +71,47 @@ namespace Panda.Monitor.ApplicationCore
         public double? MeanError { get; set; }
         public List<PredictDto> List { get; set; }
     }
-    public class PumpLogModel { }
-    public class DeviceRunLogs { }
+    public class OperationalAnalysis
+    {
+        public double ThisSupply { get; set; }
+        public double ThisEnergy { get; set; }
+        public double ThisUnit => ThisSupply > 0 ? Math.Round(ThisEnergy / ThisSupply, 3) : 0;
+        public double LastSupply { get; set; }
+        public double LastEnergy { get; set; }
+        public double LastUnit => LastSupply > 0 ? Math.Round(LastEnergy / LastSupply, 3) : 0;
+    }
+    public class OperationMonitor
+    {
+        public string Type { get; set; }
+        public List<SensorState> Sensors { get; set; }
+    }
+    public class SensorState : DeviceSensor
+    {
+        public string State { get; set; }
+    }
+    public class OperatingCondition
+    {
+        public string SensorName { get; set; }
+        public double RunHours { get; set; }
+        public int StartCount { get; set; }
+        public int AlarmCount { get; set; }
+    }
+    public class FaultRepairModel
+    {
+        public List<AlarmRecord> Alarms { get; set; }
+        public List<DeviceLifeCycle> Repairs { get; set; }
+        public List<DeviceLifeCycle> Maintains { get; set; }
+        public int AlarmCount => Alarms.Count;
+        public int RepairCount => Repairs.Count;
+        public int MaintainCount => Maintains.Count;
+    }
+    public class PumpLogModel : SensorHistory
+    {
+        public DateTime? StopTime { get; set; }
+        public double RunMinutes { get; set; }
+    }
+    public class DeviceRunLogs : SensorHistory
+    {
+        public double? LastValue { get; set; }
+    }
 }

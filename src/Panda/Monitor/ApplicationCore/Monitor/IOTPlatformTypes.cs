@@ -1,22 +1,27 @@
+using System.Collections.Generic;
+
 namespace Panda.Monitor.ApplicationCore
 {
-    public class DeviceControlInfo
+    public class DeviceControlInfo : PandaDevice
     {
+        public List<DeviceSensor> Sensors { get; set; }
     }
 
     public class TypeInfo
     {
+        public string Name { get; set; }
+        public int Count { get; set; }
     }
 
-    public class ControllerRole
-    {
-    }
+    public class ControllerRole : ControllerConf { }
 
     public class ControllerConf
     {
         public int ID { get; set; }
         public int? GroupID { get; set; }
         public int? UserID { get; set; }
+        public string DeviceCode { get; set; }
+        public string SensorName { get; set; }
         public string CreatPeople { get; set; }
         public string EditPeople { get; set; }
     }
