@@ -71,7 +71,7 @@ namespace Panda.Web
 
         public static IServiceCollection AddSqlSugar(this IServiceCollection services, bool isDev)
         {
-            return services.AddSingleton<ICacheService, CacheService>();
+            return services.AddSingleton<ICacheService, CacheService>().AddHostedService<AlarmJob>();
         }
     }
 

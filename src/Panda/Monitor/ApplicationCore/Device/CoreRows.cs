@@ -78,6 +78,7 @@ namespace Panda.Monitor.ApplicationCore
         public string Phone { get; set; }
         public int? DeptID { get; set; }
         public string DeptName { get; set; }
+        public bool ReceiveAlarm { get; set; }
     }
 
     public class DeviceAccessGroup

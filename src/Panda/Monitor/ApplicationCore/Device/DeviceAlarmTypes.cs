@@ -2,11 +2,36 @@ using System.Collections.Generic;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class AlarmRecordModel : AlarmRecord { }
-    public class AlarmListModel { }
-    public class AlarmInfo { }
-    public class AlarmMonitoringModel { }
-    public class AlarmSchemeModel { }
+    public class AlarmRecordModel : AlarmRecord
+    {
+        public string DeviceName { get; set; }
+    }
+
+    public class AlarmListModel
+    {
+        public string DeviceCode { get; set; }
+        public string DeviceName { get; set; }
+        public string SensorName { get; set; }
+        public int Count { get; set; }
+    }
+
+    public class AlarmInfo
+    {
+        public AlarmRecordModel Alarm { get; set; }
+        public List<AlarmRecordModel> Relations { get; set; }
+    }
+
+    public class AlarmMonitoringModel : DeviceSensor
+    {
+        public double? UpperLimit { get; set; }
+        public double? LowerLimit { get; set; }
+        public bool IsAlarm { get; set; }
+    }
+
+    public class AlarmSchemeModel : AlarmSchemeSearch
+    {
+        public List<SensorAlarmInfo> Rules { get; set; }
+    }
 
     public class AlarmSchemeSearch
     {
