@@ -4,27 +4,16 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {
-    /// <summary>
-    /// 报警记录查询（权限内）
-    /// </summary>
     public static class AlarmQuery
     {
         public static DateTime? Time(string s) => DateTime.TryParse(s, out var t) ? t : null;
 
         public static string LevelText(int level) => level switch { 0 => "正常", 1 => "低风险", 2 => "中风险", _ => "高风险" };
 
-        /// <summary>
-        /// 逗号分隔的筛选值，空或含“全部”时不筛选
-        /// </summary>
-        public static string[] Pick(string s)
-        {
-            var list = AlarmRules.Split(s);
-            return list.Contains("全部") ? Array.Empty<string>() : list;
-        }
+        // 逗号分隔的筛选值，空或含“全部”时不筛选
+        public static string[] Pick(string s) => AlarmRules.Split(s).Contains("全部") ? Array.Empty<string>() : AlarmRules.Split(s);
 
-        /// <summary>
-        /// current：true未结束的，false已结束的，null全部
-        /// </summary>
+        // 权限内的报警；current：true未结束，false已结束，null全部
         public static IQueryable<AlarmRecord> Alarms(this BaseDBContext db, int userID, bool userAccess, bool? current, DateTime? from = null, DateTime? to = null, string deviceTypes = null)
         {
             var types = Pick(deviceTypes);
