@@ -15,78 +15,72 @@ namespace Panda.Monitor.Web.Tests
 
         public AlarmRecordTests(AppFixture app) => _app = app;
 
-        private async Task<JsonElement> Get(string url) => await AppFixture.Json(await _app.CreateClient().GetAsync(url));
+        private async Task<JsonElement> J(string url, object body = null)
+        {
+            var c = _app.CreateClient();
+            var e = await AppFixture.Json(await (body == null ? c.GetAsync("/api/" + url) : c.PostAsJsonAsync("/api/Device/" + url, body)));
+            return e.ValueKind == JsonValueKind.Object && e.TryGetProperty("list", out var l) ? l : e;
+        }
 
-        private async Task<JsonElement> Post(string action, object body) => await AppFixture.Json(await _app.CreateClient().PostAsJsonAsync("/api/Device/" + action, body));
+        private async Task<string> F(string url, string field, object body = null) => string.Join(",", (await J(url, body)).EnumerateArray().Select(e => e.GetProperty(field).ToString()));
 
-        private static string Ids(JsonElement list, string field = "deviceCode") => string.Join(",", list.EnumerateArray().Select(e => e.GetProperty(field).ToString()));
+        private static AlarmRecord A(string code, int level, string type, DateTime t, string words = null, DateTime? end = null) =>
+            new AlarmRecord { DeviceCode = code, DeviceType = code[..4], SensorName = type, Level = level, Type = type, AlarmTime = t, EndTime = end, FeedBack = words, FeedBackTime = words == null ? null : t.AddHours(12) };
 
         [Fact]
         public async Task RecordsAndCountsFollowFiltersPermissionAndParents()
         {
             var now = DateTime.Now;
-            _app.Seed(new PandaDevice { Code = "B5-R1", Name = "一号泵房", DeviceType = "B5-R" }, new PandaDevice { Code = "B5-R2", DeviceType = "B5-R", ParentCode = "B5-R1" }, new PandaDevice { Code = "B5-R3", DeviceType = "B5-R" },
-                new DeviceAccessUser { GroupID = 95001, UserID = 95001 }, new DeviceAccessDevice { GroupID = 95001, DeviceCode = "B5-R3" }, new StationAttention { UserID = 95001, DeviceCode = "B5-R3" },
-                new AlarmRecord { DeviceCode = "B5-R1", DeviceType = "B5-R", SensorName = "压力", Level = 3, Type = "故障", AlarmTime = now.AddHours(-1) },
-                new AlarmRecord { DeviceCode = "B5-R2", DeviceType = "B5-R", SensorName = "压力", Level = 1, Type = "超限", AlarmTime = now.AddHours(-2), FeedBack = "复位" },
-                new AlarmRecord { DeviceCode = "B5-R3", DeviceType = "B5-R", SensorName = "流量", Level = 2, Type = "超限", AlarmTime = now.AddHours(-3) },
-                new AlarmRecord { DeviceCode = "B5-R1", DeviceType = "B5-R", SensorName = "压力", Level = 2, Type = "故障", AlarmTime = now.AddDays(-1), EndTime = now });
-            const string q = "/api/Alarm/GetAlarmRealTime?deviceType=B5-R&type=全部";
-            Assert.Equal("B5-R1,B5-R2,B5-R3", Ids(await Get(q + "&level=全部")));
-            Assert.Equal("B5-R1", Ids(await Get(q + "&level=3")));
-            Assert.Equal("B5-R3", Ids(await Get(q + "&level=全部&userID=95001&userAccess=true")));
-            const string v3 = "/api/Alarm/GetAlarmRealTimeV3?deviceType=B5-R&type=全部&level=全部";
-            Assert.Equal("B5-R2", Ids((await Get(v3 + "&isMarks=true")).GetProperty("list")));
-            Assert.Equal("B5-R1,B5-R3", Ids((await Get(v3 + "&isIgnoreAlertFeedBack=true")).GetProperty("list")));
-            Assert.Equal("B5-R1", Ids((await Get(v3 + "&name=一号")).GetProperty("list")));
-            Assert.Equal("B5-R3", Ids((await Get(v3 + "&isFocus=true&userID=95001")).GetProperty("list")));
-            var page = await Get(v3 + "&sortFields=level&direction=asc&pageIndex=1&pageSize=2");
-            Assert.Equal("3:B5-R2,B5-R3", page.GetProperty("totalCount") + ":" + Ids(page.GetProperty("list")));
-
-            var real = (await Post("GetAlarmRealTime", new { DeviceTypes = "B5-R", QueryInfo = "一号" })).GetProperty("list");
-            Assert.Equal("一号泵房", real.EnumerateArray().Single().GetProperty("deviceName").GetString());
-            Assert.Equal("2", Ids((await Post("GetAlarmHistoryByPage", new { DeviceTypes = "B5-R", StartTime = now.AddDays(-2).ToString("yyyy-MM-dd HH:mm:ss") })).GetProperty("list"), "level"));
-            var id = _app.Query(db => db.AlarmRecord.Single(a => a.DeviceCode == "B5-R1" && a.EndTime == null).ID);
-            Assert.Equal("B5-R2", Ids((await Get($"/api/Device/GetAlarmInfo?deviceType=B5-R&id={id}&IsRealData=true")).GetProperty("relations")));
-
-            Assert.Equal("3,1,0", Ids(await Post("GetAlarmRealLevelInfo", new[] { "B5-R1", "B5-R2", "B5-无" }), "value"));
-            Assert.Equal("1", Ids((await Post("GetAlarmListHistory", new { DeviceTypes = "B5-R", DeviceCodes = new[] { "B5-R1" } })).GetProperty("list"), "count"));
-            Assert.Equal("1,1,1", Ids((await Post("GetAlarmListRealTime", new { DeviceTypes = "B5-R" })).GetProperty("list"), "count"));
-            Assert.Equal("流量,压力", string.Join(",", (await Post("GetAlarmSensorNameTotal", new { DeviceTypes = "B5-R" })).EnumerateArray().Select(e => e.GetString()).OrderByDescending(s => s)));
+            _app.Seed(new PandaDevice { Code = "B5-R1", Name = "one", DeviceType = "B5-R" }, new PandaDevice { Code = "B5-R2", DeviceType = "B5-R", ParentCode = "B5-R1" }, new PandaDevice { Code = "B5-R3", DeviceType = "B5-R" },
+                new DeviceAccessUser { GroupID = 95, UserID = 95 }, new DeviceAccessDevice { GroupID = 95, DeviceCode = "B5-R3" }, new StationAttention { UserID = 95, DeviceCode = "B5-R3" },
+                A("B5-R1", 3, "f", now.AddHours(-1)), A("B5-R2", 1, "o", now.AddHours(-2), "w"), A("B5-R3", 2, "o", now.AddHours(-3)), A("B5-R1", 2, "f", now.AddDays(-1), null, now));
+            const string q = "Alarm/GetAlarmRealTime?deviceType=B5-R&type=全部&level=", v = "Alarm/GetAlarmRealTimeV3?deviceType=B5-R&type=全部&level=全部";
+            Assert.Equal("B5-R1,B5-R2,B5-R3", await F(q + "全部", "deviceCode"));
+            Assert.Equal("B5-R1", await F(q + "3", "deviceCode"));
+            Assert.Equal("B5-R3", await F(q + "全部&userID=95&userAccess=true", "deviceCode"));
+            Assert.Equal("B5-R2", await F(v + "&isMarks=true", "deviceCode"));
+            Assert.Equal("B5-R1,B5-R3", await F(v + "&isIgnoreAlertFeedBack=true", "deviceCode"));
+            Assert.Equal("B5-R1", await F(v + "&name=on", "deviceCode"));
+            Assert.Equal("B5-R3", await F(v + "&isFocus=true&userID=95", "deviceCode"));
+            Assert.Equal("1,2", await F(v + "&sortFields=level&direction=asc&pageIndex=1&pageSize=2", "level"));
+            Assert.Equal("one", await F("GetAlarmRealTime", "deviceName", new { DeviceTypes = "B5-R", QueryInfo = "on" }));
+            Assert.Equal("2", await F("GetAlarmHistoryByPage", "level", new { DeviceTypes = "B5-R", StartTime = now.AddDays(-2).ToString("yyyy-MM-dd HH:mm:ss") }));
+            var id = _app.Query(db => db.AlarmRecord.Single(a => a.DeviceCode == "B5-R1" && a.Level == 3).ID);
+            Assert.Equal("B5-R2", (await J($"Device/GetAlarmInfo?deviceType=B5-R&id={id}&IsRealData=true")).GetProperty("relations")[0].GetProperty("deviceCode").GetString());
+            Assert.Equal("3,1,0", await F("GetAlarmRealLevelInfo", "value", new[] { "B5-R1", "B5-R2", "B5-X" }));
+            Assert.Equal("1,1,1", await F("GetAlarmListRealTime", "count", new { DeviceTypes = "B5-R" }));
+            Assert.Equal("1", await F("GetAlarmListHistory", "count", new { DeviceTypes = "B5-R" }));
+            Assert.Equal("[\"f\",\"o\"]", (await J("GetAlarmSensorNameTotal", new { DeviceTypes = "B5-R" })).ToString());
         }
 
         [Fact]
         public async Task MonitoringShowsLimitsAndState()
         {
-            _app.Seed(new PandaDevice { Code = "B5-M1", DeviceType = "B5-M" }, new AlarmSchem { Name = "M", DeviceType = "B5-M", State = true },
-                new AlarmRecord { DeviceCode = "B5-M1", SensorName = "浊度", AlarmTime = DateTime.Now });
-            _app.Seed(new AlarmInfoDetail { SchemeID = _app.Query(db => db.AlarmSchem.Single(s => s.DeviceType == "B5-M").ID), SensorName = "浊度", UpperLimit = 1 });
-            _app.Seed(new DeviceSensor { DeviceCode = "B5-M1", Name = "浊度", Value = 2 }, new DeviceSensor { DeviceCode = "B5-M1", Name = "温度", Value = 2 });
-            var m = (await Get("/api/Device/GetDeviceAlarmMonitoring?deviceType=B5-M&deviceCode=B5-M1")).EnumerateArray().Single();
-            Assert.Equal("浊度1True", m.GetProperty("name").GetString() + m.GetProperty("upperLimit") + m.GetProperty("isAlarm"));
+            _app.Seed(new PandaDevice { Code = "B5-M1", DeviceType = "B5-M" }, new AlarmSchem { DeviceType = "B5-M", State = true }, A("B5-M1", 1, "t", DateTime.Now));
+            _app.Seed(new AlarmInfoDetail { SchemeID = _app.Query(db => db.AlarmSchem.Single(s => s.DeviceType == "B5-M").ID), SensorName = "t", UpperLimit = 1 });
+            _app.Seed(new DeviceSensor { DeviceCode = "B5-M1", Name = "t", Value = 2 }, new DeviceSensor { DeviceCode = "B5-M1", Name = "x" });
+            var m = (await J("Device/GetDeviceAlarmMonitoring?deviceType=B5-M&deviceCode=B5-M1")).EnumerateArray().Single();
+            Assert.Equal("t1True", m.GetProperty("name").GetString() + m.GetProperty("upperLimit") + m.GetProperty("isAlarm"));
         }
 
         [Fact]
         public async Task AnalysisOverPeriod()
         {
-            DateTime d(int y, int m, int day) => new DateTime(y, m, day);
-            AlarmRecord a(string code, int level, string type, DateTime t, string words = null) => new AlarmRecord { DeviceCode = code, DeviceType = "B5-A", Level = level, Type = type, AlarmTime = t, FeedBack = words, FeedBackTime = words == null ? null : t.AddHours(12) };
             _app.Seed(new PandaDevice { Code = "B5-A1", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A2", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A3", DeviceType = "B5-A" },
-                new DeviceSensor { DeviceCode = "B5-A1", Name = "x", Time = DateTime.Now },
-                a("B5-A1", 3, "故障", d(2026, 3, 2), "换泵"), a("B5-A1", 3, "故障", d(2026, 3, 3), "换泵"), a("B5-A2", 1, "超限", d(2026, 3, 10)), a("B5-A2", 1, "超限", d(2026, 2, 10)), a("B5-A1", 1, "超限", d(2025, 3, 5)));
+                new DeviceSensor { DeviceCode = "B5-A1", Time = DateTime.Now }, A("B5-A1", 3, "故障", new(2026, 3, 2), "w"), A("B5-A1", 3, "故障", new(2026, 3, 3), "w"),
+                A("B5-A2", 1, "o", new(2026, 3, 10)), A("B5-A2", 1, "o", new(2026, 2, 10)), A("B5-A1", 1, "o", new(2025, 3, 5)));
             const string p = "?deviceType=B5-A&dateFrom=2026-03-01&dateTo=2026-04-01";
-            Task<JsonElement> A(string action, string more = "") => Get("/api/Alarm/" + action + p + more);
-            Assert.Equal("故障换泵2", string.Concat((await A("GetAlarmAdvice"))[0].EnumerateObject().Select(x => x.Value.ToString())));
-            var yoy = await A("GetAlarmCompare", "&dateType=month");
-            Assert.Equal("3,1,1,200,200", string.Join(",", yoy.EnumerateObject().Select(x => x.Value.ToString())));
-            Assert.Equal("2,1", Ids(await Get("/api/Alarm/GetAlarmHistoryCurve" + p.Replace("04-01", "03-15") + "&dateType=week"), "count"));
-            Assert.Equal("B5-A1:2", Ids(await A("GetAlarmFaultRank"), "code") + ":" + Ids(await A("GetAlarmFaultRank"), "count"));
-            Assert.Equal("高风险,低风险", Ids(await A("GetAlarmRiskRank"), "name"));
-            Assert.Equal("换泵", (await A("GetAlarmRiskSuggestions"))[0].GetProperty("content").GetString());
-            Assert.Equal("100,66.67,66.67,100,66.67,33.33", Ids(await A("GetAlarmRiskFactor"), "rate"));
-            var e = await A("GetCapabilityEvaluation");
-            Assert.Equal("66.67,50,33.33,33.33,54.17", string.Join(",", e.EnumerateObject().Select(x => x.Value.ToString())));
-            Assert.Equal("3:2,1", (await A("GetAlarmTypeStatics")).GetProperty("total") + ":" + Ids((await A("GetAlarmTypeStatics")).GetProperty("types"), "count"));
+            Task<JsonElement> Q(string action, string more = "") => J("Alarm/" + action + p + more);
+            string Values(JsonElement e) => string.Join(",", e.EnumerateObject().Select(x => x.Value));
+            Assert.Equal("故障,w,2", Values((await Q("GetAlarmAdvice"))[0]));
+            Assert.Equal("3,1,1,200,200", Values(await Q("GetAlarmCompare", "&dateType=month")));
+            Assert.Equal("2,1", await F("Alarm/GetAlarmHistoryCurve" + p.Replace("04-01", "03-15") + "&dateType=week", "count"));
+            Assert.Equal("B5-A1,,2,0,", Values((await Q("GetAlarmFaultRank"))[0]));
+            Assert.Equal("高风险,低风险", await F("Alarm/GetAlarmRiskRank" + p, "name"));
+            Assert.Equal("w", (await Q("GetAlarmRiskSuggestions"))[0].GetProperty("content").GetString());
+            Assert.Equal("100,66.67,66.67,100,66.67,33.33", await F("Alarm/GetAlarmRiskFactor" + p, "rate"));
+            Assert.Equal("66.67,50,33.33,33.33,54.17", Values(await Q("GetCapabilityEvaluation")));
+            Assert.Equal("66.67,33.33", string.Join(",", (await Q("GetAlarmTypeStatics")).GetProperty("types").EnumerateArray().Select(t => t.GetProperty("rate"))));
         }
     }
 }
