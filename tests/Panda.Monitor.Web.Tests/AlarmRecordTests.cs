@@ -56,8 +56,9 @@ namespace Panda.Monitor.Web.Tests
         [Fact]
         public async Task MonitoringShowsLimitsAndState()
         {
-            _app.Seed(new PandaDevice { Code = "B5-M1", DeviceType = "B5-M" }, new AlarmSchem { DeviceType = "B5-M", State = true }, A("B5-M1", 1, "t", DateTime.Now));
-            _app.Seed(new AlarmInfoDetail { SchemeID = _app.Query(db => db.AlarmSchem.Single(s => s.DeviceType == "B5-M").ID), SensorName = "t", UpperLimit = 1 });
+            var scheme = new AlarmSchem { DeviceType = "B5-M", State = true };
+            _app.Seed(new PandaDevice { Code = "B5-M1", DeviceType = "B5-M" }, scheme, A("B5-M1", 1, "t", DateTime.Now));
+            _app.Seed(new AlarmInfoDetail { SchemeID = scheme.ID, SensorName = "t", UpperLimit = 1 });
             _app.Seed(new DeviceSensor { DeviceCode = "B5-M1", Name = "t", Value = 2 }, new DeviceSensor { DeviceCode = "B5-M1", Name = "x" });
             var m = (await J("Device/GetDeviceAlarmMonitoring?deviceType=B5-M&deviceCode=B5-M1")).EnumerateArray().Single();
             Assert.Equal("t1True", m.GetProperty("name").GetString() + m.GetProperty("upperLimit") + m.GetProperty("isAlarm"));
@@ -66,8 +67,7 @@ namespace Panda.Monitor.Web.Tests
         [Fact]
         public async Task AnalysisOverPeriod()
         {
-            _app.Seed(new PandaDevice { Code = "B5-A1", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A2", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A3", DeviceType = "B5-A" },
-                new DeviceSensor { DeviceCode = "B5-A1", Time = DateTime.Now }, A("B5-A1", 3, "故障", new(2026, 3, 2), "w"), A("B5-A1", 3, "故障", new(2026, 3, 3), "w"),
+            _app.Seed(new PandaDevice { Code = "B5-A1", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A2", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A3", DeviceType = "B5-A" }, new DeviceSensor { DeviceCode = "B5-A1", Time = DateTime.Now }, A("B5-A1", 3, "故障", new(2026, 3, 2), "w"), A("B5-A1", 3, "故障", new(2026, 3, 3), "w"),
                 A("B5-A2", 1, "o", new(2026, 3, 10)), A("B5-A2", 1, "o", new(2026, 2, 10)), A("B5-A1", 1, "o", new(2025, 3, 5)));
             const string p = "?deviceType=B5-A&dateFrom=2026-03-01&dateTo=2026-04-01";
             Task<JsonElement> Q(string action, string more = "") => J("Alarm/" + action + p + more);

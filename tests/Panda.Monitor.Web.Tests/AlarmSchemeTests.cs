@@ -30,8 +30,8 @@ namespace Panda.Monitor.Web.Tests
         [Fact]
         public async Task SchemesGiveRulesTagsAndPassRate()
         {
-            _app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1" },
-                new SensorHistory { DeviceCode = "B5-S1", SensorName = "p", Time = new DateTime(2026, 1, 1), Value = 0.5 }, new SensorHistory { DeviceCode = "B5-S1", SensorName = "p", Time = new DateTime(2026, 1, 2), Value = 2 });
+            SensorHistory H(double v) => new SensorHistory { DeviceCode = "B5-S1", SensorName = "p", Time = new DateTime(2026, 1, 1), Value = v };
+            _app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1" }, H(0.5), H(2));
             var id = await Call("Alarm/InsertAlarmSchemeName", new AlarmSchem { Name = "B5", DeviceType = "B5-S", DeviceCodes = "B5-S1", State = true });
             await Call("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = int.Parse(id), SensorName = "p", UpperLimit = 1, LowerLimit = 0 });
             Assert.Equal(1, (await J("Alarm/GetAlarmSchemeList?deviceType=B5-S&devicecodes=B5-S1"))[0].GetProperty("details").GetArrayLength());
@@ -49,8 +49,9 @@ namespace Panda.Monitor.Web.Tests
         [Fact]
         public async Task DatabaseJobOpensAndEndsAlarmsAndSourceSwitchesToPlatform()
         {
-            _app.Seed(new PandaDevice { Code = "B5-E1", DeviceType = "B5-E" }, new AlarmSchem { DeviceType = "B5-E", State = true });
-            _app.Seed(new AlarmInfoDetail { SchemeID = _app.Query(db => db.AlarmSchem.Single(s => s.DeviceType == "B5-E").ID), SensorName = "h", UpperLimit = 3, Level = 3 });
+            var scheme = new AlarmSchem { DeviceType = "B5-E", State = true };
+            _app.Seed(new PandaDevice { Code = "B5-E1", DeviceType = "B5-E" }, scheme);
+            _app.Seed(new AlarmInfoDetail { SchemeID = scheme.ID, SensorName = "h", UpperLimit = 3, Level = 3 });
             _app.Seed(new DeviceSensor { DeviceCode = "B5-E1", Name = "h", Value = 5 });
             List<AlarmRecord> Alarms() => _app.Query(db => db.AlarmRecord.Where(a => a.DeviceCode == "B5-E1").ToList());
             Assert.True(Alarms().Single().EndTime == null && Alarms().Single().Level == 3);

@@ -49,6 +49,22 @@ namespace Panda.Monitor.Infrastructure
     {
         public static string[] Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
+        public static DateTime? Time(string s) => DateTime.TryParse(s, out var t) ? t : null;
+
+        public static string LevelText(int level) => level switch { 0 => "正常", 1 => "低风险", 2 => "中风险", _ => "高风险" };
+
+        // 逗号分隔的筛选值，空或含“全部”时不筛选
+        public static string[] Pick(string s) => Split(s).Contains("全部") ? Array.Empty<string>() : Split(s);
+
+        // 权限内的报警；current：true未结束，false已结束，null全部
+        public static IQueryable<AlarmRecord> Alarms(this BaseDBContext db, int userID, bool userAccess, bool? current, DateTime? from = null, DateTime? to = null, string deviceTypes = null)
+        {
+            var types = Pick(deviceTypes);
+            var codes = db.VisibleDevices(userID, userAccess).Select(d => d.Code);
+            return db.AlarmRecord.Where(a => codes.Contains(a.DeviceCode) && (current != true || a.EndTime == null) && (current != false || a.EndTime != null)
+                && (from == null || a.AlarmTime >= from) && (to == null || a.AlarmTime <= to) && (types.Length == 0 || types.Contains(a.DeviceType)));
+        }
+
         public static bool Out(this AlarmInfoDetail r, double? v) => v > r.UpperLimit || v < r.LowerLimit;
 
         public static List<(AlarmSchem S, SensorAlarmInfo R)> Started(this BaseDBContext db) => (from s in db.AlarmSchem

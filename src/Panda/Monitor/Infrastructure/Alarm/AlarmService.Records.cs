@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Panda.Common;
 using Panda.Monitor.ApplicationCore;
-using static Panda.Monitor.Infrastructure.AlarmQuery;
+using static Panda.Monitor.Infrastructure.AlarmRules;
 
 namespace Panda.Monitor.Infrastructure
 {
@@ -14,7 +14,7 @@ namespace Panda.Monitor.Infrastructure
         private IQueryable<AlarmRecord> Current(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess)
         {
             var levels = Pick(level).Select(int.Parse).ToList();
-            string[] types = Pick(type), codes = AlarmRules.Split(code);
+            string[] types = Pick(type), codes = Split(code);
             return _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType)
                 .Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Length == 0 || types.Contains(a.Type)) && (codes.Length == 0 || codes.Contains(a.DeviceCode)));
         }

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Panda.Common;
 using Panda.Monitor.ApplicationCore;
-using static Panda.Monitor.Infrastructure.AlarmQuery;
+using static Panda.Monitor.Infrastructure.AlarmRules;
 
 namespace Panda.Monitor.Infrastructure
 {
