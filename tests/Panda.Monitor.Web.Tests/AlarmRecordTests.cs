@@ -75,7 +75,7 @@ namespace Panda.Monitor.Web.Tests
             Assert.Equal("故障,w,2", Values((await Q("GetAlarmAdvice"))[0]));
             Assert.Equal("3,1,1,200,200", Values(await Q("GetAlarmCompare", "&dateType=month")));
             Assert.Equal("2,1", await F("Alarm/GetAlarmHistoryCurve" + p.Replace("04-01", "03-15") + "&dateType=week", "count"));
-            Assert.Equal("B5-A1,,2,0,", Values((await Q("GetAlarmFaultRank"))[0]));
+            Assert.Equal("B5-A1,,2,100,w", Values((await Q("GetAlarmFaultRank"))[0]));
             Assert.Equal("高风险,低风险", await F("Alarm/GetAlarmRiskRank" + p, "name"));
             Assert.Equal("w", (await Q("GetAlarmRiskSuggestions"))[0].GetProperty("content").GetString());
             Assert.Equal("100,66.67,66.67,100,66.67,33.33", await F("Alarm/GetAlarmRiskFactor" + p, "rate"));

@@ -37,14 +37,18 @@ namespace Panda.Monitor.Infrastructure
 
         private static double Rate(int part, int whole) => whole == 0 ? 0 : Math.Round(100.0 * part / whole, 2);
 
-        private static List<AlarmFaultModel> Top<T>(List<AlarmRecord> list, Func<AlarmRecord, T> key, Func<T, string> name) => list.Where(a => a.FeedBack != null).GroupBy(key)
-            .Select(g => g.GroupBy(a => a.FeedBack).MaxBy(f => f.Count())).Select(f => new AlarmFaultModel { Name = name(key(f.First())), Content = f.Key, Count = f.Count() }).ToList();
+        // 按key分组：数量、占比、用得最多的反馈
+        private static List<AlarmFaultModel> Group<T>(List<AlarmRecord> list, Func<AlarmRecord, T> key, Func<T, string> name) => list.GroupBy(key).Select(g => new AlarmFaultModel { Code = g.Key.ToString(),
+            Name = name(g.Key), Count = g.Count(), Rate = Rate(g.Count(), list.Count), Content = g.Where(a => a.FeedBack != null).GroupBy(a => a.FeedBack).MaxBy(f => f.Count())?.Key }).OrderByDescending(m => m.Count).ToList();
 
         public async Task<IEnumerable<AlarmAdvice>> GetAlarmAdvice(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            Top(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Type, t => t).Select(m => new AlarmAdvice { Type = m.Name, Advice = m.Content, Count = m.Count });
+            Group(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Type, t => t).Where(m => m.Content != null).Select(m => new AlarmAdvice { Type = m.Name, Advice = m.Content, Count = m.Count });
+
+        public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
+            Group(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Level, LevelText);
 
         public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskSuggestions(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            Top(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Level, LevelText);
+            (await GetAlarmRiskRank(deviceType, dateFrom, dateTo, userID, userAccess)).Where(m => m.Content != null);
 
         private static DateTime Step(DateTime d, string dateType, int n) => dateType switch { "day" => d.AddDays(n), "week" => d.AddDays(7 * n), "month" => d.AddMonths(n), _ => d.AddYears(n) };
 
@@ -75,11 +79,8 @@ namespace Panda.Monitor.Infrastructure
         {
             var faults = (await Span(deviceType, dateFrom, dateTo, userID, userAccess)).Where(a => a.Type == "故障").ToList();
             var names = await _db.PandaDevice.Where(d => faults.Select(a => a.DeviceCode).Contains(d.Code)).ToDictionaryAsync(d => d.Code, d => d.Name);
-            return faults.GroupBy(a => a.DeviceCode).Select(g => new AlarmFaultModel { Code = g.Key, Name = names[g.Key], Count = g.Count() }).OrderByDescending(m => m.Count).ToList();
+            return Group(faults, a => a.DeviceCode, c => names[c]);
         }
-
-        public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            (await Span(deviceType, dateFrom, dateTo, userID, userAccess)).GroupBy(a => a.Level).OrderByDescending(g => g.Key).Select(g => new AlarmFaultModel { Name = LevelText(g.Key), Count = g.Count() }).ToList();
 
         private Task<List<string>> Stations(string deviceType, int userID, bool userAccess) =>
             _db.VisibleDevices(userID, userAccess).Where(d => Pick(deviceType).Length == 0 || Pick(deviceType).Contains(d.DeviceType)).Select(d => d.Code).ToListAsync();
@@ -107,7 +108,7 @@ namespace Panda.Monitor.Infrastructure
         public async Task<AlarmStatics> GetAlarmTypeStatics(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
         {
             var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
-            return new AlarmStatics { Total = list.Count, Types = list.GroupBy(a => a.Type).Select(g => new AlarmFaultModel { Name = g.Key, Count = g.Count(), Rate = Rate(g.Count(), list.Count) }).ToList() };
+            return new AlarmStatics { Total = list.Count, Types = Group(list, a => a.Type, t => t) };
         }
     }
 }

@@ -38,9 +38,11 @@ namespace Panda.Monitor.Infrastructure
             await _db.SaveChangesAsync();
         }
 
-        public Task StopAlarmScheme(int id) => _db.AlarmSchem.Where(s => s.ID == id).ExecuteUpdateAsync(s => s.SetProperty(x => x.State, false));
+        public Task StopAlarmScheme(int id) => State(id, false);
 
-        public Task StartAlarmScheme(int id) => _db.AlarmSchem.Where(s => s.ID == id).ExecuteUpdateAsync(s => s.SetProperty(x => x.State, true));
+        public Task StartAlarmScheme(int id) => State(id, true);
+
+        private Task State(int id, bool on) => _db.AlarmSchem.Where(s => s.ID == id).ExecuteUpdateAsync(s => s.SetProperty(x => x.State, on));
 
         public async Task<IEnumerable<AlarmSchemeInfo>> GetAlarmSchemeList(string deviceType, string alarmType, string name, string devicecodes, string groupNames)
         {
