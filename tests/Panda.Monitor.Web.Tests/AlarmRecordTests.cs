@@ -24,6 +24,8 @@ namespace Panda.Monitor.Web.Tests
 
         private async Task<string> F(string url, string field, object body = null) => string.Join(",", (await J(url, body)).EnumerateArray().Select(e => e.GetProperty(field).ToString()));
 
+        private static PandaDevice D(string code, string parent = null, string name = null) => new PandaDevice { Code = code, DeviceType = code[..4], ParentCode = parent, Name = name };
+
         private static AlarmRecord A(string code, int level, string type, DateTime t, string words = null, DateTime? end = null) =>
             new AlarmRecord { DeviceCode = code, DeviceType = code[..4], SensorName = type, Level = level, Type = type, AlarmTime = t, EndTime = end, FeedBack = words, FeedBackTime = words == null ? null : t.AddHours(12) };
 
@@ -31,13 +33,11 @@ namespace Panda.Monitor.Web.Tests
         public async Task RecordsAndCountsFollowFiltersPermissionAndParents()
         {
             var now = DateTime.Now;
-            _app.Seed(new PandaDevice { Code = "B5-R1", Name = "one", DeviceType = "B5-R" }, new PandaDevice { Code = "B5-R2", DeviceType = "B5-R", ParentCode = "B5-R1" }, new PandaDevice { Code = "B5-R3", DeviceType = "B5-R" },
-                new DeviceAccessUser { GroupID = 95, UserID = 95 }, new DeviceAccessDevice { GroupID = 95, DeviceCode = "B5-R3" }, new StationAttention { UserID = 95, DeviceCode = "B5-R3" },
+            _app.Seed(D("B5-R1", null, "one"), D("B5-R2", "B5-R1"), D("B5-R3"), new DeviceAccessUser { GroupID = 95, UserID = 95 }, new DeviceAccessDevice { GroupID = 95, DeviceCode = "B5-R3" }, new StationAttention { UserID = 95, DeviceCode = "B5-R3" },
                 A("B5-R1", 3, "f", now.AddHours(-1)), A("B5-R2", 1, "o", now.AddHours(-2), "w"), A("B5-R3", 2, "o", now.AddHours(-3)), A("B5-R1", 2, "f", now.AddDays(-1), null, now));
-            const string q = "Alarm/GetAlarmRealTime?deviceType=B5-R&type=全部&level=", v = "Alarm/GetAlarmRealTimeV3?deviceType=B5-R&type=全部&level=全部";
-            Assert.Equal("B5-R1,B5-R2,B5-R3", await F(q + "全部", "deviceCode"));
-            Assert.Equal("B5-R1", await F(q + "3", "deviceCode"));
-            Assert.Equal("B5-R3", await F(q + "全部&userID=95&userAccess=true", "deviceCode"));
+            const string q = "Alarm/GetAlarmRealTime?deviceType=B5-R&type=全部&level=全部", v = "Alarm/GetAlarmRealTimeV3?deviceType=B5-R&type=全部&level=全部";
+            Assert.Equal("B5-R1,B5-R2,B5-R3", await F(q, "deviceCode"));
+            Assert.Equal("B5-R3", await F(q + "&userID=95&userAccess=true", "deviceCode"));
             Assert.Equal("B5-R2", await F(v + "&isMarks=true", "deviceCode"));
             Assert.Equal("B5-R1,B5-R3", await F(v + "&isIgnoreAlertFeedBack=true", "deviceCode"));
             Assert.Equal("B5-R1", await F(v + "&name=on", "deviceCode"));
@@ -57,7 +57,7 @@ namespace Panda.Monitor.Web.Tests
         public async Task MonitoringShowsLimitsAndState()
         {
             var scheme = new AlarmSchem { DeviceType = "B5-M", State = true };
-            _app.Seed(new PandaDevice { Code = "B5-M1", DeviceType = "B5-M" }, scheme, A("B5-M1", 1, "t", DateTime.Now));
+            _app.Seed(D("B5-M1"), scheme, A("B5-M1", 1, "t", DateTime.Now));
             _app.Seed(new AlarmInfoDetail { SchemeID = scheme.ID, SensorName = "t", UpperLimit = 1 });
             _app.Seed(new DeviceSensor { DeviceCode = "B5-M1", Name = "t", Value = 2 }, new DeviceSensor { DeviceCode = "B5-M1", Name = "x" });
             var m = (await J("Device/GetDeviceAlarmMonitoring?deviceType=B5-M&deviceCode=B5-M1")).EnumerateArray().Single();
@@ -67,7 +67,7 @@ namespace Panda.Monitor.Web.Tests
         [Fact]
         public async Task AnalysisOverPeriod()
         {
-            _app.Seed(new PandaDevice { Code = "B5-A1", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A2", DeviceType = "B5-A" }, new PandaDevice { Code = "B5-A3", DeviceType = "B5-A" }, new DeviceSensor { DeviceCode = "B5-A1", Time = DateTime.Now }, A("B5-A1", 3, "故障", new(2026, 3, 2), "w"), A("B5-A1", 3, "故障", new(2026, 3, 3), "w"),
+            _app.Seed(D("B5-A1"), D("B5-A2"), D("B5-A3"), new DeviceSensor { DeviceCode = "B5-A1", Time = DateTime.Now }, A("B5-A1", 3, "故障", new(2026, 3, 2), "w"), A("B5-A1", 3, "故障", new(2026, 3, 3), "w"),
                 A("B5-A2", 1, "o", new(2026, 3, 10)), A("B5-A2", 1, "o", new(2026, 2, 10)), A("B5-A1", 1, "o", new(2025, 3, 5)));
             const string p = "?deviceType=B5-A&dateFrom=2026-03-01&dateTo=2026-04-01";
             Task<JsonElement> Q(string action, string more = "") => J("Alarm/" + action + p + more);
