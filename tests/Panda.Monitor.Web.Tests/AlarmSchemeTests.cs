@@ -33,7 +33,10 @@ namespace Panda.Monitor.Web.Tests
             SensorHistory H(double v) => new SensorHistory { DeviceCode = "B5-S1", SensorName = "p", Time = new DateTime(2026, 1, 1), Value = v };
             _app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1" }, H(0.5), H(2));
             var id = await Call("Alarm/InsertAlarmSchemeName", new AlarmSchem { Name = "B5", DeviceType = "B5-S", DeviceCodes = "B5-S1", State = true });
-            await Call("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = int.Parse(id), SensorName = "p", UpperLimit = 1, LowerLimit = 0 });
+            await Call("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = int.Parse(id), SensorName = "p", UpperLimit = 5, LowerLimit = 0 });
+            var detail = _app.Query(db => db.AlarmInfoDetail.Single(d => d.SchemeID == int.Parse(id)));
+            detail.UpperLimit = 1;
+            Assert.Equal("修改成功", await Call("Alarm/UpdateAlarmInfoDetail", detail));
             Assert.Equal(1, (await J("Alarm/GetAlarmSchemeList?deviceType=B5-S&devicecodes=B5-S1"))[0].GetProperty("details").GetArrayLength());
             Assert.Equal("报警策略明细不存在", await Call("Alarm/UpdateAlarmInfoDetail", new AlarmInfoDetail()));
             Assert.Equal("[\"T1\"]", await Call("Alarm/GetTagNameList", new IndecatorM { DeviceCode = "B5-S1", IndexName = "p" }));
