@@ -45,6 +45,7 @@ namespace Panda.Monitor.Infrastructure
         public override ValueTask<int> SavedChangesAsync(SaveChangesCompletedEventData data, int result, CancellationToken token = default) => new(SavedChanges(data, result));
     }
 
+    // 报警规则（启用的策略）与报警查询
     public static class AlarmRules
     {
         public static string[] Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -93,9 +94,10 @@ namespace Panda.Monitor.Infrastructure
             var open = db.AlarmRecord.Where(a => a.EndTime == null && codes.Contains(a.DeviceCode)).ToList();
             foreach (var s in sensors)
             {
-                var (_, sc, r) = rules.Where(r => r.Code == s.DeviceCode && r.R.SensorName == s.Name && r.R.Out(s.Value)).OrderBy(r => -r.R.Level).FirstOrDefault();
+                var own = rules.FindAll(r => r.Code == s.DeviceCode && r.R.SensorName == s.Name);
+                var (_, sc, r) = own.Where(r => r.R.Out(s.Value)).OrderBy(r => -r.R.Level).FirstOrDefault();
                 var alarm = open.FirstOrDefault(a => a.DeviceCode == s.DeviceCode && a.SensorName == s.Name);
-                if (alarm != null && r == null) alarm.EndTime = DateTime.Now;
+                if (alarm != null && r == null && own.Count > 0) alarm.EndTime = DateTime.Now;
                 if (alarm == null && r != null)
                     db.AlarmRecord.Add(new AlarmRecord { DeviceCode = s.DeviceCode, DeviceType = sc.DeviceType, SensorName = s.Name, Level = r.Level, Type = r.AlarmType ?? sc.AlarmType, Content = r.Message ?? s.Name + "超限", Value = s.Value, AlarmTime = DateTime.Now });
             }
