@@ -32,6 +32,10 @@ namespace Panda.Monitor.ApplicationCore
     public class RemoteOperationLog
     {
         public int ID { get; set; }
+        public string DeviceCode { get; set; }
+        public string Content { get; set; }
+        public string UserName { get; set; }
+        public DateTime OperateTime { get; set; }
     }
 
     public class DeviceRunLog

@@ -11,7 +11,13 @@ namespace Panda.Monitor.ApplicationCore
     public class IndexStatSum { }
     public class NameData { }
     public class DeviceType { }
-    public class DeviceTotal { }
+    public class DeviceTotal
+    {
+        public int Total { get; set; }
+        public int OnLine { get; set; }
+        public int OffLine { get; set; }
+        public int Alarm { get; set; }
+    }
     public class DeviceOnLineStat { }
     public class DeviceInfo { }
     public class DeviceSensorData { }
