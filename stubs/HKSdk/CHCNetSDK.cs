@@ -1,5 +1,5 @@
-// Managed stand-in for Hikvision's HCNetSDK (the native door-controller SDK): only the calls DoorService makes.
-// Login, alarm channel and logout talk over HTTP to the door-device host of stubs/PlatformStandIn at ip:port.
+// Managed stand-in for Hikvision's HCNetSDK, the door controllers' native SDK: only the calls DoorService makes.
+// Login and the alarm channel talk over HTTP to the door-device host of stubs/PlatformStandIn at ip:port.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -7,82 +7,58 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;
 
-namespace HKSdk
+namespace HKSdk;
+
+public static class CHCNetSDK
 {
-    public static class CHCNetSDK
+    public const int COMM_ALARM_ACS = 0x5002, MAJOR_ALARM = 1, MAJOR_EVENT = 5;
+
+    public class NET_DVR_ACS_ALARM_INFO
     {
-        public const int COMM_ALARM_ACS = 0x5002, MAJOR_ALARM = 1, MAJOR_EVENT = 5, NET_DVR_PASSWORD_ERROR = 1, NET_DVR_NETWORK_FAIL_CONNECT = 7;
+        public uint dwMajor { get; set; }
+        public uint dwMinor { get; set; }
+        public DateTime struTime { get; set; }
+        public uint dwDoorNo { get; set; }
+        public uint dwCardReaderNo { get; set; }
+        public string sEmployeeNo { get; set; }
+        public string sName { get; set; }
+    }
 
-        public class NET_DVR_ALARMER { public string sDeviceIP { get; set; } }
+    public delegate bool MSGCallBack(int lCommand, string sDeviceIP, NET_DVR_ACS_ALARM_INFO pAlarmInfo);
 
-        public class NET_DVR_ACS_ALARM_INFO
+    private static readonly HttpClient Http = new HttpClient();
+    private static readonly ConcurrentDictionary<int, (string Url, string Ip)> Users = new();
+    private static readonly ConcurrentDictionary<int, Timer> Chans = new();
+    private static MSGCallBack _callBack;
+    private static int _next;
+
+    // 设备拒绝（用户名或密码错误）时返回-1
+    public static int NET_DVR_Login_V30(string ip, int port, string user, string pass)
+    {
+        var url = $"http://{ip}:{port}/SDK";
+        if (!Http.PostAsJsonAsync(url + "/login", new { user, pass }).Result.IsSuccessStatusCode) return -1;
+        Users[++_next] = (url, ip);
+        return _next;
+    }
+
+    public static void NET_DVR_SetDVRMessageCallBack_V31(MSGCallBack callBack) => _callBack = callBack;
+
+    // 布防：轮询设备上报的事件，交给回调
+    public static int NET_DVR_SetupAlarmChan_V41(int userID)
+    {
+        if (!Users.TryGetValue(userID, out var u)) return -1;
+        Chans[++_next] = new Timer(_ =>
         {
-            public uint dwMajor { get; set; }
-            public uint dwMinor { get; set; }
-            public DateTime struTime { get; set; }
-            public uint dwDoorNo { get; set; }
-            public uint dwCardReaderNo { get; set; }
-            public string sEmployeeNo { get; set; }
-            public string sName { get; set; }
-        }
-
-        public delegate bool MSGCallBack_V31(int lCommand, NET_DVR_ALARMER pAlarmer, NET_DVR_ACS_ALARM_INFO pAlarmInfo, IntPtr pUser);
-
-        private static readonly HttpClient Http = new HttpClient();
-        private static readonly ConcurrentDictionary<int, (string Url, string Ip)> Users = new();
-        private static readonly ConcurrentDictionary<int, Timer> Chans = new();
-        private static MSGCallBack_V31 _callBack;
-        private static uint _error;
-        private static int _next;
-
-        public static bool NET_DVR_Init() => true;
-
-        public static uint NET_DVR_GetLastError() => _error;
-
-        public static int NET_DVR_Login_V30(string sDVRIP, int wDVRPort, string sUserName, string sPassword)
-        {
-            var url = $"http://{sDVRIP}:{wDVRPort}/SDK";
             try
             {
-                var res = Http.PostAsJsonAsync(url + "/login", new { user = sUserName, pass = sPassword }).Result;
-                if (!res.IsSuccessStatusCode) { _error = NET_DVR_PASSWORD_ERROR; return -1; }
+                foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>(u.Url + "/events").Result) _callBack?.Invoke(COMM_ALARM_ACS, u.Ip, e);
             }
-            catch (HttpRequestException) { _error = NET_DVR_NETWORK_FAIL_CONNECT; return -1; }
-            var id = Interlocked.Increment(ref _next) - 1;
-            Users[id] = (url, sDVRIP);
-            return id;
-        }
-
-        public static bool NET_DVR_SetDVRMessageCallBack_V31(MSGCallBack_V31 fMessageCallBack, IntPtr pUser)
-        {
-            _callBack = fMessageCallBack;
-            return true;
-        }
-
-        /// <summary>布防：设备上报的事件经回调交给调用方</summary>
-        public static int NET_DVR_SetupAlarmChan_V41(int lUserID)
-        {
-            if (!Users.TryGetValue(lUserID, out var u)) return -1;
-            var chan = Interlocked.Increment(ref _next);
-            Chans[chan] = new Timer(_ =>
-            {
-                try
-                {
-                    foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>(u.Url + "/events").Result)
-                        _callBack?.Invoke(COMM_ALARM_ACS, new NET_DVR_ALARMER { sDeviceIP = u.Ip }, e, IntPtr.Zero);
-                }
-                catch (Exception) { }
-            }, null, 0, 300);
-            return chan;
-        }
-
-        public static bool NET_DVR_CloseAlarmChan_V30(int lAlarmHandle)
-        {
-            if (!Chans.TryRemove(lAlarmHandle, out var t)) return false;
-            t.Dispose();
-            return true;
-        }
-
-        public static bool NET_DVR_Logout(int lUserID) => Users.TryRemove(lUserID, out _);
+            catch (Exception) { }
+        }, null, 0, 300);
+        return _next;
     }
+
+    public static bool NET_DVR_CloseAlarmChan_V30(int handle) => Chans.TryRemove(handle, out var t) && t.Change(-1, -1);
+
+    public static bool NET_DVR_Logout(int userID) => Users.TryRemove(userID, out _);
 }

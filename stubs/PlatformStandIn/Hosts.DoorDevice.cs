@@ -1,6 +1,6 @@
-// Stands in for the door controllers of stubs/door-devices.json, found by the address they are called at: the
-// HK device SDK's login and alarm channel (called by the managed SDK stand-in stubs/HKSdk) and the ISAPI
-// basic-information page. POST /SDK/events is what a card swipe or a door alarm at the controller would cause.
+// Stands in for the door controllers of stubs/door-devices.json, each found by the address it is called at: the
+// HK device SDK's login and alarm channel (called by the managed SDK stand-in stubs/HKSdk) and the ISAPI basic-
+// information page. POST /SDK/events is what a card swipe or a door alarm at the controller causes.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
@@ -16,9 +16,9 @@ public static partial class Hosts
         app.MapPost("/SDK/login", async (HttpContext c) =>
         {
             var (d, b) = (Device(c), await JsonNode.ParseAsync(c.Request.Body));
-            return d != null && (string)d["user"] == (string)b["user"] && (string)d["password"] == (string)b["pass"] ? Results.Ok() : Results.Unauthorized();
+            return (string)d?["user"] == (string)b["user"] && (string)d?["password"] == (string)b["pass"] ? Results.Ok() : Results.Unauthorized();
         });
-        app.MapPost("/SDK/events", async (HttpContext c) => { Queue(c).Enqueue(await JsonNode.ParseAsync(c.Request.Body)); });
+        app.MapPost("/SDK/events", async (HttpContext c) => Queue(c).Enqueue(await JsonNode.ParseAsync(c.Request.Body)));
         app.MapGet("/SDK/events", (HttpContext c) =>
         {
             var list = new List<JsonNode>();
@@ -27,11 +27,10 @@ public static partial class Hosts
         });
         app.MapGet("/ISAPI/System/deviceInfo", (HttpContext c) =>
         {
-            if (Device(c) is not JsonNode d) return Results.NotFound();
             XNamespace ns = "http://www.hikvision.com/ver20/XMLSchema";
-            var x = new XElement(ns + "DeviceInfo", new XAttribute("version", "2.0"), new XElement(ns + "deviceName", (string)d["name"]),
-                new XElement(ns + "model", (string)d["model"]), new XElement(ns + "serialNumber", (string)d["serial"]), new XElement(ns + "firmwareVersion", (string)d["firmware"]));
-            return Results.Content(x.ToString(), "application/xml");
+            var d = Device(c);
+            return d == null ? Results.NotFound() : Results.Content(new XElement(ns + "DeviceInfo", new XElement(ns + "model", (string)d["model"]),
+                new XElement(ns + "serialNumber", (string)d["serial"]), new XElement(ns + "firmwareVersion", (string)d["firmware"])).ToString(), "application/xml");
         });
     }
 }

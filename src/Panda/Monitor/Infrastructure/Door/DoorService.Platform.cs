@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using HKSdk;
+using Microsoft.Extensions.DependencyInjection;
+using Panda.Common;
+using Panda.Monitor.ApplicationCore;
+
+namespace Panda.Monitor.Infrastructure;
+
+// 门禁控制与人员下发（海康ISC平台），ISC平台列表，门禁主机（海康设备SDK、ISAPI）
+public partial class DoorService
+{
+    private static readonly HttpClient Http = new HttpClient();
+    private static readonly ConcurrentDictionary<string, int> Logins = new(), Chans = new();
+
+    // ISC（artemis网关）调用：对方法、Accept、Content-Type、x-ca-key与路径做HMAC-SHA256签名
+    private static async Task<JsonElement> Isc(ISCHostParam h, string api, object body = null)
+    {
+        var path = "/artemis/api" + api;
+        var req = new HttpRequestMessage(HttpMethod.Post, $"http://{h.Host}{path}") { Content = JsonContent.Create(body ?? new { pageNo = 1, pageSize = 1000 }) };
+        var sign = HMACSHA256.HashData(Encoding.UTF8.GetBytes(h.AppSecret), Encoding.UTF8.GetBytes($"POST\n*/*\n{req.Content.Headers.ContentType}\nx-ca-key:{h.AppKey}\n{path}"));
+        req.Headers.Add("Accept", "*/*");
+        req.Headers.Add("X-Ca-Key", h.AppKey);
+        req.Headers.Add("X-Ca-Signature-Headers", "x-ca-key");
+        req.Headers.Add("X-Ca-Signature", Convert.ToBase64String(sign));
+        var json = await (await Http.SendAsync(req)).EnsureSuccessStatusCode().Content.ReadFromJsonAsync<JsonElement>();
+        return json.GetProperty("code").GetString() == "0" ? json.GetProperty("data") : throw new Exception(json.GetProperty("msg").GetString());
+    }
+
+    private static async Task<List<T>> IscList<T>(ISCHostParam h, string api, object body = null, string field = "list") =>
+        (await Isc(h, api, body)).GetProperty(field).Deserialize<List<T>>(JsonSerializerOptions.Web);
+
+    private static ISCHostParam IscHost => new() { Host = ConfigHelper.Get("IscHost"), AppKey = ConfigHelper.Get("IscAppKey"), AppSecret = ConfigHelper.Get("IscAppSecret") };
+
+    private DoorInfoResult Door(string code) => _db.Door.FirstOrDefault(d => d.Code == code) ?? throw new Exception("门禁不存在！");
+
+    // ISC平台的门禁可做与当前锁状态不同的控制
+    public Task<DoorAbilityResult> GetDoorAbilityAsync(string code)
+    {
+        var d = Door(code);
+        bool Can(int s) => d.Platform == "ISC" && d.LockState != s;
+        return Task.FromResult(new DoorAbilityResult { AlwaysOpen = Can(0), Close = Can(1), Open = Can(2), AlwaysClose = Can(3) });
+    }
+
+    public async Task ControlDoorAsync(DoorControlParam p)
+    {
+        var d = Door(p.Code);
+        var r = (await Isc(IscHost, "/acs/v1/door/doControl", new { doorIndexCodes = new[] { d.IndexCode }, controlType = p.ControlType }))[0];
+        if (r.GetProperty("controlResultCode").GetInt32() != 0) throw new Exception(r.GetProperty("controlResultDesc").GetString());
+        var now = DateTime.Now;
+        d.LockState = p.ControlType;
+        _db.DoorStatus.Add(new DoorStatusResult { DoorCode = d.Code, LockState = p.ControlType, Time = now });
+        _db.DoorControlLog.Add(new DoorControlResult { DoorCode = d.Code, ControlType = p.ControlType, UserName = p.UserName, ControlTime = now });
+        _db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = d.Code, Content = d.Name + new[] { "常开", "关门", "开门", "常闭" }[p.ControlType], UserName = p.UserName, OperateTime = now });
+        await _db.SaveChangesAsync();
+    }
+
+    public async Task<string> SyncDoorPerson()
+    {
+        var users = (from u in _db.DoorUser join d in _db.Door on u.DoorCode equals d.Code where d.Platform == "ISC" select new { u.UserCode, u.UserName }).Distinct().ToList();
+        var r = await Isc(IscHost, "/resource/v1/person/batch/add", users.Select(u => new { clientId = u.UserCode, personId = u.UserCode, personName = u.UserName }));
+        return $"下发{users.Count}人，失败{r.GetProperty("failures").GetArrayLength()}人";
+    }
+
+    public Task<List<HKISC_AccessListResult>> GetHKISCAccessList(ISCHostParam p) => IscList<HKISC_AccessListResult>(p, "/acs/v1/privilege/group");
+
+    public Task<List<ISCDeviceInfo>> GetISCDeviceList(ISCHostParam p) => IscList<ISCDeviceInfo>(p, "/resource/v1/acsDevice/acsDeviceList");
+
+    public Task<List<ISCDoorInfo>> GetISCDoorList(ISCHostParam p) => IscList<ISCDoorInfo>(p, "/resource/v1/acsDoor/acsDoorList");
+
+    public async Task<List<StatusInfo>> GetISCDoorStatus(ISCHostParam p) =>
+        await IscList<StatusInfo>(p, "/acs/v1/door/states", new { doorIndexCodes = (await GetISCDoorList(p)).Select(d => d.DoorIndexCode) }, "authDoorList");
+
+    public async Task<DeviceBasicData> GetYSDeviceInfo(string ip)
+    {
+        var x = XElement.Parse(await Http.GetStringAsync($"http://{ip}/ISAPI/System/deviceInfo"));
+        string V(string n) => x.Elements().FirstOrDefault(e => e.Name.LocalName == n)?.Value;
+        return new DeviceBasicData { Model = V("model"), SerialNumber = V("serialNumber"), FirmwareVersion = V("firmwareVersion") };
+    }
+
+    public Task<int> HKSDKDeviceLogin(string ip, string port, string user, string pass)
+    {
+        var id = CHCNetSDK.NET_DVR_Login_V30(ip, int.Parse(port), user, pass);
+        if (id >= 0) Logins[ip] = id;
+        return Task.FromResult(id);
+    }
+
+    public Task<bool> HKSDKSetAlarm(string ip)
+    {
+        CHCNetSDK.NET_DVR_SetDVRMessageCallBack_V31(OnAlarm);
+        var chan = Logins.TryGetValue(ip, out var id) ? CHCNetSDK.NET_DVR_SetupAlarmChan_V41(id) : -1;
+        if (chan >= 0) Chans[ip] = chan;
+        return Task.FromResult(chan >= 0);
+    }
+
+    public Task<bool> HKSDKDeleteDevice(string ip)
+    {
+        if (Chans.TryRemove(ip, out var chan)) CHCNetSDK.NET_DVR_CloseAlarmChan_V30(chan);
+        return Task.FromResult(Logins.TryRemove(ip, out var id) && CHCNetSDK.NET_DVR_Logout(id));
+    }
+
+    // 布防回调：通行事件记为通行记录，报警记为门禁报警
+    private static bool OnAlarm(int command, string ip, CHCNetSDK.NET_DVR_ACS_ALARM_INFO e)
+    {
+        using var scope = ServiceProviderHelper.ServiceProvider.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<BaseDBContext>();
+        var d = db.Door.FirstOrDefault(d => d.Ip == ip && d.IndexCode == e.dwDoorNo.ToString());
+        if (command != CHCNetSDK.COMM_ALARM_ACS || d == null) return false;
+        if (e.dwMajor == CHCNetSDK.MAJOR_EVENT)
+            db.DoorPassRecord.Add(new PersonTrackRecordResult { DoorCode = d.Code, UserCode = e.sEmployeeNo, UserName = e.sName, Direction = e.dwCardReaderNo == 1 ? "进" : "出", PassTime = e.struTime });
+        else
+            db.AlarmRecord.Add(new AlarmRecord { DeviceCode = d.Code, DeviceType = "门禁", Type = "门禁报警", Level = 1, Content = $"{d.Name}报警(0x{e.dwMinor:X})", AlarmTime = e.struTime });
+        return db.SaveChanges() > 0;
+    }
+}
