@@ -1,5 +1,5 @@
-// Managed stand-in for Hikvision's HCNetSDK, the door controllers' native SDK: only the calls DoorService makes.
-// Login and the alarm channel talk over HTTP to the door-device host of stubs/PlatformStandIn at ip:port.
+// Managed stand-in for Hikvision's HCNetSDK, the door controllers' native SDK: only the calls DoorService makes. Login
+// and the alarm channel talk over HTTP to the door-device host of stubs/PlatformStandIn at ip:port.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace HKSdk;
 
 public static class CHCNetSDK
 {
-    public const int COMM_ALARM_ACS = 0x5002, MAJOR_ALARM = 1, MAJOR_EVENT = 5;
+    public const int COMM_ALARM_ACS = 0x5002, MAJOR_EVENT = 5;
 
     public class NET_DVR_ACS_ALARM_INFO
     {
@@ -43,7 +43,7 @@ public static class CHCNetSDK
 
     public static void NET_DVR_SetDVRMessageCallBack_V31(MSGCallBack callBack) => _callBack = callBack;
 
-    // 布防：轮询设备上报的事件，交给回调
+    // 布防：轮询设备上报的事件交给回调
     public static int NET_DVR_SetupAlarmChan_V41(int userID)
     {
         if (!Users.TryGetValue(userID, out var u)) return -1;
@@ -51,7 +51,7 @@ public static class CHCNetSDK
         {
             try
             {
-                foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>(u.Url + "/events").Result) _callBack?.Invoke(COMM_ALARM_ACS, u.Ip, e);
+                foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>(u.Url + "/events").Result) _callBack(COMM_ALARM_ACS, u.Ip, e);
             }
             catch (Exception) { }
         }, null, 0, 300);

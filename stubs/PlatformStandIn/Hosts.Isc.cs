@@ -1,6 +1,6 @@
-// Stands in for Hikvision's ISC platform (its artemis gateway): checks each call's HMAC-SHA256 signature with the key
-// and secret of stubs/door-devices.json, answers device, door and access-group lists from that file, door states from
-// memory (changed by door control) and person sync from what it was sent (a person without a name is refused).
+// Stands in for Hikvision's ISC platform (its artemis gateway): checks each call's HMAC-SHA256 signature with the key and
+// secret of stubs/door-devices.json; lists devices, doors and access groups from that file; door states live in memory and
+// change by door control; person sync refuses a person without a name.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
@@ -8,10 +8,9 @@ using System.Text.Json.Nodes;
 
 public static partial class Hosts
 {
-    static JsonNode _doorData;
+    static JsonNode _doors;
 
-    static JsonNode DoorData(WebApplication app) =>
-        _doorData ??= JsonNode.Parse(File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "..", "door-devices.json")));
+    static JsonNode DoorData(WebApplication app) => _doors ??= JsonNode.Parse(File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "../door-devices.json")));
 
     static IEnumerable<JsonNode> Items(this JsonNode n) => n.AsArray();
 
@@ -20,30 +19,30 @@ public static partial class Hosts
         var data = DoorData(app);
         var states = new ConcurrentDictionary<string, int>(data["doors"].Items().ToDictionary(d => (string)d["indexCode"], d => (int)d["state"]));
         // controlType 0常开 1门闭 2门开 3常闭 -> doorState 1开门 2关门
-        object Control(string code, int type)
+        int Control(string door, int type)
         {
-            var ok = states.ContainsKey(code);
-            if (ok) states[code] = type % 2 == 0 ? 1 : 2;
-            return new { doorIndexCode = code, controlResultCode = ok ? 0 : 0x0053000c, controlResultDesc = ok ? "success" : "door not found" };
+            if (!states.ContainsKey(door)) return 0x53000c;
+            states[door] = type % 2 == 0 ? 1 : 2;
+            return 0;
         }
         app.MapPost("/artemis/api/{**api}", async (HttpContext c, string api) =>
         {
-            var (q, isc) = (c.Request, data["isc"]);
+            var (q, isc, b) = (c.Request, data["isc"], await JsonNode.ParseAsync(c.Request.Body));
             var text = $"POST\n{q.Headers.Accept}\n{q.ContentType}\nx-ca-key:{q.Headers["X-Ca-Key"]}\n{q.Path}";
-            var sign = Convert.ToBase64String(HMACSHA256.HashData(Encoding.UTF8.GetBytes((string)isc["appSecret"]), Encoding.UTF8.GetBytes(text)));
-            if (q.Headers["X-Ca-Key"] != (string)isc["appKey"] || q.Headers["X-Ca-Signature"] != sign) return Results.Unauthorized();
-            var b = await JsonNode.ParseAsync(q.Body);
+            var sign = HMACSHA256.HashData(Encoding.UTF8.GetBytes((string)isc["appSecret"]), Encoding.UTF8.GetBytes(text));
+            if (q.Headers["X-Ca-Key"] != (string)isc["appKey"] || q.Headers["X-Ca-Signature"] != Convert.ToBase64String(sign)) return Results.Unauthorized();
+            var doors = (b as JsonObject)?["doorIndexCodes"]?.Items().Select(x => (string)x);
             object answer = api switch
             {
                 "resource/v1/acsDevice/acsDeviceList" => new { list = data["devices"].Items().Select(d => new { acsDevIndexCode = d["indexCode"], acsDevName = d["name"], acsDevIp = d["ip"] }) },
                 "resource/v1/acsDoor/acsDoorList" => new { list = data["doors"].Items().Select(d => new { doorIndexCode = d["indexCode"], doorName = d["name"], acsDevIndexCode = d["device"] }) },
                 "acs/v1/privilege/group" => new { list = data["groups"] },
-                "acs/v1/door/states" => new { authDoorList = b["doorIndexCodes"].Items().Select(x => (string)x).Where(states.ContainsKey).Select(x => new { doorIndexCode = x, doorState = states[x] }) },
-                "acs/v1/door/doControl" => b["doorIndexCodes"].Items().Select(x => Control((string)x, (int)b["controlType"])).ToList(),
+                "acs/v1/door/states" => new { authDoorList = doors.Where(states.ContainsKey).Select(x => new { doorIndexCode = x, doorState = states[x] }) },
+                "acs/v1/door/doControl" => doors.Select(x => new { doorIndexCode = x, controlResultCode = Control(x, (int)b["controlType"]) }).ToList(),
                 "resource/v1/person/batch/add" => new
                 {
-                    successes = b.Items().Where(p => (string)p["personName"] != "").Select(p => new { clientId = p["clientId"], personId = p["personId"] }),
-                    failures = b.Items().Where(p => (string)p["personName"] == "").Select(p => new { clientId = p["clientId"], code = "0x00052102", msg = "personName is required" })
+                    successes = b.Items().Where(p => (string)p["personName"] != ""),
+                    failures = b.Items().Where(p => (string)p["personName"] == "").Select(p => new { clientId = p["clientId"], msg = "personName is required" })
                 },
                 _ => null
             };

@@ -21,19 +21,14 @@ public partial class DoorService
     public Task<List<CodeNameResult>> GetDoorListByCode(string code) =>
         _db.PandaDevice.Where(c => _db.Door.Any(d => d.RoomCode == code && d.DeviceCode == c.Code)).OrderBy(c => c.Code).Select(c => new CodeNameResult { Code = c.Code, Name = c.Name }).ToListAsync();
 
+    // 单位-机房-门禁
     public Task<List<DoorTreeResult>> GetDoorTree(QueryDoorTreeParam p)
     {
         var doors = Doors<DeviceInfoResult>(p.Name);
-        var codes = doors.Select(d => d.RoomCode).ToList();
-        var rooms = _db.PandaDevice.Where(r => codes.Contains(r.Code)).ToDictionary(r => r.Code, r => r.Name);
-        return Task.FromResult(doors.GroupBy(d => (d.UnitID, d.UnitName)).Select(u => new DoorTreeResult
-        {
-            Code = u.Key.UnitID.ToString(), Name = u.Key.UnitName,
-            Children = u.GroupBy(d => d.RoomCode ?? "").Select(r => new DoorTreeResult
-            {
-                Code = r.Key, Name = rooms.GetValueOrDefault(r.Key), Children = r.Select(d => new DoorTreeResult { Code = d.Code, Name = d.Name }).ToList()
-            }).ToList()
-        }).ToList());
+        var rooms = _db.PandaDevice.Where(r => doors.Select(d => d.RoomCode).Contains(r.Code)).ToDictionary(r => r.Code, r => r.Name);
+        DoorTreeResult N(string code, string name, IEnumerable<DoorTreeResult> children = null) => new() { Code = code, Name = name, Children = children?.ToList() };
+        return Task.FromResult(doors.GroupBy(d => (d.UnitID, d.UnitName)).Select(u => N(u.Key.UnitID + "", u.Key.UnitName,
+            u.GroupBy(d => d.RoomCode ?? "").Select(r => N(r.Key, rooms.GetValueOrDefault(r.Key), r.Select(d => N(d.Code, d.Name)))))).ToList());
     }
 
     public Task SaveDoorInfo(SaveDoorInfoParam p) => MultiSaveDoorInfo(new List<SaveDoorInfoParam> { p });

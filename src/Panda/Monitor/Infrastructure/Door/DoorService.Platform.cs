@@ -16,13 +16,13 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure;
 
-// 门禁控制与人员下发（海康ISC平台），ISC平台列表，门禁主机（海康设备SDK、ISAPI）
+// 门禁控制与人员下发、ISC平台列表（海康ISC），门禁主机（海康设备SDK、ISAPI）
 public partial class DoorService
 {
-    private static readonly HttpClient Http = new HttpClient();
+    private static readonly HttpClient Http = new();
     private static readonly ConcurrentDictionary<string, int> Logins = new(), Chans = new();
 
-    // ISC（artemis网关）调用：对方法、Accept、Content-Type、x-ca-key与路径做HMAC-SHA256签名
+    // ISC调用：HMAC-SHA256签名方法、Accept、Content-Type、x-ca-key与路径
     private static async Task<JsonElement> Isc(ISCHostParam h, string api, object body = null)
     {
         var path = "/artemis/api" + api;
@@ -53,22 +53,20 @@ public partial class DoorService
 
     public async Task ControlDoorAsync(DoorControlParam p)
     {
-        var d = Door(p.Code);
-        var r = (await Isc(IscHost, "/acs/v1/door/doControl", new { doorIndexCodes = new[] { d.IndexCode }, controlType = p.ControlType }))[0];
-        if (r.GetProperty("controlResultCode").GetInt32() != 0) throw new Exception(r.GetProperty("controlResultDesc").GetString());
-        var now = DateTime.Now;
-        d.LockState = p.ControlType;
-        _db.DoorStatus.Add(new DoorStatusResult { DoorCode = d.Code, LockState = p.ControlType, Time = now });
-        _db.DoorControlLog.Add(new DoorControlResult { DoorCode = d.Code, ControlType = p.ControlType, UserName = p.UserName, ControlTime = now });
-        _db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = d.Code, Content = d.Name + new[] { "常开", "关门", "开门", "常闭" }[p.ControlType], UserName = p.UserName, OperateTime = now });
+        var (d, now, t) = (Door(p.Code), DateTime.Now, p.ControlType);
+        var r = (await Isc(IscHost, "/acs/v1/door/doControl", new { doorIndexCodes = new[] { d.IndexCode }, controlType = t }))[0].GetProperty("controlResultCode");
+        if (r.GetInt32() != 0) throw new Exception("门禁控制失败：" + r);
+        d.LockState = t;
+        _db.DoorStatus.Add(new DoorStatusResult { DoorCode = d.Code, LockState = t, Time = now });
+        _db.DoorControlLog.Add(new DoorControlResult { DoorCode = d.Code, ControlType = t, UserName = p.UserName, ControlTime = now });
+        _db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = d.Code, Content = d.Name + "常开关门开门常闭".Substring(t * 2, 2), UserName = p.UserName, OperateTime = now });
         await _db.SaveChangesAsync();
     }
 
     public async Task<string> SyncDoorPerson()
     {
-        var users = (from u in _db.DoorUser join d in _db.Door on u.DoorCode equals d.Code where d.Platform == "ISC" select new { u.UserCode, u.UserName }).Distinct().ToList();
-        var r = await Isc(IscHost, "/resource/v1/person/batch/add", users.Select(u => new { clientId = u.UserCode, personId = u.UserCode, personName = u.UserName }));
-        return $"下发{users.Count}人，失败{r.GetProperty("failures").GetArrayLength()}人";
+        var users = _db.DoorUser.Where(u => _db.Door.Any(d => d.Code == u.DoorCode && d.Platform == "ISC")).Select(u => new { clientId = u.UserCode, personId = u.UserCode, personName = u.UserName }).Distinct().ToList();
+        return $"下发{users.Count}人，失败{(await Isc(IscHost, "/resource/v1/person/batch/add", users)).GetProperty("failures").GetArrayLength()}人";
     }
 
     public Task<List<HKISC_AccessListResult>> GetHKISCAccessList(ISCHostParam p) => IscList<HKISC_AccessListResult>(p, "/acs/v1/privilege/group");
@@ -108,7 +106,7 @@ public partial class DoorService
         return Task.FromResult(Logins.TryRemove(ip, out var id) && CHCNetSDK.NET_DVR_Logout(id));
     }
 
-    // 布防回调：通行事件记为通行记录，报警记为门禁报警
+    // 布防回调：通行事件记为通行记录，其余记为门禁报警
     private static bool OnAlarm(int command, string ip, CHCNetSDK.NET_DVR_ACS_ALARM_INFO e)
     {
         using var scope = ServiceProviderHelper.ServiceProvider.CreateScope();
@@ -118,7 +116,7 @@ public partial class DoorService
         if (e.dwMajor == CHCNetSDK.MAJOR_EVENT)
             db.DoorPassRecord.Add(new PersonTrackRecordResult { DoorCode = d.Code, UserCode = e.sEmployeeNo, UserName = e.sName, Direction = e.dwCardReaderNo == 1 ? "进" : "出", PassTime = e.struTime });
         else
-            db.AlarmRecord.Add(new AlarmRecord { DeviceCode = d.Code, DeviceType = "门禁", Type = "门禁报警", Level = 1, Content = $"{d.Name}报警(0x{e.dwMinor:X})", AlarmTime = e.struTime });
+            db.AlarmRecord.Add(new AlarmRecord { DeviceCode = d.Code, DeviceType = "门禁", Level = 1, Content = $"{d.Name}报警(0x{e.dwMinor:X})", AlarmTime = e.struTime });
         return db.SaveChanges() > 0;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,9 +7,7 @@ using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// 门禁服务：人员轨迹、基础数据、通行记录与控制日志（其余业务见同名partial文件）
-/// </summary>
+// 门禁服务：人员轨迹、基础数据、通行记录与控制日志（其余见各partial文件）
 public partial class DoorService : IDoorService
 {
     private readonly BaseDBContext _db;
