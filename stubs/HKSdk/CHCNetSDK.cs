@@ -1,5 +1,5 @@
-// Managed stand-in for Hikvision's HCNetSDK, the door controllers' native SDK: only the calls DoorService makes. Login
-// and the alarm channel talk over HTTP to the door-device host of stubs/PlatformStandIn at ip:port.
+// Managed stand-in for Hikvision's native device SDK (HCNetSDK): the calls DoorService makes, over HTTP to the
+// door-device host of stubs/PlatformStandIn at ip:port.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -32,7 +32,6 @@ public static class CHCNetSDK
     private static MSGCallBack _callBack;
     private static int _next;
 
-    // 设备拒绝（用户名或密码错误）时返回-1
     public static int NET_DVR_Login_V30(string ip, int port, string user, string pass)
     {
         var url = $"http://{ip}:{port}/SDK";
@@ -43,7 +42,7 @@ public static class CHCNetSDK
 
     public static void NET_DVR_SetDVRMessageCallBack_V31(MSGCallBack callBack) => _callBack = callBack;
 
-    // 布防：轮询设备上报的事件交给回调
+    // 布防：轮询设备事件交给回调
     public static int NET_DVR_SetupAlarmChan_V41(int userID)
     {
         if (!Users.TryGetValue(userID, out var u)) return -1;

@@ -1,6 +1,5 @@
-// Stands in for the door controllers of stubs/door-devices.json, each found by the address it is called at: the HK
-// device SDK's login and alarm channel (called by the managed SDK stand-in stubs/HKSdk) and the ISAPI basic-information
-// page. POST /SDK/events is what a card swipe or a door alarm at the controller causes.
+// Stands in for the door controllers of ../door-devices.json, found by the address called: the SDK login and alarm
+// channel used by stubs/HKSdk, and the ISAPI device information. POST /SDK/events: a card swipe or alarm happening.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
@@ -10,7 +9,7 @@ public static partial class Hosts
     static partial void MapDoorDevice(WebApplication app)
     {
         var events = new ConcurrentDictionary<string, ConcurrentQueue<JsonNode>>();
-        JsonNode Device(HttpContext c) => DoorData(app)["devices"].Items().FirstOrDefault(d => (string)d["ip"] == c.Request.Host.Host);
+        JsonNode Device(HttpContext c) => DoorData(app)["controllers"].Items().FirstOrDefault(d => (string)d["ip"] == c.Request.Host.Host);
         ConcurrentQueue<JsonNode> Queue(HttpContext c) => events.GetOrAdd(c.Request.Host.Host, _ => new());
         app.MapPost("/SDK/login", async (HttpContext c) =>
         {

@@ -1,6 +1,5 @@
-// Stands in for Hikvision's ISC platform (its artemis gateway): checks each call's HMAC-SHA256 signature with the key and
-// secret of stubs/door-devices.json; lists devices, doors and access groups from that file; door states live in memory and
-// change by door control; person sync refuses a person without a name.
+// Stands in for Hikvision's ISC platform: checks the signature, lists devices, doors and groups of ../door-devices.json,
+// keeps door states in memory (closed until door control changes them) and refuses synced persons without a name.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
@@ -17,7 +16,7 @@ public static partial class Hosts
     static partial void MapIsc(WebApplication app)
     {
         var data = DoorData(app);
-        var states = new ConcurrentDictionary<string, int>(data["doors"].Items().ToDictionary(d => (string)d["indexCode"], d => (int)d["state"]));
+        var states = new ConcurrentDictionary<string, int>(data["doors"].Items().ToDictionary(d => (string)d["doorIndexCode"], d => 2));
         // controlType 0常开 1门闭 2门开 3常闭 -> doorState 1开门 2关门
         int Control(string door, int type)
         {
@@ -34,8 +33,8 @@ public static partial class Hosts
             var doors = (b as JsonObject)?["doorIndexCodes"]?.Items().Select(x => (string)x);
             object answer = api switch
             {
-                "resource/v1/acsDevice/acsDeviceList" => new { list = data["devices"].Items().Select(d => new { acsDevIndexCode = d["indexCode"], acsDevName = d["name"], acsDevIp = d["ip"] }) },
-                "resource/v1/acsDoor/acsDoorList" => new { list = data["doors"].Items().Select(d => new { doorIndexCode = d["indexCode"], doorName = d["name"], acsDevIndexCode = d["device"] }) },
+                "resource/v1/acsDevice/acsDeviceList" => new { list = data["devices"] },
+                "resource/v1/acsDoor/acsDoorList" => new { list = data["doors"] },
                 "acs/v1/privilege/group" => new { list = data["groups"] },
                 "acs/v1/door/states" => new { authDoorList = doors.Where(states.ContainsKey).Select(x => new { doorIndexCode = x, doorState = states[x] }) },
                 "acs/v1/door/doControl" => doors.Select(x => new { doorIndexCode = x, controlResultCode = Control(x, (int)b["controlType"]) }).ToList(),

@@ -14,9 +14,9 @@ public partial class DoorService
         _db.Door.Where(d => d.Code == p.Code || d.DeviceCode == p.Code || d.RoomCode == p.Code).OrderBy(d => d.Code).ToListAsync();
 
     public Task<PagedList<DoorListResult>> GetDoorInfoList(QueryDoorInfoParam p) =>
-        Task.FromResult(Doors<DeviceInfoResult>(p.Name, p.UnitID).Cast<DoorListResult>().ToPagedList(p.PageIndex, p.PageSize));
+        Task.FromResult(Doors(p.Name, p.UnitID).ToPagedList<DoorListResult>(p.PageIndex, p.PageSize));
 
-    public Task<DoorDetailResult> GetDoorDetailByCode(string code) => Task.FromResult(Doors<DoorDetailResult>(code, null, true).FirstOrDefault(d => d.Code == code));
+    public Task<DoorDetailResult> GetDoorDetailByCode(string code) => Task.FromResult(Doors(code, null, true).FirstOrDefault(d => d.Code == code));
 
     public Task<List<CodeNameResult>> GetDoorListByCode(string code) =>
         _db.PandaDevice.Where(c => _db.Door.Any(d => d.RoomCode == code && d.DeviceCode == c.Code)).OrderBy(c => c.Code).Select(c => new CodeNameResult { Code = c.Code, Name = c.Name }).ToListAsync();
@@ -24,7 +24,7 @@ public partial class DoorService
     // 单位-机房-门禁
     public Task<List<DoorTreeResult>> GetDoorTree(QueryDoorTreeParam p)
     {
-        var doors = Doors<DeviceInfoResult>(p.Name);
+        var doors = Doors(p.Name);
         var rooms = _db.PandaDevice.Where(r => doors.Select(d => d.RoomCode).Contains(r.Code)).ToDictionary(r => r.Code, r => r.Name);
         DoorTreeResult N(string code, string name, IEnumerable<DoorTreeResult> children = null) => new() { Code = code, Name = name, Children = children?.ToList() };
         return Task.FromResult(doors.GroupBy(d => (d.UnitID, d.UnitName)).Select(u => N(u.Key.UnitID + "", u.Key.UnitName,

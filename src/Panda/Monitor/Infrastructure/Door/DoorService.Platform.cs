@@ -22,8 +22,8 @@ public partial class DoorService
     private static readonly HttpClient Http = new();
     private static readonly ConcurrentDictionary<string, int> Logins = new(), Chans = new();
 
-    // ISC调用：HMAC-SHA256签名方法、Accept、Content-Type、x-ca-key与路径
-    private static async Task<JsonElement> Isc(ISCHostParam h, string api, object body = null)
+    // ISC调用：HMAC-SHA256签名方法、Accept、Content-Type、x-ca-key与路径；取data（或其field）
+    private static async Task<T> Isc<T>(ISCHostParam h, string api, object body = null, string field = "list")
     {
         var path = "/artemis/api" + api;
         var req = new HttpRequestMessage(HttpMethod.Post, $"http://{h.Host}{path}") { Content = JsonContent.Create(body ?? new { pageNo = 1, pageSize = 1000 }) };
@@ -33,11 +33,9 @@ public partial class DoorService
         req.Headers.Add("X-Ca-Signature-Headers", "x-ca-key");
         req.Headers.Add("X-Ca-Signature", Convert.ToBase64String(sign));
         var json = await (await Http.SendAsync(req)).EnsureSuccessStatusCode().Content.ReadFromJsonAsync<JsonElement>();
-        return json.GetProperty("code").GetString() == "0" ? json.GetProperty("data") : throw new Exception(json.GetProperty("msg").GetString());
+        var data = json.GetProperty("code").GetString() == "0" ? json.GetProperty("data") : throw new Exception(json.GetProperty("msg").GetString());
+        return (field == null ? data : data.GetProperty(field)).Deserialize<T>(JsonSerializerOptions.Web);
     }
-
-    private static async Task<List<T>> IscList<T>(ISCHostParam h, string api, object body = null, string field = "list") =>
-        (await Isc(h, api, body)).GetProperty(field).Deserialize<List<T>>(JsonSerializerOptions.Web);
 
     private static ISCHostParam IscHost => new() { Host = ConfigHelper.Get("IscHost"), AppKey = ConfigHelper.Get("IscAppKey"), AppSecret = ConfigHelper.Get("IscAppSecret") };
 
@@ -54,7 +52,7 @@ public partial class DoorService
     public async Task ControlDoorAsync(DoorControlParam p)
     {
         var (d, now, t) = (Door(p.Code), DateTime.Now, p.ControlType);
-        var r = (await Isc(IscHost, "/acs/v1/door/doControl", new { doorIndexCodes = new[] { d.IndexCode }, controlType = t }))[0].GetProperty("controlResultCode");
+        var r = (await Isc<JsonElement[]>(IscHost, "/acs/v1/door/doControl", new { doorIndexCodes = new[] { d.IndexCode }, controlType = t }, null))[0].GetProperty("controlResultCode");
         if (r.GetInt32() != 0) throw new Exception("门禁控制失败：" + r);
         d.LockState = t;
         _db.DoorStatus.Add(new DoorStatusResult { DoorCode = d.Code, LockState = t, Time = now });
@@ -66,17 +64,17 @@ public partial class DoorService
     public async Task<string> SyncDoorPerson()
     {
         var users = _db.DoorUser.Where(u => _db.Door.Any(d => d.Code == u.DoorCode && d.Platform == "ISC")).Select(u => new { clientId = u.UserCode, personId = u.UserCode, personName = u.UserName }).Distinct().ToList();
-        return $"下发{users.Count}人，失败{(await Isc(IscHost, "/resource/v1/person/batch/add", users)).GetProperty("failures").GetArrayLength()}人";
+        return $"下发{users.Count}人，失败{(await Isc<JsonElement[]>(IscHost, "/resource/v1/person/batch/add", users, "failures")).Length}人";
     }
 
-    public Task<List<HKISC_AccessListResult>> GetHKISCAccessList(ISCHostParam p) => IscList<HKISC_AccessListResult>(p, "/acs/v1/privilege/group");
+    public Task<List<HKISC_AccessListResult>> GetHKISCAccessList(ISCHostParam p) => Isc<List<HKISC_AccessListResult>>(p, "/acs/v1/privilege/group");
 
-    public Task<List<ISCDeviceInfo>> GetISCDeviceList(ISCHostParam p) => IscList<ISCDeviceInfo>(p, "/resource/v1/acsDevice/acsDeviceList");
+    public Task<List<ISCDeviceInfo>> GetISCDeviceList(ISCHostParam p) => Isc<List<ISCDeviceInfo>>(p, "/resource/v1/acsDevice/acsDeviceList");
 
-    public Task<List<ISCDoorInfo>> GetISCDoorList(ISCHostParam p) => IscList<ISCDoorInfo>(p, "/resource/v1/acsDoor/acsDoorList");
+    public Task<List<ISCDoorInfo>> GetISCDoorList(ISCHostParam p) => Isc<List<ISCDoorInfo>>(p, "/resource/v1/acsDoor/acsDoorList");
 
     public async Task<List<StatusInfo>> GetISCDoorStatus(ISCHostParam p) =>
-        await IscList<StatusInfo>(p, "/acs/v1/door/states", new { doorIndexCodes = (await GetISCDoorList(p)).Select(d => d.DoorIndexCode) }, "authDoorList");
+        await Isc<List<StatusInfo>>(p, "/acs/v1/door/states", new { doorIndexCodes = (await GetISCDoorList(p)).Select(d => d.DoorIndexCode) }, "authDoorList");
 
     public async Task<DeviceBasicData> GetYSDeviceInfo(string ip)
     {
