@@ -26,17 +26,16 @@ public static class CHCNetSDK
 
     public delegate bool MSGCallBack(int lCommand, string sDeviceIP, NET_DVR_ACS_ALARM_INFO pAlarmInfo);
 
-    private static readonly HttpClient Http = new HttpClient();
-    private static readonly ConcurrentDictionary<int, (string Url, string Ip)> Users = new();
+    private static readonly HttpClient Http = new();
+    private static readonly ConcurrentDictionary<int, string> Users = new();
     private static readonly ConcurrentDictionary<int, Timer> Chans = new();
     private static MSGCallBack _callBack;
     private static int _next;
 
     public static int NET_DVR_Login_V30(string ip, int port, string user, string pass)
     {
-        var url = $"http://{ip}:{port}/SDK";
-        if (!Http.PostAsJsonAsync(url + "/login", new { user, pass }).Result.IsSuccessStatusCode) return -1;
-        Users[++_next] = (url, ip);
+        if (!Http.PostAsJsonAsync($"http://{ip}:{port}/SDK/login", new { user, pass }).Result.IsSuccessStatusCode) return -1;
+        Users[++_next] = $"{ip}:{port}";
         return _next;
     }
 
@@ -45,12 +44,12 @@ public static class CHCNetSDK
     // 布防：轮询设备事件交给回调
     public static int NET_DVR_SetupAlarmChan_V41(int userID)
     {
-        if (!Users.TryGetValue(userID, out var u)) return -1;
+        if (!Users.TryGetValue(userID, out var a)) return -1;
         Chans[++_next] = new Timer(_ =>
         {
             try
             {
-                foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>(u.Url + "/events").Result) _callBack(COMM_ALARM_ACS, u.Ip, e);
+                foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>($"http://{a}/SDK/events").Result) _callBack(COMM_ALARM_ACS, a.Split(':')[0], e);
             }
             catch (Exception) { }
         }, null, 0, 300);

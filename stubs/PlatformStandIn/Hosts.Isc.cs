@@ -17,13 +17,6 @@ public static partial class Hosts
     {
         var data = DoorData(app);
         var states = new ConcurrentDictionary<string, int>(data["doors"].Items().ToDictionary(d => (string)d["doorIndexCode"], d => 2));
-        // controlType 0常开 1门闭 2门开 3常闭 -> doorState 1开门 2关门
-        int Control(string door, int type)
-        {
-            if (!states.ContainsKey(door)) return 0x53000c;
-            states[door] = type % 2 == 0 ? 1 : 2;
-            return 0;
-        }
         app.MapPost("/artemis/api/{**api}", async (HttpContext c, string api) =>
         {
             var (q, isc, b) = (c.Request, data["isc"], await JsonNode.ParseAsync(c.Request.Body));
@@ -37,7 +30,8 @@ public static partial class Hosts
                 "resource/v1/acsDoor/acsDoorList" => new { list = data["doors"] },
                 "acs/v1/privilege/group" => new { list = data["groups"] },
                 "acs/v1/door/states" => new { authDoorList = doors.Where(states.ContainsKey).Select(x => new { doorIndexCode = x, doorState = states[x] }) },
-                "acs/v1/door/doControl" => doors.Select(x => new { doorIndexCode = x, controlResultCode = Control(x, (int)b["controlType"]) }).ToList(),
+                // controlType 0常开 1门闭 2门开 3常闭 -> doorState 1开门 2关门；未知门禁点失败
+                "acs/v1/door/doControl" => doors.Select(x => new { doorIndexCode = x, controlResultCode = states.TryUpdate(x, (int)b["controlType"] % 2 == 0 ? 1 : 2, states.GetValueOrDefault(x)) ? 0 : 0x53000c }).ToList(),
                 "resource/v1/person/batch/add" => new
                 {
                     successes = b.Items().Where(p => (string)p["personName"] != ""),

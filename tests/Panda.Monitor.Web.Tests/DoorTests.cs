@@ -48,20 +48,19 @@ public class DoorTests
     {
         var user = new PandaUser { Account = "B6-A" };
         _app.Seed(user);
-        var (d3, band) = (new { Code = "B6-D3", Name = "B6门3", UnitID = _u, RoomCode = "B6-R" }, new { DoorCode = "B6-D3", DeviceCodes = new[] { "B6-C1" } });
+        var d3 = new { Code = "B6-D3", Name = "B6门3", UnitID = _u, RoomCode = "B6-R" };
         await Ok("SaveDoorInfo", d3 with { Name = "X" });
         await Ok("MultiSaveDoorInfo", new[] { d3 });
         Assert.Equal("B6门3 B6单位|B6-D1;B6-D2;B6-D3", await J("GetDoorInfoList?Name=B6-D3", "name,unitName") + "|" + await J("GetDoorInfoByCode?Code=B6-R", "code"));
         Assert.Matches("B6单位 .*B6-R.*B6-D3", await J("GetDoorTree?Name=B6门3", "name,children"));
         await Ok("SaveDoorUser", new { DoorCode = "B6-D3", UserIDs = new[] { user.ID, user.ID } });
-        await Ok("BandDoorDevice", band);
-        Assert.Contains("B6-A|[{\"code\":\"B6-C1\"", await J("GetDoorUserByCode?Code=B6-D3", "userCode") + "|" + await J("GetDoorDetailByCode?code=B6-D3", "devices"));
-        await Ok("DeleteDeviceDoorBand", band);
+        await Ok("BandDoorDevice", new { DoorCode = "B6-D3", DeviceCodes = new[] { "B6-C1", "B6-R" } });
+        await Ok("DeleteDeviceDoorBand", new { DoorCode = "B6-D3", DeviceCodes = new[] { "B6-R" } });
+        Assert.Matches("B6-A\\|.*B6-C1[^R]*$", await J("GetDoorUserByCode?Code=B6-D3", "userCode") + "|" + await J("GetDoorDetailByCode?code=B6-D3", "devices"));
         await Ok("DeleteDoorUserByCodes?codes=" + await J("GetDoorUserByCode?Code=B6-D3", "id"));
-        Assert.Equal("[]", await J("GetDoorUserByCode?Code=B6-D3") + await J("GetDoorRealInfoNew?Name=B6-D3", "devices"));
-        await Ok("BandDoorDevice", band);
+        Assert.Equal("", await J("GetDoorUserByCode?Code=B6-D3"));
         await Ok("DeleteDoorByCode?code=B6-D3");
-        Assert.Equal("0", await J("GetDoorInfoList?Name=B6-D3") + _app.Query(db => db.DoorDeviceBand.Count(d => d.DoorCode == "B6-D3")));
+        Assert.Equal("0", await J("GetDoorRealInfoNew?Name=B6-D3") + _app.Query(db => db.DoorDeviceBand.Count(d => d.DoorCode == "B6-D3")));
     }
 
     [Fact]
@@ -98,7 +97,7 @@ public class DoorTests
 
     async Task Ok(string url, object body = null) => Assert.True((await Send(url, body)).IsSuccessStatusCode, url);
 
-    // 结果（分页时其list）各项的所给属性：项内空格、项间分号分隔
+    // 各项（分页时list各项）的props属性：项内空格、项间分号分隔
     async Task<string> J(string url, string props = "", object body = null)
     {
         var e = await AppFixture.Json(await Send(url, body));
