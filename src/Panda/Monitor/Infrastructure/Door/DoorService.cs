@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Panda.Common;
@@ -15,13 +16,8 @@ public partial class DoorService : IDoorService
 
     public DoorService(BaseDBContext db) => _db = db;
 
-    // 复制同名属性生成派生结果
-    private static T Ext<T>(object s) where T : new()
-    {
-        var t = new T();
-        foreach (var p in s.GetType().GetProperties()) typeof(T).GetProperty(p.Name)?.SetValue(t, p.GetValue(s));
-        return t;
-    }
+    // 由行生成其派生结果（复制同名属性）
+    private static T Ext<T>(object row) => JsonSerializer.Deserialize<T>(JsonSerializer.SerializeToUtf8Bytes(row));
 
     private IQueryable<PersonTrackRecordResult> Passes(PeriodParam p) => _db.DoorPassRecord.Where(r => r.PassTime >= p.StartTime && r.PassTime <= p.EndTime);
 
