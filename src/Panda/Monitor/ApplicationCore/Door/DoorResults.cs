@@ -1,74 +1,143 @@
-namespace Panda.Monitor.ApplicationCore
+using System;
+using System.Collections.Generic;
+using Panda.Common;
+
+namespace Panda.Monitor.ApplicationCore;
+
+public class PersonTrackRecordResult
 {
-    public class PersonTrackStaticsResult
-    {
-    }
+    public int ID { get; set; }
+    public string DoorCode { get; set; }
+    public string UserCode { get; set; }
+    public string UserName { get; set; }
+    public string Direction { get; set; }
+    public DateTime PassTime { get; set; }
+}
 
-    public class PersonTrackRecordResult
-    {
-    }
+public class PersonTrackStaticsResult
+{
+    public string UserCode { get; set; }
+    public string UserName { get; set; }
+    public int Count { get; set; }
+    public DateTime FirstTime { get; set; }
+    public DateTime LastTime { get; set; }
+}
 
-    public class OrganNameResult
-    {
-    }
+public class OrganNameResult
+{
+    public int ID { get; set; }
+    public string Name { get; set; }
+}
 
-    public class UserInfoResult
-    {
-    }
+public class UserInfoResult
+{
+    public string Code { get; set; }
+    public string Name { get; set; }
+}
 
-    public class AlarmRealTimeResult
-    {
-    }
+public class AlarmRealTimeResult : AlarmRecord
+{
+    public string DoorName { get; set; }
+}
 
-    public class DeviceInfoResult
-    {
-    }
+// Platform：ISC或SDK；IndexCode：ISC门禁点编号或SDK门号；LockState：0常开 1关 2开 3常闭
+public class DoorInfoResult
+{
+    public int ID { get; set; }
+    public string Code { get; set; }
+    public string Name { get; set; }
+    public int UnitID { get; set; }
+    public string Area { get; set; }
+    public string RoomCode { get; set; }
+    public string DeviceCode { get; set; }
+    public string Brand { get; set; }
+    public string Platform { get; set; }
+    public string IndexCode { get; set; }
+    public string Ip { get; set; }
+    public int LockState { get; set; } = 1;
+}
 
-    public class DoorStatusResult
-    {
-    }
+public class DoorListResult : DoorInfoResult
+{
+    public string UnitName { get; set; }
+}
 
-    public class DoorInfoResult
-    {
-    }
+public class DeviceInfoResult : DoorListResult
+{
+    public bool OnLine { get; set; }
+    public DateTime? LastPass { get; set; }
+    public List<CodeNameResult> Devices { get; set; }
+}
 
-    public class DoorControlResult
-    {
-    }
+public class DoorDetailResult : DeviceInfoResult
+{
+}
 
-    public class CodeNameResult
-    {
-    }
+public class DoorStatusResult
+{
+    public int ID { get; set; }
+    public string DoorCode { get; set; }
+    public int LockState { get; set; }
+    public DateTime Time { get; set; }
+}
 
-    public class DoorListResult
-    {
-    }
+public class DoorControlResult
+{
+    public int ID { get; set; }
+    public string DoorCode { get; set; }
+    public int ControlType { get; set; }
+    public string UserName { get; set; }
+    public DateTime ControlTime { get; set; }
+}
 
-    public class DoorDetailResult
-    {
-    }
+public class CodeNameResult
+{
+    public string Code { get; set; }
+    public string Name { get; set; }
+}
 
-    public class DoorUserResult
-    {
-    }
+public class DoorUserResult
+{
+    public int ID { get; set; }
+    public string DoorCode { get; set; }
+    public string UserCode { get; set; }
+    public string UserName { get; set; }
+}
 
-    public class DoorTreeResult
-    {
-    }
+public class DoorDeviceBand
+{
+    public int ID { get; set; }
+    public string DoorCode { get; set; }
+    public string DeviceCode { get; set; }
+}
 
-    public class DoorBrandResult
-    {
-    }
+public class DoorTreeResult
+{
+    public string Code { get; set; }
+    public string Name { get; set; }
+    public List<DoorTreeResult> Children { get; set; }
+}
 
-    public class DoorNumResult
-    {
-    }
+public class DoorBrandResult
+{
+    public int Total { get; set; }
+    public List<ValueName> Brands { get; set; }
+}
 
-    public class DoorAbilityResult
-    {
-    }
+public class DoorNumResult
+{
+    public string Name { get; set; }
+    public int Count { get; set; }
+}
 
-    public class PandaAcsVms
-    {
-    }
+public class DoorAbilityResult
+{
+    public bool Open { get; set; }
+    public bool Close { get; set; }
+    public bool AlwaysOpen { get; set; }
+    public bool AlwaysClose { get; set; }
+}
+
+public class PandaAcsVms : DeviceTotal
+{
 }
