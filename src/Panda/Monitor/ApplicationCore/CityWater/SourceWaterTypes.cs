@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Linq;
 using System.Text.Json.Serialization;
 
 namespace Panda.Monitor.ApplicationCore
@@ -12,21 +11,15 @@ namespace Panda.Monitor.ApplicationCore
         public string DeviceName { get; set; }
         public string Scheme { get; set; }
         public double Hours { get; set; }
-        public double? Field1 { get; set; }
-        public double? Field2 { get; set; }
+        public Dictionary<string, double?> Targets { get; set; }
     }
 
-    public class DeviceRuglationSchemeList
+    public class DeviceRuglationSchemeList : DeviceRegulationSchemeSum
     {
-        public string DeviceCode { get; set; }
-        public string DeviceName { get; set; }
-        public string Scheme { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
-        public double Hours => (EndTime - StartTime).TotalHours;
         [JsonIgnore]
         public Dictionary<string, List<double>> Values { get; set; }
-        public Dictionary<string, double?> Targets => Values.ToDictionary(v => v.Key, v => v.Value.Count == 0 ? null : (double?)v.Value.Average());
     }
 
     public class SourceDeviceInfoModel

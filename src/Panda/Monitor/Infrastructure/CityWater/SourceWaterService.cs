@@ -10,22 +10,19 @@ namespace Panda.Monitor.Infrastructure
 {
     public class SourceWaterService : ISourceWaterService
     {
-        private const string Total = "累计流量";
         private readonly BaseDBContext _db;
 
         public SourceWaterService(BaseDBContext db) => _db = db;
 
-        private static double D(string s, double d) => double.TryParse(s, out var v) ? v : d;
+        private static Dictionary<string, double?> Avg(IEnumerable<DeviceRuglationSchemeList> ps, string[] names) =>
+            names.ToDictionary(n => n, n => ps.SelectMany(p => p.Values[n]).Select(v => (double?)v).Average());
 
-        /// <summary>
-        /// 水源站各调度方案的运行时段：方案为状态指标（名称以field结尾）等于status的泵的集合，names为时段内取均值的指标
-        /// </summary>
+        // 调度方案：状态指标（名称以field结尾，去掉field为泵名）等于status的泵的集合；逐段统计时长与names指标均值
         private List<DeviceRuglationSchemeList> Periods(string deviceType, string status, string field, string deviceCode, string dateFrom, string dateTo, int userID, bool userAccess, params string[] names)
         {
             DateTime from = dateFrom == null ? DateTime.Today : DateTime.Parse(dateFrom), to = dateTo == null ? DateTime.Now : DateTime.Parse(dateTo);
             var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType && (deviceCode == null || d.Code == deviceCode)).ToDictionary(d => d.Code, d => d.Name);
             var codes = devs.Keys.ToList();
-            var on = double.Parse(status);
             var rows = _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && (h.SensorName.EndsWith(field) || names.Contains(h.SensorName)) && h.Time >= from && h.Time <= to)
                 .OrderBy(h => h.Time).ToList();
             var res = new List<DeviceRuglationSchemeList>();
@@ -36,7 +33,7 @@ namespace Panda.Monitor.Infrastructure
                 foreach (var t in g.GroupBy(h => h.Time))
                 {
                     foreach (var h in t.Where(h => h.SensorName.EndsWith(field)))
-                        if (h.Value == on) run.Add(h.SensorName[..^field.Length]); else run.Remove(h.SensorName[..^field.Length]);
+                        _ = h.Value == double.Parse(status) ? run.Add(h.SensorName[..^field.Length]) : run.Remove(h.SensorName[..^field.Length]);
                     var s = string.Join(",", run);
                     if (cur != null) cur.EndTime = t.Key;
                     if (cur?.Scheme != s)
@@ -45,49 +42,39 @@ namespace Panda.Monitor.Infrastructure
                         cur.Values[h.SensorName].Add(h.Value.Value);
                 }
             }
+            res.ForEach(p => (p.Hours, p.Targets) = ((p.EndTime - p.StartTime).TotalHours, Avg(new[] { p }, names)));
             return res.Where(p => p.Scheme != "").ToList();
         }
 
-        public Task<PagedList<DeviceRegulationSchemeSum>> GetDeviceRegulationSchemeReport(string deviceType, string status, string field, string field1, string field2, string deviceCode, int deviceNum, string dateFrom, string dateTo, int pageIndex, int pageSize, int userID, bool userAccess)
-        {
-            static double? Avg(IEnumerable<double> v) => v.Any() ? v.Average() : null;
-            return Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, field1, field2)
+        public Task<PagedList<DeviceRegulationSchemeSum>> GetDeviceRegulationSchemeReport(string deviceType, string status, string field, string field1, string field2, string deviceCode, int deviceNum, string dateFrom, string dateTo, int pageIndex, int pageSize, int userID, bool userAccess) =>
+            Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, field1, field2)
                 .Where(p => deviceNum <= 0 || p.Scheme.Split(',').Length == deviceNum).GroupBy(p => (p.DeviceCode, p.DeviceName, p.Scheme))
-                .Select(g => new DeviceRegulationSchemeSum
-                {
-                    DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, Scheme = g.Key.Scheme, Hours = g.Sum(p => p.Hours),
-                    Field1 = Avg(g.SelectMany(p => p.Values[field1])), Field2 = Avg(g.SelectMany(p => p.Values[field2]))
-                }).ToPagedList(pageIndex, pageSize));
-        }
+                .Select(g => new DeviceRegulationSchemeSum { DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, Scheme = g.Key.Scheme, Hours = g.Sum(p => p.Hours), Targets = Avg(g, [field1, field2]) })
+                .ToPagedList(pageIndex, pageSize));
 
-        public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] arArray, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess)
-        {
-            double lo = D(minFlow, double.MinValue), hi = D(maxFlow, double.MaxValue);
-            return Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray.Take(4).ToArray())
-                .Where(p => p.Targets[arArray[0]] is double f && f >= lo && f <= hi).ToPagedList(pageIndex, pageSize));
-        }
+        public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] arArray, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess) =>
+            Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray[..4])
+                .Where(p => p.Targets[arArray[0]] is double f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
 
         public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode)
         {
-            var sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
-            return new SourceDeviceInfoModel
-            {
-                Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！"),
-                Sensors = sensors, Online = DeviceScope.IsOnline(sensors.Max(s => s.Time))
-            };
+            var m = new SourceDeviceInfoModel { Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！") };
+            m.Sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
+            m.Online = DeviceScope.IsOnline(m.Sensors.Max(s => s.Time));
+            return m;
         }
 
+        // 日、月水量为累计流量的增量加修正量（correct），计划为dayPlan、monthPlan
         public async Task<FlowRealTimeResult> GetFlowRealTimeResult(FlowRealTimeParam param)
         {
             DateTime now = DateTime.Now, day = now.Date, month = day.AddDays(1 - day.Day);
             var recs = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Time >= month).ToListAsync();
             double V(string type, DateTime t) => recs.Where(r => r.Type == type && r.Time >= t).Sum(r => r.Value);
-            double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, new[] { param.TotalName }, t, now).Values.Sum();
+            double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, new[] { param.TotalName }, t, now).Values.Sum() + V("correct", t);
             return new FlowRealTimeResult
             {
                 Flow = await _db.DeviceSensor.Where(s => s.DeviceCode == param.DeviceCode && s.Name == param.FlowName).Select(s => s.Value).FirstOrDefaultAsync() ?? 0,
-                DayVolume = Rise(day) + V("correct", day), MonthVolume = Rise(month) + V("correct", month),
-                DayPlan = V("dayPlan", day), MonthPlan = V("monthPlan", month)
+                DayVolume = Rise(day), MonthVolume = Rise(month), DayPlan = V("dayPlan", day), MonthPlan = V("monthPlan", month)
             };
         }
 
@@ -103,8 +90,7 @@ namespace Panda.Monitor.Infrastructure
         {
             var l = await _db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
                 && (waterSourceCode == null || p.WaterSourceCode.Contains(waterSourceCode)) && (year == 0 || p.Year == year)).ToListAsync();
-            foreach (var p in l)
-                p.Used = _db.Rise(p.WaterSourceCode.Split(','), new[] { Total }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum();
+            l.ForEach(p => p.Used = _db.Rise(p.WaterSourceCode.Split(','), new[] { "累计流量" }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
             return l;
         }
     }
