@@ -21,6 +21,10 @@ namespace Panda.Monitor.Infrastructure
         public DbSet<DeviceAccessGroup> DeviceAccessGroup { get; set; }
         public DbSet<DeviceAccessUser> DeviceAccessUser { get; set; }
         public DbSet<DeviceAccessDevice> DeviceAccessDevice { get; set; }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder) => OnModelCreatingPartial(modelBuilder);
+
+        partial void OnModelCreatingPartial(ModelBuilder b);
     }
 
     public class DbUpdateService : IDbUpdateService

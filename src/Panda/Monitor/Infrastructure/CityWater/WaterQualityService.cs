@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using Panda.Common;
+using Panda.Monitor.ApplicationCore;
+
+namespace Panda.Monitor.Infrastructure
+{
+    public partial class WaterQualityService : IWaterQualityService
+    {
+        private readonly BaseDBContext _db;
+
+        public WaterQualityService(BaseDBContext db) => _db = db;
+
+        public async Task<string> EditReportScheme(RecordScheme scheme)
+        {
+            var add = scheme.ID == 0;
+            _db.Update(scheme);
+            await _db.SaveChangesAsync();
+            return add ? "新增成功" : "修改成功";
+        }
+
+        public Task<List<RecordScheme>> GetRecordSchemes(string schemeName, string UseScope) =>
+            _db.RecordScheme.Where(s => (schemeName == null || s.Name.Contains(schemeName)) && (UseScope == null || s.UseScope == UseScope)).ToListAsync();
+
+        public Task<List<WaterStandard>> GetWaterStandard() => _db.WaterStandard.ToListAsync();
+
+        public Task<List<ReportTemplate>> GetReportTemplates(string name, int schemeId, string assignmentType) =>
+            _db.ReportTemplate.Where(t => t.SchemeID == schemeId && (name == null || t.Name.Contains(name)) && (assignmentType == null || t.AssignmentType == assignmentType)).ToListAsync();
+
+        public async Task EditchemeTemplateParam(ReportSettingModel m)
+        {
+            _db.RemoveRange(_db.ReportSettings.Where(s => s.SchemeID == m.SchemeID));
+            m.Settings.ForEach(s => (s.ID, s.SchemeID) = (0, m.SchemeID));
+            _db.AddRange(m.Settings);
+            await _db.SaveChangesAsync();
+        }
+
+        public Task<List<ReportSettings>> GetSchemeTemplateParam(int schemeId) => _db.ReportSettings.Where(s => s.SchemeID == schemeId).ToListAsync();
+
+        private IQueryable<TestTaskInfo> Tasks(string business, string point, DateTime? from, DateTime? to) =>
+            _db.TestTaskInfo.Where(t => (business == null || t.Business.Contains(business)) && (point == null || t.SamplePoint.Contains(point)) && (from == null || t.SampleTime >= from) && (to == null || t.SampleTime <= to));
+
+        public Task<PagedList<TestTaskInfo>> GetSampleRecord(Q_Record m) =>
+            Task.FromResult(Tasks(m.Business, m.SamplePoint, m.DateFrom, m.DateTo).Where(t => m.Tester == null || t.Tester == m.Tester).Include(t => t.Items)
+                .OrderByDescending(t => t.SampleTime).ToPagedList(m.PageIndex, m.PageSize));
+
+        public void EditSampleRecord(TestTaskInfo info)
+        {
+            _db.RemoveRange(_db.TestResult.Where(r => r.TestTaskInfoID == info.ID));
+            info.Items.ForEach(r => r.ID = 0);
+            _db.Update(info);
+            _db.SaveChanges();
+        }
+
+        public Task DelSampleRecord(int id)
+        {
+            _db.RemoveRange(_db.TestTaskInfo.Where(t => t.ID == id));
+            return _db.SaveChangesAsync();
+        }
+
+        private Dictionary<string, WaterStandard> Std() => _db.WaterStandard.ToDictionary(s => s.Name);
+
+        private static bool Over(WaterStandard s, double? v) => s != null && (v < s.Min || v > s.Max);
+
+        public Task<SampleResultStatic> GetSampleResultStatic(string bussinessQuery, string sampleQuery, DateTime? dateFrom, DateTime? dateTo, int? pageIndex, int? pageSize, bool userAccess, int userID)
+        {
+            var to = dateTo ?? DateTime.Now;
+            var q = Tasks(bussinessQuery, sampleQuery, dateFrom ?? to.AddDays(-30), to);
+            var codes = _db.VisibleDevices(userID, true).Select(d => d.Code);
+            if (userAccess) q = q.Where(t => codes.Contains(t.SampleCode));
+            var std = Std();
+            var items = q.SelectMany(t => t.Items).ToList().GroupBy(r => r.Item)
+                .Select(g => new ItemStatic { Name = g.Key, Count = g.Count(), Over = g.Count(r => Over(std.GetValueOrDefault(r.Item), r.Value)) }).ToList();
+            return Task.FromResult(new SampleResultStatic { Name = "合计", Count = items.Sum(i => i.Count), Over = items.Sum(i => i.Over), Items = items.ToPagedList(pageIndex ?? 1, pageSize ?? 0) });
+        }
+
+        // 设备的水质指标值：day为空取当前值，否则取当日历史值
+        private List<SensorHistory> Values(List<string> codes, DateTime? day)
+        {
+            var names = _db.WaterStandard.Select(s => s.Name).ToList();
+            var q = day == null ? _db.DeviceSensor.Select(s => new SensorHistory { DeviceCode = s.DeviceCode, SensorName = s.Name, Value = s.Value })
+                : _db.SensorHistory.Where(h => h.Time >= day && h.Time < day.Value.AddDays(1));
+            return q.Where(h => codes.Contains(h.DeviceCode) && names.Contains(h.SensorName)).ToList();
+        }
+
+        private List<WaterStaicDetail> Online(string type, string deviceType, bool userAccess, int userID)
+        {
+            var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType).ToList();
+            var codes = devs.Select(d => d.Code).ToList();
+            var last = _db.LastTimes(codes);
+            var std = Std();
+            var vals = Values(codes, type == "today" ? DateTime.Today : null);
+            return devs.Select(d =>
+            {
+                var over = vals.Where(v => v.DeviceCode == d.Code && Over(std.GetValueOrDefault(v.SensorName), v.Value)).Select(v => v.SensorName).Distinct();
+                var t = last.GetValueOrDefault(d.Code);
+                return new WaterStaicDetail { DeviceCode = d.Code, DeviceName = d.Name, Time = t, Over = string.Join(",", over), Status = !DeviceScope.IsOnline(t) ? "离线" : over.Any() ? "不合格" : "合格" };
+            }).ToList();
+        }
+
+        public Task<WataerStatic> GetWaterTestStaic(string type, string deviceType, bool userAccess, int userID)
+        {
+            var l = Online(type, deviceType, userAccess, userID);
+            return Task.FromResult(new WataerStatic { Total = l.Count, Pass = l.Count(x => x.Status == "合格"), Fail = l.Count(x => x.Status == "不合格"), Offline = l.Count(x => x.Status == "离线") });
+        }
+
+        public Task<PagedList<WaterStaicDetail>> GetWaterTestPageList(WaterStaticQuery q) =>
+            Task.FromResult(Online(q.Type, q.DeviceType, q.UserAccess, q.UserID).Where(x => q.Status == null || x.Status == q.Status).ToPagedList(q.PageIndex, q.PageSize));
+
+        // 当日该业务类型送检样品与该类型在线设备的检测值是否超标
+        public Task<string> GetWaterSimblyResult(string time, string type)
+        {
+            var day = time == null ? DateTime.Today : DateTime.Parse(time).Date;
+            var std = Std();
+            var vals = Tasks(type, null, day, day.AddDays(1)).SelectMany(t => t.Items).Select(r => new SensorHistory { SensorName = r.Item, Value = r.Value }).ToList()
+                .Concat(Values(_db.PandaDevice.Where(d => d.DeviceType == type).Select(d => d.Code).ToList(), day)).ToList();
+            var over = vals.Where(v => Over(std.GetValueOrDefault(v.SensorName), v.Value)).Select(v => v.SensorName).Distinct();
+            return Task.FromResult($"{day:yyyy-MM-dd}{type}" + (vals.Count == 0 ? "无检测数据" : $"检测{vals.Count}项次，" + (over.Any() ? $"超标：{string.Join("、", over)}" : "全部合格")));
+        }
+    }
+}
