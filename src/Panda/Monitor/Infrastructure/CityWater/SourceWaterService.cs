@@ -90,7 +90,7 @@ namespace Panda.Monitor.Infrastructure
         {
             var l = await _db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
                 && (waterSourceCode == null || p.WaterSourceCode.Contains(waterSourceCode)) && (year == 0 || p.Year == year)).ToListAsync();
-            l.ForEach(p => p.Used = _db.Rise(p.WaterSourceCode.Split(','), new[] { "累计流量" }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
+            l.ForEach(p => p.Used = _db.Rise((p.WaterSourceCode ?? "").Split(','), new[] { "累计流量" }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
             return l;
         }
     }
