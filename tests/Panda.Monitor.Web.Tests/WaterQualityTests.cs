@@ -39,8 +39,7 @@ namespace Panda.Monitor.Web.Tests
         {
             var task = new { Business = "B8-出厂水", SamplePoint = "B8-一厂", SampleTime = DateTime.Now.AddMinutes(-1), Items = new[] { new { Item = "浑浊度", Value = 0.5 }, new { Item = "pH", Value = 9.0 } } };
             await Post("EditSampleRecord", task);
-            var rec = JsonDocument.Parse(await Post("GetSampleRecord", new { SamplePoint = "B8-一厂" })).RootElement.GetProperty("list")[0];
-            var id = rec.GetProperty("id").GetInt32();
+            var id = JsonDocument.Parse(await Post("GetSampleRecord", new { SamplePoint = "B8-一厂" })).RootElement.GetProperty("list")[0].GetProperty("id").GetInt32();
             var st = await Get("GetSampleResultStatic?bussinessQuery=B8-出厂水");
             Assert.Equal("2,1,0.5", $"{st.GetProperty("count")},{st.GetProperty("over")},{st.GetProperty("passRate")}");
             Assert.EndsWith("超标：pH", await Text("GetWaterSimblyResult?type=B8-出厂水"));
