@@ -53,13 +53,14 @@ namespace Panda.Monitor.Web.Tests
         public async Task FlowPlanCorrectionsAndPermit()
         {
             var now = DateTime.Now;
-            _app.Seed(new DeviceSensor { DeviceCode = "B8-F1", Name = "瞬时流量", Value = 50, Time = now }, H("B8-F1", "累计流量", 0, 1000, now.AddSeconds(-2)), H("B8-F1", "累计流量", 0, 1600, now.AddSeconds(-1)),
+            _app.Seed(new PandaDevice { Code = "B8-F1" }, new DeviceSensor { DeviceCode = "B8-F1", Name = "瞬时流量", Value = 50, Time = now }, H("B8-F1", "累计流量", 0, 1000, now.AddSeconds(-2)), H("B8-F1", "累计流量", 0, 1600, now.AddSeconds(-1)),
                 H("B8-P1", "累计流量", 0, 0, new DateTime(now.Year, 1, 1)), H("B8-P1", "累计流量", 9, 1200, new DateTime(now.Year, 1, 1)),
                 new SourcePermit { Name = "B8-许可", WaterSourceCode = "B8-F0,B8-P1", Year = now.Year, Volume = 2400 });
             foreach (var s in new[] { "dayPlan&value=1000", "dayPlan&value=1200", "correct&value=600" })
                 (await _app.CreateClient().GetAsync("/api/SourceWater/SaveFlowRealTimeData?deviceCode=B8-F1&type=" + s)).EnsureSuccessStatusCode();
             var f = await Get("SourceWater/GetFlowRealTimeResult?deviceCode=B8-F1");
             Assert.Equal("50,1200,1200,1,1200", $"{f.GetProperty("flow")},{f.GetProperty("dayVolume")},{f.GetProperty("dayPlan")},{f.GetProperty("dayRate")},{f.GetProperty("monthVolume")}");
+            Assert.Equal(1, (await Get("SourceWater/GetSourceDeviceInfo?deviceCode=B8-F1")).GetProperty("sensors").GetArrayLength());
             Assert.Equal(0.5, (await Get("SourceWater/GetPermit?name=B8-许可&waterSourceCode=B8-P1"))[0].GetProperty("rate").GetDouble());
         }
     }

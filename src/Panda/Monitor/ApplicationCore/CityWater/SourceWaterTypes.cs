@@ -25,7 +25,6 @@ namespace Panda.Monitor.ApplicationCore
     public class SourceDeviceInfoModel
     {
         public PandaDevice Device { get; set; }
-        public bool Online { get; set; }
         public List<DeviceSensor> Sensors { get; set; }
     }
 

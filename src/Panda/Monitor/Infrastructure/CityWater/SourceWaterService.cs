@@ -56,13 +56,11 @@ namespace Panda.Monitor.Infrastructure
             Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray[..4])
                 .Where(p => p.Targets[arArray[0]] is double f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
 
-        public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode)
+        public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode) => new SourceDeviceInfoModel
         {
-            var m = new SourceDeviceInfoModel { Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！") };
-            m.Sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
-            m.Online = DeviceScope.IsOnline(m.Sensors.Max(s => s.Time));
-            return m;
-        }
+            Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！"),
+            Sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
+        };
 
         // 日、月水量为累计流量的增量加修正量（correct），计划为dayPlan、monthPlan
         public async Task<FlowRealTimeResult> GetFlowRealTimeResult(FlowRealTimeParam param)
