@@ -6,7 +6,7 @@ namespace Panda.Monitor.Infrastructure
     /// <summary>
     /// 报警服务（按业务拆分为多个partial文件）
     /// </summary>
-    public partial class AlarmService : AlarmServicePending, IAlarmService
+    public partial class AlarmService : IAlarmService
     {
         private readonly BaseDBContext _db;
         private readonly IHttpClientFactory _httpClientFactory;

@@ -13,7 +13,5 @@ namespace Panda.Monitor.Infrastructure
         public DbSet<RepairOrder> RepairOrder { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder) => optionsBuilder.AddInterceptors(_alarmTrigger);
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder) => modelBuilder.Entity<StationAttention>();
     }
 }

@@ -6,7 +6,7 @@ namespace Panda.Monitor.Infrastructure
     /// <summary>
     /// 设备服务（按业务拆分为多个partial文件）
     /// </summary>
-    public partial class DeviceService : DeviceServicePending, IDeviceService
+    public partial class DeviceService : IDeviceService
     {
         private readonly BaseDBContext _db;
         private readonly IHttpClientFactory _httpClientFactory;

@@ -6,7 +6,7 @@ namespace Panda.Monitor.Infrastructure
     /// <summary>
     /// 设备管理服务（按业务拆分为多个partial文件）
     /// </summary>
-    public partial class DeviceManageService : DeviceManageServicePending, IDeviceManageService
+    public partial class DeviceManageService : IDeviceManageService
     {
         private readonly BaseDBContext _db;
         private readonly IHttpClientFactory _httpClientFactory;
