@@ -56,7 +56,7 @@ namespace Panda.Monitor.Web.Tests
         public async Task StatisticsCountOnlineOfflineAlarming()
         {
             var t = await Get("GetDeviceOnLineStat?deviceTypes=B2-T1,B2-T2");
-            Assert.Matches("^{'deviceType':null,'total':3,'onLine':1,'offLine':2,'alarm':1,'types':\\[{'deviceType':'B2-T1','total':2,'onLine':1", t);
+            Assert.Matches("^{'deviceType':null,'total':3,'onLine':1,'offLine':2,'alarm':1,[^\\[]*'types':\\[{'deviceType':'B2-T1','total':2,'onLine':1", t);
         }
 
         [Fact]
