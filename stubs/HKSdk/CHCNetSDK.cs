@@ -1,8 +1,6 @@
 // Managed stand-in for Hikvision's native device SDK (HCNetSDK): the calls DoorService makes, over HTTP to the
 // door-device host of stubs/PlatformStandIn at ip:port.
-using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;

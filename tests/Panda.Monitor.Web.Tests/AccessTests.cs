@@ -1,12 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Threading.Tasks;
 using MiniExcelLibs;
-using Panda.Monitor.ApplicationCore;
-using Xunit;
 
 namespace Panda.Monitor.Web.Tests
 {

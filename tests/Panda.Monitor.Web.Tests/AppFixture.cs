@@ -1,12 +1,6 @@
-using System;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Panda.Monitor.Infrastructure;
-using Xunit;
 
 namespace Panda.Monitor.Web.Tests
 {

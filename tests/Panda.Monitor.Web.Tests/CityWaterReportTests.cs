@@ -1,11 +1,3 @@
-using System;
-using System.Linq;
-using System.Net.Http.Json;
-using System.Text.Json;
-using System.Threading.Tasks;
-using Panda.Monitor.ApplicationCore;
-using Xunit;
-
 namespace Panda.Monitor.Web.Tests
 {
     [Collection("app")]

@@ -1,13 +1,4 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
-using System.Threading.Tasks;
 using MiniExcelLibs;
-using Panda.Monitor.ApplicationCore;
-using Xunit;
 
 namespace Panda.Monitor.Web.Tests
 {

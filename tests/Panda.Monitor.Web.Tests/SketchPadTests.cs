@@ -1,11 +1,4 @@
-using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Text;
-using System.Text.Json;
-using System.Threading.Tasks;
-using Panda.Monitor.ApplicationCore;
-using Xunit;
 
 namespace Panda.Monitor.Web.Tests
 {

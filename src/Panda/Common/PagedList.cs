@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-
 namespace Panda.Common
 {
     public class PagedList<T>

@@ -1,7 +1,5 @@
-using System;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
-using Panda.Common;
 
 namespace Panda.Monitor.Infrastructure
 {

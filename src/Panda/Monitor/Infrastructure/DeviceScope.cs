@@ -1,9 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     /// <summary>

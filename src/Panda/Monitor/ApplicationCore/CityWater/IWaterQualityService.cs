@@ -1,8 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public interface IWaterQualityService

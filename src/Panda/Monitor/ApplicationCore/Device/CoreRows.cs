@@ -1,6 +1,3 @@
-using System;
-using Microsoft.EntityFrameworkCore;
-
 namespace Panda.Monitor.ApplicationCore
 {
     [Index(nameof(Code), IsUnique = true)]

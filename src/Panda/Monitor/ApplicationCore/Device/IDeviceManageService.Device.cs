@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Threading.Tasks;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public partial interface IDeviceManageService

@@ -1,9 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Threading.Tasks;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public partial interface IDeviceManageService

@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore;
 
 public class PersonTrackRecordResult

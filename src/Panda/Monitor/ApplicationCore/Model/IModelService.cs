@@ -1,8 +1,4 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
-using Panda.Common;
 
 namespace Panda.Monitor.ApplicationCore
 {

@@ -1,6 +1,3 @@
-using System.Threading.Tasks;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public interface ILeakageService

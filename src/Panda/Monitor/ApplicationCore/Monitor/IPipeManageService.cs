@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using System.Threading.Tasks;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public interface IPipeManageService

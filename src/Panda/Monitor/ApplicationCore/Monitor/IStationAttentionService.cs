@@ -1,5 +1,3 @@
-using System.Threading.Tasks;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public interface IStationAttentionService

@@ -1,5 +1,3 @@
-using System;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public class Q_RealIndicator

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public class IotDevices : VmsDevices

@@ -1,8 +1,3 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Threading.Tasks;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public interface ISketchPadService

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using Panda.Common;
-
 namespace Panda.Monitor.ApplicationCore
 {
     public class DeviceTypeInfo

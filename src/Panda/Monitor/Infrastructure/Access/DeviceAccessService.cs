@@ -1,11 +1,4 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
 using MiniExcelLibs;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {

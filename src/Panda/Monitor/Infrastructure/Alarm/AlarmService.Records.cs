@@ -1,10 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 using static Panda.Monitor.Infrastructure.AlarmRules;
 
 namespace Panda.Monitor.Infrastructure

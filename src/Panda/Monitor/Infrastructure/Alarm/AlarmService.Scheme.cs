@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
-using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 using static Panda.Monitor.Infrastructure.AlarmRules;
 
 namespace Panda.Monitor.Infrastructure

@@ -1,9 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using Microsoft.EntityFrameworkCore;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     public partial class BaseDBContext

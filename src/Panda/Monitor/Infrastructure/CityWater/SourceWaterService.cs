@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     public class SourceWaterService : ISourceWaterService

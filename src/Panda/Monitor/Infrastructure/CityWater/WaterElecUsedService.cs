@@ -1,10 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {

@@ -1,9 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 using static Panda.Monitor.Infrastructure.HistoryData;
 
 namespace Panda.Monitor.Infrastructure

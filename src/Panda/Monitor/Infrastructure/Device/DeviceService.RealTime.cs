@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using MiniExcelLibs;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {

@@ -1,8 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     public partial class DeviceService

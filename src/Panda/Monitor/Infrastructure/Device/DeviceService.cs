@@ -1,5 +1,4 @@
 using System.Net.Http;
-using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure
 {

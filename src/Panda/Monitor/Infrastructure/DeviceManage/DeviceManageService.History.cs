@@ -1,8 +1,3 @@
-using System.Collections.Generic;
-using System.Threading.Tasks;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     public partial class DeviceManageService

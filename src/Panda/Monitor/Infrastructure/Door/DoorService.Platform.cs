@@ -1,18 +1,12 @@
-using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using HKSdk;
 using Microsoft.Extensions.DependencyInjection;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
 
 namespace Panda.Monitor.Infrastructure;
 

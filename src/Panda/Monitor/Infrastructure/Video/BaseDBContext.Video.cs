@@ -1,6 +1,3 @@
-using Microsoft.EntityFrameworkCore;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     public partial class BaseDBContext

@@ -1,9 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-using Panda.Common;
-using Panda.Monitor.ApplicationCore;
-
 namespace Panda.Monitor.Infrastructure
 {
     public class FenmeViaService(IDeviceService device, IDeviceMonitorConfigService monitorConfig) : IFenmeViaService
