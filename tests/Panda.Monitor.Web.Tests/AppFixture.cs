@@ -2,51 +2,50 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Panda.Monitor.Infrastructure;
 
-namespace Panda.Monitor.Web.Tests
+namespace Panda.Monitor.Web.Tests;
+
+/// <summary>
+/// The program on a freshly created test database (TEST_DB, default panda_monitor_test).
+/// </summary>
+public class AppFixture : WebApplicationFactory<Program>
 {
+    public static readonly string Database = Environment.GetEnvironmentVariable("TEST_DB") ?? "panda_monitor_test";
+
+    public AppFixture()
+    {
+        Environment.SetEnvironmentVariable("WorkflowDbType", "MySql");
+        Environment.SetEnvironmentVariable("WorkflowConnectionString",
+            $"Server=127.0.0.1;Port=3306;Database={Database};Uid=monitor;Pwd=monitor;SslMode=Disabled;AllowPublicKeyRetrieval=true");
+        using var db = Services.CreateScope().ServiceProvider.GetRequiredService<BaseDBContext>();
+        db.Database.EnsureDeleted();
+        db.Database.EnsureCreated();
+    }
+
     /// <summary>
-    /// The program on a freshly created test database (TEST_DB, default panda_monitor_test).
+    /// Writes rows through BaseDBContext.
     /// </summary>
-    public class AppFixture : WebApplicationFactory<Program>
+    public void Seed(params object[] rows)
     {
-        public static readonly string Database = Environment.GetEnvironmentVariable("TEST_DB") ?? "panda_monitor_test";
-
-        public AppFixture()
-        {
-            Environment.SetEnvironmentVariable("WorkflowDbType", "MySql");
-            Environment.SetEnvironmentVariable("WorkflowConnectionString",
-                $"Server=127.0.0.1;Port=3306;Database={Database};Uid=monitor;Pwd=monitor;SslMode=Disabled;AllowPublicKeyRetrieval=true");
-            using var db = Services.CreateScope().ServiceProvider.GetRequiredService<BaseDBContext>();
-            db.Database.EnsureDeleted();
-            db.Database.EnsureCreated();
-        }
-
-        /// <summary>
-        /// Writes rows through BaseDBContext.
-        /// </summary>
-        public void Seed(params object[] rows)
-        {
-            using var scope = Services.CreateScope();
-            var db = scope.ServiceProvider.GetRequiredService<BaseDBContext>();
-            db.AddRange(rows);
-            db.SaveChanges();
-        }
-
-        public T Query<T>(Func<BaseDBContext, T> read)
-        {
-            using var scope = Services.CreateScope();
-            return read(scope.ServiceProvider.GetRequiredService<BaseDBContext>());
-        }
-
-        public static async Task<JsonElement> Json(HttpResponseMessage response)
-        {
-            Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
-            return await response.Content.ReadFromJsonAsync<JsonElement>();
-        }
+        using var scope = Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<BaseDBContext>();
+        db.AddRange(rows);
+        db.SaveChanges();
     }
 
-    [CollectionDefinition("app")]
-    public class AppCollection : ICollectionFixture<AppFixture>
+    public T Query<T>(Func<BaseDBContext, T> read)
     {
+        using var scope = Services.CreateScope();
+        return read(scope.ServiceProvider.GetRequiredService<BaseDBContext>());
     }
+
+    public static async Task<JsonElement> Json(HttpResponseMessage response)
+    {
+        Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+        return await response.Content.ReadFromJsonAsync<JsonElement>();
+    }
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<AppFixture>
+{
 }

@@ -1,19 +1,18 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
 
-namespace Panda.Web
+namespace Panda.Web;
+
+[ApiController]
+[Route("api/[controller]/[action]")]
+public abstract class BaseApiController : ControllerBase
 {
-    [ApiController]
-    [Route("api/[controller]/[action]")]
-    public abstract class BaseApiController : ControllerBase
-    {
-    }
+}
 
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
-    public class APIGroupAttribute : Attribute, IApiDescriptionGroupNameProvider
-    {
-        public APIGroupAttribute(string groupName) => GroupName = groupName;
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
+public class APIGroupAttribute : Attribute, IApiDescriptionGroupNameProvider
+{
+    public APIGroupAttribute(string groupName) => GroupName = groupName;
 
-        public string GroupName { get; }
-    }
+    public string GroupName { get; }
 }

@@ -1,13 +1,12 @@
-namespace Panda.Monitor.ApplicationCore
-{
-    public interface ICacheService
-    {
-        T Get<T>(string key);
-        void Set(string key, object value);
-    }
+namespace Panda.Monitor.ApplicationCore;
 
-    public interface IDbUpdateService
-    {
-        void DataBaseUpgrade();
-    }
+public interface ICacheService
+{
+    T Get<T>(string key);
+    void Set(string key, object value);
+}
+
+public interface IDbUpdateService
+{
+    void DataBaseUpgrade();
 }

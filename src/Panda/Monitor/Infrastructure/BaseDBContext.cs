@@ -1,46 +1,45 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+/// <summary>
+/// 数据库上下文（各业务以partial文件追加自己的表）
+/// </summary>
+public partial class BaseDBContext : DbContext
 {
-    /// <summary>
-    /// 数据库上下文（各业务以partial文件追加自己的表）
-    /// </summary>
-    public partial class BaseDBContext : DbContext
+    public BaseDBContext(DbContextOptions<BaseDBContext> options) : base(options)
     {
-        public BaseDBContext(DbContextOptions<BaseDBContext> options) : base(options)
-        {
-        }
-
-        public DbSet<PandaDevice> PandaDevice { get; set; }
-        public DbSet<IotDeviceTypeConfig> IotDeviceTypeConfig { get; set; }
-        public DbSet<DeviceSensor> DeviceSensor { get; set; }
-        public DbSet<SensorHistory> SensorHistory { get; set; }
-        public DbSet<AlarmRecord> AlarmRecord { get; set; }
-        public DbSet<PandaUser> PandaUser { get; set; }
-        public DbSet<DeviceAccessGroup> DeviceAccessGroup { get; set; }
-        public DbSet<DeviceAccessUser> DeviceAccessUser { get; set; }
-        public DbSet<DeviceAccessDevice> DeviceAccessDevice { get; set; }
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder) => OnModelCreatingPartial(modelBuilder);
-
-        partial void OnModelCreatingPartial(ModelBuilder b);
     }
 
-    public class DbUpdateService : IDbUpdateService
-    {
-        private readonly BaseDBContext _db;
+    public DbSet<PandaDevice> PandaDevice { get; set; }
+    public DbSet<IotDeviceTypeConfig> IotDeviceTypeConfig { get; set; }
+    public DbSet<DeviceSensor> DeviceSensor { get; set; }
+    public DbSet<SensorHistory> SensorHistory { get; set; }
+    public DbSet<AlarmRecord> AlarmRecord { get; set; }
+    public DbSet<PandaUser> PandaUser { get; set; }
+    public DbSet<DeviceAccessGroup> DeviceAccessGroup { get; set; }
+    public DbSet<DeviceAccessUser> DeviceAccessUser { get; set; }
+    public DbSet<DeviceAccessDevice> DeviceAccessDevice { get; set; }
 
-        public DbUpdateService(BaseDBContext db) => _db = db;
+    protected override void OnModelCreating(ModelBuilder modelBuilder) => OnModelCreatingPartial(modelBuilder);
 
-        public void DataBaseUpgrade() => _db.Database.EnsureCreated();
-    }
+    partial void OnModelCreatingPartial(ModelBuilder b);
+}
 
-    public class CacheService : ICacheService
-    {
-        private readonly Microsoft.Extensions.Caching.Memory.IMemoryCache _cache;
+public class DbUpdateService : IDbUpdateService
+{
+    private readonly BaseDBContext _db;
 
-        public CacheService(Microsoft.Extensions.Caching.Memory.IMemoryCache cache) => _cache = cache;
+    public DbUpdateService(BaseDBContext db) => _db = db;
 
-        public T Get<T>(string key) => Microsoft.Extensions.Caching.Memory.CacheExtensions.Get<T>(_cache, key);
+    public void DataBaseUpgrade() => _db.Database.EnsureCreated();
+}
 
-        public void Set(string key, object value) => Microsoft.Extensions.Caching.Memory.CacheExtensions.Set(_cache, key, value);
-    }
+public class CacheService : ICacheService
+{
+    private readonly Microsoft.Extensions.Caching.Memory.IMemoryCache _cache;
+
+    public CacheService(Microsoft.Extensions.Caching.Memory.IMemoryCache cache) => _cache = cache;
+
+    public T Get<T>(string key) => Microsoft.Extensions.Caching.Memory.CacheExtensions.Get<T>(_cache, key);
+
+    public void Set(string key, object value) => Microsoft.Extensions.Caching.Memory.CacheExtensions.Set(_cache, key, value);
 }

@@ -1,24 +1,23 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public class UserList : PandaUser { }
+
+public class GroupDeviceInfo : PandaDevice
 {
-    public class UserList : PandaUser { }
-
-    public class GroupDeviceInfo : PandaDevice
-    {
-        public bool Online { get; set; }
-    }
-
-    public class GroupDeviceInfoAll
-    {
-        public int OnlineCount { get; set; }
-        public int OfflineCount { get; set; }
-        public Panda.Common.PagedList<GroupDeviceInfo> Devices { get; set; }
-    }
-
-    public class DeviceGroupNum
-    {
-        public string Name { get; set; }
-        public int Count { get; set; }
-    }
-
-    public class DeviceTypeNum : DeviceGroupNum { }
+    public bool Online { get; set; }
 }
+
+public class GroupDeviceInfoAll
+{
+    public int OnlineCount { get; set; }
+    public int OfflineCount { get; set; }
+    public Panda.Common.PagedList<GroupDeviceInfo> Devices { get; set; }
+}
+
+public class DeviceGroupNum
+{
+    public string Name { get; set; }
+    public int Count { get; set; }
+}
+
+public class DeviceTypeNum : DeviceGroupNum { }

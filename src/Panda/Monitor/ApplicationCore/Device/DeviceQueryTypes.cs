@@ -1,196 +1,195 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public class Q_DeviceTree
 {
-    public class Q_DeviceTree
-    {
-        public string DeviceTypes { get; set; }
-        public string QueryInfo { get; set; }
-        public int UserID { get; set; }
-        public bool UserAccess { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+    public string DeviceTypes { get; set; }
+    public string QueryInfo { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class AccountFieldParam
-    {
-        public string accountName { get; set; }
-        public List<string> fields { get; set; }
-    }
+public class AccountFieldParam
+{
+    public string accountName { get; set; }
+    public List<string> fields { get; set; }
+}
 
-    public class Q_DeviceRealInfo
-    {
-        public List<AccountFieldParam> accountFieldParams { get; set; }
-        public string queryInfo { get; set; }
-        public int userID { get; set; }
-        public bool userAccess { get; set; }
-        public string orderField { get; set; }
-        public string direction { get; set; }
-        public int pageIndex { get; set; }
-        public int pageSize { get; set; }
-    }
+public class Q_DeviceRealInfo
+{
+    public List<AccountFieldParam> accountFieldParams { get; set; }
+    public string queryInfo { get; set; }
+    public int userID { get; set; }
+    public bool userAccess { get; set; }
+    public string orderField { get; set; }
+    public string direction { get; set; }
+    public int pageIndex { get; set; }
+    public int pageSize { get; set; }
+}
 
-    public class SensorStream
-    {
-        public string deviceCode { get; set; }
-        public string sensorName { get; set; }
-    }
+public class SensorStream
+{
+    public string deviceCode { get; set; }
+    public string sensorName { get; set; }
+}
 
-    public class Q_SensorsData
-    {
-        public List<SensorStream> stream { get; set; }
-        public string dateFrom { get; set; }
-        public string dateTo { get; set; }
-    }
+public class Q_SensorsData
+{
+    public List<SensorStream> stream { get; set; }
+    public string dateFrom { get; set; }
+    public string dateTo { get; set; }
+}
 
-    public class Q_DeviceReport : Q_DeviceHisReport
-    {
-        public string queryInfo { get; set; }
-        public int userID { get; set; }
-        public bool userAccess { get; set; }
-        public string orderField { get; set; }
-        public string direction { get; set; }
-    }
+public class Q_DeviceReport : Q_DeviceHisReport
+{
+    public string queryInfo { get; set; }
+    public int userID { get; set; }
+    public bool userAccess { get; set; }
+    public string orderField { get; set; }
+    public string direction { get; set; }
+}
 
-    public class Q_DeviceReports
-    {
-        public List<Q_DeviceReport> querys { get; set; }
-        public int pageIndex { get; set; }
-        public int pageSize { get; set; }
-    }
+public class Q_DeviceReports
+{
+    public List<Q_DeviceReport> querys { get; set; }
+    public int pageIndex { get; set; }
+    public int pageSize { get; set; }
+}
 
-    public class Q_DeviceHisReport
-    {
-        public string statType { get; set; }
-        public int interval { get; set; } = 60;
-        public string accountName { get; set; }
-        public string deviceCodes { get; set; }
-        public string sensorNames { get; set; }
-        public string dateFrom { get; set; }
-        public string dateTo { get; set; }
-        public int pageIndex { get; set; }
-        public int pageSize { get; set; }
-    }
+public class Q_DeviceHisReport
+{
+    public string statType { get; set; }
+    public int interval { get; set; } = 60;
+    public string accountName { get; set; }
+    public string deviceCodes { get; set; }
+    public string sensorNames { get; set; }
+    public string dateFrom { get; set; }
+    public string dateTo { get; set; }
+    public int pageIndex { get; set; }
+    public int pageSize { get; set; }
+}
 
-    public class QueryRunLog
-    {
-        public string DeviceType { get; set; }
-        public string DeviceCode { get; set; }
-        public string StartTime { get; set; }
-        public string EndTime { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+public class QueryRunLog
+{
+    public string DeviceType { get; set; }
+    public string DeviceCode { get; set; }
+    public string StartTime { get; set; }
+    public string EndTime { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class ExportRunLog : QueryRunLog
-    {
-    }
+public class ExportRunLog : QueryRunLog
+{
+}
 
-    public class DeviceStatisSearch
-    {
-        public string DeviceTypes { get; set; }
-        public int UserID { get; set; }
-        public bool UserAccess { get; set; }
-    }
+public class DeviceStatisSearch
+{
+    public string DeviceTypes { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+}
 
-    public class DeviceRealInfoSearch
-    {
-        public string DeviceType { get; set; }
-        public string QueryInfo { get; set; }
-        public string OnlineState { get; set; }
-        public int UserID { get; set; }
-        public bool UserAccess { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+public class DeviceRealInfoSearch
+{
+    public string DeviceType { get; set; }
+    public string QueryInfo { get; set; }
+    public string OnlineState { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class Q_RealDataBySensor
-    {
-        public string DeviceType { get; set; }
-        public string SensorName { get; set; }
-        public string QueryInfo { get; set; }
-        public int UserID { get; set; }
-        public bool UserAccess { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+public class Q_RealDataBySensor
+{
+    public string DeviceType { get; set; }
+    public string SensorName { get; set; }
+    public string QueryInfo { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class Q_DeviceState
-    {
-        public string deviceType { get; set; }
-        public string queryInfo { get; set; }
-        public string fields { get; set; }
-        public string onlineState { get; set; }
-        public string sortFieldsAndDirection { get; set; }
-        public string belongArea { get; set; }
-        public string belongWater { get; set; }
-        public int userID { get; set; }
-        public bool userAccess { get; set; }
-        public int pageIndex { get; set; }
-        public int pageSize { get; set; }
-    }
+public class Q_DeviceState
+{
+    public string deviceType { get; set; }
+    public string queryInfo { get; set; }
+    public string fields { get; set; }
+    public string onlineState { get; set; }
+    public string sortFieldsAndDirection { get; set; }
+    public string belongArea { get; set; }
+    public string belongWater { get; set; }
+    public int userID { get; set; }
+    public bool userAccess { get; set; }
+    public int pageIndex { get; set; }
+    public int pageSize { get; set; }
+}
 
-    public class EquipmentInfoSearch
-    {
-        public string DeviceType { get; set; }
-        public string QueryInfo { get; set; }
-        public int UserID { get; set; }
-        public bool UserAccess { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+public class EquipmentInfoSearch
+{
+    public string DeviceType { get; set; }
+    public string QueryInfo { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class DeviceCheckedSearch : EquipmentInfoSearch
-    {
-    }
+public class DeviceCheckedSearch : EquipmentInfoSearch
+{
+}
 
-    public class EquipmentReportSearch : EquipmentInfoSearch
-    {
-        public string SensorNames { get; set; }
-    }
+public class EquipmentReportSearch : EquipmentInfoSearch
+{
+    public string SensorNames { get; set; }
+}
 
-    public class DeviceHisSearch
-    {
-        public string DeviceType { get; set; }
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public DateTime? StartTime { get; set; }
-        public DateTime? EndTime { get; set; }
-    }
+public class DeviceHisSearch
+{
+    public string DeviceType { get; set; }
+    public string DeviceCode { get; set; }
+    public string SensorName { get; set; }
+    public DateTime? StartTime { get; set; }
+    public DateTime? EndTime { get; set; }
+}
 
-    public class DeviceMonitorSerach
-    {
-        public string DeviceType { get; set; }
-        public string DeviceCodes { get; set; }
-        public string SensorNames { get; set; }
-        public string StartTime { get; set; }
-        public string EndTime { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+public class DeviceMonitorSerach
+{
+    public string DeviceType { get; set; }
+    public string DeviceCodes { get; set; }
+    public string SensorNames { get; set; }
+    public string StartTime { get; set; }
+    public string EndTime { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class OperationLogSearch
-    {
-        public string DeviceCode { get; set; }
-        public string StartTime { get; set; }
-        public string EndTime { get; set; }
-        public int PageIndex { get; set; }
-        public int PageSize { get; set; }
-    }
+public class OperationLogSearch
+{
+    public string DeviceCode { get; set; }
+    public string StartTime { get; set; }
+    public string EndTime { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
 
-    public class PumpLogSearch : OperationLogSearch
-    {
-        public string DeviceType { get; set; }
-        public string SensorName { get; set; }
-    }
+public class PumpLogSearch : OperationLogSearch
+{
+    public string DeviceType { get; set; }
+    public string SensorName { get; set; }
+}
 
-    public class DeviceRunLogSearch : PumpLogSearch
-    {
-    }
+public class DeviceRunLogSearch : PumpLogSearch
+{
+}
 
-    public class PredictSearch
-    {
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public string StartTime { get; set; }
-        public string EndTime { get; set; }
-    }
+public class PredictSearch
+{
+    public string DeviceCode { get; set; }
+    public string SensorName { get; set; }
+    public string StartTime { get; set; }
+    public string EndTime { get; set; }
 }

@@ -1,99 +1,98 @@
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public class ControlRole : ControllerConf { }
+
+public class UserMenuModel
 {
-    public class ControlRole : ControllerConf { }
+    public int ID { get; set; }
+    public int UserId { get; set; }
+    public string Menus { get; set; }
+}
 
-    public class UserMenuModel
-    {
-        public int ID { get; set; }
-        public int UserId { get; set; }
-        public string Menus { get; set; }
-    }
+public class NoticeModel
+{
+    public int ID { get; set; }
+    public string Title { get; set; }
+    public string Content { get; set; }
+    public string Publisher { get; set; }
+    public DateTime Time { get; set; }
+    [NotMapped]
+    public int ReadCount { get; set; }
+}
 
-    public class NoticeModel
-    {
-        public int ID { get; set; }
-        public string Title { get; set; }
-        public string Content { get; set; }
-        public string Publisher { get; set; }
-        public DateTime Time { get; set; }
-        [NotMapped]
-        public int ReadCount { get; set; }
-    }
+public class NoticeInfo : NoticeModel { }
 
-    public class NoticeInfo : NoticeModel { }
+public class NoticeRead
+{
+    public int ID { get; set; }
+    public int NoticeID { get; set; }
+    public int UserID { get; set; }
+}
 
-    public class NoticeRead
-    {
-        public int ID { get; set; }
-        public int NoticeID { get; set; }
-        public int UserID { get; set; }
-    }
+public class DeviceLifeCycle
+{
+    public int ID { get; set; }
+    public string DeviceCode { get; set; }
+    public string Type { get; set; }
+    public string Content { get; set; }
+    public DateTime Time { get; set; }
+}
 
-    public class DeviceLifeCycle
-    {
-        public int ID { get; set; }
-        public string DeviceCode { get; set; }
-        public string Type { get; set; }
-        public string Content { get; set; }
-        public DateTime Time { get; set; }
-    }
+public class ErrorCorrectionRecord
+{
+    public int ID { get; set; }
+    public string DeviceCode { get; set; }
+    public string SensorName { get; set; }
+    public string OperaType { get; set; }
+    public DateTime Time { get; set; }
+    public double? OldValue { get; set; }
+    public double? NewValue { get; set; }
+    public string UserName { get; set; }
+    public DateTime CreateTime { get; set; } = DateTime.Now;
+}
 
-    public class ErrorCorrectionRecord
-    {
-        public int ID { get; set; }
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public string OperaType { get; set; }
-        public DateTime Time { get; set; }
-        public double? OldValue { get; set; }
-        public double? NewValue { get; set; }
-        public string UserName { get; set; }
-        public DateTime CreateTime { get; set; } = DateTime.Now;
-    }
+public class DeviceDayStat
+{
+    public int ID { get; set; }
+    public string DeviceCode { get; set; }
+    public string SensorName { get; set; }
+    public DateTime Day { get; set; }
+    public double? Value { get; set; }
+}
 
-    public class DeviceDayStat
-    {
-        public int ID { get; set; }
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public DateTime Day { get; set; }
-        public double? Value { get; set; }
-    }
+public class RemoteOperationLog
+{
+    public int ID { get; set; }
+    public string DeviceCode { get; set; }
+    public string Content { get; set; }
+    public string UserName { get; set; }
+    public DateTime OperateTime { get; set; }
+}
 
-    public class RemoteOperationLog
-    {
-        public int ID { get; set; }
-        public string DeviceCode { get; set; }
-        public string Content { get; set; }
-        public string UserName { get; set; }
-        public DateTime OperateTime { get; set; }
-    }
+public class DeviceRunLog : DeviceIndicatorConfig { }
 
-    public class DeviceRunLog : DeviceIndicatorConfig { }
+public class StationAttribute
+{
+    public string DeviceCode { get; set; }
+    public Dictionary<string, string> Fields { get; set; }
+}
 
-    public class StationAttribute
-    {
-        public string DeviceCode { get; set; }
-        public Dictionary<string, string> Fields { get; set; }
-    }
+public class HisRecord
+{
+    public string DeviceCode { get; set; }
+    public string SensorName { get; set; }
+    public string UserName { get; set; }
+    public List<SensorHistory> Records { get; set; }
+}
 
-    public class HisRecord
-    {
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public string UserName { get; set; }
-        public List<SensorHistory> Records { get; set; }
-    }
-
-    public class CorrectStatModel
-    {
-        public string DeviceCode { get; set; }
-        public DateTime StartTime { get; set; }
-        public DateTime EndTime { get; set; }
-        public string SensorName { get; set; }
-        public double? Value { get; set; }
-        public string UserName { get; set; }
-    }
+public class CorrectStatModel
+{
+    public string DeviceCode { get; set; }
+    public DateTime StartTime { get; set; }
+    public DateTime EndTime { get; set; }
+    public string SensorName { get; set; }
+    public double? Value { get; set; }
+    public string UserName { get; set; }
 }

@@ -1,8 +1,7 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public partial interface IDeviceManageService
 {
-    public partial interface IDeviceManageService
-    {
-        Task<bool> IsInfluxdbApiStr();
-        Task<List<SensorsDataModel>> GetSensorsDataForStation(IotSensorsStationSearch search);
-    }
+    Task<bool> IsInfluxdbApiStr();
+    Task<List<SensorsDataModel>> GetSensorsDataForStation(IotSensorsStationSearch search);
 }

@@ -1,7 +1,6 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public partial interface IDeviceMonitorConfigService
 {
-    public partial interface IDeviceMonitorConfigService
-    {
-        Task<IEnumerable<Quota>> GetQuotaListByAccountNameAsync(string accountName, string addrSchemeID, bool flag);
-    }
+    Task<IEnumerable<Quota>> GetQuotaListByAccountNameAsync(string accountName, string addrSchemeID, bool flag);
 }

@@ -1,7 +1,6 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IIotDtConfigService
 {
-    public interface IIotDtConfigService
-    {
-        Task<List<DeviceType>> GetDeviceTypes(string query, bool isTree, int userID, bool userAccess, bool IsShowCount, bool IsDeviceLegend);
-    }
+    Task<List<DeviceType>> GetDeviceTypes(string query, bool isTree, int userID, bool userAccess, bool IsShowCount, bool IsDeviceLegend);
 }

@@ -1,23 +1,22 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public class DeviceParam : PandaDevice { }
+
+public class DeviceManageModel : PandaDevice { }
+
+public class AbnormalDevice
 {
-    public class DeviceParam : PandaDevice { }
+    public int ID { get; set; }
+    public string Code { get; set; }
+    public string Field { get; set; }
+    public string Value { get; set; }
+    public string Problem { get; set; }
+}
 
-    public class DeviceManageModel : PandaDevice { }
+public class DeviceDetailInfo : PandaDevice { }
 
-    public class AbnormalDevice
-    {
-        public int ID { get; set; }
-        public string Code { get; set; }
-        public string Field { get; set; }
-        public string Value { get; set; }
-        public string Problem { get; set; }
-    }
-
-    public class DeviceDetailInfo : PandaDevice { }
-
-    public class FieldValues
-    {
-        public string Field { get; set; }
-        public Dictionary<string, int> Values { get; set; }
-    }
+public class FieldValues
+{
+    public string Field { get; set; }
+    public Dictionary<string, int> Values { get; set; }
 }

@@ -1,8 +1,7 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IAcrossTableService
 {
-    public interface IAcrossTableService
-    {
-        Task<List<DeviceSumStatus>> DevicesStatisAnalysis(Q_DevicesStatisAnalysis query);
-        Task<string> ExportDeviceRealInfo(AccountFieldParamData paramData);
-    }
+    Task<List<DeviceSumStatus>> DevicesStatisAnalysis(Q_DevicesStatisAnalysis query);
+    Task<string> ExportDeviceRealInfo(AccountFieldParamData paramData);
 }

@@ -1,7 +1,6 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IBIService
 {
-    public interface IBIService
-    {
-        Task<MinDatas> GetNigitMinDatas(string deviceType, string sensorName, DateTime dateFrom, DateTime dateTo, int userID, bool userAccess);
-    }
+    Task<MinDatas> GetNigitMinDatas(string deviceType, string sensorName, DateTime dateFrom, DateTime dateTo, int userID, bool userAccess);
 }

@@ -1,26 +1,25 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public class DeviceControlInfo : PandaDevice
 {
-    public class DeviceControlInfo : PandaDevice
-    {
-        public List<DeviceSensor> Sensors { get; set; }
-    }
+    public List<DeviceSensor> Sensors { get; set; }
+}
 
-    public class TypeInfo
-    {
-        public string Name { get; set; }
-        public int Count { get; set; }
-    }
+public class TypeInfo
+{
+    public string Name { get; set; }
+    public int Count { get; set; }
+}
 
-    public class ControllerRole : ControllerConf { }
+public class ControllerRole : ControllerConf { }
 
-    public class ControllerConf
-    {
-        public int ID { get; set; }
-        public int? GroupID { get; set; }
-        public int? UserID { get; set; }
-        public string DeviceCode { get; set; }
-        public string SensorName { get; set; }
-        public string CreatPeople { get; set; }
-        public string EditPeople { get; set; }
-    }
+public class ControllerConf
+{
+    public int ID { get; set; }
+    public int? GroupID { get; set; }
+    public int? UserID { get; set; }
+    public string DeviceCode { get; set; }
+    public string SensorName { get; set; }
+    public string CreatPeople { get; set; }
+    public string EditPeople { get; set; }
 }

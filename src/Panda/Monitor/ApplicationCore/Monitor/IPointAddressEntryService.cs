@@ -1,8 +1,7 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IPointAddressEntryService
 {
-    public interface IPointAddressEntryService
-    {
-        Task<IEnumerable<PointAddressEntryModel>> GetPointAddressEntryModelAsync(int versionId, int id, string deviceType);
-        Task<IEnumerable<PointAddressModel>> GetPointAddressModelAsync(string code, int id);
-    }
+    Task<IEnumerable<PointAddressEntryModel>> GetPointAddressEntryModelAsync(int versionId, int id, string deviceType);
+    Task<IEnumerable<PointAddressModel>> GetPointAddressModelAsync(string code, int id);
 }

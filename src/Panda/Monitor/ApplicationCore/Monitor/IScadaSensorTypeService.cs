@@ -1,7 +1,6 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IScadaSensorTypeService
 {
-    public interface IScadaSensorTypeService
-    {
-        Task<IEnumerable<ScadaSensorType>> GetSensorTypeListAsync(int? id);
-    }
+    Task<IEnumerable<ScadaSensorType>> GetSensorTypeListAsync(int? id);
 }

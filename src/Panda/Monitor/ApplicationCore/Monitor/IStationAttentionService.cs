@@ -1,8 +1,7 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IStationAttentionService
 {
-    public interface IStationAttentionService
-    {
-        Task<bool> AddAttention(int userId, string deviceCode);
-        Task<bool> CancelAttention(int userId, string deviceCode);
-    }
+    Task<bool> AddAttention(int userId, string deviceCode);
+    Task<bool> CancelAttention(int userId, string deviceCode);
 }

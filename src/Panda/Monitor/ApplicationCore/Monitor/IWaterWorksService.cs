@@ -1,7 +1,6 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public interface IWaterWorksService
 {
-    public interface IWaterWorksService
-    {
-        Task<WaterLoss> GetWaterLossStatic(Q_WaterWorks q);
-    }
+    Task<WaterLoss> GetWaterLossStatic(Q_WaterWorks q);
 }

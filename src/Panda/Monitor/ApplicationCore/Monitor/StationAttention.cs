@@ -1,9 +1,8 @@
-namespace Panda.Monitor.ApplicationCore
+namespace Panda.Monitor.ApplicationCore;
+
+public class StationAttention
 {
-    public class StationAttention
-    {
-        public int ID { get; set; }
-        public int UserID { get; set; }
-        public string DeviceCode { get; set; }
-    }
+    public int ID { get; set; }
+    public int UserID { get; set; }
+    public string DeviceCode { get; set; }
 }

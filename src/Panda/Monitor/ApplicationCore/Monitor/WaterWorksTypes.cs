@@ -1,21 +1,20 @@
-namespace Panda.Monitor.ApplicationCore
-{
-    public class Q_WaterWorks
-    {
-        public string DeviceType { get; set; }
-        public string DateFrom { get; set; }
-        public string DateTo { get; set; }
-        public int UserID { get; set; }
-        public bool UserAccess { get; set; }
-        public string InFlowName { get; set; } = "进水累计流量";
-        public string OutFlowName { get; set; } = "出水累计流量";
-    }
+namespace Panda.Monitor.ApplicationCore;
 
-    public class WaterLoss
-    {
-        public double InWater { get; set; }
-        public double OutWater { get; set; }
-        public double Loss { get; set; }
-        public double LossRate { get; set; }
-    }
+public class Q_WaterWorks
+{
+    public string DeviceType { get; set; }
+    public string DateFrom { get; set; }
+    public string DateTo { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+    public string InFlowName { get; set; } = "进水累计流量";
+    public string OutFlowName { get; set; } = "出水累计流量";
+}
+
+public class WaterLoss
+{
+    public double InWater { get; set; }
+    public double OutWater { get; set; }
+    public double Loss { get; set; }
+    public double LossRate { get; set; }
 }

@@ -1,9 +1,8 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class BaseDBContext
 {
-    public partial class BaseDBContext
-    {
-        public DbSet<GroupInfo> GroupInfo { get; set; }
-        public DbSet<GroupInfoUser> GroupInfoUser { get; set; }
-        public DbSet<GroupInfoDevice> GroupInfoDevice { get; set; }
-    }
+    public DbSet<GroupInfo> GroupInfo { get; set; }
+    public DbSet<GroupInfoUser> GroupInfoUser { get; set; }
+    public DbSet<GroupInfoDevice> GroupInfoDevice { get; set; }
 }

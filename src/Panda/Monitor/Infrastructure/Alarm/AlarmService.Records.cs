@@ -1,107 +1,106 @@
 using static Panda.Monitor.Infrastructure.AlarmRules;
 
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class AlarmService
 {
-    public partial class AlarmService
+    private IQueryable<AlarmRecord> Current(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess)
     {
-        private IQueryable<AlarmRecord> Current(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess)
-        {
-            var levels = Pick(level).Select(int.Parse).ToList();
-            string[] types = Pick(type), codes = Split(code);
-            return _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType)
-                .Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Length == 0 || types.Contains(a.Type)) && (codes.Length == 0 || codes.Contains(a.DeviceCode)));
-        }
+        var levels = Pick(level).Select(int.Parse).ToList();
+        string[] types = Pick(type), codes = Split(code);
+        return _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType)
+            .Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Length == 0 || types.Contains(a.Type)) && (codes.Length == 0 || codes.Contains(a.DeviceCode)));
+    }
 
-        public Task<List<AlarmRecord>> GetAlarmRealTime(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess) =>
-            Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).OrderByDescending(a => a.AlarmTime).ToListAsync();
+    public Task<List<AlarmRecord>> GetAlarmRealTime(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess) =>
+        Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).OrderByDescending(a => a.AlarmTime).ToListAsync();
 
-        public async Task<PagedList<AlarmRecord>> GetAlarmRealTimeV3(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess, bool isFocus, int pageIndex, int pageSize, string sortFields, string direction, bool isMarks, string name, bool isIgnoreAlertFeedBack)
-        {
-            var focus = _db.Set<StationAttention>().Where(s => s.UserID == userID).Select(s => s.DeviceCode);
-            var named = _db.PandaDevice.Where(d => d.Name.Contains(name)).Select(d => d.Code);
-            var query = Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).Where(a => (!isFocus || focus.Contains(a.DeviceCode))
-                && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
-            var field = typeof(AlarmRecord).GetProperties().FirstOrDefault(p => p.Name.Equals(sortFields, StringComparison.OrdinalIgnoreCase))?.Name ?? "AlarmTime";
-            return (direction == "asc" ? query.OrderBy(a => EF.Property<object>(a, field)) : query.OrderByDescending(a => EF.Property<object>(a, field))).ToPagedList(pageIndex, pageSize);
-        }
+    public async Task<PagedList<AlarmRecord>> GetAlarmRealTimeV3(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess, bool isFocus, int pageIndex, int pageSize, string sortFields, string direction, bool isMarks, string name, bool isIgnoreAlertFeedBack)
+    {
+        var focus = _db.Set<StationAttention>().Where(s => s.UserID == userID).Select(s => s.DeviceCode);
+        var named = _db.PandaDevice.Where(d => d.Name.Contains(name)).Select(d => d.Code);
+        var query = Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).Where(a => (!isFocus || focus.Contains(a.DeviceCode))
+            && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
+        var field = typeof(AlarmRecord).GetProperties().FirstOrDefault(p => p.Name.Equals(sortFields, StringComparison.OrdinalIgnoreCase))?.Name ?? "AlarmTime";
+        return (direction == "asc" ? query.OrderBy(a => EF.Property<object>(a, field)) : query.OrderByDescending(a => EF.Property<object>(a, field))).ToPagedList(pageIndex, pageSize);
+    }
 
-        private Task<List<AlarmRecord>> Span(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            _db.Alarms(userID, userAccess, null, Time(dateFrom), Time(dateTo), deviceType).ToListAsync();
+    private Task<List<AlarmRecord>> Span(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
+        _db.Alarms(userID, userAccess, null, Time(dateFrom), Time(dateTo), deviceType).ToListAsync();
 
-        private static double Rate(int part, int whole) => whole == 0 ? 0 : Math.Round(100.0 * part / whole, 2);
+    private static double Rate(int part, int whole) => whole == 0 ? 0 : Math.Round(100.0 * part / whole, 2);
 
-        // 按key分组：数量、占比、用得最多的反馈
-        private static List<AlarmFaultModel> Group<T>(List<AlarmRecord> list, Func<AlarmRecord, T> key, Func<T, string> name) => list.GroupBy(key).Select(g => new AlarmFaultModel { Code = g.Key.ToString(),
-            Name = name(g.Key), Count = g.Count(), Rate = Rate(g.Count(), list.Count), Content = g.Where(a => a.FeedBack != null).GroupBy(a => a.FeedBack).MaxBy(f => f.Count())?.Key }).OrderByDescending(m => m.Count).ToList();
+    // 按key分组：数量、占比、用得最多的反馈
+    private static List<AlarmFaultModel> Group<T>(List<AlarmRecord> list, Func<AlarmRecord, T> key, Func<T, string> name) => list.GroupBy(key).Select(g => new AlarmFaultModel { Code = g.Key.ToString(),
+        Name = name(g.Key), Count = g.Count(), Rate = Rate(g.Count(), list.Count), Content = g.Where(a => a.FeedBack != null).GroupBy(a => a.FeedBack).MaxBy(f => f.Count())?.Key }).OrderByDescending(m => m.Count).ToList();
 
-        public async Task<IEnumerable<AlarmAdvice>> GetAlarmAdvice(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            Group(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Type, t => t).Where(m => m.Content != null).Select(m => new AlarmAdvice { Type = m.Name, Advice = m.Content, Count = m.Count });
+    public async Task<IEnumerable<AlarmAdvice>> GetAlarmAdvice(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
+        Group(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Type, t => t).Where(m => m.Content != null).Select(m => new AlarmAdvice { Type = m.Name, Advice = m.Content, Count = m.Count });
 
-        public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            Group(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Level, LevelText);
+    public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
+        Group(await Span(deviceType, dateFrom, dateTo, userID, userAccess), a => a.Level, LevelText);
 
-        public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskSuggestions(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
-            (await GetAlarmRiskRank(deviceType, dateFrom, dateTo, userID, userAccess)).Where(m => m.Content != null);
+    public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskSuggestions(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
+        (await GetAlarmRiskRank(deviceType, dateFrom, dateTo, userID, userAccess)).Where(m => m.Content != null);
 
-        private static DateTime Step(DateTime d, string dateType, int n) => dateType switch { "day" => d.AddDays(n), "week" => d.AddDays(7 * n), "month" => d.AddMonths(n), _ => d.AddYears(n) };
+    private static DateTime Step(DateTime d, string dateType, int n) => dateType switch { "day" => d.AddDays(n), "week" => d.AddDays(7 * n), "month" => d.AddMonths(n), _ => d.AddYears(n) };
 
-        private async Task<(DateTime, DateTime, Func<DateTime, DateTime, int>)> Counter(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
-        {
-            DateTime f = Time(dateFrom).Value, t = Time(dateTo).Value;
-            var times = await _db.Alarms(userID, userAccess, null, f.AddYears(-1), t, deviceType).Select(a => a.AlarmTime).ToListAsync();
-            return (f, t, (a, b) => times.Count(x => x >= a && x < b));
-        }
+    private async Task<(DateTime, DateTime, Func<DateTime, DateTime, int>)> Counter(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
+    {
+        DateTime f = Time(dateFrom).Value, t = Time(dateTo).Value;
+        var times = await _db.Alarms(userID, userAccess, null, f.AddYears(-1), t, deviceType).Select(a => a.AlarmTime).ToListAsync();
+        return (f, t, (a, b) => times.Count(x => x >= a && x < b));
+    }
 
-        public async Task<AlarmYoY> GetAlarmCompare(string deviceType, string dateFrom, string dateTo, string dateType, int userID, bool userAccess)
-        {
-            var (f, t, count) = await Counter(deviceType, dateFrom, dateTo, userID, userAccess);
-            int now = count(f, t), last = count(Step(f, dateType, -1), Step(t, dateType, -1)), year = count(f.AddYears(-1), t.AddYears(-1));
-            return new AlarmYoY { Count = now, LastCount = last, LastYearCount = year, MoMRate = Rate(now - last, last), YoYRate = Rate(now - year, year) };
-        }
+    public async Task<AlarmYoY> GetAlarmCompare(string deviceType, string dateFrom, string dateTo, string dateType, int userID, bool userAccess)
+    {
+        var (f, t, count) = await Counter(deviceType, dateFrom, dateTo, userID, userAccess);
+        int now = count(f, t), last = count(Step(f, dateType, -1), Step(t, dateType, -1)), year = count(f.AddYears(-1), t.AddYears(-1));
+        return new AlarmYoY { Count = now, LastCount = last, LastYearCount = year, MoMRate = Rate(now - last, last), YoYRate = Rate(now - year, year) };
+    }
 
-        public async Task<IEnumerable<AlarmCountStatics>> GetAlarmHistoryCurve(string deviceType, string dateFrom, string dateTo, string dateType, int userID, bool userAccess)
-        {
-            var (f, t, count) = await Counter(deviceType, dateFrom, dateTo, userID, userAccess);
-            var list = new List<AlarmCountStatics>();
-            for (DateTime d = f, n = Step(d, dateType, 1); d < t; d = n, n = Step(d, dateType, 1))
-                list.Add(new AlarmCountStatics { Time = d.ToString("yyyy-MM-dd HH:mm:ss"), Count = count(d, n), LastCount = count(Step(d, dateType, -1), d), LastYearCount = count(d.AddYears(-1), n.AddYears(-1)) });
-            return list;
-        }
+    public async Task<IEnumerable<AlarmCountStatics>> GetAlarmHistoryCurve(string deviceType, string dateFrom, string dateTo, string dateType, int userID, bool userAccess)
+    {
+        var (f, t, count) = await Counter(deviceType, dateFrom, dateTo, userID, userAccess);
+        var list = new List<AlarmCountStatics>();
+        for (DateTime d = f, n = Step(d, dateType, 1); d < t; d = n, n = Step(d, dateType, 1))
+            list.Add(new AlarmCountStatics { Time = d.ToString("yyyy-MM-dd HH:mm:ss"), Count = count(d, n), LastCount = count(Step(d, dateType, -1), d), LastYearCount = count(d.AddYears(-1), n.AddYears(-1)) });
+        return list;
+    }
 
-        public async Task<IEnumerable<AlarmFaultModel>> GetAlarmFaultRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
-        {
-            var faults = (await Span(deviceType, dateFrom, dateTo, userID, userAccess)).Where(a => a.Type == "故障").ToList();
-            var names = await _db.PandaDevice.Where(d => faults.Select(a => a.DeviceCode).Contains(d.Code)).ToDictionaryAsync(d => d.Code, d => d.Name);
-            return Group(faults, a => a.DeviceCode, c => names[c]);
-        }
+    public async Task<IEnumerable<AlarmFaultModel>> GetAlarmFaultRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
+    {
+        var faults = (await Span(deviceType, dateFrom, dateTo, userID, userAccess)).Where(a => a.Type == "故障").ToList();
+        var names = await _db.PandaDevice.Where(d => faults.Select(a => a.DeviceCode).Contains(d.Code)).ToDictionaryAsync(d => d.Code, d => d.Name);
+        return Group(faults, a => a.DeviceCode, c => names[c]);
+    }
 
-        private Task<List<string>> Stations(string deviceType, int userID, bool userAccess) =>
-            _db.VisibleDevices(userID, userAccess).Where(d => Pick(deviceType).Length == 0 || Pick(deviceType).Contains(d.DeviceType)).Select(d => d.Code).ToListAsync();
+    private Task<List<string>> Stations(string deviceType, int userID, bool userAccess) =>
+        _db.VisibleDevices(userID, userAccess).Where(d => Pick(deviceType).Length == 0 || Pick(deviceType).Contains(d.DeviceType)).Select(d => d.Code).ToListAsync();
 
-        public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskFactor(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
-        {
-            var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
-            int n = (await Stations(deviceType, userID, userAccess)).Count, all = list.Count, high = list.Count(a => a.Level >= 3);
-            return new[] { ("样本站点数", n, n), ("报警站点数", list.DistinctBy(a => a.DeviceCode).Count(), n), ("故障总数", list.Count(a => a.Type == "故障"), all), ("报警总数", all, all), ("高风险报警数", high, all), ("其他报警数", all - high, all) }
-                .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) }).ToList();
-        }
+    public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskFactor(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
+    {
+        var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
+        int n = (await Stations(deviceType, userID, userAccess)).Count, all = list.Count, high = list.Count(a => a.Level >= 3);
+        return new[] { ("样本站点数", n, n), ("报警站点数", list.DistinctBy(a => a.DeviceCode).Count(), n), ("故障总数", list.Count(a => a.Type == "故障"), all), ("报警总数", all, all), ("高风险报警数", high, all), ("其他报警数", all - high, all) }
+            .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) }).ToList();
+    }
 
-        // 评分0-100：处置率、处置时效（100减平均处置小时数/24*100）、在线率、重复率；综合分为前三者与100减重复率的均值
-        public async Task<Evaluation> GetCapabilityEvaluation(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
-        {
-            var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
-            var handled = list.Where(a => a.FeedBackTime != null).Select(a => (a.FeedBackTime.Value - a.AlarmTime).TotalHours).ToList();
-            var codes = await Stations(deviceType, userID, userAccess);
-            var e = new Evaluation { HandledRate = Rate(handled.Count, list.Count), HandleTime = Math.Round(Math.Max(0, 100 - handled.DefaultIfEmpty().Average() * 100 / 24), 2),
-                OnlineRate = Rate(_db.OnlineCodes(codes).Count, codes.Count), RepeatRate = Rate(list.Count - list.DistinctBy(a => (a.DeviceCode, a.SensorName, a.Type)).Count(), list.Count) };
-            e.Score = Math.Round((e.HandledRate + e.HandleTime + e.OnlineRate + 100 - e.RepeatRate) / 4, 2);
-            return e;
-        }
+    // 评分0-100：处置率、处置时效（100减平均处置小时数/24*100）、在线率、重复率；综合分为前三者与100减重复率的均值
+    public async Task<Evaluation> GetCapabilityEvaluation(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
+    {
+        var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
+        var handled = list.Where(a => a.FeedBackTime != null).Select(a => (a.FeedBackTime.Value - a.AlarmTime).TotalHours).ToList();
+        var codes = await Stations(deviceType, userID, userAccess);
+        var e = new Evaluation { HandledRate = Rate(handled.Count, list.Count), HandleTime = Math.Round(Math.Max(0, 100 - handled.DefaultIfEmpty().Average() * 100 / 24), 2),
+            OnlineRate = Rate(_db.OnlineCodes(codes).Count, codes.Count), RepeatRate = Rate(list.Count - list.DistinctBy(a => (a.DeviceCode, a.SensorName, a.Type)).Count(), list.Count) };
+        e.Score = Math.Round((e.HandledRate + e.HandleTime + e.OnlineRate + 100 - e.RepeatRate) / 4, 2);
+        return e;
+    }
 
-        public async Task<AlarmStatics> GetAlarmTypeStatics(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
-        {
-            var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
-            return new AlarmStatics { Total = list.Count, Types = Group(list, a => a.Type, t => t) };
-        }
+    public async Task<AlarmStatics> GetAlarmTypeStatics(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
+    {
+        var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
+        return new AlarmStatics { Total = list.Count, Types = Group(list, a => a.Type, t => t) };
     }
 }

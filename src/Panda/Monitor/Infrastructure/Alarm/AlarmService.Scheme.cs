@@ -2,129 +2,128 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using static Panda.Monitor.Infrastructure.AlarmRules;
 
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class AlarmService
 {
-    public partial class AlarmService
+    private async Task<T> Save<T>(T row)
     {
-        private async Task<T> Save<T>(T row)
-        {
-            _db.Update(row);
-            await _db.SaveChangesAsync();
-            return row;
-        }
+        _db.Update(row);
+        await _db.SaveChangesAsync();
+        return row;
+    }
 
-        public async Task<int> InsertAlarmSchemeName(AlarmSchem schem) => (await Save(schem)).ID;
+    public async Task<int> InsertAlarmSchemeName(AlarmSchem schem) => (await Save(schem)).ID;
 
-        public Task SaveAlarmInfoDetail(AlarmInfoDetail detail) => Save(detail);
+    public Task SaveAlarmInfoDetail(AlarmInfoDetail detail) => Save(detail);
 
-        public async Task<string> UpdateAlarmInfoDetail(AlarmInfoDetail detail)
-        {
-            if (!await _db.AlarmInfoDetail.AnyAsync(d => d.ID == detail.ID)) return "报警策略明细不存在";
-            await Save(detail);
-            return "修改成功";
-        }
+    public async Task<string> UpdateAlarmInfoDetail(AlarmInfoDetail detail)
+    {
+        if (!await _db.AlarmInfoDetail.AnyAsync(d => d.ID == detail.ID)) return "报警策略明细不存在";
+        await Save(detail);
+        return "修改成功";
+    }
 
-        public async Task DeleteAlarmScheme(int id)
-        {
-            _db.RemoveRange(_db.AlarmInfoDetail.Where(d => d.SchemeID == id));
-            _db.RemoveRange(_db.AlarmSchem.Where(s => s.ID == id));
-            await _db.SaveChangesAsync();
-        }
+    public async Task DeleteAlarmScheme(int id)
+    {
+        _db.RemoveRange(_db.AlarmInfoDetail.Where(d => d.SchemeID == id));
+        _db.RemoveRange(_db.AlarmSchem.Where(s => s.ID == id));
+        await _db.SaveChangesAsync();
+    }
 
-        public Task StopAlarmScheme(int id) => State(id, false);
+    public Task StopAlarmScheme(int id) => State(id, false);
 
-        public Task StartAlarmScheme(int id) => State(id, true);
+    public Task StartAlarmScheme(int id) => State(id, true);
 
-        private Task State(int id, bool on) => _db.AlarmSchem.Where(s => s.ID == id).ExecuteUpdateAsync(s => s.SetProperty(x => x.State, on));
+    private Task State(int id, bool on) => _db.AlarmSchem.Where(s => s.ID == id).ExecuteUpdateAsync(s => s.SetProperty(x => x.State, on));
 
-        public async Task<IEnumerable<AlarmSchemeInfo>> GetAlarmSchemeList(string deviceType, string alarmType, string name, string devicecodes, string groupNames)
-        {
-            string[] codes = Split(devicecodes), groups = Split(groupNames);
-            var details = await _db.AlarmInfoDetail.ToListAsync();
-            return (await _db.AlarmSchem.Where(s => (deviceType == null || s.DeviceType == deviceType) && (alarmType == null || s.AlarmType == alarmType) && (name == null || s.Name.Contains(name))).ToListAsync())
-                .Where(s => (codes.Length == 0 || Split(s.DeviceCodes).Intersect(codes).Any()) && (groups.Length == 0 || Split(s.GroupNames).Intersect(groups).Any()))
-                .Select(s => new AlarmSchemeInfo { ID = s.ID, Name = s.Name, DeviceType = s.DeviceType, AlarmType = s.AlarmType, DeviceCodes = s.DeviceCodes, GroupNames = s.GroupNames, State = s.State, Details = details.FindAll(d => d.SchemeID == s.ID) }).ToList();
-        }
+    public async Task<IEnumerable<AlarmSchemeInfo>> GetAlarmSchemeList(string deviceType, string alarmType, string name, string devicecodes, string groupNames)
+    {
+        string[] codes = Split(devicecodes), groups = Split(groupNames);
+        var details = await _db.AlarmInfoDetail.ToListAsync();
+        return (await _db.AlarmSchem.Where(s => (deviceType == null || s.DeviceType == deviceType) && (alarmType == null || s.AlarmType == alarmType) && (name == null || s.Name.Contains(name))).ToListAsync())
+            .Where(s => (codes.Length == 0 || Split(s.DeviceCodes).Intersect(codes).Any()) && (groups.Length == 0 || Split(s.GroupNames).Intersect(groups).Any()))
+            .Select(s => new AlarmSchemeInfo { ID = s.ID, Name = s.Name, DeviceType = s.DeviceType, AlarmType = s.AlarmType, DeviceCodes = s.DeviceCodes, GroupNames = s.GroupNames, State = s.State, Details = details.FindAll(d => d.SchemeID == s.ID) }).ToList();
+    }
 
-        public Task<List<AlarmInfoDetail>> GetAlarmSchemeDetail(int id) => _db.AlarmInfoDetail.Where(d => d.SchemeID == id).ToListAsync();
+    public Task<List<AlarmInfoDetail>> GetAlarmSchemeDetail(int id) => _db.AlarmInfoDetail.Where(d => d.SchemeID == id).ToListAsync();
 
-        public Task<List<string>> GetTagNameList(IndecatorM model) =>
-            _db.DeviceSensor.Where(s => Split(model.DeviceCode).Contains(s.DeviceCode) && s.Name == model.IndexName && s.TagName != null).Select(s => s.TagName).Distinct().ToListAsync();
+    public Task<List<string>> GetTagNameList(IndecatorM model) =>
+        _db.DeviceSensor.Where(s => Split(model.DeviceCode).Contains(s.DeviceCode) && s.Name == model.IndexName && s.TagName != null).Select(s => s.TagName).Distinct().ToListAsync();
 
-        public async Task<IEnumerable<SensorAlarmInfo>> GetSensorAlarmRule(string deviceCode, string indexName) =>
-            _db.Rules(new[] { deviceCode }).Where(x => x.R.SensorName == indexName).Select(x => x.R);
+    public async Task<IEnumerable<SensorAlarmInfo>> GetSensorAlarmRule(string deviceCode, string indexName) =>
+        _db.Rules(new[] { deviceCode }).Where(x => x.R.SensorName == indexName).Select(x => x.R);
 
-        public async Task<List<AlarmReturnInfo>> GetDeviceAlarmRule(string deviceType) => _db.Started().Where(x => deviceType == null || x.S.DeviceType == deviceType)
-            .GroupBy(x => x.R.SensorName, x => x.R).Select(g => new AlarmReturnInfo { SensorName = g.Key, Rules = g.ToList() }).ToList();
+    public async Task<List<AlarmReturnInfo>> GetDeviceAlarmRule(string deviceType) => _db.Started().Where(x => deviceType == null || x.S.DeviceType == deviceType)
+        .GroupBy(x => x.R.SensorName, x => x.R).Select(g => new AlarmReturnInfo { SensorName = g.Key, Rules = g.ToList() }).ToList();
 
-        // sensorIds为指标名称
-        public async Task<double> GetSensorPassRate(string deviceCodes, string sensorIds, DateTime dateFrom, DateTime dateTo)
-        {
-            string[] codes = Split(deviceCodes), names = Split(sensorIds);
-            var values = await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && names.Contains(h.SensorName) && h.Time >= dateFrom && h.Time <= dateTo).ToListAsync();
-            var rules = _db.Rules(codes);
-            return Rate(values.Count(h => !rules.Any(r => r.Code == h.DeviceCode && r.R.SensorName == h.SensorName && r.R.Out(h.Value))), values.Count);
-        }
+    // sensorIds为指标名称
+    public async Task<double> GetSensorPassRate(string deviceCodes, string sensorIds, DateTime dateFrom, DateTime dateTo)
+    {
+        string[] codes = Split(deviceCodes), names = Split(sensorIds);
+        var values = await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && names.Contains(h.SensorName) && h.Time >= dateFrom && h.Time <= dateTo).ToListAsync();
+        var rules = _db.Rules(codes);
+        return Rate(values.Count(h => !rules.Any(r => r.Code == h.DeviceCode && r.R.SensorName == h.SensorName && r.R.Out(h.Value))), values.Count);
+    }
 
-        public Task<List<AlarmEvent>> GetAlarmEventTypeList() => _db.AlarmEvent.ToListAsync();
+    public Task<List<AlarmEvent>> GetAlarmEventTypeList() => _db.AlarmEvent.ToListAsync();
 
-        public async Task<bool> AlertCacheUsers()
-        {
-            _cache.Set("AlarmUsers", await _db.PandaUser.Where(u => u.ReceiveAlarm).ToListAsync());
-            return true;
-        }
+    public async Task<bool> AlertCacheUsers()
+    {
+        _cache.Set("AlarmUsers", await _db.PandaUser.Where(u => u.ReceiveAlarm).ToListAsync());
+        return true;
+    }
 
-        public async Task AddAlarmFeedBack(int alertID, string userName, string words, bool IsTransWorkOrder)
-        {
-            var a = await _db.AlarmRecord.FindAsync(alertID) ?? throw new Exception("报警不存在");
-            (a.FeedBack, a.FeedBackUser, a.FeedBackTime) = (words, userName, DateTime.Now);
-            if (IsTransWorkOrder) Order(a, userName);
-            await _db.SaveChangesAsync();
-        }
+    public async Task AddAlarmFeedBack(int alertID, string userName, string words, bool IsTransWorkOrder)
+    {
+        var a = await _db.AlarmRecord.FindAsync(alertID) ?? throw new Exception("报警不存在");
+        (a.FeedBack, a.FeedBackUser, a.FeedBackTime) = (words, userName, DateTime.Now);
+        if (IsTransWorkOrder) Order(a, userName);
+        await _db.SaveChangesAsync();
+    }
 
-        public async Task AutoTurnToRepairOrder()
-        {
-            var time = DateTime.Now.AddMinutes(-int.Parse(ConfigHelper.Get("OfflineAlarmOrderMinutes", "60")));
-            (await _db.AlarmRecord.Where(a => a.Type == "离线" && a.EndTime == null && a.AlarmTime <= time && !_db.RepairOrder.Any(o => o.AlarmID == a.ID)).ToListAsync()).ForEach(a => Order(a, "系统"));
-            await _db.SaveChangesAsync();
-        }
+    public async Task AutoTurnToRepairOrder()
+    {
+        var time = DateTime.Now.AddMinutes(-int.Parse(ConfigHelper.Get("OfflineAlarmOrderMinutes", "60")));
+        (await _db.AlarmRecord.Where(a => a.Type == "离线" && a.EndTime == null && a.AlarmTime <= time && !_db.RepairOrder.Any(o => o.AlarmID == a.ID)).ToListAsync()).ForEach(a => Order(a, "系统"));
+        await _db.SaveChangesAsync();
+    }
 
-        private void Order(AlarmRecord a, string user) => _db.RepairOrder.Add(new RepairOrder { AlarmID = a.ID, DeviceCode = a.DeviceCode, Content = a.Content, Creator = user, CreateTime = DateTime.Now });
+    private void Order(AlarmRecord a, string user) => _db.RepairOrder.Add(new RepairOrder { AlarmID = a.ID, DeviceCode = a.DeviceCode, Content = a.Content, Creator = user, CreateTime = DateTime.Now });
 
-        public async Task<bool> IsJobStart() => AlarmJob.Running;
+    public async Task<bool> IsJobStart() => AlarmJob.Running;
 
-        public async Task<JSONResult.Status> StopDBJob()
-        {
-            var status = AlarmJob.Running ? new JSONResult.Status() : new JSONResult.Status { statusCode = "9999", errMsg = "数据库报警任务未运行" };
-            AlarmJob.Running = false;
-            return status;
-        }
+    public async Task<JSONResult.Status> StopDBJob()
+    {
+        var status = AlarmJob.Running ? new JSONResult.Status() : new JSONResult.Status { statusCode = "9999", errMsg = "数据库报警任务未运行" };
+        AlarmJob.Running = false;
+        return status;
+    }
 
-        public async Task DisableTrigger() => AlarmJob.Trigger = false;
+    public async Task DisableTrigger() => AlarmJob.Trigger = false;
 
-        public async Task EndAlarm()
-        {
-            if (await IsIOTAlarm()) await StopIOTAlarm();
-            else AlarmJob.Running = AlarmJob.Trigger = false;
-        }
+    public async Task EndAlarm()
+    {
+        if (await IsIOTAlarm()) await StopIOTAlarm();
+        else AlarmJob.Running = AlarmJob.Trigger = false;
+    }
 
-        public Task<bool> IsIOTAlarm() => Iot<bool>(HttpMethod.Get, "mode");
+    public Task<bool> IsIOTAlarm() => Iot<bool>(HttpMethod.Get, "mode");
 
-        public Task<bool> StartIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/true");
+    public Task<bool> StartIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/true");
 
-        public Task StopIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/false");
+    public Task StopIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/false");
 
-        public async Task RegAlarmListener()
-        {
-            foreach (var (s, r) in _db.Started()) await Iot<int>(HttpMethod.Put, "listeners/" + r.ID, new { s.DeviceType, s.DeviceCodes, s.GroupNames, Rule = r });
-        }
+    public async Task RegAlarmListener()
+    {
+        foreach (var (s, r) in _db.Started()) await Iot<int>(HttpMethod.Put, "listeners/" + r.ID, new { s.DeviceType, s.DeviceCodes, s.GroupNames, Rule = r });
+    }
 
-        public Task DeleteAlarmListener() => Iot<int>(HttpMethod.Delete, "listeners");
+    public Task DeleteAlarmListener() => Iot<int>(HttpMethod.Delete, "listeners");
 
-        private async Task<T> Iot<T>(HttpMethod method, string path, object body = null)
-        {
-            var response = await _httpClientFactory.CreateClient().SendAsync(new HttpRequestMessage(method, ConfigHelper.Get("IotPlatformUrl") + "/alarm/" + path) { Content = body == null ? null : JsonContent.Create(body) });
-            return await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<T>();
-        }
+    private async Task<T> Iot<T>(HttpMethod method, string path, object body = null)
+    {
+        var response = await _httpClientFactory.CreateClient().SendAsync(new HttpRequestMessage(method, ConfigHelper.Get("IotPlatformUrl") + "/alarm/" + path) { Content = body == null ? null : JsonContent.Create(body) });
+        return await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<T>();
     }
 }

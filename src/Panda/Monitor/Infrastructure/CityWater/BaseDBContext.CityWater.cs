@@ -1,34 +1,33 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class BaseDBContext
 {
-    public partial class BaseDBContext
+    public DbSet<SaveFlowRealTimeParam> FlowRecord { get; set; }
+    public DbSet<SourcePermit> SourcePermit { get; set; }
+    public DbSet<RecordScheme> RecordScheme { get; set; }
+    public DbSet<WaterStandard> WaterStandard { get; set; }
+    public DbSet<ReportTemplate> ReportTemplate { get; set; }
+    public DbSet<ReportSettings> ReportSettings { get; set; }
+    public DbSet<TestTaskInfo> TestTaskInfo { get; set; }
+    public DbSet<TestResult> TestResult { get; set; }
+
+    // 生活饮用水卫生标准（GB 5749-2022）常规指标
+    partial void OnModelCreatingPartial(ModelBuilder b) => b.Entity<WaterStandard>().HasData(
+        new WaterStandard { ID = 1, Name = "浑浊度", Unit = "NTU", Max = 1, Method = "GB/T 5750.4 散射法", Instrument = "浊度仪" },
+        new WaterStandard { ID = 2, Name = "pH", Min = 6.5, Max = 8.5, Method = "GB/T 5750.4 玻璃电极法", Instrument = "pH计" },
+        new WaterStandard { ID = 3, Name = "余氯", Unit = "mg/L", Min = 0.3, Max = 2, Method = "GB/T 5750.11 DPD分光光度法", Instrument = "余氯仪" },
+        new WaterStandard { ID = 4, Name = "色度", Unit = "度", Max = 15, Method = "GB/T 5750.4 铂-钴标准比色法", Instrument = "比色管" },
+        new WaterStandard { ID = 5, Name = "耗氧量", Unit = "mg/L", Max = 3, Method = "GB/T 5750.7 酸性高锰酸钾滴定法", Instrument = "滴定管" },
+        new WaterStandard { ID = 6, Name = "菌落总数", Unit = "CFU/mL", Max = 100, Method = "GB/T 5750.12 平皿计数法", Instrument = "培养箱" });
+
+    /// <summary>
+    /// 各设备各累计指标在时段内的增量
+    /// </summary>
+    public Dictionary<(string, string), double> Rise(IEnumerable<string> codes, IEnumerable<string> names, DateTime from, DateTime to)
     {
-        public DbSet<SaveFlowRealTimeParam> FlowRecord { get; set; }
-        public DbSet<SourcePermit> SourcePermit { get; set; }
-        public DbSet<RecordScheme> RecordScheme { get; set; }
-        public DbSet<WaterStandard> WaterStandard { get; set; }
-        public DbSet<ReportTemplate> ReportTemplate { get; set; }
-        public DbSet<ReportSettings> ReportSettings { get; set; }
-        public DbSet<TestTaskInfo> TestTaskInfo { get; set; }
-        public DbSet<TestResult> TestResult { get; set; }
-
-        // 生活饮用水卫生标准（GB 5749-2022）常规指标
-        partial void OnModelCreatingPartial(ModelBuilder b) => b.Entity<WaterStandard>().HasData(
-            new WaterStandard { ID = 1, Name = "浑浊度", Unit = "NTU", Max = 1, Method = "GB/T 5750.4 散射法", Instrument = "浊度仪" },
-            new WaterStandard { ID = 2, Name = "pH", Min = 6.5, Max = 8.5, Method = "GB/T 5750.4 玻璃电极法", Instrument = "pH计" },
-            new WaterStandard { ID = 3, Name = "余氯", Unit = "mg/L", Min = 0.3, Max = 2, Method = "GB/T 5750.11 DPD分光光度法", Instrument = "余氯仪" },
-            new WaterStandard { ID = 4, Name = "色度", Unit = "度", Max = 15, Method = "GB/T 5750.4 铂-钴标准比色法", Instrument = "比色管" },
-            new WaterStandard { ID = 5, Name = "耗氧量", Unit = "mg/L", Max = 3, Method = "GB/T 5750.7 酸性高锰酸钾滴定法", Instrument = "滴定管" },
-            new WaterStandard { ID = 6, Name = "菌落总数", Unit = "CFU/mL", Max = 100, Method = "GB/T 5750.12 平皿计数法", Instrument = "培养箱" });
-
-        /// <summary>
-        /// 各设备各累计指标在时段内的增量
-        /// </summary>
-        public Dictionary<(string, string), double> Rise(IEnumerable<string> codes, IEnumerable<string> names, DateTime from, DateTime to)
-        {
-            List<string> c = codes.ToList(), n = names.ToList();
-            return SensorHistory.Where(h => c.Contains(h.DeviceCode) && n.Contains(h.SensorName) && h.Time >= from && h.Time <= to)
-                .GroupBy(h => new { h.DeviceCode, h.SensorName }).Select(g => new { g.Key.DeviceCode, g.Key.SensorName, V = g.Max(h => h.Value) - g.Min(h => h.Value) })
-                .ToList().ToDictionary(g => (g.DeviceCode, g.SensorName), g => g.V ?? 0);
-        }
+        List<string> c = codes.ToList(), n = names.ToList();
+        return SensorHistory.Where(h => c.Contains(h.DeviceCode) && n.Contains(h.SensorName) && h.Time >= from && h.Time <= to)
+            .GroupBy(h => new { h.DeviceCode, h.SensorName }).Select(g => new { g.Key.DeviceCode, g.Key.SensorName, V = g.Max(h => h.Value) - g.Min(h => h.Value) })
+            .ToList().ToDictionary(g => (g.DeviceCode, g.SensorName), g => g.V ?? 0);
     }
 }

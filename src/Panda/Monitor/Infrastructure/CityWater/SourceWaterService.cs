@@ -1,87 +1,86 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public class SourceWaterService : ISourceWaterService
 {
-    public class SourceWaterService : ISourceWaterService
+    private readonly BaseDBContext _db;
+
+    public SourceWaterService(BaseDBContext db) => _db = db;
+
+    private static Dictionary<string, double?> Avg(IEnumerable<DeviceRuglationSchemeList> ps, string[] names) =>
+        names.ToDictionary(n => n, n => ps.SelectMany(p => p.Values[n]).Select(v => (double?)v).Average());
+
+    // 调度方案：状态指标（名称以field结尾，去掉field为泵名）等于status的泵的集合；逐段统计时长与names指标均值
+    private List<DeviceRuglationSchemeList> Periods(string deviceType, string status, string field, string deviceCode, string dateFrom, string dateTo, int userID, bool userAccess, params string[] names)
     {
-        private readonly BaseDBContext _db;
-
-        public SourceWaterService(BaseDBContext db) => _db = db;
-
-        private static Dictionary<string, double?> Avg(IEnumerable<DeviceRuglationSchemeList> ps, string[] names) =>
-            names.ToDictionary(n => n, n => ps.SelectMany(p => p.Values[n]).Select(v => (double?)v).Average());
-
-        // 调度方案：状态指标（名称以field结尾，去掉field为泵名）等于status的泵的集合；逐段统计时长与names指标均值
-        private List<DeviceRuglationSchemeList> Periods(string deviceType, string status, string field, string deviceCode, string dateFrom, string dateTo, int userID, bool userAccess, params string[] names)
+        DateTime from = dateFrom == null ? DateTime.Today : DateTime.Parse(dateFrom), to = dateTo == null ? DateTime.Now : DateTime.Parse(dateTo);
+        var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType && (deviceCode == null || d.Code == deviceCode)).ToDictionary(d => d.Code, d => d.Name);
+        var codes = devs.Keys.ToList();
+        var rows = _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && (h.SensorName.EndsWith(field) || names.Contains(h.SensorName)) && h.Time >= from && h.Time <= to)
+            .OrderBy(h => h.Time).ToList();
+        var res = new List<DeviceRuglationSchemeList>();
+        foreach (var g in rows.GroupBy(h => h.DeviceCode))
         {
-            DateTime from = dateFrom == null ? DateTime.Today : DateTime.Parse(dateFrom), to = dateTo == null ? DateTime.Now : DateTime.Parse(dateTo);
-            var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType && (deviceCode == null || d.Code == deviceCode)).ToDictionary(d => d.Code, d => d.Name);
-            var codes = devs.Keys.ToList();
-            var rows = _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && (h.SensorName.EndsWith(field) || names.Contains(h.SensorName)) && h.Time >= from && h.Time <= to)
-                .OrderBy(h => h.Time).ToList();
-            var res = new List<DeviceRuglationSchemeList>();
-            foreach (var g in rows.GroupBy(h => h.DeviceCode))
+            var run = new SortedSet<string>();
+            DeviceRuglationSchemeList cur = null;
+            foreach (var t in g.GroupBy(h => h.Time))
             {
-                var run = new SortedSet<string>();
-                DeviceRuglationSchemeList cur = null;
-                foreach (var t in g.GroupBy(h => h.Time))
-                {
-                    foreach (var h in t.Where(h => h.SensorName.EndsWith(field)))
-                        _ = h.Value == double.Parse(status) ? run.Add(h.SensorName[..^field.Length]) : run.Remove(h.SensorName[..^field.Length]);
-                    var s = string.Join(",", run);
-                    if (cur != null) cur.EndTime = t.Key;
-                    if (cur?.Scheme != s)
-                        res.Add(cur = new DeviceRuglationSchemeList { DeviceCode = g.Key, DeviceName = devs[g.Key], Scheme = s, StartTime = t.Key, EndTime = t.Key, Values = names.ToDictionary(n => n, n => new List<double>()) });
-                    foreach (var h in t.Where(h => names.Contains(h.SensorName) && h.Value != null))
-                        cur.Values[h.SensorName].Add(h.Value.Value);
-                }
+                foreach (var h in t.Where(h => h.SensorName.EndsWith(field)))
+                    _ = h.Value == double.Parse(status) ? run.Add(h.SensorName[..^field.Length]) : run.Remove(h.SensorName[..^field.Length]);
+                var s = string.Join(",", run);
+                if (cur != null) cur.EndTime = t.Key;
+                if (cur?.Scheme != s)
+                    res.Add(cur = new DeviceRuglationSchemeList { DeviceCode = g.Key, DeviceName = devs[g.Key], Scheme = s, StartTime = t.Key, EndTime = t.Key, Values = names.ToDictionary(n => n, n => new List<double>()) });
+                foreach (var h in t.Where(h => names.Contains(h.SensorName) && h.Value != null))
+                    cur.Values[h.SensorName].Add(h.Value.Value);
             }
-            res.ForEach(p => (p.Hours, p.Targets) = ((p.EndTime - p.StartTime).TotalHours, Avg(new[] { p }, names)));
-            return res.Where(p => p.Scheme != "").ToList();
         }
+        res.ForEach(p => (p.Hours, p.Targets) = ((p.EndTime - p.StartTime).TotalHours, Avg(new[] { p }, names)));
+        return res.Where(p => p.Scheme != "").ToList();
+    }
 
-        public Task<PagedList<DeviceRegulationSchemeSum>> GetDeviceRegulationSchemeReport(string deviceType, string status, string field, string field1, string field2, string deviceCode, int deviceNum, string dateFrom, string dateTo, int pageIndex, int pageSize, int userID, bool userAccess) =>
-            Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, field1, field2)
-                .Where(p => deviceNum <= 0 || p.Scheme.Split(',').Length == deviceNum).GroupBy(p => (p.DeviceCode, p.DeviceName, p.Scheme))
-                .Select(g => new DeviceRegulationSchemeSum { DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, Scheme = g.Key.Scheme, Hours = g.Sum(p => p.Hours), Targets = Avg(g, [field1, field2]) })
-                .ToPagedList(pageIndex, pageSize));
+    public Task<PagedList<DeviceRegulationSchemeSum>> GetDeviceRegulationSchemeReport(string deviceType, string status, string field, string field1, string field2, string deviceCode, int deviceNum, string dateFrom, string dateTo, int pageIndex, int pageSize, int userID, bool userAccess) =>
+        Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, field1, field2)
+            .Where(p => deviceNum <= 0 || p.Scheme.Split(',').Length == deviceNum).GroupBy(p => (p.DeviceCode, p.DeviceName, p.Scheme))
+            .Select(g => new DeviceRegulationSchemeSum { DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, Scheme = g.Key.Scheme, Hours = g.Sum(p => p.Hours), Targets = Avg(g, [field1, field2]) })
+            .ToPagedList(pageIndex, pageSize));
 
-        public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] arArray, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess) =>
-            Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray[..4])
-                .Where(p => p.Targets[arArray[0]] is double f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
+    public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] arArray, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess) =>
+        Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray[..4])
+            .Where(p => p.Targets[arArray[0]] is double f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
 
-        public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode) => new SourceDeviceInfoModel
+    public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode) => new SourceDeviceInfoModel
+    {
+        Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！"),
+        Sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
+    };
+
+    // 日、月水量为累计流量的增量加修正量（correct），计划为dayPlan、monthPlan
+    public async Task<FlowRealTimeResult> GetFlowRealTimeResult(FlowRealTimeParam param)
+    {
+        DateTime now = DateTime.Now, day = now.Date, month = day.AddDays(1 - day.Day);
+        var recs = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Time >= month).ToListAsync();
+        double V(string type, DateTime t) => recs.Where(r => r.Type == type && r.Time >= t).Sum(r => r.Value);
+        double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, new[] { param.TotalName }, t, now).Values.Sum() + V("correct", t);
+        return new FlowRealTimeResult
         {
-            Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！"),
-            Sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
+            Flow = await _db.DeviceSensor.Where(s => s.DeviceCode == param.DeviceCode && s.Name == param.FlowName).Select(s => s.Value).FirstOrDefaultAsync() ?? 0,
+            DayVolume = Rise(day), MonthVolume = Rise(month), DayPlan = V("dayPlan", day), MonthPlan = V("monthPlan", month)
         };
+    }
 
-        // 日、月水量为累计流量的增量加修正量（correct），计划为dayPlan、monthPlan
-        public async Task<FlowRealTimeResult> GetFlowRealTimeResult(FlowRealTimeParam param)
-        {
-            DateTime now = DateTime.Now, day = now.Date, month = day.AddDays(1 - day.Day);
-            var recs = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Time >= month).ToListAsync();
-            double V(string type, DateTime t) => recs.Where(r => r.Type == type && r.Time >= t).Sum(r => r.Value);
-            double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, new[] { param.TotalName }, t, now).Values.Sum() + V("correct", t);
-            return new FlowRealTimeResult
-            {
-                Flow = await _db.DeviceSensor.Where(s => s.DeviceCode == param.DeviceCode && s.Name == param.FlowName).Select(s => s.Value).FirstOrDefaultAsync() ?? 0,
-                DayVolume = Rise(day), MonthVolume = Rise(month), DayPlan = V("dayPlan", day), MonthPlan = V("monthPlan", month)
-            };
-        }
+    public async Task SaveFlowRealTimeData(SaveFlowRealTimeParam param)
+    {
+        param.Time = param.Type == "monthPlan" ? param.Time.Date.AddDays(1 - param.Time.Day) : param.Time.Date;
+        var old = await _db.FlowRecord.FirstOrDefaultAsync(r => r.DeviceCode == param.DeviceCode && r.Type == param.Type && r.Time == param.Time);
+        if (old == null) _db.Add(param); else old.Value = param.Value;
+        await _db.SaveChangesAsync();
+    }
 
-        public async Task SaveFlowRealTimeData(SaveFlowRealTimeParam param)
-        {
-            param.Time = param.Type == "monthPlan" ? param.Time.Date.AddDays(1 - param.Time.Day) : param.Time.Date;
-            var old = await _db.FlowRecord.FirstOrDefaultAsync(r => r.DeviceCode == param.DeviceCode && r.Type == param.Type && r.Time == param.Time);
-            if (old == null) _db.Add(param); else old.Value = param.Value;
-            await _db.SaveChangesAsync();
-        }
-
-        public async Task<IEnumerable<SourcePermit>> GetPermit(string name, string waterWorksCode, string waterSourceCode, int year)
-        {
-            var l = await _db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
-                && (waterSourceCode == null || p.WaterSourceCode.Contains(waterSourceCode)) && (year == 0 || p.Year == year)).ToListAsync();
-            l.ForEach(p => p.Used = _db.Rise((p.WaterSourceCode ?? "").Split(','), new[] { "累计流量" }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
-            return l;
-        }
+    public async Task<IEnumerable<SourcePermit>> GetPermit(string name, string waterWorksCode, string waterSourceCode, int year)
+    {
+        var l = await _db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
+            && (waterSourceCode == null || p.WaterSourceCode.Contains(waterSourceCode)) && (year == 0 || p.Year == year)).ToListAsync();
+        l.ForEach(p => p.Used = _db.Rise((p.WaterSourceCode ?? "").Split(','), new[] { "累计流量" }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
+        return l;
     }
 }

@@ -1,9 +1,8 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class BaseDBContext
 {
-    public partial class BaseDBContext
-    {
-        public DbSet<DeviceDayStat> DeviceDayStat { get; set; }
-        public DbSet<ErrorCorrectionRecord> ErrorCorrectionRecord { get; set; }
-        public DbSet<DeviceReceiveLog> DeviceReceiveLog { get; set; }
-    }
+    public DbSet<DeviceDayStat> DeviceDayStat { get; set; }
+    public DbSet<ErrorCorrectionRecord> ErrorCorrectionRecord { get; set; }
+    public DbSet<DeviceReceiveLog> DeviceReceiveLog { get; set; }
 }

@@ -1,151 +1,150 @@
 using System.Linq.Expressions;
 
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class DeviceService
 {
-    public partial class DeviceService
+    public async Task<PagedList<DeviceCheckedModel>> GetDeviceCheckedList(DeviceCheckedSearch s)
     {
-        public async Task<PagedList<DeviceCheckedModel>> GetDeviceCheckedList(DeviceCheckedSearch s)
-        {
-            var rights = await IOTPlatformService.Rights(_db, s.UserID).ToListAsync();
-            return IOTPlatformService.ControlPage<DeviceCheckedModel>(_db, _db.VisibleDevices(s.UserID, s.UserAccess).Where(d => string.IsNullOrEmpty(s.DeviceType) || d.DeviceType == s.DeviceType).Match(s.QueryInfo),
-                s.PageIndex, s.PageSize, d => rights.Where(r => r.DeviceCode == d.Code).Select(r => r.SensorName));
-        }
+        var rights = await IOTPlatformService.Rights(_db, s.UserID).ToListAsync();
+        return IOTPlatformService.ControlPage<DeviceCheckedModel>(_db, _db.VisibleDevices(s.UserID, s.UserAccess).Where(d => string.IsNullOrEmpty(s.DeviceType) || d.DeviceType == s.DeviceType).Match(s.QueryInfo),
+            s.PageIndex, s.PageSize, d => rights.Where(r => r.DeviceCode == d.Code).Select(r => r.SensorName));
+    }
 
-        public Task SaveControlRole(ControlRole control) => IOTPlatformService.SaveRight(_db, control.ID == 0 ? "add" : "edit", control);
+    public Task SaveControlRole(ControlRole control) => IOTPlatformService.SaveRight(_db, control.ID == 0 ? "add" : "edit", control);
 
-        public async Task<AuthTotal> GetDeviceAuthTotal(bool IsUser, int UserId)
-        {
-            var rights = IsUser ? IOTPlatformService.Rights(_db, UserId) : _db.ControllerConf.Where(c => c.GroupID == UserId);
-            var types = await _db.PandaDevice.Where(d => rights.Any(r => r.DeviceCode == d.Code)).GroupBy(d => d.DeviceType).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(g => g.Key, g => g.N);
-            return new AuthTotal { Total = types.Values.Sum(), Types = types };
-        }
+    public async Task<AuthTotal> GetDeviceAuthTotal(bool IsUser, int UserId)
+    {
+        var rights = IsUser ? IOTPlatformService.Rights(_db, UserId) : _db.ControllerConf.Where(c => c.GroupID == UserId);
+        var types = await _db.PandaDevice.Where(d => rights.Any(r => r.DeviceCode == d.Code)).GroupBy(d => d.DeviceType).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(g => g.Key, g => g.N);
+        return new AuthTotal { Total = types.Values.Sum(), Types = types };
+    }
 
-        public async Task<OperationalAnalysis> GetDeviceOperationalAnalysis(string deviceType, string deviceCode)
-        {
-            var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
-            var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
-            // 累计值在t前的末值；各日差值之和即两端末值之差
-            double V(string kind, DateTime t) => (his.LastOrDefault(h => h.Time < t && h.SensorName.Contains(kind)) ?? his.FirstOrDefault(h => h.SensorName.Contains(kind)))?.Value ?? 0;
-            double Use(string kind, DateTime from, DateTime to) => V(kind, to) - V(kind, from);
-            return new OperationalAnalysis { ThisSupply = Use("累计流量", m, DateTime.MaxValue), ThisEnergy = Use("累计电量", m, DateTime.MaxValue), LastSupply = Use("累计流量", m.AddMonths(-1), m), LastEnergy = Use("累计电量", m.AddMonths(-1), m) };
-        }
+    public async Task<OperationalAnalysis> GetDeviceOperationalAnalysis(string deviceType, string deviceCode)
+    {
+        var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+        var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
+        // 累计值在t前的末值；各日差值之和即两端末值之差
+        double V(string kind, DateTime t) => (his.LastOrDefault(h => h.Time < t && h.SensorName.Contains(kind)) ?? his.FirstOrDefault(h => h.SensorName.Contains(kind)))?.Value ?? 0;
+        double Use(string kind, DateTime from, DateTime to) => V(kind, to) - V(kind, from);
+        return new OperationalAnalysis { ThisSupply = Use("累计流量", m, DateTime.MaxValue), ThisEnergy = Use("累计电量", m, DateTime.MaxValue), LastSupply = Use("累计流量", m.AddMonths(-1), m), LastEnergy = Use("累计电量", m.AddMonths(-1), m) };
+    }
 
-        public async Task<List<OperationMonitor>> GetDeviceOperationMonitor(string deviceCode, string deviceType, int versionId)
+    public async Task<List<OperationMonitor>> GetDeviceOperationMonitor(string deviceCode, string deviceType, int versionId)
+    {
+        var now = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
+        return (await _db.Quotas<Quota>(deviceType, versionId, false).ToListAsync()).GroupBy(c => c.Type).Select(g => new OperationMonitor
         {
-            var now = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
-            return (await _db.Quotas<Quota>(deviceType, versionId, false).ToListAsync()).GroupBy(c => c.Type).Select(g => new OperationMonitor
+            Type = g.Key,
+            Sensors = g.Select(c => (now.FirstOrDefault(s => s.Name == c.Name) ?? new DeviceSensor { DeviceCode = deviceCode, Name = c.Name, Unit = c.Unit }).As<SensorState>()
+                .With(x => x.State = x.Value == null ? "无数据" : x.Value < c.MinValue ? "偏低" : x.Value > c.MaxValue ? "偏高" : "正常")).ToList()
+        }).ToList();
+    }
+
+    public async Task<List<OperatingCondition>> GetDeviceOperatingCondition(string deviceCode, string deviceType)
+    {
+        var from = DateTime.Now.AddDays(-30);
+        var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= from).OrderBy(h => h.Time).ToListAsync();
+        var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && a.AlarmTime >= from).Select(a => a.SensorName).ToListAsync();
+        return (await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).Select(s => s.Name).ToListAsync()).Select(n =>
+        {
+            var runs = Runs(his.Where(h => h.SensorName == n)).ToList();
+            return new OperatingCondition { SensorName = n, RunHours = Math.Round(runs.Sum(r => r.RunMinutes) / 60, 2), StartCount = runs.Count, AlarmCount = alarms.Count(a => a == n) };
+        }).ToList();
+    }
+
+    // 运行段：同一指标按时间排序的历史中，值大于0起至值不大于0止（末尾的null结束仍在运行的一段）
+    private static IEnumerable<PumpLogModel> Runs(IEnumerable<SensorHistory> rows)
+    {
+        PumpLogModel on = null;
+        foreach (var h in rows.Append(null))
+            if (h?.Value > 0 && on == null) on = h.As<PumpLogModel>();
+            else if (!(h?.Value > 0) && on != null)
             {
-                Type = g.Key,
-                Sensors = g.Select(c => (now.FirstOrDefault(s => s.Name == c.Name) ?? new DeviceSensor { DeviceCode = deviceCode, Name = c.Name, Unit = c.Unit }).As<SensorState>()
-                    .With(x => x.State = x.Value == null ? "无数据" : x.Value < c.MinValue ? "偏低" : x.Value > c.MaxValue ? "偏高" : "正常")).ToList()
-            }).ToList();
-        }
-
-        public async Task<List<OperatingCondition>> GetDeviceOperatingCondition(string deviceCode, string deviceType)
-        {
-            var from = DateTime.Now.AddDays(-30);
-            var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= from).OrderBy(h => h.Time).ToListAsync();
-            var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && a.AlarmTime >= from).Select(a => a.SensorName).ToListAsync();
-            return (await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).Select(s => s.Name).ToListAsync()).Select(n =>
-            {
-                var runs = Runs(his.Where(h => h.SensorName == n)).ToList();
-                return new OperatingCondition { SensorName = n, RunHours = Math.Round(runs.Sum(r => r.RunMinutes) / 60, 2), StartCount = runs.Count, AlarmCount = alarms.Count(a => a == n) };
-            }).ToList();
-        }
-
-        // 运行段：同一指标按时间排序的历史中，值大于0起至值不大于0止（末尾的null结束仍在运行的一段）
-        private static IEnumerable<PumpLogModel> Runs(IEnumerable<SensorHistory> rows)
-        {
-            PumpLogModel on = null;
-            foreach (var h in rows.Append(null))
-                if (h?.Value > 0 && on == null) on = h.As<PumpLogModel>();
-                else if (!(h?.Value > 0) && on != null)
-                {
-                    on.StopTime = h?.Time;
-                    on.RunMinutes = Math.Round(((h?.Time ?? DateTime.Now) - on.Time).TotalMinutes, 1);
-                    yield return on;
-                    on = null;
-                }
-        }
-
-        public async Task<FaultRepairModel> GetFaultRepairMaintenance(string deviceCode, DateTime? startDate, DateTime? endDate)
-        {
-            var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && !(a.AlarmTime < startDate) && !(a.AlarmTime > endDate)).OrderByDescending(a => a.AlarmTime).ToListAsync();
-            var events = await Events(deviceCode).Where(e => !(e.Time < startDate) && !(e.Time > endDate)).ToListAsync();
-            return new FaultRepairModel { Alarms = alarms, Repairs = events.Where(e => e.Type == "维修").ToList(), Maintains = events.Where(e => e.Type == "保养").ToList() };
-        }
-
-        private IQueryable<DeviceLifeCycle> Events(string deviceCode) => _db.DeviceLifeCycle.Where(e => e.DeviceCode == deviceCode).OrderByDescending(e => e.Time);
-
-        public async Task<List<DeviceLifeCycle>> GetDeviceLifeCycleList(string deviceCode) => await Events(deviceCode).ToListAsync();
-
-        public async Task<JSONResult.Status> UpdateStationAttribute(StationAttribute data)
-        {
-            var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == data.DeviceCode);
-            if (device == null) return new JSONResult.Status { statusCode = "0001", errMsg = $"设备{data.DeviceCode}不存在" };
-            foreach (var f in data.Fields ?? new()) DeviceFields.Set(device, DeviceFields.Field(f.Key), f.Value);
-            await _db.SaveChangesAsync();
-            return new JSONResult.Status();
-        }
-
-        public async Task<List<NoticeModel>> GetNoticeList()
-        {
-            var reads = await _db.NoticeRead.GroupBy(r => r.NoticeID).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(g => g.Key, g => g.N);
-            var list = await _db.Notice.OrderByDescending(n => n.Time).ToListAsync();
-            list.ForEach(n => n.ReadCount = reads.GetValueOrDefault(n.ID));
-            return list;
-        }
-
-        public async Task<NoticeInfo> GetNoticeInfo(int id, int userId)
-        {
-            if (await _db.Notice.FindAsync(id) == null) throw new Exception("公告不存在");
-            if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId))
-            {
-                _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId });
-                await _db.SaveChangesAsync();
+                on.StopTime = h?.Time;
+                on.RunMinutes = Math.Round(((h?.Time ?? DateTime.Now) - on.Time).TotalMinutes, 1);
+                yield return on;
+                on = null;
             }
-            return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
-        }
+    }
 
-        public async Task SetUserMenuList(UserMenuModel model)
+    public async Task<FaultRepairModel> GetFaultRepairMaintenance(string deviceCode, DateTime? startDate, DateTime? endDate)
+    {
+        var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && !(a.AlarmTime < startDate) && !(a.AlarmTime > endDate)).OrderByDescending(a => a.AlarmTime).ToListAsync();
+        var events = await Events(deviceCode).Where(e => !(e.Time < startDate) && !(e.Time > endDate)).ToListAsync();
+        return new FaultRepairModel { Alarms = alarms, Repairs = events.Where(e => e.Type == "维修").ToList(), Maintains = events.Where(e => e.Type == "保养").ToList() };
+    }
+
+    private IQueryable<DeviceLifeCycle> Events(string deviceCode) => _db.DeviceLifeCycle.Where(e => e.DeviceCode == deviceCode).OrderByDescending(e => e.Time);
+
+    public async Task<List<DeviceLifeCycle>> GetDeviceLifeCycleList(string deviceCode) => await Events(deviceCode).ToListAsync();
+
+    public async Task<JSONResult.Status> UpdateStationAttribute(StationAttribute data)
+    {
+        var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == data.DeviceCode);
+        if (device == null) return new JSONResult.Status { statusCode = "0001", errMsg = $"设备{data.DeviceCode}不存在" };
+        foreach (var f in data.Fields ?? new()) DeviceFields.Set(device, DeviceFields.Field(f.Key), f.Value);
+        await _db.SaveChangesAsync();
+        return new JSONResult.Status();
+    }
+
+    public async Task<List<NoticeModel>> GetNoticeList()
+    {
+        var reads = await _db.NoticeRead.GroupBy(r => r.NoticeID).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(g => g.Key, g => g.N);
+        var list = await _db.Notice.OrderByDescending(n => n.Time).ToListAsync();
+        list.ForEach(n => n.ReadCount = reads.GetValueOrDefault(n.ID));
+        return list;
+    }
+
+    public async Task<NoticeInfo> GetNoticeInfo(int id, int userId)
+    {
+        if (await _db.Notice.FindAsync(id) == null) throw new Exception("公告不存在");
+        if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId))
         {
-            var row = await GetUserMenuList(model.UserId);
-            row.Menus = model.Menus;
-            if (row.ID == 0) _db.UserMenu.Add(row);
+            _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId });
             await _db.SaveChangesAsync();
         }
+        return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
+    }
 
-        public async Task<UserMenuModel> GetUserMenuList(int userId) => await _db.UserMenu.FirstOrDefaultAsync(m => m.UserId == userId) ?? new UserMenuModel { UserId = userId };
+    public async Task SetUserMenuList(UserMenuModel model)
+    {
+        var row = await GetUserMenuList(model.UserId);
+        row.Menus = model.Menus;
+        if (row.ID == 0) _db.UserMenu.Add(row);
+        await _db.SaveChangesAsync();
+    }
 
-        public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
-            (await Logged(s, h => h.SensorName.Contains("运行状态"))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
+    public async Task<UserMenuModel> GetUserMenuList(int userId) => await _db.UserMenu.FirstOrDefaultAsync(m => m.UserId == userId) ?? new UserMenuModel { UserId = userId };
 
-        private static (DateTime?, DateTime?) Span(OperationLogSearch s) => (DateTime.TryParse(s.StartTime, out var f) ? f : null, DateTime.TryParse(s.EndTime, out var t) ? t : null);
+    public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
+        (await Logged(s, h => h.SensorName.Contains("运行状态"))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
 
-        // 按设备、设备类型、指标和时段取历史，按时间排序
-        private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
-        {
-            var (from, to) = Span(s);
-            return await _db.SensorHistory.Where(which).Where(h => (string.IsNullOrEmpty(s.DeviceCode) || h.DeviceCode == s.DeviceCode) && (string.IsNullOrEmpty(s.SensorName) || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
-                && (string.IsNullOrEmpty(s.DeviceType) || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
-        }
+    private static (DateTime?, DateTime?) Span(OperationLogSearch s) => (DateTime.TryParse(s.StartTime, out var f) ? f : null, DateTime.TryParse(s.EndTime, out var t) ? t : null);
 
-        public Task<PagedList<RemoteOperationLog>> GetRemoteOperationLog(OperationLogSearch s)
-        {
-            var (from, to) = Span(s);
-            return Task.FromResult(_db.RemoteOperationLog.Where(l => (string.IsNullOrEmpty(s.DeviceCode) || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
-                .OrderByDescending(l => l.OperateTime).ToPagedList(s.PageIndex, s.PageSize));
-        }
+    // 按设备、设备类型、指标和时段取历史，按时间排序
+    private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
+    {
+        var (from, to) = Span(s);
+        return await _db.SensorHistory.Where(which).Where(h => (string.IsNullOrEmpty(s.DeviceCode) || h.DeviceCode == s.DeviceCode) && (string.IsNullOrEmpty(s.SensorName) || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
+            && (string.IsNullOrEmpty(s.DeviceType) || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
+    }
 
-        private IQueryable<DeviceIndicatorConfig> Triggers(string deviceType) => _db.DeviceIndicatorConfig.Where(c => c.DeviceType == deviceType && c.Type == "状态");
+    public Task<PagedList<RemoteOperationLog>> GetRemoteOperationLog(OperationLogSearch s)
+    {
+        var (from, to) = Span(s);
+        return Task.FromResult(_db.RemoteOperationLog.Where(l => (string.IsNullOrEmpty(s.DeviceCode) || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
+            .OrderByDescending(l => l.OperateTime).ToPagedList(s.PageIndex, s.PageSize));
+    }
 
-        public async Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => (await Triggers(deviceType).ToListAsync()).Select(c => c.As<DeviceRunLog>()).ToList();
+    private IQueryable<DeviceIndicatorConfig> Triggers(string deviceType) => _db.DeviceIndicatorConfig.Where(c => c.DeviceType == deviceType && c.Type == "状态");
 
-        public async Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
-        {
-            var names = Triggers(s.DeviceType).Select(c => c.Name);
-            return (await Logged(s, h => names.Contains(h.SensorName))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(g => g.Zip(g.Skip(1)))
-                .Where(p => p.First.Value != p.Second.Value).Select(p => p.Second.As<DeviceRunLogs>().With(x => x.LastValue = p.First.Value)).OrderByDescending(x => x.Time).ToPagedList(s.PageIndex, s.PageSize);
-        }
+    public async Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => (await Triggers(deviceType).ToListAsync()).Select(c => c.As<DeviceRunLog>()).ToList();
+
+    public async Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
+    {
+        var names = Triggers(s.DeviceType).Select(c => c.Name);
+        return (await Logged(s, h => names.Contains(h.SensorName))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(g => g.Zip(g.Skip(1)))
+            .Where(p => p.First.Value != p.Second.Value).Select(p => p.Second.As<DeviceRunLogs>().With(x => x.LastValue = p.First.Value)).OrderByDescending(x => x.Time).ToPagedList(s.PageIndex, s.PageSize);
     }
 }

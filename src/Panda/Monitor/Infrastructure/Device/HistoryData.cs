@@ -1,119 +1,118 @@
 using MiniExcelLibs;
 
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public static class HistoryData
 {
-    public static class HistoryData
+    public static DateTime Time(string s, DateTime def = default) => DateTime.TryParse(s, out var t) ? t : def;
+
+    public static List<string> Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
+
+    public static IQueryable<SensorHistory> His(this BaseDBContext db, IEnumerable<string> codes, IEnumerable<string> sensors, DateTime from, DateTime to)
     {
-        public static DateTime Time(string s, DateTime def = default) => DateTime.TryParse(s, out var t) ? t : def;
+        var c = codes.ToList(); var n = sensors?.ToList() ?? new();
+        return db.SensorHistory.Where(h => c.Contains(h.DeviceCode) && (n.Count == 0 || n.Contains(h.SensorName)) && h.Time >= from && h.Time <= to && h.Value != null);
+    }
 
-        public static List<string> Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
+    public static List<PandaDevice> Devices(this BaseDBContext db, string type, int userID, bool userAccess, string queryInfo = null) =>
+        db.VisibleDevices(userID, userAccess).Where(d => (type == null || d.DeviceType == type) && (queryInfo == null || d.Code.Contains(queryInfo) || d.Name.Contains(queryInfo))).ToList();
 
-        public static IQueryable<SensorHistory> His(this BaseDBContext db, IEnumerable<string> codes, IEnumerable<string> sensors, DateTime from, DateTime to)
+    public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
+    {
+        var p = typeof(T).GetProperty(field, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+        return (direction == "desc" ? rows.OrderByDescending(r => p.GetValue(r)) : rows.OrderBy(r => p.GetValue(r))).ToList();
+    }
+
+    public static double? Agg(this IEnumerable<double?> v, string f)
+    {
+        var l = v.OfType<double>().ToList();
+        return l.Count == 0 ? null : f switch { "max" => l.Max(), "min" => l.Min(), "sum" => l.Sum(), _ => Math.Round(l.Average(), 4) };
+    }
+
+    // 日统计/时段值：累计指标取增量，其余取平均
+    public static double? DayValue(string sensor, IEnumerable<double?> v) => sensor.Contains("累计") ? v.Max() - v.Min() : v.Agg("avg");
+
+    public static Dictionary<string, double> Rise(this BaseDBContext db, IEnumerable<string> codes, string sensor, DateTime from, DateTime to) =>
+        db.His(codes, new[] { sensor }, from, to).GroupBy(h => h.DeviceCode).Select(g => new { g.Key, V = g.Max(h => h.Value) - g.Min(h => h.Value) }).ToDictionary(g => g.Key, g => g.V ?? 0);
+
+    public static Dictionary<string, DeviceIndicatorConfig> Ranges(this BaseDBContext db, string type) =>
+        db.DeviceIndicatorConfig.Where(c => c.DeviceType == type).ToList().DistinctBy(c => c.Name).ToDictionary(c => c.Name);
+
+    public static string State(double? v, DeviceIndicatorConfig c, bool online) => !online ? "离线" : v > c?.MaxValue ? "超上限" : v < c?.MinValue ? "超下限" : "正常";
+
+    public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal
+    {
+        var s = states.ToList();
+        (t.Total, t.Normal, t.Over, t.Under, t.OffLine) = (s.Count, s.Count("正常".Equals), s.Count("超上限".Equals), s.Count("超下限".Equals), s.Count("离线".Equals));
+        return t;
+    }
+
+    // 某类设备某指标的实时值与状态
+    public static List<T> Real<T>(this BaseDBContext db, string type, string sensor, int userID, bool userAccess) where T : IndicatorDevice, new()
+    {
+        var devs = db.Devices(type, userID, userAccess); var codes = devs.Select(d => d.Code).ToList();
+        var v = db.DeviceSensor.Where(s => s.Name == sensor && codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+        var on = db.OnlineCodes(codes); db.Ranges(type).TryGetValue(sensor, out var c);
+        return devs.Select(d => (d, s: v[d.Code].FirstOrDefault())).Select(x => new T { DeviceCode = x.d.Code, DeviceName = x.d.Name, BelongArea = x.d.BelongArea,
+            Lon = x.d.Lon, Lat = x.d.Lat, Value = x.s?.Value, Unit = x.s?.Unit, Time = x.s?.Time, State = State(x.s?.Value, c, on.Contains(x.d.Code)) }).ToList();
+    }
+
+    public static string Export(IEnumerable<IDictionary<string, object>> rows, string name)
+    {
+        var file = $"/exports/{name}_{DateTime.Now:yyyyMMddHHmmssfff}.xlsx";
+        Directory.CreateDirectory(Directory.GetCurrentDirectory() + "/wwwroot/exports");
+        MiniExcel.SaveAs(Directory.GetCurrentDirectory() + "/wwwroot" + file, rows.ToList());
+        return file;
+    }
+
+    // 预测：每小时取此前days天同一时刻的均值，并列出实际值与误差
+    public static PredictDataResult Forecast(this BaseDBContext db, string code, string sensor, DateTime from, DateTime to, int days)
+    {
+        from = from.Date.AddHours(from.Hour);
+        var h = db.His(new[] { code }, new[] { sensor }, from.AddDays(-days), to.AddHours(1)).ToList();
+        double? Mean(DateTime t) => h.Where(x => x.Time >= t && x.Time < t.AddHours(1)).Select(x => x.Value).Agg("avg");
+        var list = Enumerable.Range(0, (int)(to - from).TotalHours + 1).Select(i => from.AddHours(i))
+            .Select(t => new PredictDto { Time = t, Predict = Enumerable.Range(1, days).Select(k => Mean(t.AddDays(-k))).Agg("avg"), Actual = Mean(t) }).ToList();
+        list.ForEach(p => p.Error = p.Actual - p.Predict);
+        return new PredictDataResult { DeviceCode = code, SensorName = sensor, List = list, MeanError = list.Select(p => p.Error < 0 ? -p.Error : p.Error).Agg("avg") };
+    }
+
+    // 历史曲线：时段、异常值、按步长统计（插值/补齐空步长）、抽稀、箱线图
+    public static async Task<List<T>> Station<T>(this BaseDBContext db, SensorsStationSearch s, Func<string, List<string>, DateTime, DateTime, Task<List<SensorHistory>>> load) where T : SensorsDataModel, new()
+    {
+        DateTime from = Time(s.dateFrom, DateTime.Today), to = Time(s.dateTo, DateTime.Now);
+        int.TryParse(s.algorithmValue, out var step);
+        var result = new List<T>();
+        foreach (var a in s.acrossTables ?? new())
         {
-            var c = codes.ToList(); var n = sensors?.ToList() ?? new();
-            return db.SensorHistory.Where(h => c.Contains(h.DeviceCode) && (n.Count == 0 || n.Contains(h.SensorName)) && h.Time >= from && h.Time <= to && h.Value != null);
-        }
-
-        public static List<PandaDevice> Devices(this BaseDBContext db, string type, int userID, bool userAccess, string queryInfo = null) =>
-            db.VisibleDevices(userID, userAccess).Where(d => (type == null || d.DeviceType == type) && (queryInfo == null || d.Code.Contains(queryInfo) || d.Name.Contains(queryInfo))).ToList();
-
-        public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
-        {
-            var p = typeof(T).GetProperty(field, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-            return (direction == "desc" ? rows.OrderByDescending(r => p.GetValue(r)) : rows.OrderBy(r => p.GetValue(r))).ToList();
-        }
-
-        public static double? Agg(this IEnumerable<double?> v, string f)
-        {
-            var l = v.OfType<double>().ToList();
-            return l.Count == 0 ? null : f switch { "max" => l.Max(), "min" => l.Min(), "sum" => l.Sum(), _ => Math.Round(l.Average(), 4) };
-        }
-
-        // 日统计/时段值：累计指标取增量，其余取平均
-        public static double? DayValue(string sensor, IEnumerable<double?> v) => sensor.Contains("累计") ? v.Max() - v.Min() : v.Agg("avg");
-
-        public static Dictionary<string, double> Rise(this BaseDBContext db, IEnumerable<string> codes, string sensor, DateTime from, DateTime to) =>
-            db.His(codes, new[] { sensor }, from, to).GroupBy(h => h.DeviceCode).Select(g => new { g.Key, V = g.Max(h => h.Value) - g.Min(h => h.Value) }).ToDictionary(g => g.Key, g => g.V ?? 0);
-
-        public static Dictionary<string, DeviceIndicatorConfig> Ranges(this BaseDBContext db, string type) =>
-            db.DeviceIndicatorConfig.Where(c => c.DeviceType == type).ToList().DistinctBy(c => c.Name).ToDictionary(c => c.Name);
-
-        public static string State(double? v, DeviceIndicatorConfig c, bool online) => !online ? "离线" : v > c?.MaxValue ? "超上限" : v < c?.MinValue ? "超下限" : "正常";
-
-        public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal
-        {
-            var s = states.ToList();
-            (t.Total, t.Normal, t.Over, t.Under, t.OffLine) = (s.Count, s.Count("正常".Equals), s.Count("超上限".Equals), s.Count("超下限".Equals), s.Count("离线".Equals));
-            return t;
-        }
-
-        // 某类设备某指标的实时值与状态
-        public static List<T> Real<T>(this BaseDBContext db, string type, string sensor, int userID, bool userAccess) where T : IndicatorDevice, new()
-        {
-            var devs = db.Devices(type, userID, userAccess); var codes = devs.Select(d => d.Code).ToList();
-            var v = db.DeviceSensor.Where(s => s.Name == sensor && codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
-            var on = db.OnlineCodes(codes); db.Ranges(type).TryGetValue(sensor, out var c);
-            return devs.Select(d => (d, s: v[d.Code].FirstOrDefault())).Select(x => new T { DeviceCode = x.d.Code, DeviceName = x.d.Name, BelongArea = x.d.BelongArea,
-                Lon = x.d.Lon, Lat = x.d.Lat, Value = x.s?.Value, Unit = x.s?.Unit, Time = x.s?.Time, State = State(x.s?.Value, c, on.Contains(x.d.Code)) }).ToList();
-        }
-
-        public static string Export(IEnumerable<IDictionary<string, object>> rows, string name)
-        {
-            var file = $"/exports/{name}_{DateTime.Now:yyyyMMddHHmmssfff}.xlsx";
-            Directory.CreateDirectory(Directory.GetCurrentDirectory() + "/wwwroot/exports");
-            MiniExcel.SaveAs(Directory.GetCurrentDirectory() + "/wwwroot" + file, rows.ToList());
-            return file;
-        }
-
-        // 预测：每小时取此前days天同一时刻的均值，并列出实际值与误差
-        public static PredictDataResult Forecast(this BaseDBContext db, string code, string sensor, DateTime from, DateTime to, int days)
-        {
-            from = from.Date.AddHours(from.Hour);
-            var h = db.His(new[] { code }, new[] { sensor }, from.AddDays(-days), to.AddHours(1)).ToList();
-            double? Mean(DateTime t) => h.Where(x => x.Time >= t && x.Time < t.AddHours(1)).Select(x => x.Value).Agg("avg");
-            var list = Enumerable.Range(0, (int)(to - from).TotalHours + 1).Select(i => from.AddHours(i))
-                .Select(t => new PredictDto { Time = t, Predict = Enumerable.Range(1, days).Select(k => Mean(t.AddDays(-k))).Agg("avg"), Actual = Mean(t) }).ToList();
-            list.ForEach(p => p.Error = p.Actual - p.Predict);
-            return new PredictDataResult { DeviceCode = code, SensorName = sensor, List = list, MeanError = list.Select(p => p.Error < 0 ? -p.Error : p.Error).Agg("avg") };
-        }
-
-        // 历史曲线：时段、异常值、按步长统计（插值/补齐空步长）、抽稀、箱线图
-        public static async Task<List<T>> Station<T>(this BaseDBContext db, SensorsStationSearch s, Func<string, List<string>, DateTime, DateTime, Task<List<SensorHistory>>> load) where T : SensorsDataModel, new()
-        {
-            DateTime from = Time(s.dateFrom, DateTime.Today), to = Time(s.dateTo, DateTime.Now);
-            int.TryParse(s.algorithmValue, out var step);
-            var result = new List<T>();
-            foreach (var a in s.acrossTables ?? new())
+            var r = db.Ranges(a.accountName);
+            var units = db.DeviceSensor.Where(x => x.DeviceCode == a.deviceCode).ToList();
+            var points = await load(a.deviceCode, a.sensorNames, from, to);
+            foreach (var n in a.sensorNames ?? new())
             {
-                var r = db.Ranges(a.accountName);
-                var units = db.DeviceSensor.Where(x => x.DeviceCode == a.deviceCode).ToList();
-                var points = await load(a.deviceCode, a.sensorNames, from, to);
-                foreach (var n in a.sensorNames ?? new())
-                {
-                    r.TryGetValue(n, out var c);
-                    var p = points.Where(x => x.SensorName == n && x.Time.Hour >= (s.HourPartFrom ?? 0) && x.Time.Hour <= (s.HourPartTo ?? 23)
-                        && !(s.ignoreOutliers && (x.Value < c?.MinValue || x.Value > c?.MaxValue))).OrderBy(x => x.Time).ToList();
-                    if (step > 0) p = Steps(p, from, to, step, s.algorithmName ?? s.algorithmType, s.isInterpolation, s.isFill);
-                    var k = (p.Count + s.limitSize - 1) / Math.Max(s.limitSize, 1);
-                    if ((s.isDilute || s.zoom > 0) && s.limitSize > 0 && k > 1) p = p.Where((x, i) => i % k == 0).ToList();
-                    var v = p.Select(x => x.Value.Value).Order().ToList();
-                    result.Add(new T { DeviceCode = a.deviceCode, SensorName = n, Data = p, Unit = s.unit ?? units.FirstOrDefault(x => x.Name == n)?.Unit,
-                        BoxPlot = s.isBoxPlots && v.Count > 0 ? new[] { 0, .25, .5, .75, 1 }.Select(q => v[(int)(q * (v.Count - 1) + .5)]).ToArray() : null });
-                }
+                r.TryGetValue(n, out var c);
+                var p = points.Where(x => x.SensorName == n && x.Time.Hour >= (s.HourPartFrom ?? 0) && x.Time.Hour <= (s.HourPartTo ?? 23)
+                    && !(s.ignoreOutliers && (x.Value < c?.MinValue || x.Value > c?.MaxValue))).OrderBy(x => x.Time).ToList();
+                if (step > 0) p = Steps(p, from, to, step, s.algorithmName ?? s.algorithmType, s.isInterpolation, s.isFill);
+                var k = (p.Count + s.limitSize - 1) / Math.Max(s.limitSize, 1);
+                if ((s.isDilute || s.zoom > 0) && s.limitSize > 0 && k > 1) p = p.Where((x, i) => i % k == 0).ToList();
+                var v = p.Select(x => x.Value.Value).Order().ToList();
+                result.Add(new T { DeviceCode = a.deviceCode, SensorName = n, Data = p, Unit = s.unit ?? units.FirstOrDefault(x => x.Name == n)?.Unit,
+                    BoxPlot = s.isBoxPlots && v.Count > 0 ? new[] { 0, .25, .5, .75, 1 }.Select(q => v[(int)(q * (v.Count - 1) + .5)]).ToArray() : null });
             }
-            return result;
         }
+        return result;
+    }
 
-        static List<SensorHistory> Steps(List<SensorHistory> p, DateTime from, DateTime to, int minutes, string f, bool interpolate, bool fill)
+    static List<SensorHistory> Steps(List<SensorHistory> p, DateTime from, DateTime to, int minutes, string f, bool interpolate, bool fill)
+    {
+        var v = Enumerable.Range(0, (int)((to - from).TotalMinutes / minutes) + 1).Select(i => p.Where(x => (int)((x.Time - from).TotalMinutes / minutes) == i).Select(x => x.Value).Agg(f)).ToArray();
+        for (var i = 1; i < v.Length; i++)
         {
-            var v = Enumerable.Range(0, (int)((to - from).TotalMinutes / minutes) + 1).Select(i => p.Where(x => (int)((x.Time - from).TotalMinutes / minutes) == i).Select(x => x.Value).Agg(f)).ToArray();
-            for (var i = 1; i < v.Length; i++)
-            {
-                var j = Array.FindIndex(v, i, x => x != null);
-                if (v[i] == null && fill) v[i] = v[i - 1];
-                else if (v[i] == null && interpolate && j > 0) v[i] = v[i - 1] + (v[j] - v[i - 1]) / (j - i + 1);
-            }
-            return v.Select((x, i) => new SensorHistory { Time = from.AddMinutes(i * minutes), Value = x }).Where(x => x.Value != null).ToList();
+            var j = Array.FindIndex(v, i, x => x != null);
+            if (v[i] == null && fill) v[i] = v[i - 1];
+            else if (v[i] == null && interpolate && j > 0) v[i] = v[i - 1] + (v[j] - v[i - 1]) / (j - i + 1);
         }
+        return v.Select((x, i) => new SensorHistory { Time = from.AddMinutes(i * minutes), Value = x }).Where(x => x.Value != null).ToList();
     }
 }

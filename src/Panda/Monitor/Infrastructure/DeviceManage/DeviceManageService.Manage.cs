@@ -1,123 +1,122 @@
 using System.Reflection;
 using MiniExcelLibs;
 
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+/// <summary>
+/// 设备台账：增改、列表、Excel导出导入、检查修复与字段取值
+/// </summary>
+public partial class DeviceManageService
 {
-    /// <summary>
-    /// 设备台账：增改、列表、Excel导出导入、检查修复与字段取值
-    /// </summary>
-    public partial class DeviceManageService
+    public async Task<string> AddOrUpdatePandaDevice(DeviceParam model)
     {
-        public async Task<string> AddOrUpdatePandaDevice(DeviceParam model)
+        if (new[] { model.Code, model.Name, model.DeviceType }.Any(string.IsNullOrWhiteSpace)) return "设备编码、名称和类型不能为空";
+        var row = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == model.Code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
+        foreach (var p in DeviceFields.All.Where(p => p.Name is not ("ID" or "CreateTime"))) p.SetValue(row, p.GetValue(model));
+        var added = _db.Entry(row).State == EntityState.Added;
+        await _db.SaveChangesAsync();
+        return added ? "新增成功" : "更新成功";
+    }
+
+    public Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess)
+    {
+        var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (dataSource == null || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
+        foreach (var s in (sorts ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().Split(' ')))
         {
-            if (new[] { model.Code, model.Name, model.DeviceType }.Any(string.IsNullOrWhiteSpace)) return "设备编码、名称和类型不能为空";
-            var row = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == model.Code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
-            foreach (var p in DeviceFields.All.Where(p => p.Name is not ("ID" or "CreateTime"))) p.SetValue(row, p.GetValue(model));
-            var added = _db.Entry(row).State == EntityState.Added;
-            await _db.SaveChangesAsync();
-            return added ? "新增成功" : "更新成功";
+            var p = DeviceFields.Field(s[0]);
+            list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
         }
+        var props = DeviceFields.List(fields);
+        return Task.FromResult(list.Select(d => new DeviceManageModel().With(m => Array.ForEach(props, p => p.SetValue(m, p.GetValue(d))))).ToPagedList(pageIndex, pageSize));
+    }
 
-        public Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess)
+    public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
+    {
+        var q = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == accountName);
+        var devices = (await (exportAll ? q : q.Match(info)).OrderBy(d => d.Code).ToListAsync()).Where(d => ids == null || ids.Split(',').Contains($"{d.ID}")).ToList();
+        var props = DeviceFields.List(fieldGroup);
+        var sheets = new Dictionary<string, object> { ["Devices"] = devices.Select(d => props.ToDictionary(p => p.Name, p => p.GetValue(d))).ToList() };
+        if (IsData)
         {
-            var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (dataSource == null || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
-            foreach (var s in (sorts ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().Split(' ')))
-            {
-                var p = DeviceFields.Field(s[0]);
-                list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
-            }
-            var props = DeviceFields.List(fields);
-            return Task.FromResult(list.Select(d => new DeviceManageModel().With(m => Array.ForEach(props, p => p.SetValue(m, p.GetValue(d))))).ToPagedList(pageIndex, pageSize));
+            var codes = devices.Select(d => d.Code).ToList();
+            var format = dateGroup == "hour" ? "yyyy-MM-dd HH:00" : dateGroup == "month" ? "yyyy-MM" : "yyyy-MM-dd";
+            sheets["History"] = (await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && !(h.Time < timeFrom) && !(h.Time > timeTo)).ToListAsync())
+                .GroupBy(h => (h.DeviceCode, h.SensorName, Time: h.Time.ToString(format))).OrderBy(g => g.Key)
+                .Select(g => new { g.Key.DeviceCode, g.Key.SensorName, g.Key.Time, Value = g.Average(h => h.Value) }).ToList();
         }
+        var stream = new MemoryStream();
+        stream.SaveAs(sheets);
+        stream.Position = 0;
+        return (stream, $"{accountName}.xlsx");
+    }
 
-        public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
+    public async Task<string> ImportDeviceInfos(string deviceType, string accountName, Stream file, string userID, string userName, string importGroup, bool isCheck)
+    {
+        var known = (await _db.PandaDevice.Select(d => d.Code).ToListAsync()).ToHashSet();
+        var seen = new HashSet<string>();
+        var refused = new List<string>();
+        int added = 0, updated = 0, line = 1;
+        foreach (IDictionary<string, object> r in file.Query(true))
         {
-            var q = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == accountName);
-            var devices = (await (exportAll ? q : q.Match(info)).OrderBy(d => d.Code).ToListAsync()).Where(d => ids == null || ids.Split(',').Contains($"{d.ID}")).ToList();
-            var props = DeviceFields.List(fieldGroup);
-            var sheets = new Dictionary<string, object> { ["Devices"] = devices.Select(d => props.ToDictionary(p => p.Name, p => p.GetValue(d))).ToList() };
-            if (IsData)
-            {
-                var codes = devices.Select(d => d.Code).ToList();
-                var format = dateGroup == "hour" ? "yyyy-MM-dd HH:00" : dateGroup == "month" ? "yyyy-MM" : "yyyy-MM-dd";
-                sheets["History"] = (await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && !(h.Time < timeFrom) && !(h.Time > timeTo)).ToListAsync())
-                    .GroupBy(h => (h.DeviceCode, h.SensorName, Time: h.Time.ToString(format))).OrderBy(g => g.Key)
-                    .Select(g => new { g.Key.DeviceCode, g.Key.SensorName, g.Key.Time, Value = g.Average(h => h.Value) }).ToList();
-            }
-            var stream = new MemoryStream();
-            stream.SaveAs(sheets);
-            stream.Position = 0;
-            return (stream, $"{accountName}.xlsx");
+            line++;
+            var code = r.FirstOrDefault(c => DeviceFields.Find(c.Key)?.Name == "Code").Value?.ToString();
+            var unknown = r.Keys.FirstOrDefault(k => DeviceFields.Find(k) == null);
+            var why = string.IsNullOrWhiteSpace(code) ? "缺少编码" : unknown != null ? $"未知字段{unknown}" : !seen.Add(code) ? $"编码{code}重复" : null;
+            if (why != null) refused.Add($"第{line}行{why}");
+            else if (known.Contains(code)) updated++;
+            else added++;
+            if (why != null || isCheck) continue;
+            var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
+            foreach (var c in r) DeviceFields.Set(device, DeviceFields.Find(c.Key), c.Value);
+            device.DeviceType = accountName;
         }
+        await _db.SaveChangesAsync();
+        return $"新增{added}条，更新{updated}条，拒绝{refused.Count}条" + string.Concat(refused.Select(s => "；" + s));
+    }
 
-        public async Task<string> ImportDeviceInfos(string deviceType, string accountName, Stream file, string userID, string userName, string importGroup, bool isCheck)
-        {
-            var known = (await _db.PandaDevice.Select(d => d.Code).ToListAsync()).ToHashSet();
-            var seen = new HashSet<string>();
-            var refused = new List<string>();
-            int added = 0, updated = 0, line = 1;
-            foreach (IDictionary<string, object> r in file.Query(true))
-            {
-                line++;
-                var code = r.FirstOrDefault(c => DeviceFields.Find(c.Key)?.Name == "Code").Value?.ToString();
-                var unknown = r.Keys.FirstOrDefault(k => DeviceFields.Find(k) == null);
-                var why = string.IsNullOrWhiteSpace(code) ? "缺少编码" : unknown != null ? $"未知字段{unknown}" : !seen.Add(code) ? $"编码{code}重复" : null;
-                if (why != null) refused.Add($"第{line}行{why}");
-                else if (known.Contains(code)) updated++;
-                else added++;
-                if (why != null || isCheck) continue;
-                var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
-                foreach (var c in r) DeviceFields.Set(device, DeviceFields.Find(c.Key), c.Value);
-                device.DeviceType = accountName;
-            }
-            await _db.SaveChangesAsync();
-            return $"新增{added}条，更新{updated}条，拒绝{refused.Count}条" + string.Concat(refused.Select(s => "；" + s));
-        }
+    public async Task<List<AbnormalDevice>> CheckDeviceList(string device, string fields)
+    {
+        var devices = await _db.PandaDevice.Where(d => d.DeviceType == device).ToListAsync();
+        return DeviceFields.List(fields).SelectMany(p => devices.GroupBy(d => p.GetValue(d)?.ToString()).Where(g => string.IsNullOrWhiteSpace(g.Key) || g.Count() > 1)
+            .SelectMany(g => g.Select(d => new AbnormalDevice { ID = d.ID, Code = d.Code, Field = p.Name, Value = g.Key, Problem = string.IsNullOrWhiteSpace(g.Key) ? "空值" : "重复" }))).ToList();
+    }
 
-        public async Task<List<AbnormalDevice>> CheckDeviceList(string device, string fields)
-        {
-            var devices = await _db.PandaDevice.Where(d => d.DeviceType == device).ToListAsync();
-            return DeviceFields.List(fields).SelectMany(p => devices.GroupBy(d => p.GetValue(d)?.ToString()).Where(g => string.IsNullOrWhiteSpace(g.Key) || g.Count() > 1)
-                .SelectMany(g => g.Select(d => new AbnormalDevice { ID = d.ID, Code = d.Code, Field = p.Name, Value = g.Key, Problem = string.IsNullOrWhiteSpace(g.Key) ? "空值" : "重复" }))).ToList();
-        }
+    public async Task FixDeviceInfo(List<AbnormalDevice> data)
+    {
+        foreach (var a in data) DeviceFields.Set(await _db.PandaDevice.FindAsync(a.ID) ?? throw new Exception($"设备{a.Code}不存在"), DeviceFields.Field(a.Field), a.Value);
+        await _db.SaveChangesAsync();
+    }
 
-        public async Task FixDeviceInfo(List<AbnormalDevice> data)
-        {
-            foreach (var a in data) DeviceFields.Set(await _db.PandaDevice.FindAsync(a.ID) ?? throw new Exception($"设备{a.Code}不存在"), DeviceFields.Field(a.Field), a.Value);
-            await _db.SaveChangesAsync();
-        }
+    public async Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) =>
+        (await _db.PandaDevice.Where(d => (accountName == null || d.DeviceType == accountName) && (name == null || d.Name.Contains(name))
+            && (deviceType == null || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.As<DeviceDetailInfo>()).ToList();
 
-        public async Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) =>
-            (await _db.PandaDevice.Where(d => (accountName == null || d.DeviceType == accountName) && (name == null || d.Name.Contains(name))
-                && (deviceType == null || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.As<DeviceDetailInfo>()).ToList();
+    public async Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
+    {
+        var devices = await _db.PandaDevice.Where(d => d.DeviceType == accountName).ToListAsync();
+        foreach (var c in (querys ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')))
+            devices = devices.Where(d => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1]).ToList();
+        return Count(devices, DeviceFields.List(fields));
+    }
 
-        public async Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
-        {
-            var devices = await _db.PandaDevice.Where(d => d.DeviceType == accountName).ToListAsync();
-            foreach (var c in (querys ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')))
-                devices = devices.Where(d => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1]).ToList();
-            return Count(devices, DeviceFields.List(fields));
-        }
+    /// <summary>
+    /// 只接受本程序的表（BaseDBContext的DbSet），表名和字段名只用于反射
+    /// </summary>
+    public Task<List<FieldValues>> GetAccountFieldValues(string tableName, string fields)
+    {
+        var set = typeof(BaseDBContext).GetProperty(tableName);
+        if (set?.GetValue(_db) is not IEnumerable<object> rows) throw new Exception($"不支持的表{tableName}");
+        var type = set.PropertyType.GenericTypeArguments[0];
+        return Task.FromResult(Count(rows.ToList(), fields.Split(',').Select(f => type.GetProperty(f.Trim()) ?? throw new Exception($"未知字段{f}"))));
+    }
 
-        /// <summary>
-        /// 只接受本程序的表（BaseDBContext的DbSet），表名和字段名只用于反射
-        /// </summary>
-        public Task<List<FieldValues>> GetAccountFieldValues(string tableName, string fields)
-        {
-            var set = typeof(BaseDBContext).GetProperty(tableName);
-            if (set?.GetValue(_db) is not IEnumerable<object> rows) throw new Exception($"不支持的表{tableName}");
-            var type = set.PropertyType.GenericTypeArguments[0];
-            return Task.FromResult(Count(rows.ToList(), fields.Split(',').Select(f => type.GetProperty(f.Trim()) ?? throw new Exception($"未知字段{f}"))));
-        }
+    private static List<FieldValues> Count(IEnumerable<object> rows, IEnumerable<PropertyInfo> props) =>
+        props.Select(p => new FieldValues { Field = p.Name, Values = rows.GroupBy(r => p.GetValue(r)?.ToString() ?? "").ToDictionary(g => g.Key, g => g.Count()) }).ToList();
 
-        private static List<FieldValues> Count(IEnumerable<object> rows, IEnumerable<PropertyInfo> props) =>
-            props.Select(p => new FieldValues { Field = p.Name, Values = rows.GroupBy(r => p.GetValue(r)?.ToString() ?? "").ToDictionary(g => g.Key, g => g.Count()) }).ToList();
-
-        public async Task SetAccoutType()
-        {
-            var known = _db.IotDeviceTypeConfig.Select(t => t.Name);
-            _db.AddRange((await _db.PandaDevice.Where(d => d.DeviceType != null && !known.Contains(d.DeviceType)).Select(d => d.DeviceType).Distinct().ToListAsync()).Select(n => new IotDeviceTypeConfig { Name = n }));
-            await _db.SaveChangesAsync();
-        }
+    public async Task SetAccoutType()
+    {
+        var known = _db.IotDeviceTypeConfig.Select(t => t.Name);
+        _db.AddRange((await _db.PandaDevice.Where(d => d.DeviceType != null && !known.Contains(d.DeviceType)).Select(d => d.DeviceType).Distinct().ToListAsync()).Select(n => new IotDeviceTypeConfig { Name = n }));
+        await _db.SaveChangesAsync();
     }
 }

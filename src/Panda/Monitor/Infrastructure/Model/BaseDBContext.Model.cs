@@ -1,8 +1,7 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class BaseDBContext
 {
-    public partial class BaseDBContext
-    {
-        public DbSet<ModelType> ModelType { get; set; }
-        public DbSet<ModelListDTO> ModelFile { get; set; }
-    }
+    public DbSet<ModelType> ModelType { get; set; }
+    public DbSet<ModelListDTO> ModelFile { get; set; }
 }

@@ -1,8 +1,7 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public partial class BaseDBContext
 {
-    public partial class BaseDBContext
-    {
-        public DbSet<SaveVideoAttentionParam> VideoCamera { get; set; }
-        public DbSet<SaveDeviceVideoRelationshipParam> DeviceVideo { get; set; }
-    }
+    public DbSet<SaveVideoAttentionParam> VideoCamera { get; set; }
+    public DbSet<SaveDeviceVideoRelationshipParam> DeviceVideo { get; set; }
 }

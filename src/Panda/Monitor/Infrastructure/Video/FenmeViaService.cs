@@ -1,29 +1,28 @@
-namespace Panda.Monitor.Infrastructure
+namespace Panda.Monitor.Infrastructure;
+
+public class FenmeViaService(IDeviceService device, IDeviceMonitorConfigService monitorConfig) : IFenmeViaService
 {
-    public class FenmeViaService(IDeviceService device, IDeviceMonitorConfigService monitorConfig) : IFenmeViaService
+    public async Task<List<DeviceTypeInfo>> GetMapTipInfo(string theme, string user)
     {
-        public async Task<List<DeviceTypeInfo>> GetMapTipInfo(string theme, string user)
-        {
-            var types = (await device.GetDeviceTypeList(0, false)).Select(t => t.Name).ToArray();
-            var fields = (await monitorConfig.GetConfigsByDeviceTypeListAsync(types, theme, user, false)).GroupBy(c => c.DeviceType)
-                .Select(g => new AccountFieldParam { accountName = g.Key, fields = g.Select(c => c.SensorName).ToList() }).ToList();
-            var rows = await device.DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = fields });
-            return rows.List.GroupBy(d => d.DeviceType).Select(g => new DeviceTypeInfo { DeviceType = g.Key, Devices = g.ToList() }).ToList();
-        }
+        var types = (await device.GetDeviceTypeList(0, false)).Select(t => t.Name).ToArray();
+        var fields = (await monitorConfig.GetConfigsByDeviceTypeListAsync(types, theme, user, false)).GroupBy(c => c.DeviceType)
+            .Select(g => new AccountFieldParam { accountName = g.Key, fields = g.Select(c => c.SensorName).ToList() }).ToList();
+        var rows = await device.DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = fields });
+        return rows.List.GroupBy(d => d.DeviceType).Select(g => new DeviceTypeInfo { DeviceType = g.Key, Devices = g.ToList() }).ToList();
+    }
 
-        public async Task<ResultDevice> DeviceRealInfoNew(Q_DeviceRealInfo query)
-        {
-            var (pageIndex, pageSize) = (query.pageIndex, query.pageSize);
-            (query.userAccess, query.pageSize) = (true, 0);
-            var all = (await device.DeviceRealInfo(query)).List;
-            return new ResultDevice { Total = DeviceService.Stat<DeviceTotal>(all), Devices = all.ToPagedList(pageIndex, pageSize) };
-        }
+    public async Task<ResultDevice> DeviceRealInfoNew(Q_DeviceRealInfo query)
+    {
+        var (pageIndex, pageSize) = (query.pageIndex, query.pageSize);
+        (query.userAccess, query.pageSize) = (true, 0);
+        var all = (await device.DeviceRealInfo(query)).List;
+        return new ResultDevice { Total = DeviceService.Stat<DeviceTotal>(all), Devices = all.ToPagedList(pageIndex, pageSize) };
+    }
 
-        public async Task<List<PagedList<EquipmentData>>> GetRunLogHistorys(List<Q_DeviceReport> querys)
-        {
-            var res = new List<PagedList<EquipmentData>>();
-            foreach (var q in querys) res.Add(await device.EquipmentDataReport(q));
-            return res;
-        }
+    public async Task<List<PagedList<EquipmentData>>> GetRunLogHistorys(List<Q_DeviceReport> querys)
+    {
+        var res = new List<PagedList<EquipmentData>>();
+        foreach (var q in querys) res.Add(await device.EquipmentDataReport(q));
+        return res;
     }
 }
