@@ -16,8 +16,8 @@ mariadb -e "CREATE USER IF NOT EXISTS 'monitor'@'localhost' IDENTIFIED BY 'monit
   CREATE USER IF NOT EXISTS 'monitor'@'127.0.0.1' IDENTIFIED BY 'monitor';
   GRANT ALL ON *.* TO 'monitor'@'localhost'; GRANT ALL ON *.* TO 'monitor'@'127.0.0.1';
   CREATE DATABASE IF NOT EXISTS panda_monitor CHARACTER SET utf8mb4;"
-if [ -d "$ROOT/stubs/PlatformStandIn" ] && ! curl -s -o /dev/null http://127.0.0.1:5100/; then
+if ! (exec 3<>/dev/tcp/127.0.0.1/5100) 2>/dev/null; then
   dotnet build -v q "$ROOT/stubs/PlatformStandIn" >/dev/null
   (cd "$ROOT/stubs/PlatformStandIn" && nohup dotnet run --no-build --urls http://127.0.0.1:5100 &) >/tmp/platform-standin.log 2>&1 </dev/null
-  for i in $(seq 1 60); do curl -s -o /dev/null http://127.0.0.1:5100/ && break; sleep 1; done
+  for i in $(seq 1 60); do (exec 3<>/dev/tcp/127.0.0.1/5100) 2>/dev/null && break; sleep 1; done
 fi
