@@ -57,7 +57,7 @@ public static class MiddlewareCollection
     /// </summary>
     public static IServiceCollection AutoDI(this IServiceCollection services)
     {
-        foreach (var type in Assembly.GetExecutingAssembly().GetTypes().Where(t => t.IsClass && !t.IsAbstract))
+        foreach (var type in Assembly.GetExecutingAssembly().GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters))
         {
             var face = type.GetInterfaces().FirstOrDefault(i => i.Name == "I" + type.Name);
             if (face != null) services.AddScoped(face, type);
