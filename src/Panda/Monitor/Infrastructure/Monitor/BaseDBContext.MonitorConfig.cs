@@ -15,16 +15,13 @@ public partial class BaseDBContext
         return SaveChangesAsync();
     }
 
-    /// <summary>
-    /// 删除查询到的行（MariaDB不接受ExecuteDelete的别名语法）
-    /// </summary>
+    // MariaDB rejects ExecuteDelete's alias syntax
     public Task<int> RemoveWhere(params IQueryable<object>[] rows)
     {
         foreach (var r in rows) RemoveRange(r);
         return SaveChangesAsync();
     }
 
-    // 设备类型的指标：versionID>0时限于该点表，controlOnly（调用方的flag）时仅可控指标
     public IQueryable<T> Quotas<T>(string deviceType, int versionID, bool controlOnly) where T : Quota, new() =>
         from c in DeviceIndicatorConfig
         where c.DeviceType == deviceType && (!controlOnly || c.IsControl)
@@ -38,7 +35,6 @@ public partial class BaseDBContext
 
 public static class RowExtensions
 {
-    // 把一行复制为由它派生的结果类型
     public static T As<T>(this object row) where T : new()
     {
         var t = new T();
