@@ -11,7 +11,7 @@ public class GroupDeviceInfoAll
 {
     public int OnlineCount { get; set; }
     public int OfflineCount { get; set; }
-    public Panda.Common.PagedList<GroupDeviceInfo> Devices { get; set; }
+    public PagedList<GroupDeviceInfo> Devices { get; set; }
 }
 
 public class DeviceGroupNum

@@ -4,7 +4,6 @@ public class ScadaSensorType
 {
     public int ID { get; set; }
     public string Name { get; set; }
-    public string Unit { get; set; }
 }
 
 public class DeviceIndicatorConfig
