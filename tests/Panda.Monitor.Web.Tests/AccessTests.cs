@@ -9,9 +9,10 @@ public class AccessTests(AppFixture app)
     static PandaDevice D(string code, string type = "B1-AT") => new() { Code = code, DeviceType = type };
 
     [Fact]
-    public async Task AccessGroupsGrantsStatisticsExportImportAndGroups()
+    public async Task AccessGroupsGrantsStatisticsDeviceTypesAttentionExportImportAndGroups()
     {
         app.Seed(new PandaUser { ID = 9201, Name = "甲", DeptName = "B1-d1" }, new PandaUser { ID = 9202, DeptName = "B1-d2" }, new GroupInfo { ID = 9211, Name = "B1-GI" },
+            new IotDeviceTypeConfig { Name = "B1-A", Icon = "i" }, new IotDeviceTypeConfig { Name = "B1-AT", ParentName = "B1-A" },
             D("B1-A1"), D("B1-A2"), D("B1-A3", "B1-AU"), D("B1-A4"), new DeviceSensor { DeviceCode = "B1-A1", Time = DateTime.Now });
         var id = await MonitorConfigTests.Get(app, "DeviceAccess/SaveAccessInfo?userID=9209", "", new { Name = "B1-G", UserIDs = new[] { 9201, 9202 }, DeviceCodes = new[] { "B1-A1", "B1-A2", "B1-A3" } });
         await Is("1", "DeviceAccess/GetGroupsInfo?groupName=B1-G&loginUserId=9209");
@@ -25,6 +26,12 @@ public class AccessTests(AppFixture app)
         await Is("B1-AT:2,B1-AU:1", "DeviceAccess/GetAccessStatistic?groupKey=9201&groupType=用户&statisticType=设备", "*");
         Assert.Equal(500, (int)(await app.CreateClient().GetAsync("/api/DeviceAccess/GetAccessStatistic?groupKey=1&groupType=用户&statisticType=用户")).StatusCode);
         await Is("B1-AT:2", $"DeviceAccess/GetDeiceTypeStatistic?groupID={id}&deviceType=B1-AT", "*");
+        var q = "Device/GetDeviceTypes?query=B1-A&isTree=true&userID=9201&userAccess=true&IsShowCount=true&IsDeviceLegend=true";
+        await Is("i", q, "*.icon");
+        await Is("2", q, "*.children.*.count");
+        await Is("B1-AT", "Device/GetDeviceTypeList?userId=9201&userAccess=true", "*.name");
+        foreach (var (call, answer) in new[] { ("StationAttention/Add", "True"), ("StationAttention/Add", "False"), ("StationAttention/Cancel", "True"), ("Device/SetDevice", ""), ("StationAttention/Add", "False") })
+            await Is(answer, call + "Attention?userId=9201&deviceCode=B1-A1", "");
         var xlsx = await app.CreateClient().GetByteArrayAsync($"/api/DeviceAccess/ExportAccessDeviceList?groupID={id}&state=离线");
         Assert.Equal("B1-A2,B1-A3", string.Join(",", new MemoryStream(xlsx).Query<PandaDevice>().Select(d => d.Code)));
         var up = new MemoryStream();

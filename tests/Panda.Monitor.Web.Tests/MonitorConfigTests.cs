@@ -3,7 +3,7 @@ namespace Panda.Monitor.Web.Tests;
 [Collection("app")]
 public class MonitorConfigTests(AppFixture app)
 {
-    // path: names or indexes, * joins an array's items; an object shows its values joined by ':'
+    // path: names or indexes; * maps an array; an object shows its values
     internal static async Task<string> Get(AppFixture app, string url, string path, object body = null)
     {
         var c = app.CreateClient();
@@ -46,18 +46,5 @@ public class MonitorConfigTests(AppFixture app)
         await Is("a", "Device/GetQuotaList?accountName=B1-Q&flag=true");
         await Is("a,b", "Device/GetQutaList?accountName=B1-Q");
         await Is("a", "Device/GetQutaList?accountName=B1-Q&isCommonTag=true");
-    }
-
-    [Fact]
-    public async Task DeviceTypesTreeCountsVisibleDevicesAndAttentionToggles()
-    {
-        app.Seed(new IotDeviceTypeConfig { Name = "B1-R", Icon = "i" }, new IotDeviceTypeConfig { Name = "B1-RA", ParentName = "B1-R" }, new PandaDevice { Code = "B1-D2", DeviceType = "B1-RA" },
-            new PandaDevice { Code = "B1-D3", DeviceType = "B1-RA" }, new DeviceAccessUser { GroupID = 9101, UserID = 9101 }, new DeviceAccessDevice { GroupID = 9101, DeviceCode = "B1-D2" });
-        var q = "Device/GetDeviceTypes?query=B1-R&isTree=true&userID=9101&userAccess=true&IsShowCount=true&IsDeviceLegend=true";
-        await Is("i", q, "*.icon");
-        await Is("1", q, "*.children.*.count");
-        await Is("B1-RA", "Device/GetDeviceTypeList?userId=9101&userAccess=true");
-        foreach (var (a, r) in new[] { ("StationAttention/Add", "True"), ("StationAttention/Add", "False"), ("StationAttention/Cancel", "True"), ("Device/SetDevice", ""), ("StationAttention/Add", "False") })
-            await Is(r, a + "Attention?userId=9102&deviceCode=B1-D9", "");
     }
 }
