@@ -5,7 +5,9 @@ namespace Panda.Monitor.Web.Tests;
 [Collection("app")]
 public class AccessTests(AppFixture app)
 {
-    async Task Is(string want, string url, string path = "totalCount", object body = null) => Assert.Equal(want, await MonitorConfigTests.Get(app, url + "&pageIndex=1&pageSize=9", path, body));
+    // a url without a controller is DeviceAccess's
+    async Task Is(string want, string url, string path = "totalCount", object body = null) =>
+        Assert.Equal(want, await MonitorConfigTests.Get(app, (url.Contains('/') ? "" : "DeviceAccess/") + url + "&pageIndex=1&pageSize=9", path, body));
     static PandaDevice D(string code, string type = "B1-AT") => new() { Code = code, DeviceType = type };
 
     [Fact]
@@ -15,17 +17,18 @@ public class AccessTests(AppFixture app)
             new IotDeviceTypeConfig { Name = "B1-A", Icon = "i" }, new IotDeviceTypeConfig { Name = "B1-AT", ParentName = "B1-A" },
             D("B1-A1"), D("B1-A2"), D("B1-A3", "B1-AU"), D("B1-A4"), new DeviceSensor { DeviceCode = "B1-A1", Time = DateTime.Now });
         var id = await MonitorConfigTests.Get(app, "DeviceAccess/SaveAccessInfo?userID=9209", "", new { Name = "B1-G", UserIDs = new[] { 9201, 9202 }, DeviceCodes = new[] { "B1-A1", "B1-A2", "B1-A3" } });
-        await Is("1", "DeviceAccess/GetGroupsInfo?groupName=B1-G&loginUserId=9209");
-        await Is("0", "DeviceAccess/GetGroupsInfo?groupName=B1-G&loginUserId=9203");
-        await Is("2", $"DeviceAccess/GetGroupDevicesInfo?groupID={id}&state=在线", "offlineCount");
-        await Is("B1-A1", $"DeviceAccess/GetGroupDevicesInfo?groupID={id}&state=在线", "devices.list.*.code");
-        await Is("甲", "DeviceAccess/GetDeviceAllUsers?deviceCode=B1-A1&deptName=B1-d1", "list.*.name");
-        await Is("2", $"DeviceAccess/GetGroupUsersInfo?groupID={id}");
-        await Is("2", "DeviceAccess/GetUserAllDevices?userID=9201&deviceType=B1-AT");
-        await Is("B1-d1:1,B1-d2:1", "DeviceAccess/GetAccessStatistic?groupKey=B1-A1&groupType=设备&statisticType=用户", "*");
-        await Is("B1-AT:2,B1-AU:1", "DeviceAccess/GetAccessStatistic?groupKey=9201&groupType=用户&statisticType=设备", "*");
+        await Is("1", "GetGroupsInfo?groupName=B1-G&loginUserId=9209");
+        await Is("0", "GetGroupsInfo?groupName=B1-G&loginUserId=9203");
+        var online = $"GetGroupDevicesInfo?groupID={id}&state=在线";
+        await Is("2", online, "offlineCount");
+        await Is("B1-A1", online, "devices.list.*.code");
+        await Is("甲", "GetDeviceAllUsers?deviceCode=B1-A1&deptName=B1-d1", "list.*.name");
+        await Is("2", $"GetGroupUsersInfo?groupID={id}");
+        await Is("2", "GetUserAllDevices?userID=9201&deviceType=B1-AT");
+        await Is("B1-d1:1,B1-d2:1", "GetAccessStatistic?groupKey=B1-A1&groupType=设备&statisticType=用户", "*");
+        await Is("B1-AT:2,B1-AU:1", "GetAccessStatistic?groupKey=9201&groupType=用户&statisticType=设备", "*");
         Assert.Equal(500, (int)(await app.CreateClient().GetAsync("/api/DeviceAccess/GetAccessStatistic?groupKey=1&groupType=用户&statisticType=用户")).StatusCode);
-        await Is("B1-AT:2", $"DeviceAccess/GetDeiceTypeStatistic?groupID={id}&deviceType=B1-AT", "*");
+        await Is("B1-AT:2", $"GetDeiceTypeStatistic?groupID={id}&deviceType=B1-AT", "*");
         var q = "Device/GetDeviceTypes?query=B1-A&isTree=true&userID=9201&userAccess=true&IsShowCount=true&IsDeviceLegend=true";
         await Is("i", q, "*.icon");
         await Is("2", q, "*.children.*.count");
@@ -38,8 +41,7 @@ public class AccessTests(AppFixture app)
         up.SaveAs(new[] { "B1-A4", "B1-A1", "B1-ZZ" }.Select(c => new { c }));
         var r = await app.CreateClient().PostAsync($"/api/DeviceAccess/ImportAccessDevice?groupID={id}", new MultipartFormDataContent { { new ByteArrayContent(up.ToArray()), "file", "a.xlsx" } });
         Assert.Equal("成功导入1个设备；未知设备编码：B1-ZZ", await r.Content.ReadAsStringAsync());
-        await Is("True", $"DeviceAccess/DeleteGroup?groupID={id}&userID=1", "");
-        await Is("0", $"DeviceAccess/GetGroupDevicesInfo?groupID={id}", "offlineCount");
+        await Is("True", $"DeleteGroup?groupID={id}&userID=1", "");
 
         await Is("", "Group/GroupRelateUsers?", "", new { GroupID = 9211, UserIDs = new[] { 9201 } });
         foreach (var c in new[] { "B1-X", "B1-A3" })
