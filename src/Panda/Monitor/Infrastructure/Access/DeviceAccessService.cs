@@ -12,10 +12,10 @@ public class DeviceAccessService(BaseDBContext db) : IDeviceAccessService
             .OrderBy(g => g.ID).ToPagedList(pageIndex, pageSize));
 
     public Task<PagedList<UserList>> GetGroupUsersInfo(int groupID, string deviceCode, int deptID, string query, int pageIndex, int pageSize) =>
-        UserPage(Users(groupID, deviceCode, query).Where(u => deptID <= 0 || u.DeptID == deptID), pageIndex, pageSize);
+        Task.FromResult(Users(groupID, deviceCode, query).Where(u => deptID <= 0 || u.DeptID == deptID).Select(u => u.As<UserList>()).ToPagedList(pageIndex, pageSize));
 
     public Task<PagedList<UserList>> GetDeviceAllUsers(string deviceCode, string deptName, string query, int pageIndex, int pageSize) =>
-        UserPage(Users(0, deviceCode, query).Where(u => deptName == null || u.DeptName == deptName), pageIndex, pageSize);
+        Task.FromResult(Users(0, deviceCode, query).Where(u => deptName == null || u.DeptName == deptName).Select(u => u.As<UserList>()).ToPagedList(pageIndex, pageSize));
 
     // without a group or user, a non-administrator sees its own devices
     public Task<GroupDeviceInfoAll> GetGroupDevicesInfo(int groupID, int userID, int loginUserId, bool userAccess, string deviceType, string query, int pageIndex, int pageSize, string state, string queryField)
@@ -33,7 +33,7 @@ public class DeviceAccessService(BaseDBContext db) : IDeviceAccessService
 
     public async Task<int> SaveAccessInfo(int userID, bool userAccess, DeviceAccessGroup data)
     {
-        data.CreateUserID = db.DeviceAccessGroup.Where(g => g.ID == data.ID).Select(g => (int?)g.CreateUserID).FirstOrDefault() ?? userID;
+        data.CreateUserID = db.DeviceAccessGroup.AsNoTracking().FirstOrDefault(g => g.ID == data.ID)?.CreateUserID ?? userID;
         await db.Save(data);
         db.RemoveRange(db.DeviceAccessUser.Where(u => u.GroupID == data.ID));
         db.RemoveRange(db.DeviceAccessDevice.Where(d => d.GroupID == data.ID));
@@ -71,14 +71,10 @@ public class DeviceAccessService(BaseDBContext db) : IDeviceAccessService
     }
 
     private IQueryable<PandaUser> Users(int groupID, string deviceCode, string query) =>
-        db.PandaUser.Where(u => db.DeviceAccessUser.Any(a => a.UserID == u.ID && (groupID > 0 ? a.GroupID == groupID
+        db.PandaUser.OrderBy(u => u.ID).Where(u => db.DeviceAccessUser.Any(a => a.UserID == u.ID && (groupID > 0 ? a.GroupID == groupID
             : db.DeviceAccessDevice.Any(d => d.GroupID == a.GroupID && d.DeviceCode == deviceCode)))
             && (query == null || u.Name.Contains(query) || u.Account.Contains(query) || u.Phone.Contains(query)));
 
-    private static Task<PagedList<UserList>> UserPage(IQueryable<PandaUser> users, int pageIndex, int pageSize) =>
-        Task.FromResult(users.OrderBy(u => u.ID).Select(u => u.As<UserList>()).ToPagedList(pageIndex, pageSize));
-
-    // a group's devices, else those userID may see (all when 0); queryField names the searched field
     private List<GroupDeviceInfo> Devices(int groupID, int userID, string deviceType, string query, string queryField)
     {
         var q = (groupID > 0 ? db.PandaDevice.Where(d => db.DeviceAccessDevice.Any(a => a.GroupID == groupID && a.DeviceCode == d.Code))

@@ -49,16 +49,15 @@ public class DeviceIndicatorConfigService(BaseDBContext db) : IDeviceIndicatorCo
 public class PointAddressEntryService(BaseDBContext db) : IPointAddressEntryService
 {
     public async Task<IEnumerable<PointAddressEntryModel>> GetPointAddressEntryModelAsync(int versionId, int id, string deviceType) =>
-        await Entries(versionId, id, deviceType, null).ToListAsync();
+        await Entries(versionId, id, deviceType, null);
 
     public async Task<IEnumerable<PointAddressModel>> GetPointAddressModelAsync(string code, int id) =>
-        await Entries(db.PandaDevice.FirstOrDefault(d => d.Code == code)?.VersionID ?? 0, id, null, code).ToListAsync();
+        await Entries(db.PandaDevice.FirstOrDefault(d => d.Code == code)?.VersionID ?? 0, id, null, code);
 
-    private IQueryable<PointAddressModel> Entries(int versionId, int id, string deviceType, string code) =>
-        db.PointAddressEntry.Where(e => e.VersionID == versionId && (id <= 0 || e.ID == id) && (deviceType == null || e.DeviceType == deviceType)).OrderBy(e => e.ID)
-            .Select(e => new PointAddressModel { ID = e.ID, VersionID = e.VersionID, DeviceType = e.DeviceType, SensorName = e.SensorName, TagName = e.TagName,
-                Address = e.Address, DataType = e.DataType, DeviceCode = code,
-                Unit = db.DeviceIndicatorConfig.Where(c => c.DeviceType == e.DeviceType && c.Name == e.SensorName).Select(c => c.Unit).FirstOrDefault() });
+    private async Task<List<PointAddressModel>> Entries(int versionId, int id, string deviceType, string code) =>
+        (await db.PointAddressEntry.Where(e => e.VersionID == versionId && (id <= 0 || e.ID == id) && (deviceType == null || e.DeviceType == deviceType)).OrderBy(e => e.ID)
+            .Select(e => new { e, Unit = db.DeviceIndicatorConfig.Where(c => c.DeviceType == e.DeviceType && c.Name == e.SensorName).Select(c => c.Unit).FirstOrDefault() })
+            .ToListAsync()).Select(x => x.e.As<PointAddressModel>().With(m => (m.Unit, m.DeviceCode) = (x.Unit, code))).ToList();
 }
 
 public class StationAttentionService(BaseDBContext db) : IStationAttentionService
