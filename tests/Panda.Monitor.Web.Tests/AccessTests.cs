@@ -35,8 +35,8 @@ public class AccessTests(AppFixture app)
         await Is("B1-AT", "Device/GetDeviceTypeList?userId=9201&userAccess=true", "*.name");
         foreach (var (call, answer) in new[] { ("StationAttention/Add", "True"), ("StationAttention/Add", "False"), ("StationAttention/Cancel", "True"), ("Device/SetDevice", ""), ("StationAttention/Add", "False") })
             await Is(answer, call + "Attention?userId=9201&deviceCode=B1-A1", "");
-        var xlsx = await app.CreateClient().GetByteArrayAsync($"/api/DeviceAccess/ExportAccessDeviceList?groupID={id}&state=离线");
-        Assert.Equal("B1-A2,B1-A3", string.Join(",", new MemoryStream(xlsx).Query<PandaDevice>().Select(d => d.Code)));
+        var xlsx = new MemoryStream(await app.CreateClient().GetByteArrayAsync($"/api/DeviceAccess/ExportAccessDeviceList?groupID={id}&state=离线"));
+        Assert.Equal("B1-A2,B1-A3", string.Join(",", xlsx.Query<PandaDevice>().Select(d => d.Code)));
         var up = new MemoryStream();
         up.SaveAs(new[] { "B1-A4", "B1-A1", "B1-ZZ" }.Select(c => new { c }));
         var r = await app.CreateClient().PostAsync($"/api/DeviceAccess/ImportAccessDevice?groupID={id}", new MultipartFormDataContent { { new ByteArrayContent(up.ToArray()), "file", "a.xlsx" } });

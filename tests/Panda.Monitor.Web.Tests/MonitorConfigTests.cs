@@ -23,18 +23,13 @@ public class MonitorConfigTests(AppFixture app)
     static PointAddressEntry P(int v, string n) => new() { ID = v + n[0], VersionID = v, DeviceType = "B1-Q", SensorName = n, TagName = n + v };
 
     [Fact]
-    public async Task MonitorAndBusinessConf()
+    public async Task MonitorPagesBusinessIndicatorsPointTablesAndQuotas()
     {
         app.Seed(M("a", null, "x"), M("a", null, "y", false), M("a", "u", "z"), M("a", "v", "w"), M("b", "v", "w"));
         await Is("x,z", "MonitorConfig/GetMonitorConf?deviceType=B1-T&theme=a&user=u&showAll=false", "*.sensorName");
         await Is("", "MonitorConfig/DeleteMonitorConf?deviceType=B1-T&type=user&condition=v");
         await Is("a", "MonitorConfig/GetThemeConfigList?deviceType=B1-T", "*");
         await Is("2", "MonitorConfig/SaveBussinessConfList", "", new[] { new BussinessConf(), new() });
-    }
-
-    [Fact]
-    public async Task IndicatorsPointTablesAndQuotas()
-    {
         await Is("", "Sensor/AddDeviceIndicatorConfig", "", new[] { I("a", "节能"), I("b", "经济"), I("c") });
         app.Seed(new ScadaSensorType { ID = 9101, Name = "B1-S" }, new PandaDevice { Code = "B1-D1", VersionID = 9100 }, P(9100, "a"), P(9100, "c"), P(9200, "a"), P(9200, "b"));
         await Is("c", "Sensor/GetDeviceIndicatorConfigList?deviceType=B1-Q&pageIndex=2&pageSize=2", "list.*.name");

@@ -19,8 +19,8 @@ public class GroupService(BaseDBContext db) : IGroupService
     public Task<List<DeviceModel>> GetDevicesByUser(int userId, string deviceTypes)
     {
         var types = deviceTypes?.Split(',');
-        var codes = from u in db.GroupInfoUser where u.UserID == userId join d in db.GroupInfoDevice on u.GroupID equals d.GroupID select d.DeviceCode;
-        return db.PandaDevice.Where(d => codes.Contains(d.Code) && (types == null || types.Contains(d.DeviceType))).Select(d => d.As<DeviceModel>()).ToListAsync();
+        return db.PandaDevice.Where(d => db.GroupInfoUser.Any(u => u.UserID == userId && db.GroupInfoDevice.Any(r => r.GroupID == u.GroupID && r.DeviceCode == d.Code))
+            && (types == null || types.Contains(d.DeviceType))).Select(d => d.As<DeviceModel>()).ToListAsync();
     }
 
     public async Task GroupRelateUsers(UserGroup userList)
