@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Panda.Monitor.ApplicationCore;
 
 public class UserList : PandaUser { }
@@ -21,3 +23,41 @@ public class DeviceGroupNum
 }
 
 public class DeviceTypeNum : DeviceGroupNum { }
+
+public class GroupInfo
+{
+    public int ID { get; set; }
+    public string Name { get; set; }
+    [NotMapped]
+    public List<DeviceModel> Devices { get; set; }
+    [NotMapped]
+    public List<PandaUser> Users { get; set; }
+}
+
+public class GroupInfoUser
+{
+    public int ID { get; set; }
+    public int GroupID { get; set; }
+    public int UserID { get; set; }
+}
+
+public class GroupInfoDevice
+{
+    public int ID { get; set; }
+    public int GroupID { get; set; }
+    public string DeviceCode { get; set; }
+}
+
+public class DeviceModel : PandaDevice { }
+
+public class UserGroup
+{
+    public int GroupID { get; set; }
+    public List<int> UserIDs { get; set; }
+}
+
+public class DeviceGroup
+{
+    public int GroupID { get; set; }
+    public List<string> DeviceCodes { get; set; }
+}
