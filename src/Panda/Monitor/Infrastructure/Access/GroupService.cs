@@ -39,7 +39,7 @@ public class GroupService(BaseDBContext db) : IGroupService
 
     private IQueryable<GroupInfo> Groups(string ids)
     {
-        var list = (ids ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
-        return db.GroupInfo.Where(g => list.Count == 0 || list.Contains(g.ID)).OrderBy(g => g.ID);
+        var list = ids?.Split(',').Select(int.Parse).ToList();
+        return db.GroupInfo.Where(g => list == null || list.Contains(g.ID)).OrderBy(g => g.ID);
     }
 }
