@@ -18,57 +18,49 @@ public class DeviceRealTimeTests
             new DeviceIndicatorConfig { DeviceType = "B2-T1", Name = "p", MaxValue = 0.4 });
     }
 
-    private async Task<string> Get(string url) => (await _app.CreateClient().GetStringAsync("/api/Device/" + url)).Replace('"', '\'');
-    private async Task<string> Post(string url, object body) => (await (await _app.CreateClient().PostAsJsonAsync("/api/Device/" + url, body)).EnsureSuccessStatusCode().Content.ReadAsStringAsync()).Replace('"', '\'');
-    private static string Codes(string json) => string.Join(",", json.Split("'code':'").Skip(1).Select(s => s[..4]));
-
-    [Fact] // B2-B is in B2-A's children, written before B2-A's own fields
-    public async Task TreeNestsByParentInTypeOrder() => Assert.Equal("B2-C,B2-B,B2-A", Codes(await Post("DeviceTree", new { DeviceTypes = "B2-T2,B2-T1" })));
-
-    [Fact]
-    public async Task RealListsSortAndFilter()
+    internal static async Task<string> Call(AppFixture app, string url, object body = null)
     {
-        var r = await Post("DeviceRealInfo", new { accountFieldParams = new[] { new { accountName = "B2-T1", fields = new[] { "p" } } }, orderField = "p" });
-        Assert.Equal("B2-B,B2-A", Codes(r));
-        Assert.Matches("'online':true,'lastTime':'[^']*','alarmCount':1,'isAttention':false,'sensors':\\[{[^{]*'name':'p'[^{]*'code':'B2-A'", r);
-        Assert.Equal("B2-B", Codes(await Post("GetDeviceRealInfo", new { DeviceType = "B2-T1", OnlineState = "0" })));
-        Assert.Contains("'values':{'f':9}", await Post("GetEquipmentDataReport", new { DeviceType = "B2-T1", SensorNames = "f", QueryInfo = "A" }));
-        Assert.Contains("'name':'f'", await Post("RealDataBySensorType", new { DeviceType = "B2-T1", SensorName = "f,p", QueryInfo = "A" }));
+        var c = app.CreateClient();
+        var r = body == null ? await c.GetAsync("/api/" + url) : await c.PostAsJsonAsync("/api/" + url, body);
+        return (await r.EnsureSuccessStatusCode().Content.ReadAsStringAsync()).Replace('"', '\'');
+    }
+
+    private Task<string> Call(string url, object body = null) => Call(_app, "Device/" + url, body);
+
+    private async Task<string> Codes(string url, object body) => string.Join(",", (await Call(url, body)).Split("'code':'").Skip(1).Select(s => s[..4]));
+
+    [Fact] // B2-B sits in B2-A's children, written before B2-A's own fields
+    public async Task TreeRealListsAndStatistics()
+    {
+        Assert.Equal("B2-C,B2-B,B2-A", await Codes("DeviceTree", new { DeviceTypes = "B2-T2,B2-T1" }));
+        Assert.Equal("B2-B,B2-A", await Codes("DeviceRealInfo", new { accountFieldParams = new[] { new { accountName = "B2-T1", fields = new[] { "p" } } }, orderField = "p" }));
+        Assert.Matches("'online':true,'lastTime':'[^']*','alarmCount':1,'sensors':\\[{[^{]*'name':'p'[^{]*'code':'B2-A'", await Call("RealDataBySensorType", new { DeviceType = "B2-T1", SensorName = "p", QueryInfo = "A" }));
+        Assert.Equal("B2-B", await Codes("GetDeviceRealInfo", new { DeviceType = "B2-T1", OnlineState = "0" }));
+        Assert.Contains("'values':{'f':9}", await Call("GetEquipmentDataReport", new { DeviceType = "B2-T1", SensorNames = "f", QueryInfo = "A" }));
+        Assert.Matches("^{'deviceType':null,'total':3,'onLine':1,'offLine':2,'alarm':1,[^\\[]*'types':\\[{'deviceType':'B2-T1','total':2,'onLine':1", await Call("GetDeviceOnLineStat?deviceTypes=B2-T1,B2-T2"));
     }
 
     [Fact]
-    public async Task StationValuesAndRanges()
+    public async Task StationValuesAndStateReport()
     {
-        Assert.Contains("'value':9", await Post("SensorsDataForStation", new { stream = new[] { new { deviceCode = "B2-A", sensorName = "f" } } }));
-        var all = await Get("GetAllSensorRealTime?deviceType=B2-T1&deviceCode=B2-A");
+        Assert.Contains("'value':9", await Call("SensorsDataForStation", new { stream = new[] { new { deviceCode = "B2-A", sensorName = "f" } } }));
+        var all = await Call("GetAllSensorRealTime?deviceType=B2-T1&deviceCode=B2-A");
         Assert.True(all.Contains("'maxValue':0.4,'isOver':true") && all.Contains("'maxValue':null,'isOver':false"));
-        Assert.Equal(3, (await Get("GetDeivceAllSensorValue?deviceCode=B2-A")).Split("'name':").Length);
-    }
-
-    [Fact]
-    public async Task StatisticsCountOnlineOfflineAlarming()
-    {
-        var t = await Get("GetDeviceOnLineStat?deviceTypes=B2-T1,B2-T2");
-        Assert.Matches("^{'deviceType':null,'total':3,'onLine':1,'offLine':2,'alarm':1,[^\\[]*'types':\\[{'deviceType':'B2-T1','total':2,'onLine':1", t);
-    }
-
-    [Fact]
-    public async Task StateReportFiltersSortsAndExports()
-    {
-        Assert.Equal("B2-B,B2-A", Codes(await Post("GetDeviceStateReport", new { deviceType = "B2-T1", sortFieldsAndDirection = "code desc" })));
-        Assert.Equal("B2-A", Codes(await Post("GetDeviceStateReport", new { deviceType = "B2-T1", belongArea = "E", onlineState = "1" })));
-        var xlsx = new System.IO.MemoryStream(await _app.CreateClient().GetByteArrayAsync("/api/Device/ExportDeviceStateReport?deviceType=B2-T1&fields=p&isAll=true"));
+        Assert.Equal(3, (await Call("GetDeivceAllSensorValue?deviceCode=B2-A")).Split("'name':").Length);
+        Assert.Equal("B2-B,B2-A", await Codes("GetDeviceStateReport", new { deviceType = "B2-T1", sortFieldsAndDirection = "code desc" }));
+        Assert.Equal("B2-A", await Codes("GetDeviceStateReport", new { deviceType = "B2-T1", belongArea = "E", onlineState = "1" }));
+        var xlsx = new MemoryStream(await _app.CreateClient().GetByteArrayAsync("/api/Device/ExportDeviceStateReport?deviceType=B2-T1&fields=p&isAll=true"));
         Assert.Equal(0.5, ((dynamic)MiniExcelLibs.MiniExcel.Query(xlsx, true).First()).p);
     }
 
     [Fact]
     public async Task InfoPicturesAndStatusPeriods()
     {
-        Assert.Contains("'code':'B2-A'", await Get("GetDeviceInfo?deviceCode=B2-A"));
-        Assert.Equal("['/p/1.jpg','/p/2.jpg']", await Get("GetDevicePicture?deviceCode=B2-A"));
+        Assert.Contains("'code':'B2-A'", await Call("GetDeviceInfo?deviceCode=B2-A"));
+        Assert.Equal("['/p/1.jpg','/p/2.jpg']", await Call("GetDevicePicture?deviceCode=B2-A"));
         _app.Seed(new[] { 1, 1, 0, 0 }.Select((v, i) => new SensorHistory { DeviceCode = "B2-A", SensorName = "r", Value = v, Time = new DateTime(2026, 1, 1).AddMinutes(i * 10) }).ToArray());
         var q = "GetDeviceSensorStatus?deviceType=B2-T1&sensorName=r&dateFrom=2026-01-01";
-        Assert.Matches("'status':0.*'duration':10}.*'status':1.*'duration':20}]", await Get(q + "&direction=desc"));
-        Assert.DoesNotContain("'status':0", await Get(q + "&startStatus=1"));
+        Assert.Matches("'status':0.*'duration':10}.*'status':1.*'duration':20}]", await Call(q + "&direction=desc"));
+        Assert.DoesNotContain("'status':0", await Call(q + "&startStatus=1"));
     }
 }

@@ -5,7 +5,6 @@ public class NDevice : PandaDevice
     public bool Online { get; set; }
     public DateTime? LastTime { get; set; }
     public int AlarmCount { get; set; }
-    public bool IsAttention { get; set; }
     public List<SensorValueModel> Sensors { get; set; }
 }
 

@@ -13,10 +13,8 @@ public class FenmeViaService(IDeviceService device, IDeviceMonitorConfigService 
 
     public async Task<ResultDevice> DeviceRealInfoNew(Q_DeviceRealInfo query)
     {
-        var (pageIndex, pageSize) = (query.pageIndex, query.pageSize);
-        (query.userAccess, query.pageSize) = (true, 0);
-        var all = (await device.DeviceRealInfo(query)).List;
-        return new ResultDevice { Total = DeviceService.Stat<DeviceTotal>(all), Devices = all.ToPagedList(pageIndex, pageSize) };
+        var all = (await device.DeviceRealInfo(query.As<Q_DeviceRealInfo>().With(q => (q.userAccess, q.pageSize) = (true, 0)))).List;
+        return new ResultDevice { Total = DeviceService.Stat<DeviceTotal>(all), Devices = all.ToPagedList(query.pageIndex, query.pageSize) };
     }
 
     public async Task<List<PagedList<EquipmentData>>> GetRunLogHistorys(List<Q_DeviceReport> querys)
