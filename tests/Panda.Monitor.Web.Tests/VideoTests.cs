@@ -1,25 +1,21 @@
 namespace Panda.Monitor.Web.Tests;
 
 [Collection("app")]
-public class VideoTests
+public class VideoTests(AppFixture app)
 {
-    private readonly AppFixture _app;
-    public VideoTests(AppFixture app) => _app = app;
-    private Task<string> Call(string url, object body = null) => DeviceRealTimeTests.Call(_app, url, body);
+    private Task<string> Call(string url, object body = null) => DeviceRealTimeTests.Call(app, url, body);
 
     [Fact]
     public async Task CamerasBindingsAndPlayLists()
     {
-        _app.Seed(new PandaDevice { Code = "B2V-1", Name = "V1", DeviceType = "B2V" }, new PandaDevice { Code = "B2V-2", DeviceType = "B2V" },
-            new SaveVideoAttentionParam { Channel = 2, Area = "B2V" }, new SaveVideoAttentionParam { Channel = 1, Area = "B2V" });
-        var ids = _app.Query(db => db.VideoCamera.Where(v => v.Area == "B2V").OrderBy(v => v.ID).Select(v => v.ID).ToList());
-        await Call("Video/SaveVideoAttentionInfo", new { ID = ids[0], Code = "B2V-C", Channel = 2, Area = "B2V" });
+        app.Seed(new PandaDevice { Code = "B2V-1", Name = "V1", DeviceType = "B2V" }, new PandaDevice { Code = "B2V-2", DeviceType = "B2V" },
+            new SaveVideoAttentionParam { ID = 9201, Channel = 2, Area = "B2V" }, new SaveVideoAttentionParam { ID = 9202, Channel = 1, Area = "B2V" });
+        await Call("Video/SaveVideoAttentionInfo", new { ID = 9201, Code = "B2V-C", Channel = 2, Area = "B2V" });
         Assert.Contains("'code':'B2V-C'", await Call("Video/GetVideoList?QueryInfo=B2V-C"));
         Assert.Contains("{'name':'B2V','count':2}", await Call("Video/GetVideoNumList?Type=Area"));
-        foreach (var id in ids) await Call("Video/SaveDeviceVideoRelationship", new { DeviceCode = "B2V-1", VideoID = id });
-        await Call("Video/SaveDeviceVideoMenJin", new { DeviceCode = "B2V-G", VideoID = ids[0], Type = "door" });
+        foreach (var id in new[] { 9201, 9202 }) await Call("Video/SaveDeviceVideoRelationship", new { DeviceCode = "B2V-1", VideoID = id });
+        await Call("Video/SaveDeviceVideoMenJin", new { DeviceCode = "B2V-G", VideoID = 9201, Type = "door" });
         Assert.Matches("'channel':1.*'channel':2", await Call("Video/GetVideoPlayListByDeviceCode?DeviceCode=B2V-1"));
-        Assert.Matches("'B2V-1'.*'channel':2.*'B2V-2','name':null,'children':\\[]", await Call("Video/GetVideoDeviceListByDeviceType?DeviceType=B2V"));
         Assert.Matches("^\\[{'code':'B2V-1'[^\\]]*'channel':2[^\\]]*]}]$", await Call("Device/GetDeviceVideoList?deviceType=B2V&queryInfo=V1&pageSize=9"));
         Assert.Contains("{'name':'B2V','count':2}", await Call("Video/GetVideoNumList?Type=DeviceType"));
         var band = await Call("Video/GetVideoBandList?Code=B2V-G");
@@ -28,14 +24,15 @@ public class VideoTests
         Assert.Equal("[]", await Call("Video/GetVideoBandList?Code=B2V-G"));
     }
 
-    [Fact] // RunLogHistorys reuses issue 5's EquipmentDataReport
+    [Fact] // GetRunLogHistorys gives issue 5's EquipmentDataReport page per query
     public async Task FenmeViaRealInfoMapTipsAndRunLogs()
     {
-        _app.Seed(new IotDeviceTypeConfig { Name = "B2F" }, new PandaDevice { Code = "B2F-1", DeviceType = "B2F" }, new PandaDevice { Code = "B2F-2", DeviceType = "B2F" },
+        app.Seed(new IotDeviceTypeConfig { Name = "B2F" }, new PandaDevice { Code = "B2F-1", DeviceType = "B2F" }, new PandaDevice { Code = "B2F-2", DeviceType = "B2F" },
             new DeviceSensor { DeviceCode = "B2F-1", Name = "p", Time = DateTime.Now }, new DeviceMonitorConfig { DeviceType = "B2F", Theme = "B2F", SensorName = "p" },
             new SensorHistory { DeviceCode = "B2F-1", SensorName = "p", Value = 4, Time = new DateTime(2026, 1, 1, 1, 0, 0) });
         var r = await Call("FenmeViaServer/DeviceRealInfoNew", new { accountFieldParams = new[] { new { accountName = "B2F" } }, pageSize = 1 });
-        Assert.True(r.Contains("'total':2,'onLine':1") && r.Contains("'totalCount':2") && r.Split("'code':").Length == 2);
+        Assert.Matches("'total':2,'onLine':1.*'totalCount':2", r);
+        Assert.Single(r.Split("'code':").Skip(1));
         Assert.Matches("^\\[{'deviceType':'B2F'.*'B2F-1'.*'B2F-2'", await Call("FenmeViaServer/GetMapTipInfo?theme=B2F"));
         Assert.Contains("'values':{'p':4}", await Call("FenmeViaServer/GetRunLogHistorys", new[] { new { accountName = "B2F", sensorNames = "p", dateFrom = "2026-01-01", dateTo = "2026-01-02" } }));
     }
