@@ -24,7 +24,7 @@ public class VideoTests(AppFixture app)
         Assert.Equal("[]", await Call("Video/GetVideoBandList?Code=B2V-G"));
     }
 
-    [Fact] // GetRunLogHistorys gives issue 5's EquipmentDataReport page per query
+    [Fact]
     public async Task FenmeViaRealInfoMapTipsAndRunLogs()
     {
         app.Seed(new IotDeviceTypeConfig { Name = "B2F" }, new PandaDevice { Code = "B2F-1", DeviceType = "B2F" }, new PandaDevice { Code = "B2F-2", DeviceType = "B2F" },

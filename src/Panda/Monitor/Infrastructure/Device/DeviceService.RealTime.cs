@@ -81,7 +81,7 @@ public partial class DeviceService
         {
             var r = s.As<DeviceSensorValue>();
             var c = ranges.GetValueOrDefault(s.Name);
-            (r.MinValue, r.MaxValue, r.IsOver) = (c?.MinValue, c?.MaxValue, s.Value < c?.MinValue || s.Value > c?.MaxValue);
+            (r.MinValue, r.MaxValue, r.IsOver) = (c?.MinValue, c?.MaxValue, State(s.Value, c, true) != "正常");
             return r;
         }));
     }
