@@ -5,9 +5,9 @@ namespace Panda.Monitor.Infrastructure;
 
 public partial class DeviceService
 {
-    List<T> Real<T>(int userID, bool userAccess, string types, string text, IEnumerable<string> fields = null, string online = null, string area = null, string water = null) where T : NDevice, new()
+    List<T> Real<T>(int userID, bool userAccess, string types, string text, List<string> fields = null, string online = null, string area = null, string water = null) where T : NDevice, new()
     {
-        var (ts, fs) = (Split(types), fields?.ToList() ?? new());
+        var ts = Split(types);
         var devs = _db.Devices(null, userID, userAccess, text).Where(d => (ts.Count == 0 || ts.Contains(d.DeviceType))
             && (string.IsNullOrEmpty(area) || d.BelongArea == area) && (string.IsNullOrEmpty(water) || d.BelongWater == water)).OrderBy(d => d.Code).ToList();
         var codes = devs.Select(d => d.Code).ToList();
@@ -18,7 +18,7 @@ public partial class DeviceService
             var t = d.As<T>();
             (t.LastTime, t.AlarmCount) = (sensors[d.Code].Max(s => s.Time), alarms.Count(d.Code.Equals));
             t.Online = DeviceScope.IsOnline(t.LastTime);
-            t.Sensors = sensors[d.Code].Where(s => fs.Count == 0 || fs.Contains(s.Name)).Select(s => s.As<SensorValueModel>()).ToList();
+            t.Sensors = sensors[d.Code].Where(s => !(fields?.Count > 0) || fields.Contains(s.Name)).Select(s => s.As<SensorValueModel>()).ToList();
             return t;
         }).Where(r => string.IsNullOrEmpty(online) || r.Online == online is "1" or "在线").ToList();
     }
@@ -77,13 +77,11 @@ public partial class DeviceService
     public Task<IEnumerable<DeviceSensorValue>> GetAllSensorRealTime(string deviceType, string deviceCode)
     {
         var ranges = _db.Ranges(deviceType);
-        return Task.FromResult(Sensors(deviceCode).Select(s =>
+        return Task.FromResult(Sensors(deviceCode).Select(s => s.As<DeviceSensorValue>().With(r =>
         {
-            var r = s.As<DeviceSensorValue>();
             var c = ranges.GetValueOrDefault(s.Name);
             (r.MinValue, r.MaxValue, r.IsOver) = (c?.MinValue, c?.MaxValue, State(s.Value, c, true) != "正常");
-            return r;
-        }));
+        })));
     }
 
     public Task<List<SensorValueModel>> GetDeivceAllSensorValue(string deviceCode) => Task.FromResult(Sensors(deviceCode).Select(s => s.As<SensorValueModel>()).ToList());

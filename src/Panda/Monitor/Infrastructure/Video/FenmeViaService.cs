@@ -7,8 +7,7 @@ public class FenmeViaService(IDeviceService device, IDeviceMonitorConfigService 
         var types = (await device.GetDeviceTypeList(0, false)).Select(t => t.Name).ToArray();
         var fields = (await monitorConfig.GetConfigsByDeviceTypeListAsync(types, theme, user, false)).GroupBy(c => c.DeviceType)
             .Select(g => new AccountFieldParam { accountName = g.Key, fields = g.Select(c => c.SensorName).ToList() }).ToList();
-        var rows = await device.DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = fields });
-        return rows.List.GroupBy(d => d.DeviceType).Select(g => new DeviceTypeInfo { DeviceType = g.Key, Devices = g.ToList() }).ToList();
+        return (await device.DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = fields })).List.GroupBy(d => d.DeviceType).Select(g => new DeviceTypeInfo { DeviceType = g.Key, Devices = g.ToList() }).ToList();
     }
 
     public async Task<ResultDevice> DeviceRealInfoNew(Q_DeviceRealInfo query)

@@ -31,7 +31,7 @@ public class VideoService(BaseDBContext db) : IVideoService
             : db.VideoCamera.Select(v => v.Area)).GroupBy(k => k).Select(g => new VideoNumResult { Name = g.Key, Count = g.Count() }).ToList());
 
     public Task<List<BandVideoResult>> GetVideoBandList(string Code) =>
-        Task.FromResult(Bound(db, Code).Select(x => { var r = x.v.As<BandVideoResult>(); (r.RelationID, r.Type) = (x.b.ID, x.b.Type); return r; }).ToList());
+        Task.FromResult(Bound(db, Code).Select(x => x.v.As<BandVideoResult>().With(r => (r.RelationID, r.Type) = (x.b.ID, x.b.Type))).ToList());
 
     public Task<PagedList<VideoListResult>> GetVideoList(QueryVideoParam param) =>
         Task.FromResult(db.VideoCamera.Where(v => (param.Area == null || v.Area == param.Area) && (param.QueryInfo == null || v.Code.Contains(param.QueryInfo) || v.Name.Contains(param.QueryInfo)))
