@@ -31,7 +31,8 @@ public class DeviceRealTimeTests(AppFixture app)
         var all = await Call("GetAllSensorRealTime?deviceType=B2-T1&deviceCode=B2-A");
         Assert.True(all.Contains("'maxValue':0.4,'isOver':true") && all.Contains("'maxValue':null,'isOver':false"));
         Assert.Equal("B2-B,B2-A", await Codes("GetDeviceStateReport", new { deviceType = "B2-T1", sortFieldsAndDirection = "code desc" }));
-        var xlsx = await app.CreateClient().GetByteArrayAsync("/api/Device/ExportDeviceStateReport?deviceType=B2-T1&fields=p&isAll=true&belongArea=E&onlineState=1&sortFieldsAndDirection=code desc");
+        Assert.Equal("B2-A", await Codes("GetDeviceStateReport", new { deviceType = "B2-T1", belongArea = "E" }));
+        var xlsx = await app.CreateClient().GetByteArrayAsync("/api/Device/ExportDeviceStateReport?deviceType=B2-T1&fields=p&isAll=true&onlineState=1&sortFieldsAndDirection=code desc");
         Assert.Equal(0.5, ((dynamic)MiniExcelLibs.MiniExcel.Query(new MemoryStream(xlsx), true).First()).p);
         app.Seed(new[] { 1, 1, 0, 0 }.Select((v, i) => new SensorHistory { DeviceCode = "B2-C", SensorName = "r", Value = v, Time = new DateTime(2026, 1, 1).AddMinutes(i * 10) }).ToArray());
         Assert.Equal("['/p/1.jpg','/p/2.jpg']", await Call("GetDevicePicture?deviceCode=B2-A"));
