@@ -9,10 +9,10 @@ public class VideoTests(AppFixture app)
     public async Task CamerasBindingsAndPlayLists()
     {
         app.Seed(new PandaDevice { Code = "B2V-1", Name = "V1", DeviceType = "B2V" }, new PandaDevice { Code = "B2V-2", DeviceType = "B2V" },
-            new SaveVideoAttentionParam { ID = 9201, Channel = 2, Area = "B2V" }, new SaveVideoAttentionParam { ID = 9202, Channel = 1, Area = "B2V" });
-        await Call("Video/SaveVideoAttentionInfo", new { ID = 9201, Code = "B2V-C", Channel = 2, Area = "B2V" });
+            new SaveVideoAttentionParam { ID = 9201, Channel = 2, Area = "B2A" }, new SaveVideoAttentionParam { ID = 9202, Channel = 1, Area = "B2A" });
+        await Call("Video/SaveVideoAttentionInfo", new { ID = 9201, Code = "B2V-C", Channel = 2, Area = "B2A" });
         Assert.Contains("'code':'B2V-C'", await Call("Video/GetVideoList?QueryInfo=B2V-C"));
-        Assert.Contains("{'name':'B2V','count':2}", await Call("Video/GetVideoNumList?Type=Area"));
+        Assert.Contains("{'name':'B2A','count':2}", await Call("Video/GetVideoNumList?Type=Area"));
         foreach (var id in new[] { 9201, 9202 }) await Call("Video/SaveDeviceVideoRelationship", new { DeviceCode = "B2V-1", VideoID = id });
         await Call("Video/SaveDeviceVideoMenJin", new { DeviceCode = "B2V-G", VideoID = 9201, Type = "door" });
         Assert.Matches("'channel':1.*'channel':2", await Call("Video/GetVideoPlayListByDeviceCode?DeviceCode=B2V-1"));
