@@ -7,16 +7,13 @@ public class FenmeViaService(IDeviceService device, IDeviceMonitorConfigService 
         var types = (await device.GetDeviceTypeList(0, false)).Select(t => t.Name).ToArray();
         var fields = (await monitorConfig.GetConfigsByDeviceTypeListAsync(types, theme, user, false)).GroupBy(c => c.DeviceType)
             .Select(g => new AccountFieldParam { accountName = g.Key, fields = g.Select(c => c.SensorName).ToList() }).ToList();
-        var rows = await device.DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = fields });
-        return rows.List.GroupBy(d => d.DeviceType).Select(g => new DeviceTypeInfo { DeviceType = g.Key, Devices = g.ToList() }).ToList();
+        return (await device.DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = fields })).List.GroupBy(d => d.DeviceType).Select(g => new DeviceTypeInfo { DeviceType = g.Key, Devices = g.ToList() }).ToList();
     }
 
     public async Task<ResultDevice> DeviceRealInfoNew(Q_DeviceRealInfo query)
     {
-        var (pageIndex, pageSize) = (query.pageIndex, query.pageSize);
-        (query.userAccess, query.pageSize) = (true, 0);
-        var all = (await device.DeviceRealInfo(query)).List;
-        return new ResultDevice { Total = DeviceService.Stat<DeviceTotal>(all), Devices = all.ToPagedList(pageIndex, pageSize) };
+        var all = (await device.DeviceRealInfo(query.As<Q_DeviceRealInfo>().With(q => (q.userAccess, q.pageSize) = (true, 0)))).List;
+        return new ResultDevice { Total = DeviceService.Stat<DeviceTotal>(all), Devices = all.ToPagedList(query.pageIndex, query.pageSize) };
     }
 
     public async Task<List<PagedList<EquipmentData>>> GetRunLogHistorys(List<Q_DeviceReport> querys)
