@@ -1,6 +1,4 @@
-// Stands in for the IoT platform's history-data API and its statistics recompute. The platform's devices and
-// their indicators' base values are listed in history-devices.json; it records one value every 15 minutes,
-// base + the hour of the day. Recompute requests are kept in memory.
+// The platform's history: one value every 15 minutes, base + the hour of the day
 using System.Text.Json;
 
 public static partial class Hosts

@@ -7,11 +7,15 @@ public class AcrossTableSensor
     public List<string> sensorNames { get; set; }
 }
 
-public class SensorsStationSearch
+public class SensorsStationCleanSearch
 {
     public List<AcrossTableSensor> acrossTables { get; set; }
     public string dateFrom { get; set; }
     public string dateTo { get; set; }
+}
+
+public class SensorsStationSearch : SensorsStationCleanSearch
+{
     public int? HourPartFrom { get; set; }
     public int? HourPartTo { get; set; }
     public bool ignoreOutliers { get; set; }
@@ -29,13 +33,6 @@ public class SensorsStationSearch
 }
 
 public class IotSensorsStationSearch : SensorsStationSearch { }
-
-public class SensorsStationCleanSearch
-{
-    public List<AcrossTableSensor> acrossTables { get; set; }
-    public string dateFrom { get; set; }
-    public string dateTo { get; set; }
-}
 
 public class SensorsDataModel
 {

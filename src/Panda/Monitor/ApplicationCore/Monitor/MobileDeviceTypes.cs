@@ -1,11 +1,13 @@
 namespace Panda.Monitor.ApplicationCore;
 
-public class Q_RealIndicator
+public class IndicatorStatusStatic : UserScope
 {
     public string DeviceType { get; set; }
     public string SensorName { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
+}
+
+public class Q_RealIndicator : IndicatorStatusStatic
+{
     public int PageIndex { get; set; } = 1;
     public int PageSize { get; set; } = 20;
 }
@@ -23,21 +25,15 @@ public class IndicatorDevice
     public string State { get; set; }
 }
 
-public class IndicatorStatusStatic
-{
-    public string DeviceType { get; set; }
-    public string SensorName { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
-}
-
-public class Q_AlarmStatic
+public class DateScope : UserScope
 {
     public string DeviceType { get; set; }
     public string DateFrom { get; set; }
     public string DateTo { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
+}
+
+public class Q_AlarmStatic : DateScope
+{
     public int PageIndex { get; set; } = 1;
     public int PageSize { get; set; } = 20;
 }

@@ -1,22 +1,8 @@
 namespace Panda.Monitor.ApplicationCore;
 
-public class Q_Pressure
-{
-    public string DeviceType { get; set; }
-    public string SensorName { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
-    public int PageIndex { get; set; } = 1;
-    public int PageSize { get; set; } = 20;
-}
+public class Q_Pressure : Q_RealIndicator { }
 
-public class RealPressureParam
-{
-    public string DeviceType { get; set; }
-    public string SensorName { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
-}
+public class RealPressureParam : IndicatorStatusStatic { }
 
 public class PressureStaticResult
 {
@@ -24,19 +10,9 @@ public class PressureStaticResult
     public int Count { get; set; }
 }
 
-public class Q_PressureStatic
-{
-    public string DeviceType { get; set; }
-    public string SensorName { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
-    public int PageIndex { get; set; } = 1;
-    public int PageSize { get; set; } = 20;
-}
+public class Q_PressureStatic : Q_RealIndicator { }
 
-public class PressureStaticM
+public class PressureStaticM : AlarmStatic
 {
-    public string Area { get; set; }
-    public int Count { get; set; }
     public string Text { get; set; }
 }

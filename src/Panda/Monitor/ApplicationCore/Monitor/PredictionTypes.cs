@@ -1,11 +1,7 @@
 namespace Panda.Monitor.ApplicationCore;
 
-public class Q_Predict
+public class Q_Predict : IndicatorStatusStatic
 {
-    public string DeviceType { get; set; }
-    public string SensorName { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
     public int Days { get; set; } = 7;
 }
 

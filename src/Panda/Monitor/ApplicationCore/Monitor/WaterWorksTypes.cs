@@ -1,12 +1,7 @@
 namespace Panda.Monitor.ApplicationCore;
 
-public class Q_WaterWorks
+public class Q_WaterWorks : DateScope
 {
-    public string DeviceType { get; set; }
-    public string DateFrom { get; set; }
-    public string DateTo { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
     public string InFlowName { get; set; } = "进水累计流量";
     public string OutFlowName { get; set; } = "出水累计流量";
 }

@@ -21,7 +21,8 @@ public partial class DeviceService
             foreach (var h in _db.SensorHistory.Where(h => h.DeviceCode == data.DeviceCode && h.SensorName == data.SensorName && h.Time == r.Time).ToList())
             {
                 Log(h.DeviceCode, h.SensorName, "历史纠正", h.Time, h.Value, r.Value, data.UserName);
-                h.Value = r.Value; n++;
+                h.Value = r.Value;
+                n++;
             }
         await _db.SaveChangesAsync();
         return n == 0 ? "未找到要纠正的历史数据" : $"已纠正{n}条";

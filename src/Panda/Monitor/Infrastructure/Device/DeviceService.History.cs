@@ -4,13 +4,13 @@ namespace Panda.Monitor.Infrastructure;
 
 public partial class DeviceService
 {
-    public async Task<PagedList<EquipmentData>> EquipmentDataReport(Q_DeviceReport query) => (await Report<EquipmentData>(query)).ToPagedList(query.pageIndex, query.pageSize);
+    public Task<PagedList<EquipmentData>> EquipmentDataReport(Q_DeviceReport query) => Page<EquipmentData>(query);
 
-    public async Task<PagedList<EquipmentData>> EquipmentDataReportByBack(Q_DeviceReport query) => (await Report<EquipmentData>(query, byBack: true)).ToPagedList(query.pageIndex, query.pageSize);
+    public Task<PagedList<EquipmentData>> EquipmentDataReportByBack(Q_DeviceReport query) => Page<EquipmentData>(query, byBack: true);
 
-    public async Task<PagedList<EquipmentData>> EquipmentDataReportV2(Q_DeviceReport query) => (await Report<EquipmentData>(query, platform: true)).ToPagedList(query.pageIndex, query.pageSize);
+    public Task<PagedList<EquipmentData>> EquipmentDataReportV2(Q_DeviceReport query) => Page<EquipmentData>(query, platform: true);
 
-    public async Task<PagedList<EquipmentHisData>> EquipmentDataHisReport(Q_DeviceHisReport querys) => (await Report<EquipmentHisData>(querys)).ToPagedList(querys.pageIndex, querys.pageSize);
+    public Task<PagedList<EquipmentHisData>> EquipmentDataHisReport(Q_DeviceHisReport querys) => Page<EquipmentHisData>(querys);
 
     public async Task<PagedList<EquipmentData>> EquipmentDataReports(Q_DeviceReports querys)
     {
@@ -19,11 +19,15 @@ public partial class DeviceService
         return rows.ToPagedList(querys.pageIndex, querys.pageSize);
     }
 
-    // 每台设备每个步长一行：byBack只取设备当前点表的指标；platform时物联平台的设备向平台取历史；real时在线设备取实时值
+    async Task<PagedList<T>> Page<T>(Q_DeviceHisReport h, bool byBack = false, bool platform = false) where T : EquipmentData, new() =>
+        (await Report<T>(h, byBack, platform)).ToPagedList(h.pageIndex, h.pageSize);
+
+    // One row per device and step; real: online devices give their current values
     async Task<List<T>> Report<T>(Q_DeviceHisReport h, bool byBack = false, bool platform = false, bool real = false) where T : EquipmentData, new()
     {
         var q = h as Q_DeviceReport ?? new();
-        var codes = Split(h.deviceCodes); var sensors = Split(h.sensorNames);
+        var codes = Split(h.deviceCodes);
+        var sensors = Split(h.sensorNames);
         var devs = _db.Devices(h.accountName, q.userID, q.userAccess, q.queryInfo).Where(d => codes.Count == 0 || codes.Contains(d.Code)).ToDictionary(d => d.Code, d => d.Name);
         var keys = devs.Keys.ToList();
         DateTime from = Time(h.dateFrom, DateTime.Today), to = Time(h.dateTo, DateTime.Now);
@@ -32,7 +36,7 @@ public partial class DeviceService
         var pts = _db.His(keys.Where(c => !online.Contains(c) && !served.Contains(c)), sensors, from, to).ToList();
         foreach (var c in keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
         var cur = _db.DeviceSensor.Where(s => keys.Contains(s.DeviceCode)).ToList();
-        if (byBack) pts = pts.Where(p => cur.Any(s => s.DeviceCode == p.DeviceCode && s.Name == p.SensorName)).ToList();
+        if (byBack) pts.RemoveAll(p => !cur.Any(s => s.DeviceCode == p.DeviceCode && s.Name == p.SensorName));
         var rows = Pivot<T>(pts, devs, from, h.interval, h.statType).Concat(cur.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).GroupBy(s => s.DeviceCode)
             .Select(g => new T { DeviceCode = g.Key, DeviceName = devs[g.Key], Time = g.Max(s => s.Time) ?? to, Values = g.ToDictionary(s => s.Name, s => s.Value) })).ToList();
         if (q.orderField != null) rows = rows.OrderBy(r => r.Values.GetValueOrDefault(q.orderField)).ToList();
@@ -44,14 +48,14 @@ public partial class DeviceService
         pts.GroupBy(h => (h.DeviceCode, Time: interval > 0 ? from.AddMinutes((int)((h.Time - from).TotalMinutes / interval) * interval) : h.Time)).OrderBy(g => g.Key)
             .Select(g => new T { DeviceCode = g.Key.DeviceCode, DeviceName = names.GetValueOrDefault(g.Key.DeviceCode), Time = g.Key.Time, Values = g.GroupBy(h => h.SensorName).ToDictionary(s => s.Key, s => s.Select(h => h.Value).Agg(stat)) }).ToList();
 
-    public Task<PagedList<RunLogHistory>> GetRunLogHistory(QueryRunLog query) => Task.FromResult(Pivot<RunLogHistory>(_db.His(new[] { query.DeviceCode }, null, Time(query.StartTime), Time(query.EndTime, DateTime.Now)).ToList(),
+    public Task<PagedList<RunLogHistory>> GetRunLogHistory(QueryRunLog query) => Task.FromResult(Pivot<RunLogHistory>(_db.His(new[] { query.DeviceCode }, null, Time(query.StartTime), Time(query.EndTime, DateTime.Now)),
         _db.PandaDevice.Where(d => d.Code == query.DeviceCode).ToDictionary(d => d.Code, d => d.Name), default, 0, null).ToPagedList(query.PageIndex, query.PageSize));
 
     public async Task<string> ExportDeviceHistoryInfo(ExportRunLog exportRunLog)
     {
         var rows = (await GetRunLogHistory(exportRunLog)).List;
         var names = rows.SelectMany(r => r.Values.Keys).Distinct().ToList();
-        return Export(rows.Select(r => names.Aggregate(new Dictionary<string, object> { ["设备编码"] = r.DeviceCode, ["设备名称"] = r.DeviceName, ["时间"] = r.Time }, (d, n) => { d[n] = r.Values.GetValueOrDefault(n); return d; })), "历史数据");
+        return Export(rows.Select(r => names.Aggregate(new Dictionary<string, object> { ["设备编码"] = r.DeviceCode, ["设备名称"] = r.DeviceName, ["时间"] = r.Time }, (d, n) => d.With(x => x[n] = r.Values.GetValueOrDefault(n)))), "历史数据");
     }
 
     public Task<List<SensorsDataModel>> GetSensorsDataForStation(SensorsStationSearch search) => Station<SensorsDataModel>(search);
@@ -70,10 +74,11 @@ public partial class DeviceService
     public Task<PagedList<DeviceMonitorData>> GetDevicesCleanHisotryDatas(DeviceMonitorSerach serach)
     {
         var devs = _db.PandaDevice.Where(d => d.DeviceType == serach.DeviceType).ToDictionary(d => d.Code, d => d.Name);
-        var codes = Split(serach.DeviceCodes); var r = _db.Ranges(serach.DeviceType);
+        var codes = Split(serach.DeviceCodes);
+        var r = _db.Ranges(serach.DeviceType);
         return Task.FromResult(_db.His(codes.Count > 0 ? codes : devs.Keys, Split(serach.SensorNames), Time(serach.StartTime), Time(serach.EndTime, DateTime.Now)).OrderBy(h => h.DeviceCode).ThenBy(h => h.Time).ToList()
-            .Where(h => !r.TryGetValue(h.SensorName, out var c) || !(h.Value < c.MinValue || h.Value > c.MaxValue))
-            .Select(h => new DeviceMonitorData { ID = h.ID, DeviceCode = h.DeviceCode, DeviceName = devs.GetValueOrDefault(h.DeviceCode), SensorName = h.SensorName, Time = h.Time, Value = h.Value }).ToPagedList(serach.PageIndex, serach.PageSize));
+            .Where(h => State(h.Value, r.GetValueOrDefault(h.SensorName), true) == "正常")
+            .Select(h => h.As<DeviceMonitorData>().With(x => x.DeviceName = devs.GetValueOrDefault(h.DeviceCode))).ToPagedList(serach.PageIndex, serach.PageSize));
     }
 
     Dictionary<string, double?> Period(IEnumerable<string> codes, string sensor, DateTime from, int days) =>
@@ -81,27 +86,26 @@ public partial class DeviceService
 
     static int Days(string t) => t switch { "1" or "day" => 1, "2" or "week" => 7, "3" or "month" => 30, "4" or "year" => 365, _ => 0 };
 
-    // dateType 1-4：近1天/周/月/年与其前一段对比；0：largeTime与smallTime起各1天
     public Task<List<EquipmentDataCompare>> GetSensorDataCompare(string deviceType, string sensorName, string supplyType, string dateType, string largeTime, string smallTime, string queryInfo, string orderField, string direction, int userID, bool userAccess)
     {
         var days = Days(dateType);
         var large = days > 0 ? DateTime.Now.AddDays(-days) : Time(largeTime);
         var small = days > 0 ? large.AddDays(-days) : Time(smallTime);
-        days = Math.Max(days, 1);
-        var devs = _db.Devices(deviceType, userID, userAccess, queryInfo); var codes = devs.Select(d => d.Code).ToList();
-        var l = Period(codes, sensorName, large, days); var s = Period(codes, sensorName, small, days);
+        var devs = _db.Devices(deviceType, userID, userAccess, queryInfo);
+        var codes = devs.Select(d => d.Code).ToList();
+        var l = Period(codes, sensorName, large, Math.Max(days, 1));
+        var s = Period(codes, sensorName, small, Math.Max(days, 1));
         return Task.FromResult(devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code), Difference = l.GetValueOrDefault(d.Code) - s.GetValueOrDefault(d.Code) })
             .Sort(orderField ?? "DeviceCode", direction));
     }
 
-    // 由日统计按日/月/年（dateType）与设备或区域（staticType=area）汇总
     public Task<IndexStatSum> GetIndexStat(string BussinessIndicator, string dType, string deviceCodes, string computeType, string startTime, string endTime, string dateType, string staticType, int userID, bool userAccess)
     {
-        var asked = Split(deviceCodes); var area = staticType == "area";
+        var asked = Split(deviceCodes);
+        var area = staticType == "area";
         var devs = _db.Devices(dType, userID, userAccess).Where(d => asked.Count == 0 || asked.Contains(area ? d.BelongArea : d.Code)).ToDictionary(d => d.Code, d => area ? d.BelongArea : d.Name);
         DateTime from = Time(startTime, DateTime.Today.AddDays(-30)), to = Time(endTime, DateTime.Now);
-        var keys = devs.Keys.ToList();
-        var stats = _db.DeviceDayStat.Where(s => keys.Contains(s.DeviceCode) && s.SensorName == BussinessIndicator && s.Day >= from && s.Day <= to).ToList();
+        var stats = _db.DeviceDayStat.Where(s => devs.Keys.Contains(s.DeviceCode) && s.SensorName == BussinessIndicator && s.Day >= from && s.Day <= to).ToList();
         var fmt = dateType == "year" ? "yyyy" : dateType == "month" ? "yyyy-MM" : "yyyy-MM-dd";
         return Task.FromResult(new IndexStatSum
         {
@@ -110,7 +114,7 @@ public partial class DeviceService
         });
     }
 
-    // 运行状态值大于0的时段累加为每日运行时长，type为day/week/month/year
+    // Run hours per day: the time from each value above 0 to the next value
     public Task<List<NameData>> GetRunHourDataReport(string accountName, string code, string name, string type)
     {
         var from = DateTime.Today.AddDays(1 - Math.Max(Days(type), 1));

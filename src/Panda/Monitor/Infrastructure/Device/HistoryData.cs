@@ -10,12 +10,16 @@ public static class HistoryData
 
     public static IQueryable<SensorHistory> His(this BaseDBContext db, IEnumerable<string> codes, IEnumerable<string> sensors, DateTime from, DateTime to)
     {
-        var c = codes.ToList(); var n = sensors?.ToList() ?? new();
+        var c = codes.ToList();
+        var n = sensors?.ToList() ?? new();
         return db.SensorHistory.Where(h => c.Contains(h.DeviceCode) && (n.Count == 0 || n.Contains(h.SensorName)) && h.Time >= from && h.Time <= to && h.Value != null);
     }
 
     public static List<PandaDevice> Devices(this BaseDBContext db, string type, int userID, bool userAccess, string queryInfo = null) =>
         db.VisibleDevices(userID, userAccess).Where(d => (type == null || d.DeviceType == type) && (queryInfo == null || d.Code.Contains(queryInfo) || d.Name.Contains(queryInfo))).ToList();
+
+    public static List<string> Codes(this BaseDBContext db, string type, int userID, bool userAccess, string queryInfo = null) =>
+        db.Devices(type, userID, userAccess, queryInfo).Select(d => d.Code).ToList();
 
     public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
     {
@@ -29,7 +33,7 @@ public static class HistoryData
         return l.Count == 0 ? null : f switch { "max" => l.Max(), "min" => l.Min(), "sum" => l.Sum(), _ => Math.Round(l.Average(), 4) };
     }
 
-    // 日统计/时段值：累计指标取增量，其余取平均
+    // A cumulative indicator's value over a period is its rise, else the mean
     public static double? DayValue(string sensor, IEnumerable<double?> v) => sensor.Contains("累计") ? v.Max() - v.Min() : v.Agg("avg");
 
     public static Dictionary<string, double> Rise(this BaseDBContext db, IEnumerable<string> codes, string sensor, DateTime from, DateTime to) =>
@@ -40,19 +44,16 @@ public static class HistoryData
 
     public static string State(double? v, DeviceIndicatorConfig c, bool online) => !online ? "离线" : v > c?.MaxValue ? "超上限" : v < c?.MinValue ? "超下限" : "正常";
 
-    public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal
-    {
-        var s = states.ToList();
-        (t.Total, t.Normal, t.Over, t.Under, t.OffLine) = (s.Count, s.Count("正常".Equals), s.Count("超上限".Equals), s.Count("超下限".Equals), s.Count("离线".Equals));
-        return t;
-    }
+    public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal => t.With(t =>
+        (t.Total, t.Normal, t.Over, t.Under, t.OffLine) = (states.Count(), states.Count("正常".Equals), states.Count("超上限".Equals), states.Count("超下限".Equals), states.Count("离线".Equals)));
 
-    // 某类设备某指标的实时值与状态
-    public static List<T> Real<T>(this BaseDBContext db, string type, string sensor, int userID, bool userAccess) where T : IndicatorDevice, new()
+    public static List<T> Real<T>(this BaseDBContext db, IndicatorStatusStatic q) where T : IndicatorDevice, new()
     {
-        var devs = db.Devices(type, userID, userAccess); var codes = devs.Select(d => d.Code).ToList();
-        var v = db.DeviceSensor.Where(s => s.Name == sensor && codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
-        var on = db.OnlineCodes(codes); db.Ranges(type).TryGetValue(sensor, out var c);
+        var devs = db.Devices(q.DeviceType, q.UserID, q.UserAccess);
+        var codes = devs.Select(d => d.Code).ToList();
+        var v = db.DeviceSensor.Where(s => s.Name == q.SensorName && codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+        var on = db.OnlineCodes(codes);
+        var c = db.Ranges(q.DeviceType).GetValueOrDefault(q.SensorName);
         return devs.Select(d => (d, s: v[d.Code].FirstOrDefault())).Select(x => new T { DeviceCode = x.d.Code, DeviceName = x.d.Name, BelongArea = x.d.BelongArea,
             Lon = x.d.Lon, Lat = x.d.Lat, Value = x.s?.Value, Unit = x.s?.Unit, Time = x.s?.Time, State = State(x.s?.Value, c, on.Contains(x.d.Code)) }).ToList();
     }
@@ -65,7 +66,7 @@ public static class HistoryData
         return file;
     }
 
-    // 预测：每小时取此前days天同一时刻的均值，并列出实际值与误差
+    // Each hour's forecast is the mean of the same hour over the past days
     public static PredictDataResult Forecast(this BaseDBContext db, string code, string sensor, DateTime from, DateTime to, int days)
     {
         from = from.Date.AddHours(from.Hour);
@@ -77,7 +78,6 @@ public static class HistoryData
         return new PredictDataResult { DeviceCode = code, SensorName = sensor, List = list, MeanError = list.Select(p => p.Error < 0 ? -p.Error : p.Error).Agg("avg") };
     }
 
-    // 历史曲线：时段、异常值、按步长统计（插值/补齐空步长）、抽稀、箱线图
     public static async Task<List<T>> Station<T>(this BaseDBContext db, SensorsStationSearch s, Func<string, List<string>, DateTime, DateTime, Task<List<SensorHistory>>> load) where T : SensorsDataModel, new()
     {
         DateTime from = Time(s.dateFrom, DateTime.Today), to = Time(s.dateTo, DateTime.Now);
@@ -90,9 +90,9 @@ public static class HistoryData
             var points = await load(a.deviceCode, a.sensorNames, from, to);
             foreach (var n in a.sensorNames ?? new())
             {
-                r.TryGetValue(n, out var c);
+                var c = r.GetValueOrDefault(n);
                 var p = points.Where(x => x.SensorName == n && x.Time.Hour >= (s.HourPartFrom ?? 0) && x.Time.Hour <= (s.HourPartTo ?? 23)
-                    && !(s.ignoreOutliers && (x.Value < c?.MinValue || x.Value > c?.MaxValue))).OrderBy(x => x.Time).ToList();
+                    && !(s.ignoreOutliers && State(x.Value, c, true) != "正常")).OrderBy(x => x.Time).ToList();
                 if (step > 0) p = Steps(p, from, to, step, s.algorithmName ?? s.algorithmType, s.isInterpolation, s.isFill);
                 var k = (p.Count + s.limitSize - 1) / Math.Max(s.limitSize, 1);
                 if ((s.isDilute || s.zoom > 0) && s.limitSize > 0 && k > 1) p = p.Where((x, i) => i % k == 0).ToList();

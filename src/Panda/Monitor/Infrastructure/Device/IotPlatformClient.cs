@@ -3,7 +3,6 @@ using System.Net.Http.Json;
 
 namespace Panda.Monitor.Infrastructure;
 
-// 物联平台的历史数据接口与统计重算
 public static class IotPlatformClient
 {
     static HttpClient Client(IHttpClientFactory f)
@@ -18,7 +17,7 @@ public static class IotPlatformClient
     public static Task<List<SensorHistory>> History(IHttpClientFactory f, string code, IEnumerable<string> sensors, DateTime from, DateTime to) =>
         Client(f).GetFromJsonAsync<List<SensorHistory>>($"/history/data?deviceCode={Uri.EscapeDataString(code)}&sensorNames={Uri.EscapeDataString(string.Join(",", sensors ?? new string[0]))}&from={from:s}&to={to:s}");
 
-    // 成功返回null，否则返回平台给出的原因
+    // null on success, else the platform's reason
     public static async Task<string> Recompute(IHttpClientFactory f, DateTime from, DateTime to, string deviceType, string deviceCode)
     {
         var r = await Client(f).PostAsJsonAsync("/statistics/recompute", new { startTime = from, endTime = to, deviceType, deviceCode });
