@@ -92,8 +92,6 @@ public class SensorStream
 public class Q_SensorsData
 {
     public List<SensorStream> stream { get; set; }
-    public string dateFrom { get; set; }
-    public string dateTo { get; set; }
 }
 
 public class Q_DeviceHisReport : Q_Paging
@@ -112,8 +110,6 @@ public class Q_DeviceReport : Q_DeviceHisReport
     public string queryInfo { get; set; }
     public int userID { get; set; }
     public bool userAccess { get; set; }
-    public string orderField { get; set; }
-    public string direction { get; set; }
 }
 
 public class Q_DeviceReports : Q_Paging

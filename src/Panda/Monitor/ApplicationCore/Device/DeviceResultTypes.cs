@@ -5,7 +5,7 @@ public class EquipmentData
     public string DeviceCode { get; set; }
     public string DeviceName { get; set; }
     public DateTime Time { get; set; }
-    public Dictionary<string, double?> Values { get; set; } = new Dictionary<string, double?>();
+    public Dictionary<string, double?> Values { get; set; } = new();
 }
 public class EquipmentHisData : EquipmentData { }
 public class RunLogHistory : EquipmentData { }

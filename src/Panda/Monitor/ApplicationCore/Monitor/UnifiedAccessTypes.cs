@@ -12,12 +12,9 @@ public class PlatformSum
     public int TodayValues { get; set; }
 }
 
-public class VmsLog
+public class VmsLog : DeviceReceiveLog
 {
-    public string DeviceCode { get; set; }
     public string DeviceName { get; set; }
-    public string Content { get; set; }
-    public DateTime Time { get; set; }
 }
 
 public class VmsDevices

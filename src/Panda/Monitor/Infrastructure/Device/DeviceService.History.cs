@@ -29,18 +29,15 @@ public partial class DeviceService
         var codes = Split(h.deviceCodes);
         var sensors = Split(h.sensorNames);
         var devs = _db.Devices(h.accountName, q.userID, q.userAccess, q.queryInfo).Where(d => codes.Count == 0 || codes.Contains(d.Code)).ToDictionary(d => d.Code, d => d.Name);
-        var keys = devs.Keys.ToList();
         DateTime from = Time(h.dateFrom, DateTime.Today), to = Time(h.dateTo, DateTime.Now);
-        var online = real ? _db.OnlineCodes(keys) : new();
+        var online = real ? _db.OnlineCodes(devs.Keys) : new();
         var served = platform ? await IotPlatformClient.Devices(_httpClientFactory) : new();
-        var pts = _db.His(keys.Where(c => !online.Contains(c) && !served.Contains(c)), sensors, from, to).ToList();
-        foreach (var c in keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
-        var cur = _db.DeviceSensor.Where(s => keys.Contains(s.DeviceCode)).ToList();
+        var pts = _db.His(devs.Keys.Where(c => !online.Contains(c) && !served.Contains(c)), sensors, from, to).ToList();
+        foreach (var c in devs.Keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
+        var cur = _db.DeviceSensor.Where(s => devs.Keys.Contains(s.DeviceCode)).ToList();
         if (byBack) pts.RemoveAll(p => !cur.Any(s => s.DeviceCode == p.DeviceCode && s.Name == p.SensorName));
         var rows = Pivot<T>(pts, devs, from, h.interval, h.statType).Concat(cur.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).GroupBy(s => s.DeviceCode)
             .Select(g => new T { DeviceCode = g.Key, DeviceName = devs[g.Key], Time = g.Max(s => s.Time) ?? to, Values = g.ToDictionary(s => s.Name, s => s.Value) })).ToList();
-        if (q.orderField != null) rows = rows.OrderBy(r => r.Values.GetValueOrDefault(q.orderField)).ToList();
-        if (q.direction == "desc") rows.Reverse();
         return rows;
     }
 

@@ -23,7 +23,7 @@ public static class HistoryData
 
     public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
     {
-        var p = typeof(T).GetProperty(field, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+        var p = typeof(T).GetProperties().First(x => x.Name.Equals(field, StringComparison.OrdinalIgnoreCase));
         return (direction == "desc" ? rows.OrderByDescending(r => p.GetValue(r)) : rows.OrderBy(r => p.GetValue(r))).ToList();
     }
 
@@ -61,8 +61,8 @@ public static class HistoryData
     public static string Export(IEnumerable<IDictionary<string, object>> rows, string name)
     {
         var file = $"/exports/{name}_{DateTime.Now:yyyyMMddHHmmssfff}.xlsx";
-        Directory.CreateDirectory(Directory.GetCurrentDirectory() + "/wwwroot/exports");
-        MiniExcel.SaveAs(Directory.GetCurrentDirectory() + "/wwwroot" + file, rows.ToList());
+        Directory.CreateDirectory("wwwroot/exports");
+        MiniExcel.SaveAs("wwwroot" + file, rows.ToList());
         return file;
     }
 

@@ -80,9 +80,8 @@ public class MobileDeviceService(BaseDBContext db) : IMobileDeviceService
     public Task<PagedList<AlarmStatic>> GetAlarmStatic(Q_AlarmStatic query)
     {
         var areas = db.Devices(query.DeviceType, query.UserID, query.UserAccess).ToDictionary(d => d.Code, d => d.BelongArea);
-        var codes = areas.Keys.ToList();
         DateTime from = Time(query.DateFrom, DateTime.Today), to = Time(query.DateTo, DateTime.Now);
-        return Task.FromResult(db.AlarmRecord.Where(a => codes.Contains(a.DeviceCode) && a.AlarmTime >= from && a.AlarmTime <= to).Select(a => a.DeviceCode).ToList()
+        return Task.FromResult(db.AlarmRecord.Where(a => areas.Keys.Contains(a.DeviceCode) && a.AlarmTime >= from && a.AlarmTime <= to).Select(a => a.DeviceCode).ToList()
             .GroupBy(c => areas[c]).Select(g => new AlarmStatic { Area = g.Key, Count = g.Count() }).OrderByDescending(a => a.Count).ToPagedList(query.PageIndex, query.PageSize));
     }
 }
@@ -115,10 +114,10 @@ public class PredictionService(BaseDBContext db) : IPredictionService
 
 public class UnifiedAccessService(BaseDBContext db) : IUnifiedAccessService
 {
-    T Count<T>(string type, List<string> codes) where T : VmsDevices, new()
+    T Count<T>(string type, IEnumerable<string> codes) where T : VmsDevices, new()
     {
         var n = db.OnlineCodes(codes).Count;
-        return new T { Type = type, Total = codes.Count, Online = n, Offline = codes.Count - n };
+        return new T { Type = type, Total = codes.Count(), Online = n, Offline = codes.Count() - n };
     }
 
     public Task<IotDevices> GetIotDevieSum(int userID, bool userAccess)
@@ -126,7 +125,7 @@ public class UnifiedAccessService(BaseDBContext db) : IUnifiedAccessService
         var codes = db.Codes(null, userID, userAccess);
         var sum = Count<IotDevices>(null, codes);
         sum.Types = db.DeviceReceiveLog.Where(l => codes.Contains(l.DeviceCode)).Select(l => new { l.Type, l.DeviceCode }).Distinct().ToList()
-            .GroupBy(l => l.Type).Select(g => Count<VmsDevices>(g.Key, g.Select(l => l.DeviceCode).ToList())).ToList();
+            .GroupBy(l => l.Type).Select(g => Count<VmsDevices>(g.Key, g.Select(l => l.DeviceCode))).ToList();
         return Task.FromResult(sum);
     }
 
@@ -137,13 +136,12 @@ public class UnifiedAccessService(BaseDBContext db) : IUnifiedAccessService
     public Task<List<VmsLog>> GetVmsList(int userID, bool userAccess)
     {
         var v = Video(userID, userAccess);
-        var codes = v.Keys.ToList();
         var from = DateTime.Now.AddDays(-1);
-        return Task.FromResult(db.DeviceReceiveLog.Where(l => codes.Contains(l.DeviceCode) && l.Time >= from).OrderByDescending(l => l.Time).ToList()
-            .Select(l => new VmsLog { DeviceCode = l.DeviceCode, DeviceName = v[l.DeviceCode], Content = l.Content, Time = l.Time }).ToList());
+        return Task.FromResult(db.DeviceReceiveLog.Where(l => v.Keys.Contains(l.DeviceCode) && l.Time >= from).OrderByDescending(l => l.Time).ToList()
+            .Select(l => l.As<VmsLog>().With(x => x.DeviceName = v[l.DeviceCode])).ToList());
     }
 
-    public Task<VmsDevices> GetVmsStatic(int userID, bool userAccess) => Task.FromResult(Count<VmsDevices>("视频", Video(userID, userAccess).Keys.ToList()));
+    public Task<VmsDevices> GetVmsStatic(int userID, bool userAccess) => Task.FromResult(Count<VmsDevices>("视频", Video(userID, userAccess).Keys));
 
     // CPU from two samples of /proc/stat; sizes in GB
     public PerformaceMonitor PerformanceMonitoring()
