@@ -12,7 +12,6 @@ public class DeviceHistoryTests(AppFixture app)
     async Task<JsonElement> Json(string url, object body = null) => await AppFixture.Json(await Send(url, body));
     async Task<string> Text(string url, object body) => await (await Send(url, body)).Content.ReadAsStringAsync();
     static IEnumerable<double> V(JsonElement e, string n) => e.EnumerateArray().Select(r => r.TryGetProperty("values", out var v) ? v.TryGetProperty(n, out var x) ? x.GetDouble() : -1 : r.GetProperty(n).GetDouble());
-    async Task<IEnumerable<double>> Report(string url, object q, string n) => V((await Json(url, q)).GetProperty("list"), n);
 
     [Fact]
     public async Task ReportsRunLogCurvesAndCompareComeFromHistory()
@@ -21,9 +20,9 @@ public class DeviceHistoryTests(AppFixture app)
             new DeviceIndicatorConfig { DeviceType = T, Name = "压力", MaxValue = 4 }, new DeviceSensor { DeviceCode = R, Name = "压力" }, new DeviceSensor { DeviceCode = "B3-R2", Name = "压力", Value = 9, Time = DateTime.Now },
             H(R, "压力", D + "10:05", 1), H(R, "流量", D + "10:05", 7), H(R, "压力", D + "10:35", 3), H(R, "压力", D + "11:10", 5), H(R, "压力", "2026-01-04", 1));
         var q = new { accountName = T, dateFrom = D + "10:00", dateTo = D + "12:00" };
-        Assert.Equal([2, 5, 9], await Report("EquipmentDataReports", new { querys = new[] { q } }, "压力"));
-        Assert.Equal([-1, -1], await Report("EquipmentDataReportByBack", q, "流量"));
-        Assert.Equal([0.2, 1.2], await Report("EquipmentDataReportV2", new { accountName = "B3-物联", sensorNames = "出水压力", dateFrom = D, dateTo = D + "01:59" }, "出水压力"));
+        Assert.Equal([2, 5, 9], V((await Json("EquipmentDataReports", new { querys = new[] { q } })).GetProperty("list"), "压力"));
+        Assert.Equal([-1, -1], V((await Json("EquipmentDataReportByBack", q)).GetProperty("list"), "流量"));
+        Assert.Equal([0.2, 1.2], V((await Json("EquipmentDataReportV2", new { accountName = "B3-物联", sensorNames = "出水压力", dateFrom = D, dateTo = D + "01:59" })).GetProperty("list"), "出水压力"));
         var log = new { DeviceCode = R, StartTime = D, EndTime = D + "23:00", PageSize = 2 };
         Assert.Equal(3, (await Json("GetRunLogHistory", log)).GetProperty("totalCount").GetInt32());
         Assert.True(File.Exists("wwwroot" + await Text("ExportDeviceHistoryInfo", log)));
