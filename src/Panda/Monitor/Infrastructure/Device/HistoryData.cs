@@ -21,6 +21,9 @@ public static class HistoryData
     public static List<string> Codes(this BaseDBContext db, string type, int userID, bool userAccess, string queryInfo = null) =>
         db.Devices(type, userID, userAccess, queryInfo).Select(d => d.Code).ToList();
 
+    public static ILookup<string, DeviceSensor> Current(this BaseDBContext db, List<string> codes) =>
+        db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+
     public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
     {
         var p = typeof(T).GetProperties().First(x => x.Name.Equals(field, StringComparison.OrdinalIgnoreCase));
@@ -51,10 +54,10 @@ public static class HistoryData
     {
         var devs = db.Devices(q.DeviceType, q.UserID, q.UserAccess);
         var codes = devs.Select(d => d.Code).ToList();
-        var v = db.DeviceSensor.Where(s => s.Name == q.SensorName && codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+        var v = db.Current(codes);
         var on = db.OnlineCodes(codes);
         var c = db.Ranges(q.DeviceType).GetValueOrDefault(q.SensorName);
-        return devs.Select(d => (d, s: v[d.Code].FirstOrDefault())).Select(x => new T { DeviceCode = x.d.Code, DeviceName = x.d.Name, BelongArea = x.d.BelongArea,
+        return devs.Select(d => (d, s: v[d.Code].FirstOrDefault(s => s.Name == q.SensorName))).Select(x => new T { DeviceCode = x.d.Code, DeviceName = x.d.Name, BelongArea = x.d.BelongArea,
             Lon = x.d.Lon, Lat = x.d.Lat, Value = x.s?.Value, Unit = x.s?.Unit, Time = x.s?.Time, State = State(x.s?.Value, c, on.Contains(x.d.Code)) }).ToList();
     }
 

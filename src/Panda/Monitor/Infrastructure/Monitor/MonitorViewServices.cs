@@ -10,7 +10,7 @@ public class AcrossTableService(BaseDBContext db) : IAcrossTableService
         var codes = db.Codes(t, query.UserID, query.UserAccess);
         var r = db.Ranges(t);
         var on = db.OnlineCodes(codes);
-        var v = db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+        var v = db.Current(codes);
         return new DeviceSumStatus { DeviceType = t }.Count(codes.Select(c => !on.Contains(c) ? "离线" : v[c].Select(s => State(s.Value, r.GetValueOrDefault(s.Name), true)).FirstOrDefault(x => x != "正常") ?? "正常"));
     }).ToList());
 
@@ -18,8 +18,7 @@ public class AcrossTableService(BaseDBContext db) : IAcrossTableService
     {
         var types = Split(paramData.AccountName);
         var devs = db.Devices(null, paramData.UserID, paramData.UserAccess).Where(d => types.Contains(d.DeviceType)).ToList();
-        var codes = devs.Select(d => d.Code).ToList();
-        var v = db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
+        var v = db.Current(devs.Select(d => d.Code).ToList());
         return Task.FromResult(Export(devs.Select(d => (paramData.Fields ?? new()).Aggregate(new Dictionary<string, object> { ["设备编码"] = d.Code, ["设备名称"] = d.Name, ["设备类型"] = d.DeviceType },
             (r, f) => r.With(r => r[f] = v[d.Code].FirstOrDefault(s => s.Name == f)?.Value))), "实时数据"));
     }
