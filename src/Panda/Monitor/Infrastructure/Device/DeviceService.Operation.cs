@@ -24,7 +24,6 @@ public partial class DeviceService
     {
         var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
         var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
-        // 累计值在t前的末值；各日差值之和即两端末值之差
         double V(string kind, DateTime t) => (his.LastOrDefault(h => h.Time < t && h.SensorName.Contains(kind)) ?? his.FirstOrDefault(h => h.SensorName.Contains(kind)))?.Value ?? 0;
         double Use(string kind, DateTime from, DateTime to) => V(kind, to) - V(kind, from);
         return new OperationalAnalysis { ThisSupply = Use("累计流量", m, DateTime.MaxValue), ThisEnergy = Use("累计电量", m, DateTime.MaxValue), LastSupply = Use("累计流量", m.AddMonths(-1), m), LastEnergy = Use("累计电量", m.AddMonths(-1), m) };
@@ -53,7 +52,7 @@ public partial class DeviceService
         }).ToList();
     }
 
-    // 运行段：同一指标按时间排序的历史中，值大于0起至值不大于0止（末尾的null结束仍在运行的一段）
+    // 运行段：值大于0起至不大于0止，末尾的null结束仍在运行的一段
     private static IEnumerable<PumpLogModel> Runs(IEnumerable<SensorHistory> rows)
     {
         PumpLogModel on = null;
@@ -71,13 +70,13 @@ public partial class DeviceService
     public async Task<FaultRepairModel> GetFaultRepairMaintenance(string deviceCode, DateTime? startDate, DateTime? endDate)
     {
         var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && !(a.AlarmTime < startDate) && !(a.AlarmTime > endDate)).OrderByDescending(a => a.AlarmTime).ToListAsync();
-        var events = await Events(deviceCode).Where(e => !(e.Time < startDate) && !(e.Time > endDate)).ToListAsync();
-        return new FaultRepairModel { Alarms = alarms, Repairs = events.Where(e => e.Type == "维修").ToList(), Maintains = events.Where(e => e.Type == "保养").ToList() };
+        var events = (await Events(deviceCode).Where(e => !(e.Time < startDate) && !(e.Time > endDate)).ToListAsync()).ToLookup(e => e.Type);
+        return new FaultRepairModel { Alarms = alarms, Repairs = events["维修"].ToList(), Maintains = events["保养"].ToList() };
     }
 
     private IQueryable<DeviceLifeCycle> Events(string deviceCode) => _db.DeviceLifeCycle.Where(e => e.DeviceCode == deviceCode).OrderByDescending(e => e.Time);
 
-    public async Task<List<DeviceLifeCycle>> GetDeviceLifeCycleList(string deviceCode) => await Events(deviceCode).ToListAsync();
+    public Task<List<DeviceLifeCycle>> GetDeviceLifeCycleList(string deviceCode) => Events(deviceCode).ToListAsync();
 
     public async Task<JSONResult.Status> UpdateStationAttribute(StationAttribute data)
     {
@@ -88,22 +87,13 @@ public partial class DeviceService
         return new JSONResult.Status();
     }
 
-    public async Task<List<NoticeModel>> GetNoticeList()
-    {
-        var reads = await _db.NoticeRead.GroupBy(r => r.NoticeID).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(g => g.Key, g => g.N);
-        var list = await _db.Notice.OrderByDescending(n => n.Time).ToListAsync();
-        list.ForEach(n => n.ReadCount = reads.GetValueOrDefault(n.ID));
-        return list;
-    }
+    public async Task<List<NoticeModel>> GetNoticeList() => (await _db.Notice.OrderByDescending(n => n.Time).Select(n => new { n, Count = _db.NoticeRead.Count(r => r.NoticeID == n.ID) }).ToListAsync())
+        .Select(x => x.n.With(n => n.ReadCount = x.Count)).ToList();
 
     public async Task<NoticeInfo> GetNoticeInfo(int id, int userId)
     {
         if (await _db.Notice.FindAsync(id) == null) throw new Exception("公告不存在");
-        if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId))
-        {
-            _db.NoticeRead.Add(new NoticeRead { NoticeID = id, UserID = userId });
-            await _db.SaveChangesAsync();
-        }
+        if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId)) await _db.Save(new NoticeRead { NoticeID = id, UserID = userId });
         return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
     }
 
@@ -111,8 +101,7 @@ public partial class DeviceService
     {
         var row = await GetUserMenuList(model.UserId);
         row.Menus = model.Menus;
-        if (row.ID == 0) _db.UserMenu.Add(row);
-        await _db.SaveChangesAsync();
+        await _db.Save(row);
     }
 
     public async Task<UserMenuModel> GetUserMenuList(int userId) => await _db.UserMenu.FirstOrDefaultAsync(m => m.UserId == userId) ?? new UserMenuModel { UserId = userId };
@@ -122,7 +111,6 @@ public partial class DeviceService
 
     private static (DateTime?, DateTime?) Span(OperationLogSearch s) => (DateTime.TryParse(s.StartTime, out var f) ? f : null, DateTime.TryParse(s.EndTime, out var t) ? t : null);
 
-    // 按设备、设备类型、指标和时段取历史，按时间排序
     private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
     {
         var (from, to) = Span(s);
@@ -139,7 +127,7 @@ public partial class DeviceService
 
     private IQueryable<DeviceIndicatorConfig> Triggers(string deviceType) => _db.DeviceIndicatorConfig.Where(c => c.DeviceType == deviceType && c.Type == "状态");
 
-    public async Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => (await Triggers(deviceType).ToListAsync()).Select(c => c.As<DeviceRunLog>()).ToList();
+    public Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => Triggers(deviceType).Select(c => c.As<DeviceRunLog>()).ToListAsync();
 
     public async Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
     {

@@ -2,9 +2,7 @@ using System.Reflection;
 
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// 按名称选取设备台账字段（反射，名称不进入SQL）
-/// </summary>
+// 按名称选取设备台账字段，名称不进入SQL
 public static class DeviceFields
 {
     public static readonly PropertyInfo[] All = typeof(PandaDevice).GetProperties();

@@ -1,27 +1,27 @@
 using System.Reflection;
 using MiniExcelLibs;
+using static Panda.Monitor.Infrastructure.HistoryData;
 
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// 设备台账：增改、列表、Excel导出导入、检查修复与字段取值
-/// </summary>
 public partial class DeviceManageService
 {
     public async Task<string> AddOrUpdatePandaDevice(DeviceParam model)
     {
         if (new[] { model.Code, model.Name, model.DeviceType }.Any(string.IsNullOrWhiteSpace)) return "设备编码、名称和类型不能为空";
-        var row = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == model.Code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
+        var row = await Row(model.Code);
         foreach (var p in DeviceFields.All.Where(p => p.Name is not ("ID" or "CreateTime"))) p.SetValue(row, p.GetValue(model));
         var added = _db.Entry(row).State == EntityState.Added;
         await _db.SaveChangesAsync();
         return added ? "新增成功" : "更新成功";
     }
 
+    private async Task<PandaDevice> Row(string code) => await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
+
     public Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess)
     {
         var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (dataSource == null || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
-        foreach (var s in (sorts ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().Split(' ')))
+        foreach (var s in Split(sorts).Select(s => s.Split(' ')))
         {
             var p = DeviceFields.Field(s[0]);
             list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
@@ -52,26 +52,27 @@ public partial class DeviceManageService
 
     public async Task<string> ImportDeviceInfos(string deviceType, string accountName, Stream file, string userID, string userName, string importGroup, bool isCheck)
     {
-        var known = (await _db.PandaDevice.Select(d => d.Code).ToListAsync()).ToHashSet();
+        var known = await _db.PandaDevice.Select(d => d.Code).ToListAsync();
         var seen = new HashSet<string>();
         var refused = new List<string>();
-        int added = 0, updated = 0, line = 1;
+        var line = 1;
         foreach (IDictionary<string, object> r in file.Query(true))
         {
             line++;
             var code = r.FirstOrDefault(c => DeviceFields.Find(c.Key)?.Name == "Code").Value?.ToString();
             var unknown = r.Keys.FirstOrDefault(k => DeviceFields.Find(k) == null);
             var why = string.IsNullOrWhiteSpace(code) ? "缺少编码" : unknown != null ? $"未知字段{unknown}" : !seen.Add(code) ? $"编码{code}重复" : null;
-            if (why != null) refused.Add($"第{line}行{why}");
-            else if (known.Contains(code)) updated++;
-            else added++;
-            if (why != null || isCheck) continue;
-            var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == code) ?? _db.PandaDevice.Add(new PandaDevice()).Entity;
-            foreach (var c in r) DeviceFields.Set(device, DeviceFields.Find(c.Key), c.Value);
-            device.DeviceType = accountName;
+            if (why != null) refused.Add($"；第{line}行{why}");
+            else if (!isCheck)
+            {
+                var device = await Row(code);
+                foreach (var c in r) DeviceFields.Set(device, DeviceFields.Find(c.Key), c.Value);
+                device.DeviceType = accountName;
+            }
         }
         await _db.SaveChangesAsync();
-        return $"新增{added}条，更新{updated}条，拒绝{refused.Count}条" + string.Concat(refused.Select(s => "；" + s));
+        var updated = seen.Count(known.Contains);
+        return $"新增{seen.Count - updated}条，更新{updated}条，拒绝{refused.Count}条" + string.Concat(refused);
     }
 
     public async Task<List<AbnormalDevice>> CheckDeviceList(string device, string fields)
@@ -87,21 +88,18 @@ public partial class DeviceManageService
         await _db.SaveChangesAsync();
     }
 
-    public async Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) =>
-        (await _db.PandaDevice.Where(d => (accountName == null || d.DeviceType == accountName) && (name == null || d.Name.Contains(name))
-            && (deviceType == null || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).ToListAsync()).Select(d => d.As<DeviceDetailInfo>()).ToList();
+    public Task<List<DeviceDetailInfo>> GetDeviceDetailInfo(string accountName, string deviceType, string name) =>
+        _db.PandaDevice.Where(d => (accountName == null || d.DeviceType == accountName) && (name == null || d.Name.Contains(name))
+            && (deviceType == null || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).Select(d => d.As<DeviceDetailInfo>()).ToListAsync();
 
     public async Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
     {
+        var match = Split(querys).Select(c => c.Split('='));
         var devices = await _db.PandaDevice.Where(d => d.DeviceType == accountName).ToListAsync();
-        foreach (var c in (querys ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')))
-            devices = devices.Where(d => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1]).ToList();
-        return Count(devices, DeviceFields.List(fields));
+        return Count(devices.Where(d => match.All(c => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1])), DeviceFields.List(fields));
     }
 
-    /// <summary>
-    /// 只接受本程序的表（BaseDBContext的DbSet），表名和字段名只用于反射
-    /// </summary>
+    // 只接受BaseDBContext的DbSet，表名和字段名只用于反射
     public Task<List<FieldValues>> GetAccountFieldValues(string tableName, string fields)
     {
         var set = typeof(BaseDBContext).GetProperty(tableName);

@@ -1,8 +1,5 @@
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// 设备控制权限：ControllerConf 行给用户或权限组(GroupID)可控制的设备指标
-/// </summary>
 public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
 {
     public async Task<PagedList<DeviceControlInfo>> DeviceControlList(string accountTypes, string controlType, string queryWhere, int pageIndex, int pageSize, int userID, bool userAccess)
@@ -13,28 +10,26 @@ public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
             d => cfg.Where(c => c.DeviceType == d.DeviceType).Select(c => c.Name));
     }
 
-    public async Task<List<TypeInfo>> GetControlList(string typeName) => await db.DeviceIndicatorConfig.Where(c => c.IsControl && (typeName == null || c.Type.Contains(typeName)))
+    public Task<List<TypeInfo>> GetControlList(string typeName) => db.DeviceIndicatorConfig.Where(c => c.IsControl && (typeName == null || c.Type.Contains(typeName)))
         .GroupBy(c => c.Type).Select(g => new TypeInfo { Name = g.Key, Count = g.Count() }).ToListAsync();
 
-    public async Task<List<ControllerRole>> GetControlRole(int? UserID, int? RoleID) =>
-        (await db.ControllerConf.Where(c => (UserID == null || c.UserID == UserID) && (RoleID == null || c.GroupID == RoleID)).ToListAsync()).Select(c => c.As<ControllerRole>()).ToList();
+    public Task<List<ControllerRole>> GetControlRole(int? UserID, int? RoleID) =>
+        db.ControllerConf.Where(c => (UserID == null || c.UserID == UserID) && (RoleID == null || c.GroupID == RoleID)).Select(c => c.As<ControllerRole>()).ToListAsync();
 
     public Task SaveControlRole(string option, ControllerConf conf) => SaveRight(db, option, conf);
 
     internal static async Task SaveRight(BaseDBContext db, string option, ControllerConf conf)
     {
         if (option == "edit") db.Entry(await db.ControllerConf.FindAsync(conf.ID) ?? throw new Exception("控制权限不存在")).CurrentValues.SetValues(conf);
-        else if (option == "add") db.Add(conf.As<ControllerConf>());
-        else throw new Exception($"未知操作{option}");
+        else db.Add(option == "add" ? conf.As<ControllerConf>() : throw new Exception($"未知操作{option}"));
         db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = conf.DeviceCode, Content = $"控制权限{option}:{conf.SensorName}", UserName = conf.EditPeople ?? conf.CreatPeople, OperateTime = DateTime.Now });
         await db.SaveChangesAsync();
     }
 
-    // 用户本人及其所在权限组的控制权限
+    // 用户本人及其权限组的控制权限
     internal static IQueryable<ControllerConf> Rights(BaseDBContext db, int userID) =>
         db.ControllerConf.Where(c => c.UserID == userID || db.DeviceAccessUser.Any(u => u.UserID == userID && u.GroupID == c.GroupID));
 
-    // 有可控指标的设备分页，附各指标当前值
     internal static PagedList<T> ControlPage<T>(BaseDBContext db, IQueryable<PandaDevice> devices, int pageIndex, int pageSize, Func<PandaDevice, IEnumerable<string>> names) where T : DeviceControlInfo, new()
     {
         var page = devices.OrderBy(d => d.Code).ToList().Where(d => names(d).Any()).Select(d => d.As<T>()).ToPagedList(pageIndex, pageSize);
