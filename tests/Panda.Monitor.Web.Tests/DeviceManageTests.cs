@@ -7,43 +7,38 @@ public class DeviceManageTests(AppFixture app)
 {
     async Task<string> Api(string url, object body = null) => await (await (body == null ? app.CreateClient().GetAsync("/api/DeviceManage/" + url)
         : app.CreateClient().PostAsync("/api/DeviceManage/" + url, body as HttpContent ?? JsonContent.Create(body)))).Content.ReadAsStringAsync();
-    static PandaDevice D(string c, string n, string a, string t = "B4-M") => new() { Code = c, Name = n, DeviceType = t, Address = a, DataSource = "iot" };
+    static PandaDevice D(string c, string n, string a) => new() { Code = c, Name = n, DeviceType = "B4-M", Address = a, DataSource = "iot" };
 
     [Fact]
-    public async Task AddUpdateListAndLedgers()
+    public async Task AddUpdateListChecksAndLedgers()
     {
         var add = new { Code = "B4-M1", Name = "一号", DeviceType = "B4-M", Address = "北", DataSource = "iot" };
         Assert.Equal("新增成功 更新成功 设备编码、名称和类型不能为空", string.Join(" ", await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", new { Code = "x" })));
-        app.Seed(D("B4-M2", "二号", "南"), D("B4-M3", "三号", "南"), new PandaDevice { Code = "B4-M4", Name = "外", DeviceType = "B4-M" });
+        var blank = new PandaDevice { Code = "B4-M4", Name = "外", DeviceType = "B4-M" };
+        app.Seed(D("B4-M2", "二号", "南"), D("B4-M3", "三号", "南"), blank);
         Assert.Matches("Count\":3,.*\"code\":\"B4-M3\",\"name\":null,.*\"南\"", await Api("GetDeviceList?device=B4-M&pageSize=2&pageIndex=1&sorts=Address desc,Code desc&fields=Code,Address&dataSource=iot&query=号"));
         Assert.Contains("\"Address\",\"values\":{\"南\":2}", await Api("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=DataSource=iot,Address=南"));
-        Assert.Contains("\"B4-M\":", await Api("GetAccountFieldValues?tableName=PandaDevice&fields=DeviceType"));
+        Assert.Contains("\"B4-M\":4", await Api("GetAccountFieldValues?tableName=PandaDevice&fields=DeviceType"));
         Assert.Contains("不支持的表", await Api("GetAccountFieldValues?tableName=Database&fields=x"));
         await Api("SetAccoutType");
         Assert.Equal(1, app.Query(db => db.IotDeviceTypeConfig.Count(t => t.Name == "B4-M")));
         Assert.Equal(4, JsonDocument.Parse(await Api("GetDeviceDetailInfo?accountName=B4-M")).RootElement.GetArrayLength());
-    }
-
-    [Fact]
-    public async Task ChecksFindBlankAndDuplicateValuesAndFixesWriteThem()
-    {
-        app.Seed(D("B4-K1", "甲", "同", "B4-K"), D("B4-K2", "乙", "同", "B4-K"), D("B4-K3", "丙", null, "B4-K"));
-        Assert.Matches("B4-K1.*重复.*B4-K2.*重复.*B4-K3.*空值", await Api("CheckDeviceList?device=B4-K&fields=Address"));
-        await Api("FixDeviceInfo", new[] { new { ID = app.Query(db => db.PandaDevice.First(d => d.Code == "B4-K3").ID), Field = "Address", Value = "新" } });
-        Assert.Equal("新", app.Query(db => db.PandaDevice.First(d => d.Code == "B4-K3").Address));
+        Assert.Matches("B4-M2.*重复.*B4-M3.*重复.*B4-M4.*空值", await Api("CheckDeviceList?device=B4-M&fields=Address"));
+        await Api("FixDeviceInfo", new[] { new { blank.ID, Field = "Address", Value = "新" } });
+        Assert.Equal("新", app.Query(db => db.PandaDevice.Find(blank.ID).Address));
     }
 
     [Fact]
     public async Task ExcelImportChecksRowsThenExportReadsBack()
     {
         var xlsx = new MemoryStream();
-        xlsx.SaveAs(new[] { new Dictionary<string, object> { ["Code"] = "B4-E1", ["Name"] = "甲", ["Lon"] = 120.5 }, new() { ["Code"] = "B4-E1", ["Name"] = "乙", ["Lon"] = null }, new() { ["Code"] = null, ["Name"] = "丙", ["Lon"] = null } });
+        xlsx.SaveAs(new[] { new Dictionary<string, object> { ["Code"] = "B4-E1", ["Lon"] = 120.5 }, new() { ["Code"] = "B4-E1", ["Lon"] = null }, new() { ["Code"] = null, ["Lon"] = null } });
         async Task<string> Import(bool check) => await Api($"ImportDeviceInfos?accountName=B4-X&deviceType=t&userID=1&userName=u&isCheck={check}",
             new MultipartFormDataContent { { new ByteArrayContent(xlsx.ToArray()), "file", "d.xlsx" } });
         Assert.Equal("新增1条，更新0条，拒绝2条；第3行编码B4-E1重复；第4行缺少编码", await Import(true));
         Assert.Equal(0, app.Query(db => db.PandaDevice.Count(d => d.Code == "B4-E1")));
         await Import(false);
-        app.Seed(new SensorHistory { DeviceCode = "B4-E1", SensorName = "压力", Time = new(2026, 1, 1, 1, 0, 0), Value = 1 }, new SensorHistory { DeviceCode = "B4-E1", SensorName = "压力", Time = new(2026, 1, 1, 2, 0, 0), Value = 3 });
+        app.Seed(new SensorHistory { DeviceCode = "B4-E1", SensorName = "P", Time = new(2026, 1, 1, 1, 0, 0), Value = 1 }, new SensorHistory { DeviceCode = "B4-E1", SensorName = "P", Time = new(2026, 1, 1, 2, 0, 0), Value = 3 });
         var ms = new MemoryStream(await app.CreateClient().GetByteArrayAsync("/api/DeviceManage/ExportDeviceInfos?accountName=B4-X&IsData=true&fieldGroup=Code,Lon&dateGroup=day&exportAll=true"));
         Assert.Equal("B4-E1 120.5", string.Join(" ", ((IDictionary<string, object>)ms.Query(true).First()).Values));
         Assert.Equal("2026-01-01 2", string.Join(" ", ((IDictionary<string, object>)ms.Query(true, "History").First()).Values.Skip(2)));
