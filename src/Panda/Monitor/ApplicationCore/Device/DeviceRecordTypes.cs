@@ -4,6 +4,12 @@ namespace Panda.Monitor.ApplicationCore;
 
 public class ControlRole : ControllerConf { }
 
+public class DeviceRow
+{
+    public int ID { get; set; }
+    public string DeviceCode { get; set; }
+}
+
 public class UserMenuModel
 {
     public int ID { get; set; }
@@ -31,19 +37,15 @@ public class NoticeRead
     public int UserID { get; set; }
 }
 
-public class DeviceLifeCycle
+public class DeviceLifeCycle : DeviceRow
 {
-    public int ID { get; set; }
-    public string DeviceCode { get; set; }
     public string Type { get; set; }
     public string Content { get; set; }
     public DateTime Time { get; set; }
 }
 
-public class ErrorCorrectionRecord
+public class ErrorCorrectionRecord : DeviceRow
 {
-    public int ID { get; set; }
-    public string DeviceCode { get; set; }
     public string SensorName { get; set; }
     public string OperaType { get; set; }
     public DateTime Time { get; set; }
@@ -53,19 +55,15 @@ public class ErrorCorrectionRecord
     public DateTime CreateTime { get; set; } = DateTime.Now;
 }
 
-public class DeviceDayStat
+public class DeviceDayStat : DeviceRow
 {
-    public int ID { get; set; }
-    public string DeviceCode { get; set; }
     public string SensorName { get; set; }
     public DateTime Day { get; set; }
     public double? Value { get; set; }
 }
 
-public class RemoteOperationLog
+public class RemoteOperationLog : DeviceRow
 {
-    public int ID { get; set; }
-    public string DeviceCode { get; set; }
     public string Content { get; set; }
     public string UserName { get; set; }
     public DateTime OperateTime { get; set; }
@@ -87,12 +85,9 @@ public class HisRecord
     public List<SensorHistory> Records { get; set; }
 }
 
-public class CorrectStatModel
+public class CorrectStatModel : HisRecord
 {
-    public string DeviceCode { get; set; }
     public DateTime StartTime { get; set; }
     public DateTime EndTime { get; set; }
-    public string SensorName { get; set; }
     public double? Value { get; set; }
-    public string UserName { get; set; }
 }

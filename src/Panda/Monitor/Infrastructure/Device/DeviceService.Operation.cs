@@ -7,8 +7,8 @@ public partial class DeviceService
     public async Task<PagedList<DeviceCheckedModel>> GetDeviceCheckedList(DeviceCheckedSearch s)
     {
         var rights = await IOTPlatformService.Rights(_db, s.UserID).ToListAsync();
-        return IOTPlatformService.ControlPage<DeviceCheckedModel>(_db, _db.VisibleDevices(s.UserID, s.UserAccess).Where(d => string.IsNullOrEmpty(s.DeviceType) || d.DeviceType == s.DeviceType).Match(s.QueryInfo),
-            s.PageIndex, s.PageSize, d => rights.Where(r => r.DeviceCode == d.Code).Select(r => r.SensorName));
+        return IOTPlatformService.ControlPage<DeviceCheckedModel>(_db, _db.Devices(s.DeviceType, s.UserID, s.UserAccess, s.QueryInfo), s.PageIndex, s.PageSize,
+            d => rights.Where(r => r.DeviceCode == d.Code).Select(r => r.SensorName));
     }
 
     public Task SaveControlRole(ControlRole control) => IOTPlatformService.SaveRight(_db, control.ID == 0 ? "add" : "edit", control);
@@ -24,9 +24,14 @@ public partial class DeviceService
     {
         var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
         var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
-        double V(string kind, DateTime t) => (his.LastOrDefault(h => h.Time < t && h.SensorName.Contains(kind)) ?? his.FirstOrDefault(h => h.SensorName.Contains(kind)))?.Value ?? 0;
-        double Use(string kind, DateTime from, DateTime to) => V(kind, to) - V(kind, from);
-        return new OperationalAnalysis { ThisSupply = Use("累计流量", m, DateTime.MaxValue), ThisEnergy = Use("累计电量", m, DateTime.MaxValue), LastSupply = Use("累计流量", m.AddMonths(-1), m), LastEnergy = Use("累计电量", m.AddMonths(-1), m) };
+        // 累计值在月初前的末值之差，无更早值时取首值
+        double Use(string kind, int month)
+        {
+            var v = his.Where(h => h.SensorName.Contains(kind)).ToList();
+            double At(DateTime t) => (v.LastOrDefault(h => h.Time < t) ?? v.FirstOrDefault())?.Value ?? 0;
+            return At(m.AddMonths(month + 1)) - At(m.AddMonths(month));
+        }
+        return new OperationalAnalysis { ThisSupply = Use("累计流量", 0), ThisEnergy = Use("累计电量", 0), LastSupply = Use("累计流量", -1), LastEnergy = Use("累计电量", -1) };
     }
 
     public async Task<List<OperationMonitor>> GetDeviceOperationMonitor(string deviceCode, string deviceType, int versionId)
@@ -114,14 +119,14 @@ public partial class DeviceService
     private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
     {
         var (from, to) = Span(s);
-        return await _db.SensorHistory.Where(which).Where(h => (string.IsNullOrEmpty(s.DeviceCode) || h.DeviceCode == s.DeviceCode) && (string.IsNullOrEmpty(s.SensorName) || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
-            && (string.IsNullOrEmpty(s.DeviceType) || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
+        return await _db.SensorHistory.Where(which).Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
+            && (s.DeviceType == null || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
     }
 
     public Task<PagedList<RemoteOperationLog>> GetRemoteOperationLog(OperationLogSearch s)
     {
         var (from, to) = Span(s);
-        return Task.FromResult(_db.RemoteOperationLog.Where(l => (string.IsNullOrEmpty(s.DeviceCode) || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
+        return Task.FromResult(_db.RemoteOperationLog.Where(l => (s.DeviceCode == null || l.DeviceCode == s.DeviceCode) && !(l.OperateTime < from) && !(l.OperateTime > to))
             .OrderByDescending(l => l.OperateTime).ToPagedList(s.PageIndex, s.PageSize));
     }
 

@@ -21,7 +21,4 @@ public static class DeviceFields
         set(row);
         return row;
     }
-
-    public static IQueryable<PandaDevice> Match(this IQueryable<PandaDevice> q, string text) =>
-        string.IsNullOrEmpty(text) ? q : q.Where(d => d.Code.Contains(text) || d.Name.Contains(text));
 }

@@ -20,7 +20,7 @@ public partial class DeviceManageService
 
     public Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess)
     {
-        var list = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == device && (dataSource == null || d.DataSource == dataSource)).Match(query).ToList().OrderBy(d => 0);
+        var list = _db.Devices(device, userID, userAccess, query).Where(d => dataSource == null || d.DataSource == dataSource).OrderBy(d => 0);
         foreach (var s in Split(sorts).Select(s => s.Split(' ')))
         {
             var p = DeviceFields.Field(s[0]);
@@ -32,8 +32,7 @@ public partial class DeviceManageService
 
     public async Task<(Stream stream, string fileName)> ExportDeviceInfos(string accountName, string info, string fieldGroup, string dateGroup, DateTime? timeFrom, DateTime? timeTo, string ids, int userID, bool IsData, bool userAccess, bool exportAll)
     {
-        var q = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == accountName);
-        var devices = (await (exportAll ? q : q.Match(info)).OrderBy(d => d.Code).ToListAsync()).Where(d => ids == null || ids.Split(',').Contains($"{d.ID}")).ToList();
+        var devices = _db.Devices(accountName, userID, userAccess, exportAll ? null : info).Where(d => ids == null || ids.Split(',').Contains($"{d.ID}")).OrderBy(d => d.Code).ToList();
         var props = DeviceFields.List(fieldGroup);
         var sheets = new Dictionary<string, object> { ["Devices"] = devices.Select(d => props.ToDictionary(p => p.Name, p => p.GetValue(d))).ToList() };
         if (IsData)

@@ -6,7 +6,7 @@ public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
     {
         var types = accountTypes.Split(',');
         var cfg = await db.DeviceIndicatorConfig.Where(c => c.IsControl && types.Contains(c.DeviceType) && (controlType == null || c.Type == controlType)).ToListAsync();
-        return ControlPage<DeviceControlInfo>(db, db.VisibleDevices(userID, userAccess).Where(d => types.Contains(d.DeviceType)).Match(queryWhere), pageIndex, pageSize,
+        return ControlPage<DeviceControlInfo>(db, db.Devices(null, userID, userAccess, queryWhere).Where(d => types.Contains(d.DeviceType)), pageIndex, pageSize,
             d => cfg.Where(c => c.DeviceType == d.DeviceType).Select(c => c.Name));
     }
 
@@ -30,9 +30,9 @@ public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
     internal static IQueryable<ControllerConf> Rights(BaseDBContext db, int userID) =>
         db.ControllerConf.Where(c => c.UserID == userID || db.DeviceAccessUser.Any(u => u.UserID == userID && u.GroupID == c.GroupID));
 
-    internal static PagedList<T> ControlPage<T>(BaseDBContext db, IQueryable<PandaDevice> devices, int pageIndex, int pageSize, Func<PandaDevice, IEnumerable<string>> names) where T : DeviceControlInfo, new()
+    internal static PagedList<T> ControlPage<T>(BaseDBContext db, IEnumerable<PandaDevice> devices, int pageIndex, int pageSize, Func<PandaDevice, IEnumerable<string>> names) where T : DeviceControlInfo, new()
     {
-        var page = devices.OrderBy(d => d.Code).ToList().Where(d => names(d).Any()).Select(d => d.As<T>()).ToPagedList(pageIndex, pageSize);
+        var page = devices.OrderBy(d => d.Code).Where(d => names(d).Any()).Select(d => d.As<T>()).ToPagedList(pageIndex, pageSize);
         foreach (var d in page.List)
             d.Sensors = names(d).Distinct().Select(n => db.DeviceSensor.FirstOrDefault(s => s.DeviceCode == d.Code && s.Name == n) ?? new DeviceSensor { DeviceCode = d.Code, Name = n }).ToList();
         return page;
