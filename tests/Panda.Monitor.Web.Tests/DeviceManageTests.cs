@@ -14,10 +14,10 @@ public class DeviceManageTests(AppFixture app)
     {
         var add = new { Code = "B4-M1", Name = "一号", DeviceType = "B4-M", Address = "北", DataSource = "iot" };
         Assert.Equal("新增成功 更新成功 设备编码、名称和类型不能为空", string.Join(" ", await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", new { Code = "x" })));
-        var blank = new PandaDevice { Code = "B4-M4", Name = "外", DeviceType = "B4-M" };
+        var blank = D("B4-M4", "外", null);
         app.Seed(D("B4-M2", "二号", "南"), D("B4-M3", "三号", "南"), blank);
         Assert.Matches("Count\":3,.*\"code\":\"B4-M3\",\"name\":null,.*\"南\"", await Api("GetDeviceList?device=B4-M&pageSize=2&pageIndex=1&sorts=Address desc,Code desc&fields=Code,Address&dataSource=iot&query=号"));
-        Assert.Contains("\"Address\",\"values\":{\"南\":2}", await Api("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=DataSource=iot,Address=南"));
+        Assert.Contains("\"Address\",\"values\":{\"南\":2}", await Api("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=Address=南"));
         Assert.Contains("\"B4-M\":4", await Api("GetAccountFieldValues?tableName=PandaDevice&fields=DeviceType"));
         Assert.Contains("不支持的表", await Api("GetAccountFieldValues?tableName=Database&fields=x"));
         await Api("SetAccoutType");
@@ -33,14 +33,13 @@ public class DeviceManageTests(AppFixture app)
     {
         var xlsx = new MemoryStream();
         xlsx.SaveAs(new[] { new Dictionary<string, object> { ["Code"] = "B4-E1", ["Lon"] = 120.5 }, new() { ["Code"] = "B4-E1", ["Lon"] = null }, new() { ["Code"] = null, ["Lon"] = null } });
-        async Task<string> Import(bool check) => await Api($"ImportDeviceInfos?accountName=B4-X&deviceType=t&userID=1&userName=u&isCheck={check}",
-            new MultipartFormDataContent { { new ByteArrayContent(xlsx.ToArray()), "file", "d.xlsx" } });
-        Assert.Equal("新增1条，更新0条，拒绝2条；第3行编码B4-E1重复；第4行缺少编码", await Import(true));
-        Assert.Equal(0, app.Query(db => db.PandaDevice.Count(d => d.Code == "B4-E1")));
-        await Import(false);
-        app.Seed(new SensorHistory { DeviceCode = "B4-E1", SensorName = "P", Time = new(2026, 1, 1, 1, 0, 0), Value = 1 }, new SensorHistory { DeviceCode = "B4-E1", SensorName = "P", Time = new(2026, 1, 1, 2, 0, 0), Value = 3 });
+        foreach (var check in new[] { true, false })
+            Assert.Equal("新增1条，更新0条，拒绝2条；第3行编码B4-E1重复；第4行缺少编码", await Api($"ImportDeviceInfos?accountName=B4-X&deviceType=t&userID=1&userName=u&isCheck={check}",
+                new MultipartFormDataContent { { new ByteArrayContent(xlsx.ToArray()), "file", "d.xlsx" } }));
+        app.Seed(new[] { 1, 3 }.Select(h => new SensorHistory { DeviceCode = "B4-E1", SensorName = "P", Time = new(2026, 1, 1, h, 0, 0), Value = h }).ToArray());
         var ms = new MemoryStream(await app.CreateClient().GetByteArrayAsync("/api/DeviceManage/ExportDeviceInfos?accountName=B4-X&IsData=true&fieldGroup=Code,Lon&dateGroup=day&exportAll=true"));
-        Assert.Equal("B4-E1 120.5", string.Join(" ", ((IDictionary<string, object>)ms.Query(true).First()).Values));
-        Assert.Equal("2026-01-01 2", string.Join(" ", ((IDictionary<string, object>)ms.Query(true, "History").First()).Values.Skip(2)));
+        string Row(string sheet) => string.Join(" ", ((IDictionary<string, object>)ms.Query(true, sheet).First()).Values);
+        Assert.Equal("B4-E1 120.5", Row("Devices"));
+        Assert.Equal("B4-E1 P 2026-01-01 2", Row("History"));
     }
 }

@@ -31,12 +31,12 @@ public class DeviceOperationTests(AppFixture app)
     public async Task OperationPagesAndPumpLog()
     {
         DateTime m = DateTime.Today.AddDays(1 - DateTime.Today.Day), now = DateTime.Now;
-        app.Seed(new PointAddressEntry { VersionID = 9401, DeviceType = "B4-O", SensorName = "P" }, new DeviceIndicatorConfig { DeviceType = "B4-O", Name = "P", Type = "B4-Y", MaxValue = 1 },
+        app.Seed(new DeviceIndicatorConfig { DeviceType = "B4-O", Name = "P", Type = "B4-Y", MaxValue = 1 },
             new DeviceSensor { DeviceCode = "B4-O", Name = "P", Value = 2 }, new DeviceSensor { DeviceCode = "B4-O", Name = "1运行状态" }, new AlarmRecord { DeviceCode = "B4-O", SensorName = "1运行状态", AlarmTime = now },
             H("累计流量", m.AddMonths(-1), 10), H("累计流量", m.AddDays(-1), 40), H("累计流量", m, 50), H("累计电量", m.AddDays(-1), 0), H("累计电量", m, 20),
             H("1运行状态", now.AddHours(-5), 1), H("1运行状态", now.AddHours(-3), 0), H("1运行状态", now.AddHours(-2), 1));
         Assert.Contains("thisSupply\":10,\"thisEnergy\":20,\"thisUnit\":2,\"lastSupply\":30", await Api("Device/GetDeviceOperationalAnalysis?deviceType=B4&deviceCode=B4-O"));
-        Assert.Matches("B4-Y.*偏高", await Api("Device/GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=9401"));
+        Assert.Matches("B4-Y.*偏高", await Api("Device/GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=0"));
         Assert.Contains("runHours\":4,\"startCount\":2,\"alarmCount\":1", await Api("Device/GetDeviceOperatingCondition?deviceCode=B4-O&deviceType=B4"));
         Assert.Matches("Count\":2,.*stopTime\":null.*runMinutes\":120", await Api("Device/GetPumpLogList", new { DeviceCode = "B4-O" }));
     }

@@ -86,10 +86,10 @@ public partial class DeviceService
     public async Task<JSONResult.Status> UpdateStationAttribute(StationAttribute data)
     {
         var device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == data.DeviceCode);
-        if (device == null) return new JSONResult.Status { statusCode = "0001", errMsg = $"设备{data.DeviceCode}不存在" };
+        if (device == null) return new() { statusCode = "0001", errMsg = $"设备{data.DeviceCode}不存在" };
         foreach (var f in data.Fields ?? new()) DeviceFields.Set(device, DeviceFields.Field(f.Key), f.Value);
         await _db.SaveChangesAsync();
-        return new JSONResult.Status();
+        return new();
     }
 
     public async Task<List<NoticeModel>> GetNoticeList() => (await _db.Notice.OrderByDescending(n => n.Time).Select(n => new { n, Count = _db.NoticeRead.Count(r => r.NoticeID == n.ID) }).ToListAsync())
@@ -97,7 +97,6 @@ public partial class DeviceService
 
     public async Task<NoticeInfo> GetNoticeInfo(int id, int userId)
     {
-        if (await _db.Notice.FindAsync(id) == null) throw new Exception("公告不存在");
         if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId)) await _db.Save(new NoticeRead { NoticeID = id, UserID = userId });
         return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
     }

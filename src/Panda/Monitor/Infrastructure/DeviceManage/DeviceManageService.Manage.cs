@@ -77,8 +77,8 @@ public partial class DeviceManageService
     public async Task<List<AbnormalDevice>> CheckDeviceList(string device, string fields)
     {
         var devices = await _db.PandaDevice.Where(d => d.DeviceType == device).ToListAsync();
-        return DeviceFields.List(fields).SelectMany(p => devices.GroupBy(d => p.GetValue(d)?.ToString()).Where(g => string.IsNullOrWhiteSpace(g.Key) || g.Count() > 1)
-            .SelectMany(g => g.Select(d => new AbnormalDevice { ID = d.ID, Code = d.Code, Field = p.Name, Value = g.Key, Problem = string.IsNullOrWhiteSpace(g.Key) ? "空值" : "重复" }))).ToList();
+        return DeviceFields.List(fields).SelectMany(p => devices.GroupBy(d => p.GetValue(d)?.ToString()).SelectMany(g => g.Select(d => new AbnormalDevice
+            { ID = d.ID, Code = d.Code, Field = p.Name, Value = g.Key, Problem = string.IsNullOrWhiteSpace(g.Key) ? "空值" : g.Count() > 1 ? "重复" : null }))).Where(a => a.Problem != null).ToList();
     }
 
     public async Task FixDeviceInfo(List<AbnormalDevice> data)
@@ -104,7 +104,7 @@ public partial class DeviceManageService
         var set = typeof(BaseDBContext).GetProperty(tableName);
         if (set?.GetValue(_db) is not IEnumerable<object> rows) throw new Exception($"不支持的表{tableName}");
         var type = set.PropertyType.GenericTypeArguments[0];
-        return Task.FromResult(Count(rows.ToList(), fields.Split(',').Select(f => type.GetProperty(f.Trim()) ?? throw new Exception($"未知字段{f}"))));
+        return Task.FromResult(Count(rows.ToList(), Split(fields).Select(f => type.GetProperty(f) ?? throw new Exception($"未知字段{f}"))));
     }
 
     private static List<FieldValues> Count(IEnumerable<object> rows, IEnumerable<PropertyInfo> props) =>
