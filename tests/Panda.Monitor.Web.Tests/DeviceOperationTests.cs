@@ -28,10 +28,11 @@ public class DeviceOperationTests(AppFixture app)
     }
 
     [Fact]
-    public async Task OperationPagesAndPumpLog()
+    public async Task OperationPagesPumpAndTriggerLogs()
     {
         DateTime m = DateTime.Today.AddDays(1 - DateTime.Today.Day), now = DateTime.Now;
-        app.Seed(new DeviceIndicatorConfig { DeviceType = "B4-O", Name = "P", Type = "B4-Y", MaxValue = 1 },
+        app.Seed(new PandaDevice { Code = "B4-O", DeviceType = "B4-O" }, new DeviceIndicatorConfig { DeviceType = "B4-O", Name = "P", Type = "B4-Y", MaxValue = 1 },
+            new DeviceIndicatorConfig { DeviceType = "B4-O", Name = "1运行状态", Type = "状态" },
             new DeviceSensor { DeviceCode = "B4-O", Name = "P", Value = 2 }, new DeviceSensor { DeviceCode = "B4-O", Name = "1运行状态" }, new AlarmRecord { DeviceCode = "B4-O", SensorName = "1运行状态", AlarmTime = now },
             H("累计流量", m.AddMonths(-1), 10), H("累计流量", m.AddDays(-1), 40), H("累计流量", m, 50), H("累计电量", m.AddDays(-1), 0), H("累计电量", m, 20),
             H("1运行状态", now.AddHours(-5), 1), H("1运行状态", now.AddHours(-3), 0), H("1运行状态", now.AddHours(-2), 1));
@@ -39,6 +40,8 @@ public class DeviceOperationTests(AppFixture app)
         Assert.Matches("B4-Y.*偏高", await Api("Device/GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=0"));
         Assert.Contains("runHours\":4,\"startCount\":2,\"alarmCount\":1", await Api("Device/GetDeviceOperatingCondition?deviceCode=B4-O&deviceType=B4"));
         Assert.Matches("Count\":2,.*stopTime\":null.*runMinutes\":120", await Api("Device/GetPumpLogList", new { DeviceCode = "B4-O" }));
+        Assert.Contains("\"name\":\"1运行状态\"", await Api("Device/GetTriggerIndicator?deviceType=B4-O"));
+        Assert.Matches("Count\":2,.*lastValue\":1,.*\"value\":0", await Api("Device/GetTiggerLog", new { DeviceType = "B4-O" }));
     }
 
     [Fact]
@@ -56,14 +59,5 @@ public class DeviceOperationTests(AppFixture app)
         Assert.Matches($"\"id\":{n.ID},[^}}]*\"readCount\":2", await Api("Device/GetNoticeList"));
         foreach (var menu in new[] { "a", "c" }) await Api("Device/SetUserMenuList", new { UserId = 9401, Menus = menu });
         Assert.Contains("\"menus\":\"c\"", await Api("Device/GetUserMenuList?userId=9401"));
-    }
-
-    [Fact]
-    public async Task TriggerLogListsEachValueChange()
-    {
-        app.Seed(new PandaDevice { Code = "B4-T", DeviceType = "B4-G" }, new DeviceIndicatorConfig { DeviceType = "B4-G", Name = "D", Type = "状态" });
-        app.Seed(new[] { 0, 0, 1, 0 }.Select((v, i) => H("D", DateTime.Now.AddHours(i - 4), v, "B4-T")).ToArray());
-        Assert.Contains("\"name\":\"D\"", await Api("Device/GetTriggerIndicator?deviceType=B4-G"));
-        Assert.Matches("Count\":2,.*lastValue\":1,.*\"value\":0", await Api("Device/GetTiggerLog", new { DeviceType = "B4-G" }));
     }
 }

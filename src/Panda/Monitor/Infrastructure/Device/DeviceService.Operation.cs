@@ -1,5 +1,3 @@
-using System.Linq.Expressions;
-
 namespace Panda.Monitor.Infrastructure;
 
 public partial class DeviceService
@@ -16,7 +14,7 @@ public partial class DeviceService
     public async Task<AuthTotal> GetDeviceAuthTotal(bool IsUser, int UserId)
     {
         var rights = IsUser ? IOTPlatformService.Rights(_db, UserId) : _db.ControllerConf.Where(c => c.GroupID == UserId);
-        var types = await _db.PandaDevice.Where(d => rights.Any(r => r.DeviceCode == d.Code)).GroupBy(d => d.DeviceType).Select(g => new { g.Key, N = g.Count() }).ToDictionaryAsync(g => g.Key, g => g.N);
+        var types = (await _db.PandaDevice.Where(d => rights.Any(r => r.DeviceCode == d.Code)).ToListAsync()).CountBy(d => d.DeviceType).ToDictionary();
         return new AuthTotal { Total = types.Values.Sum(), Types = types };
     }
 
@@ -111,14 +109,14 @@ public partial class DeviceService
     public async Task<UserMenuModel> GetUserMenuList(int userId) => await _db.UserMenu.FirstOrDefaultAsync(m => m.UserId == userId) ?? new UserMenuModel { UserId = userId };
 
     public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
-        (await Logged(s, h => h.SensorName.Contains("运行状态"))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
+        (await Logged(s, _db.SensorHistory.Where(h => h.SensorName.Contains("运行状态")))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
 
     private static (DateTime?, DateTime?) Span(OperationLogSearch s) => (DateTime.TryParse(s.StartTime, out var f) ? f : null, DateTime.TryParse(s.EndTime, out var t) ? t : null);
 
-    private async Task<List<SensorHistory>> Logged(PumpLogSearch s, Expression<Func<SensorHistory, bool>> which)
+    private async Task<List<SensorHistory>> Logged(PumpLogSearch s, IQueryable<SensorHistory> rows)
     {
         var (from, to) = Span(s);
-        return await _db.SensorHistory.Where(which).Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
+        return await rows.Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
             && (s.DeviceType == null || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
     }
 
@@ -136,7 +134,7 @@ public partial class DeviceService
     public async Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
     {
         var names = Triggers(s.DeviceType).Select(c => c.Name);
-        return (await Logged(s, h => names.Contains(h.SensorName))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(g => g.Zip(g.Skip(1)))
+        return (await Logged(s, _db.SensorHistory.Where(h => names.Contains(h.SensorName)))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(g => g.Zip(g.Skip(1)))
             .Where(p => p.First.Value != p.Second.Value).Select(p => p.Second.As<DeviceRunLogs>().With(x => x.LastValue = p.First.Value)).OrderByDescending(x => x.Time).ToPagedList(s.PageIndex, s.PageSize);
     }
 }

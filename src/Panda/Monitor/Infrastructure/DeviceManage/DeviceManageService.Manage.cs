@@ -77,8 +77,12 @@ public partial class DeviceManageService
     public async Task<List<AbnormalDevice>> CheckDeviceList(string device, string fields)
     {
         var devices = await _db.PandaDevice.Where(d => d.DeviceType == device).ToListAsync();
-        return DeviceFields.List(fields).SelectMany(p => devices.GroupBy(d => p.GetValue(d)?.ToString()).SelectMany(g => g.Select(d => new AbnormalDevice
-            { ID = d.ID, Code = d.Code, Field = p.Name, Value = g.Key, Problem = string.IsNullOrWhiteSpace(g.Key) ? "空值" : g.Count() > 1 ? "重复" : null }))).Where(a => a.Problem != null).ToList();
+        return (from p in DeviceFields.List(fields)
+                from g in devices.GroupBy(d => p.GetValue(d)?.ToString())
+                let problem = string.IsNullOrWhiteSpace(g.Key) ? "空值" : g.Count() > 1 ? "重复" : null
+                where problem != null
+                from d in g
+                select new AbnormalDevice { ID = d.ID, Code = d.Code, Field = p.Name, Value = g.Key, Problem = problem }).ToList();
     }
 
     public async Task FixDeviceInfo(List<AbnormalDevice> data)
@@ -108,7 +112,7 @@ public partial class DeviceManageService
     }
 
     private static List<FieldValues> Count(IEnumerable<object> rows, IEnumerable<PropertyInfo> props) =>
-        props.Select(p => new FieldValues { Field = p.Name, Values = rows.GroupBy(r => p.GetValue(r)?.ToString() ?? "").ToDictionary(g => g.Key, g => g.Count()) }).ToList();
+        props.Select(p => new FieldValues { Field = p.Name, Values = rows.CountBy(r => p.GetValue(r)?.ToString() ?? "").ToDictionary() }).ToList();
 
     public async Task SetAccoutType()
     {
