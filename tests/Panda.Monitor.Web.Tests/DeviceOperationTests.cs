@@ -10,7 +10,7 @@ public class DeviceOperationTests(AppFixture app)
         return await (await (body == null ? c.GetAsync("/api/" + url) : c.PostAsJsonAsync("/api/" + url, body))).Content.ReadAsStringAsync();
     }
 
-    static SensorHistory H(string n, DateTime t, double v, string c = "B4-O") => new() { DeviceCode = c, SensorName = n, Time = t, Value = v };
+    static SensorHistory H(string n, DateTime t, double v) => new() { DeviceCode = "B4-O", SensorName = n, Time = t, Value = v };
 
     [Fact]
     public async Task ControlRightsListsTotalsAndLog()
@@ -47,11 +47,11 @@ public class DeviceOperationTests(AppFixture app)
     [Fact]
     public async Task FaultsLifeCycleLedgerNoticesAndMenus()
     {
-        DeviceLifeCycle E(string t, int d) => new() { DeviceCode = "B4-F", Type = t, Time = new DateTime(2026, 1, d), Content = "B4-" + d };
+        DeviceLifeCycle E(string t, int d) => new() { DeviceCode = "B4-F", Type = t, Time = new DateTime(2026, 1, d) };
         var n = new NoticeModel { Title = "B4-N" };
         app.Seed(n, new PandaDevice { Code = "B4-F" }, E("安装", 1), E("维修", 3), E("保养", 5), E("维修", 9), new AlarmRecord { DeviceCode = "B4-F", AlarmTime = new DateTime(2026, 1, 4) });
         Assert.Contains("alarmCount\":1,\"repairCount\":1,\"maintainCount\":1", await Api("Device/GetFaultRepairMaintenance?deviceCode=B4-F&startDate=2026-01-02&endDate=2026-01-06"));
-        Assert.Matches("B4-9.*B4-5.*B4-3.*B4-1", await Api("Device/GetDeviceLifeCycleList?deviceCode=B4-F"));
+        Assert.Matches("01-09.*01-05.*01-03.*01-01", await Api("Device/GetDeviceLifeCycleList?deviceCode=B4-F"));
         Assert.Contains("0001", await Api("Device/UpdateStationAttribute", new { DeviceCode = "B4-none" }));
         await Api("Device/UpdateStationAttribute", new { DeviceCode = "B4-F", Fields = new { Lon = "120.5" } });
         Assert.Equal(120.5, app.Query(db => db.PandaDevice.First(d => d.Code == "B4-F").Lon));

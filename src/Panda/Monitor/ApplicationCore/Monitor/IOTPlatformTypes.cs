@@ -13,12 +13,10 @@ public class TypeInfo
 
 public class ControllerRole : ControllerConf { }
 
-public class ControllerConf
+public class ControllerConf : DeviceRow
 {
-    public int ID { get; set; }
     public int? GroupID { get; set; }
     public int? UserID { get; set; }
-    public string DeviceCode { get; set; }
     public string SensorName { get; set; }
     public string CreatPeople { get; set; }
     public string EditPeople { get; set; }
