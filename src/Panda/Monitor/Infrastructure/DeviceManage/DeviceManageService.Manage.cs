@@ -37,9 +37,8 @@ public partial class DeviceManageService
         var sheets = new Dictionary<string, object> { ["Devices"] = devices.Select(d => props.ToDictionary(p => p.Name, p => p.GetValue(d))).ToList() };
         if (IsData)
         {
-            var codes = devices.Select(d => d.Code).ToList();
             var format = dateGroup == "hour" ? "yyyy-MM-dd HH:00" : dateGroup == "month" ? "yyyy-MM" : "yyyy-MM-dd";
-            sheets["History"] = (await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && !(h.Time < timeFrom) && !(h.Time > timeTo)).ToListAsync())
+            sheets["History"] = (await _db.His(devices.Select(d => d.Code), null, timeFrom ?? DateTime.MinValue, timeTo ?? DateTime.MaxValue).ToListAsync())
                 .GroupBy(h => (h.DeviceCode, h.SensorName, Time: h.Time.ToString(format))).OrderBy(g => g.Key)
                 .Select(g => new { g.Key.DeviceCode, g.Key.SensorName, g.Key.Time, Value = g.Average(h => h.Value) }).ToList();
         }
