@@ -50,7 +50,7 @@ public partial class DeviceManageService
 
     public async Task<string> ImportDeviceInfos(string deviceType, string accountName, Stream file, string userID, string userName, string importGroup, bool isCheck)
     {
-        var known = await _db.PandaDevice.Select(d => d.Code).ToListAsync();
+        var known = (await _db.PandaDevice.Select(d => d.Code).ToListAsync()).ToHashSet();
         var seen = new HashSet<string>();
         var refused = new List<string>();
         var line = 1;
