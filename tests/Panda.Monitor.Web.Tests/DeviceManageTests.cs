@@ -12,7 +12,7 @@ public class DeviceManageTests(AppFixture app)
     [Fact]
     public async Task AddUpdateListChecksAndLedgers()
     {
-        var add = new { Code = "B4-M1", Name = "一号", DeviceType = "B4-M", Address = "北", DataSource = "iot" };
+        var add = D("B4-M1", "一号", "北");
         Assert.Equal("新增成功 更新成功 设备编码、名称和类型不能为空", string.Join(" ", await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", add), await Api("AddOrUpdatePandaDevice", new { Code = "x" })));
         var blank = D("B4-M4", "外", null);
         app.Seed(D("B4-M2", "二号", "南"), D("B4-M3", "三号", "南"), blank);
