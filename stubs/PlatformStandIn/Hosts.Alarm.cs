@@ -1,6 +1,4 @@
-// Stands in for the IoT platform's alarm side: the alarm listeners it runs (one per alarm setting it was sent)
-// and its alarm mode (whether the platform, not the program's database job, raises alarms). Alarm mode only
-// starts while at least one listener is registered.
+// IoT platform alarm side: one listener per alarm setting; alarm mode starts only while a listener exists.
 using System.Collections.Concurrent;
 using System.Text.Json;
 

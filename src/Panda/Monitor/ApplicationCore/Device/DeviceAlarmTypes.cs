@@ -38,14 +38,18 @@ public class AlarmSchemeSearch
     public string SensorName { get; set; }
 }
 
-public class AlarmRealTimeSearch
+public class AlarmSensorNameSearch
 {
     public string DeviceTypes { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+}
+
+public class AlarmRealTimeSearch : AlarmSensorNameSearch
+{
     public List<string> DeviceCodes { get; set; }
     public string QueryInfo { get; set; }
     public int? Level { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
     public int PageIndex { get; set; }
     public int PageSize { get; set; }
 }
@@ -54,11 +58,4 @@ public class AlarmHistorySearch : AlarmRealTimeSearch
 {
     public string StartTime { get; set; }
     public string EndTime { get; set; }
-}
-
-public class AlarmSensorNameSearch
-{
-    public string DeviceTypes { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
 }

@@ -1,11 +1,9 @@
 using System.Threading;
-using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace Panda.Monitor.Infrastructure;
 
-// 数据库报警任务：每10秒以启用的策略检查全部实时值；Trigger：写入实时值时即检查
 public class AlarmJob(IServiceScopeFactory scopes) : BackgroundService
 {
     public static bool Running, Trigger = true;
@@ -16,30 +14,16 @@ public class AlarmJob(IServiceScopeFactory scopes) : BackgroundService
         (_scopes, Running) = (scopes, true);
         using var timer = new PeriodicTimer(TimeSpan.FromSeconds(10));
         while (await timer.WaitForNextTickAsync(token))
-            try { if (Running) Check(db => db.DeviceSensor.AsNoTracking().ToList()); } catch (Exception) { }
+            try { if (Running) Check(null); } catch (Exception) { }
     }
 
-    public static void Check(Func<BaseDBContext, List<DeviceSensor>> sensors)
+    public static void Check(List<DeviceSensor> sensors)
     {
         using var scope = _scopes.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<BaseDBContext>();
-        db.CheckAlarms(sensors(db));
+        scope.ServiceProvider.GetRequiredService<BaseDBContext>().CheckAlarms(sensors);
     }
 }
 
-public class AlarmTrigger : SaveChangesInterceptor
-{
-    public override int SavedChanges(SaveChangesCompletedEventData data, int result)
-    {
-        var sensors = data.Context.ChangeTracker.Entries<DeviceSensor>().Select(e => e.Entity).ToList();
-        if (AlarmJob.Trigger && sensors.Count > 0) AlarmJob.Check(db => sensors);
-        return result;
-    }
-
-    public override ValueTask<int> SavedChangesAsync(SaveChangesCompletedEventData data, int result, CancellationToken token = default) => new(SavedChanges(data, result));
-}
-
-// 报警规则（启用的策略）与报警查询
 public static class AlarmRules
 {
     public static string[] Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -48,33 +32,43 @@ public static class AlarmRules
 
     public static string LevelText(int level) => level switch { 0 => "正常", 1 => "低风险", 2 => "中风险", _ => "高风险" };
 
-    // 逗号分隔的筛选值，空或含“全部”时不筛选
-    public static string[] Pick(string s) => Split(s).Contains("全部") ? Array.Empty<string>() : Split(s);
+    // 含“全部”时不筛选
+    public static string[] Pick(string s) => Split(s).Contains("全部") ? [] : Split(s);
 
-    // 权限内的报警；current：true未结束，false已结束，null全部
-    public static IQueryable<AlarmRecord> Alarms(this BaseDBContext db, int userID, bool userAccess, bool? current, DateTime? from = null, DateTime? to = null, string deviceTypes = null)
+    public static T With<T>(this object row, Action<T> set) where T : new()
+    {
+        var t = row.As<T>();
+        set(t);
+        return t;
+    }
+
+    public static IQueryable<PandaDevice> Devices(this BaseDBContext db, int userID, bool userAccess, string deviceTypes)
     {
         var types = Pick(deviceTypes);
-        var codes = db.VisibleDevices(userID, userAccess).Select(d => d.Code);
+        return db.VisibleDevices(userID, userAccess).Where(d => types.Length == 0 || types.Contains(d.DeviceType));
+    }
+
+    // current: true open, false ended, null all
+    public static IQueryable<AlarmRecord> Alarms(this BaseDBContext db, int userID, bool userAccess, bool? current, DateTime? from = null, DateTime? to = null, string deviceTypes = null)
+    {
+        var codes = db.Devices(userID, userAccess, deviceTypes).Select(d => d.Code);
         return db.AlarmRecord.Where(a => codes.Contains(a.DeviceCode) && (current != true || a.EndTime == null) && (current != false || a.EndTime != null)
-            && (from == null || a.AlarmTime >= from) && (to == null || a.AlarmTime <= to) && (types.Length == 0 || types.Contains(a.DeviceType)));
+            && (from == null || a.AlarmTime >= from) && (to == null || a.AlarmTime <= to));
     }
 
     public static bool Out(this AlarmInfoDetail r, double? v) => v > r.UpperLimit || v < r.LowerLimit;
 
-    public static List<(AlarmSchem S, SensorAlarmInfo R)> Started(this BaseDBContext db) => (from s in db.AlarmSchem
-        join d in db.AlarmInfoDetail on s.ID equals d.SchemeID
-        where s.State
-        select new { s, r = new SensorAlarmInfo { ID = d.ID, SchemeID = s.ID, SchemeName = s.Name, SensorName = d.SensorName, TagName = d.TagName, UpperLimit = d.UpperLimit, LowerLimit = d.LowerLimit, Level = d.Level, AlarmType = d.AlarmType, Message = d.Message } })
-        .AsEnumerable().Select(x => (x.s, x.r)).ToList();
+    public static List<(AlarmSchem S, SensorAlarmInfo R)> Started(this BaseDBContext db) =>
+        (from s in db.AlarmSchem join d in db.AlarmInfoDetail on s.ID equals d.SchemeID where s.State select new { s, d }).AsEnumerable()
+        .Select(x => (x.s, x.d.With<SensorAlarmInfo>(r => r.SchemeName = x.s.Name))).ToList();
 
-    // 覆盖设备的规则：同设备类型，策略未限设备与分组，或列出该设备或其所在分组
-    public static List<(string Code, AlarmSchem S, SensorAlarmInfo R)> Rules(this BaseDBContext db, IEnumerable<string> codes)
+    // 规则覆盖同类型设备：策略未限设备与分组，或列出该设备或其所在分组
+    public static List<(string Code, AlarmSchem S, SensorAlarmInfo R)> Rules(this BaseDBContext db, string[] codes)
     {
-        var list = codes.Distinct().ToList();
-        var groups = (from g in db.DeviceAccessGroup join d in db.DeviceAccessDevice on g.ID equals d.GroupID where list.Contains(d.DeviceCode) select new { g.Name, d.DeviceCode }).ToList();
+        var devices = db.PandaDevice.Where(d => codes.Contains(d.Code)).ToList();
+        var groups = (from g in db.DeviceAccessGroup join d in db.DeviceAccessDevice on g.ID equals d.GroupID where codes.Contains(d.DeviceCode) select new { g.Name, d.DeviceCode }).ToList();
         return (from x in db.Started()
-                from p in db.PandaDevice.Where(d => list.Contains(d.Code)).ToList()
+                from p in devices
                 let c = Split(x.S.DeviceCodes)
                 let n = Split(x.S.GroupNames)
                 where x.S.DeviceType == p.DeviceType && (c.Length + n.Length == 0 || c.Contains(p.Code) || groups.Any(g => g.DeviceCode == p.Code && n.Contains(g.Name)))
@@ -83,14 +77,14 @@ public static class AlarmRules
 
     public static void CheckAlarms(this BaseDBContext db, List<DeviceSensor> sensors)
     {
-        var rules = db.Rules(sensors.Select(s => s.DeviceCode));
-        var codes = sensors.Select(s => s.DeviceCode).ToList();
-        var open = db.AlarmRecord.Where(a => a.EndTime == null && codes.Contains(a.DeviceCode)).ToList();
+        sensors ??= db.DeviceSensor.AsNoTracking().ToList();
+        var rules = db.Rules(sensors.Select(s => s.DeviceCode).ToArray());
+        var open = db.AlarmRecord.Where(a => a.EndTime == null).ToList();
         foreach (var s in sensors)
         {
             var own = rules.FindAll(r => r.Code == s.DeviceCode && r.R.SensorName == s.Name);
             var (_, sc, r) = own.Where(r => r.R.Out(s.Value)).OrderBy(r => -r.R.Level).FirstOrDefault();
-            var alarm = open.FirstOrDefault(a => a.DeviceCode == s.DeviceCode && a.SensorName == s.Name);
+            var alarm = open.Find(a => a.DeviceCode == s.DeviceCode && a.SensorName == s.Name);
             if (alarm != null && r == null && own.Count > 0) alarm.EndTime = DateTime.Now;
             if (alarm == null && r != null)
                 db.AlarmRecord.Add(new AlarmRecord { DeviceCode = s.DeviceCode, DeviceType = sc.DeviceType, SensorName = s.Name, Level = r.Level, Type = r.AlarmType ?? sc.AlarmType, Content = r.Message ?? s.Name + "超限", Value = s.Value, AlarmTime = DateTime.Now });

@@ -30,7 +30,7 @@ public partial class AlarmService
 
     private static double Rate(int part, int whole) => whole == 0 ? 0 : Math.Round(100.0 * part / whole, 2);
 
-    // 按key分组：数量、占比、用得最多的反馈
+    // Content: the most used feedback
     private static List<AlarmFaultModel> Group<T>(List<AlarmRecord> list, Func<AlarmRecord, T> key, Func<T, string> name) => list.GroupBy(key).Select(g => new AlarmFaultModel { Code = g.Key.ToString(),
         Name = name(g.Key), Count = g.Count(), Rate = Rate(g.Count(), list.Count), Content = g.Where(a => a.FeedBack != null).GroupBy(a => a.FeedBack).MaxBy(f => f.Count())?.Key }).OrderByDescending(m => m.Count).ToList();
 
@@ -75,8 +75,7 @@ public partial class AlarmService
         return Group(faults, a => a.DeviceCode, c => names[c]);
     }
 
-    private Task<List<string>> Stations(string deviceType, int userID, bool userAccess) =>
-        _db.VisibleDevices(userID, userAccess).Where(d => Pick(deviceType).Length == 0 || Pick(deviceType).Contains(d.DeviceType)).Select(d => d.Code).ToListAsync();
+    private Task<List<string>> Stations(string deviceType, int userID, bool userAccess) => _db.Devices(userID, userAccess, deviceType).Select(d => d.Code).ToListAsync();
 
     public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskFactor(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
@@ -86,7 +85,7 @@ public partial class AlarmService
             .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) }).ToList();
     }
 
-    // 评分0-100：处置率、处置时效（100减平均处置小时数/24*100）、在线率、重复率；综合分为前三者与100减重复率的均值
+    // HandleTime: 100 less the mean handling hours as a share of a day; Score counts 100 less RepeatRate
     public async Task<Evaluation> GetCapabilityEvaluation(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
         var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);

@@ -6,30 +6,22 @@ namespace Panda.Monitor.Infrastructure;
 
 public partial class AlarmService
 {
-    private async Task<T> Save<T>(T row)
+    public async Task<int> InsertAlarmSchemeName(AlarmSchem schem)
     {
-        _db.Update(row);
-        await _db.SaveChangesAsync();
-        return row;
+        await _db.Save(schem);
+        return schem.ID;
     }
 
-    public async Task<int> InsertAlarmSchemeName(AlarmSchem schem) => (await Save(schem)).ID;
-
-    public Task SaveAlarmInfoDetail(AlarmInfoDetail detail) => Save(detail);
+    public Task SaveAlarmInfoDetail(AlarmInfoDetail detail) => _db.Save(detail);
 
     public async Task<string> UpdateAlarmInfoDetail(AlarmInfoDetail detail)
     {
         if (!await _db.AlarmInfoDetail.AnyAsync(d => d.ID == detail.ID)) return "报警策略明细不存在";
-        await Save(detail);
+        await _db.Save(detail);
         return "修改成功";
     }
 
-    public async Task DeleteAlarmScheme(int id)
-    {
-        _db.RemoveRange(_db.AlarmInfoDetail.Where(d => d.SchemeID == id));
-        _db.RemoveRange(_db.AlarmSchem.Where(s => s.ID == id));
-        await _db.SaveChangesAsync();
-    }
+    public Task DeleteAlarmScheme(int id) => _db.RemoveWhere(_db.AlarmInfoDetail.Where(d => d.SchemeID == id), _db.AlarmSchem.Where(s => s.ID == id));
 
     public Task StopAlarmScheme(int id) => State(id, false);
 
@@ -43,7 +35,7 @@ public partial class AlarmService
         var details = await _db.AlarmInfoDetail.ToListAsync();
         return (await _db.AlarmSchem.Where(s => (deviceType == null || s.DeviceType == deviceType) && (alarmType == null || s.AlarmType == alarmType) && (name == null || s.Name.Contains(name))).ToListAsync())
             .Where(s => (codes.Length == 0 || Split(s.DeviceCodes).Intersect(codes).Any()) && (groups.Length == 0 || Split(s.GroupNames).Intersect(groups).Any()))
-            .Select(s => new AlarmSchemeInfo { ID = s.ID, Name = s.Name, DeviceType = s.DeviceType, AlarmType = s.AlarmType, DeviceCodes = s.DeviceCodes, GroupNames = s.GroupNames, State = s.State, Details = details.FindAll(d => d.SchemeID == s.ID) }).ToList();
+            .Select(s => s.With<AlarmSchemeInfo>(i => i.Details = details.FindAll(d => d.SchemeID == s.ID)));
     }
 
     public Task<List<AlarmInfoDetail>> GetAlarmSchemeDetail(int id) => _db.AlarmInfoDetail.Where(d => d.SchemeID == id).ToListAsync();
@@ -52,12 +44,12 @@ public partial class AlarmService
         _db.DeviceSensor.Where(s => Split(model.DeviceCode).Contains(s.DeviceCode) && s.Name == model.IndexName && s.TagName != null).Select(s => s.TagName).Distinct().ToListAsync();
 
     public async Task<IEnumerable<SensorAlarmInfo>> GetSensorAlarmRule(string deviceCode, string indexName) =>
-        _db.Rules(new[] { deviceCode }).Where(x => x.R.SensorName == indexName).Select(x => x.R);
+        _db.Rules([deviceCode]).Where(x => x.R.SensorName == indexName).Select(x => x.R);
 
     public async Task<List<AlarmReturnInfo>> GetDeviceAlarmRule(string deviceType) => _db.Started().Where(x => deviceType == null || x.S.DeviceType == deviceType)
         .GroupBy(x => x.R.SensorName, x => x.R).Select(g => new AlarmReturnInfo { SensorName = g.Key, Rules = g.ToList() }).ToList();
 
-    // sensorIds为指标名称
+    // sensorIds: indicator names
     public async Task<double> GetSensorPassRate(string deviceCodes, string sensorIds, DateTime dateFrom, DateTime dateTo)
     {
         string[] codes = Split(deviceCodes), names = Split(sensorIds);
@@ -76,7 +68,7 @@ public partial class AlarmService
 
     public async Task AddAlarmFeedBack(int alertID, string userName, string words, bool IsTransWorkOrder)
     {
-        var a = await _db.AlarmRecord.FindAsync(alertID) ?? throw new Exception("报警不存在");
+        var a = await _db.AlarmRecord.FindAsync(alertID);
         (a.FeedBack, a.FeedBackUser, a.FeedBackTime) = (words, userName, DateTime.Now);
         if (IsTransWorkOrder) Order(a, userName);
         await _db.SaveChangesAsync();
@@ -110,9 +102,9 @@ public partial class AlarmService
 
     public Task<bool> IsIOTAlarm() => Iot<bool>(HttpMethod.Get, "mode");
 
-    public Task<bool> StartIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/true");
+    public Task<bool> StartIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/" + true);
 
-    public Task StopIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/false");
+    public Task StopIOTAlarm() => Iot<bool>(HttpMethod.Post, "mode/" + false);
 
     public async Task RegAlarmListener()
     {
@@ -123,7 +115,7 @@ public partial class AlarmService
 
     private async Task<T> Iot<T>(HttpMethod method, string path, object body = null)
     {
-        var response = await _httpClientFactory.CreateClient().SendAsync(new HttpRequestMessage(method, ConfigHelper.Get("IotPlatformUrl") + "/alarm/" + path) { Content = body == null ? null : JsonContent.Create(body) });
+        var response = await _httpClientFactory.CreateClient().SendAsync(new HttpRequestMessage(method, ConfigHelper.Get("IotPlatformUrl") + "/alarm/" + path) { Content = JsonContent.Create(body) });
         return await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<T>();
     }
 }

@@ -2,12 +2,15 @@ namespace Panda.Monitor.Infrastructure;
 
 public partial class BaseDBContext
 {
-    private static readonly AlarmTrigger _alarmTrigger = new AlarmTrigger();
-
     public DbSet<AlarmSchem> AlarmSchem { get; set; }
     public DbSet<AlarmInfoDetail> AlarmInfoDetail { get; set; }
     public DbSet<AlarmEvent> AlarmEvent { get; set; }
     public DbSet<RepairOrder> RepairOrder { get; set; }
 
-    protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder) => optionsBuilder.AddInterceptors(_alarmTrigger);
+    // AlarmJob.Trigger: saved current values are checked at once
+    protected override void OnConfiguring(DbContextOptionsBuilder options) => SavedChanges += (_, _) =>
+    {
+        var sensors = ChangeTracker.Entries<DeviceSensor>().Select(e => e.Entity).ToList();
+        if (AlarmJob.Trigger && sensors.Count > 0) AlarmJob.Check(sensors);
+    };
 }
