@@ -35,14 +35,7 @@ public static class AlarmRules
     // 含“全部”时不筛选
     public static string[] Pick(string s) => Split(s).Contains("全部") ? [] : Split(s);
 
-    public static T With<T>(this object row, Action<T> set) where T : new()
-    {
-        var t = row.As<T>();
-        set(t);
-        return t;
-    }
-
-    public static IQueryable<PandaDevice> Devices(this BaseDBContext db, int userID, bool userAccess, string deviceTypes)
+    public static IQueryable<PandaDevice> DevicesOfTypes(this BaseDBContext db, int userID, bool userAccess, string deviceTypes)
     {
         var types = Pick(deviceTypes);
         return db.VisibleDevices(userID, userAccess).Where(d => types.Length == 0 || types.Contains(d.DeviceType));
@@ -51,7 +44,7 @@ public static class AlarmRules
     // current: true open, false ended, null all
     public static IQueryable<AlarmRecord> Alarms(this BaseDBContext db, int userID, bool userAccess, bool? current, DateTime? from = null, DateTime? to = null, string deviceTypes = null)
     {
-        var codes = db.Devices(userID, userAccess, deviceTypes).Select(d => d.Code);
+        var codes = db.DevicesOfTypes(userID, userAccess, deviceTypes).Select(d => d.Code);
         return db.AlarmRecord.Where(a => codes.Contains(a.DeviceCode) && (current != true || a.EndTime == null) && (current != false || a.EndTime != null)
             && (from == null || a.AlarmTime >= from) && (to == null || a.AlarmTime <= to));
     }
@@ -60,7 +53,7 @@ public static class AlarmRules
 
     public static List<(AlarmSchem S, SensorAlarmInfo R)> Started(this BaseDBContext db) =>
         (from s in db.AlarmSchem join d in db.AlarmInfoDetail on s.ID equals d.SchemeID where s.State select new { s, d }).AsEnumerable()
-        .Select(x => (x.s, x.d.With<SensorAlarmInfo>(r => r.SchemeName = x.s.Name))).ToList();
+        .Select(x => (x.s, x.d.As<SensorAlarmInfo>().With(r => r.SchemeName = x.s.Name))).ToList();
 
     // 规则覆盖同类型设备：策略未限设备与分组，或列出该设备或其所在分组
     public static List<(string Code, AlarmSchem S, SensorAlarmInfo R)> Rules(this BaseDBContext db, string[] codes)

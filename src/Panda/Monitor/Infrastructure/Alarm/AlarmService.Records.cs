@@ -17,7 +17,7 @@ public partial class AlarmService
 
     public async Task<PagedList<AlarmRecord>> GetAlarmRealTimeV3(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess, bool isFocus, int pageIndex, int pageSize, string sortFields, string direction, bool isMarks, string name, bool isIgnoreAlertFeedBack)
     {
-        var focus = _db.Set<StationAttention>().Where(s => s.UserID == userID).Select(s => s.DeviceCode);
+        var focus = _db.StationAttention.Where(s => s.UserID == userID).Select(s => s.DeviceCode);
         var named = _db.PandaDevice.Where(d => d.Name.Contains(name)).Select(d => d.Code);
         var query = Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).Where(a => (!isFocus || focus.Contains(a.DeviceCode))
             && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
@@ -71,18 +71,15 @@ public partial class AlarmService
     public async Task<IEnumerable<AlarmFaultModel>> GetAlarmFaultRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
         var faults = (await Span(deviceType, dateFrom, dateTo, userID, userAccess)).Where(a => a.Type == "故障").ToList();
-        var names = await _db.PandaDevice.Where(d => faults.Select(a => a.DeviceCode).Contains(d.Code)).ToDictionaryAsync(d => d.Code, d => d.Name);
-        return Group(faults, a => a.DeviceCode, c => names[c]);
+        return Group(faults, a => a.DeviceCode, c => _db.PandaDevice.First(d => d.Code == c).Name);
     }
-
-    private Task<List<string>> Stations(string deviceType, int userID, bool userAccess) => _db.Devices(userID, userAccess, deviceType).Select(d => d.Code).ToListAsync();
 
     public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskFactor(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
         var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
-        int n = (await Stations(deviceType, userID, userAccess)).Count, all = list.Count, high = list.Count(a => a.Level >= 3);
+        int n = await _db.DevicesOfTypes(userID, userAccess, deviceType).CountAsync(), all = list.Count, high = list.Count(a => a.Level >= 3);
         return new[] { ("样本站点数", n, n), ("报警站点数", list.DistinctBy(a => a.DeviceCode).Count(), n), ("故障总数", list.Count(a => a.Type == "故障"), all), ("报警总数", all, all), ("高风险报警数", high, all), ("其他报警数", all - high, all) }
-            .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) }).ToList();
+            .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) });
     }
 
     // HandleTime: 100 less the mean handling hours as a share of a day; Score counts 100 less RepeatRate
@@ -90,7 +87,7 @@ public partial class AlarmService
     {
         var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
         var handled = list.Where(a => a.FeedBackTime != null).Select(a => (a.FeedBackTime.Value - a.AlarmTime).TotalHours).ToList();
-        var codes = await Stations(deviceType, userID, userAccess);
+        var codes = await _db.DevicesOfTypes(userID, userAccess, deviceType).Select(d => d.Code).ToListAsync();
         var e = new Evaluation { HandledRate = Rate(handled.Count, list.Count), HandleTime = Math.Round(Math.Max(0, 100 - handled.DefaultIfEmpty().Average() * 100 / 24), 2),
             OnlineRate = Rate(_db.OnlineCodes(codes).Count, codes.Count), RepeatRate = Rate(list.Count - list.DistinctBy(a => (a.DeviceCode, a.SensorName, a.Type)).Count(), list.Count) };
         e.Score = Math.Round((e.HandledRate + e.HandleTime + e.OnlineRate + 100 - e.RepeatRate) / 4, 2);

@@ -35,7 +35,7 @@ public partial class AlarmService
         var details = await _db.AlarmInfoDetail.ToListAsync();
         return (await _db.AlarmSchem.Where(s => (deviceType == null || s.DeviceType == deviceType) && (alarmType == null || s.AlarmType == alarmType) && (name == null || s.Name.Contains(name))).ToListAsync())
             .Where(s => (codes.Length == 0 || Split(s.DeviceCodes).Intersect(codes).Any()) && (groups.Length == 0 || Split(s.GroupNames).Intersect(groups).Any()))
-            .Select(s => s.With<AlarmSchemeInfo>(i => i.Details = details.FindAll(d => d.SchemeID == s.ID)));
+            .Select(s => s.As<AlarmSchemeInfo>().With(i => i.Details = details.FindAll(d => d.SchemeID == s.ID)));
     }
 
     public Task<List<AlarmInfoDetail>> GetAlarmSchemeDetail(int id) => _db.AlarmInfoDetail.Where(d => d.SchemeID == id).ToListAsync();

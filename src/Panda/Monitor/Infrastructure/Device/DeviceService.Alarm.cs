@@ -7,7 +7,7 @@ public partial class DeviceService
     public async Task<List<AlarmSchemeModel>> GetDeviceAlarmScheme(List<AlarmSchemeSearch> search)
     {
         var rules = _db.Rules(search.Select(s => s.DeviceCode).ToArray());
-        return search.Select(s => s.With<AlarmSchemeModel>(m => m.Rules = rules.Where(r => r.Code == s.DeviceCode && r.R.SensorName == s.SensorName).Select(r => r.R).ToList())).ToList();
+        return search.Select(s => s.As<AlarmSchemeModel>().With(m => m.Rules = rules.Where(r => r.Code == s.DeviceCode && r.R.SensorName == s.SensorName).Select(r => r.R).ToList())).ToList();
     }
 
     // 按所传设备顺序：当前最高报警等级（无报警为0）及其文字
@@ -30,7 +30,7 @@ public partial class DeviceService
     private List<AlarmRecordModel> Models(IQueryable<AlarmRecord> query) => (from a in query
         join d in _db.PandaDevice on a.DeviceCode equals d.Code
         orderby a.AlarmTime descending
-        select new { a, d.Name }).AsEnumerable().Select(x => x.a.With<AlarmRecordModel>(m => m.DeviceName = x.Name)).ToList();
+        select new { a, d.Name }).AsEnumerable().Select(x => x.a.As<AlarmRecordModel>().With(m => m.DeviceName = x.Name)).ToList();
 
     private PagedList<AlarmRecordModel> Page(AlarmRealTimeSearch s) => Search(s).ToPagedList(s.PageIndex, s.PageSize);
 
@@ -66,6 +66,6 @@ public partial class DeviceService
         return (from s in await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
                 let r = rules.Find(x => x.SensorName == s.Name)
                 where r != null
-                select s.With<AlarmMonitoringModel>(m => (m.UpperLimit, m.LowerLimit, m.IsAlarm) = (r.UpperLimit, r.LowerLimit, open.Contains(s.Name)))).ToList();
+                select s.As<AlarmMonitoringModel>().With(m => (m.UpperLimit, m.LowerLimit, m.IsAlarm) = (r.UpperLimit, r.LowerLimit, open.Contains(s.Name)))).ToList();
     }
 }
