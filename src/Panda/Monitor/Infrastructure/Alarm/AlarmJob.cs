@@ -55,7 +55,7 @@ public static class AlarmRules
         (from s in db.AlarmSchem join d in db.AlarmInfoDetail on s.ID equals d.SchemeID where s.State select new { s, d }).AsEnumerable()
         .Select(x => (x.s, x.d.As<SensorAlarmInfo>().With(r => r.SchemeName = x.s.Name))).ToList();
 
-    // 规则覆盖同类型设备：策略未限设备与分组，或列出该设备或其所在分组
+    // a scheme naming no devices or groups covers its whole device type
     public static List<(string Code, AlarmSchem S, SensorAlarmInfo R)> Rules(this BaseDBContext db, string[] codes)
     {
         var devices = db.PandaDevice.Where(d => codes.Contains(d.Code)).ToList();

@@ -30,7 +30,6 @@ public partial class AlarmService
 
     private static double Rate(int part, int whole) => whole == 0 ? 0 : Math.Round(100.0 * part / whole, 2);
 
-    // Content: the most used feedback
     private static List<AlarmFaultModel> Group<T>(List<AlarmRecord> list, Func<AlarmRecord, T> key, Func<T, string> name) => list.GroupBy(key).Select(g => new AlarmFaultModel { Code = g.Key.ToString(),
         Name = name(g.Key), Count = g.Count(), Rate = Rate(g.Count(), list.Count), Content = g.Where(a => a.FeedBack != null).GroupBy(a => a.FeedBack).MaxBy(f => f.Count())?.Key }).OrderByDescending(m => m.Count).ToList();
 
@@ -82,7 +81,7 @@ public partial class AlarmService
             .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) });
     }
 
-    // HandleTime: 100 less the mean handling hours as a share of a day; Score counts 100 less RepeatRate
+    // HandleTime: 100 - mean handling hours * 100 / 24
     public async Task<Evaluation> GetCapabilityEvaluation(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
         var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);

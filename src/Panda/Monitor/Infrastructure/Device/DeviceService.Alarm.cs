@@ -10,7 +10,6 @@ public partial class DeviceService
         return search.Select(s => s.As<AlarmSchemeModel>().With(m => m.Rules = rules.Where(r => r.Code == s.DeviceCode && r.R.SensorName == s.SensorName).Select(r => r.R).ToList())).ToList();
     }
 
-    // 按所传设备顺序：当前最高报警等级（无报警为0）及其文字
     public async Task<List<ValueName>> GetAlarmRealLevelInfo(List<string> deviceCodes)
     {
         var levels = await _db.AlarmRecord.Where(a => a.EndTime == null && deviceCodes.Contains(a.DeviceCode)).GroupBy(a => a.DeviceCode).ToDictionaryAsync(g => g.Key, g => g.Max(a => a.Level));
@@ -32,18 +31,14 @@ public partial class DeviceService
         orderby a.AlarmTime descending
         select new { a, d.Name }).AsEnumerable().Select(x => x.a.As<AlarmRecordModel>().With(m => m.DeviceName = x.Name)).ToList();
 
-    private PagedList<AlarmRecordModel> Page(AlarmRealTimeSearch s) => Search(s).ToPagedList(s.PageIndex, s.PageSize);
+    public async Task<PagedList<AlarmRecordModel>> GetAlarmRealTime(AlarmRealTimeSearch search) => Search(search).ToPagedList(search.PageIndex, search.PageSize);
 
-    private PagedList<AlarmListModel> Counts(AlarmRealTimeSearch s) => Search(s).GroupBy(m => (m.DeviceCode, m.DeviceName, m.SensorName))
-        .Select(g => new AlarmListModel { DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, SensorName = g.Key.SensorName, Count = g.Count() }).OrderByDescending(m => m.Count).ToPagedList(s.PageIndex, s.PageSize);
+    public Task<PagedList<AlarmRecordModel>> GetAlarmHistoryByPage(AlarmHistorySearch search) => GetAlarmRealTime(search);
 
-    public async Task<PagedList<AlarmRecordModel>> GetAlarmRealTime(AlarmRealTimeSearch search) => Page(search);
+    public async Task<PagedList<AlarmListModel>> GetAlarmListRealTime(AlarmRealTimeSearch search) => Search(search).GroupBy(m => (m.DeviceCode, m.DeviceName, m.SensorName))
+        .Select(g => new AlarmListModel { DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, SensorName = g.Key.SensorName, Count = g.Count() }).OrderByDescending(m => m.Count).ToPagedList(search.PageIndex, search.PageSize);
 
-    public async Task<PagedList<AlarmRecordModel>> GetAlarmHistoryByPage(AlarmHistorySearch search) => Page(search);
-
-    public async Task<PagedList<AlarmListModel>> GetAlarmListRealTime(AlarmRealTimeSearch search) => Counts(search);
-
-    public async Task<PagedList<AlarmListModel>> GetAlarmListHistory(AlarmHistorySearch search) => Counts(search);
+    public Task<PagedList<AlarmListModel>> GetAlarmListHistory(AlarmHistorySearch search) => GetAlarmListRealTime(search);
 
     public async Task<IEnumerable<string>> GetAlarmSensorNameTotal(AlarmSensorNameSearch search) =>
         await _db.Alarms(search.UserID, search.UserAccess, null, deviceTypes: search.DeviceTypes).Where(a => a.SensorName != null).Select(a => a.SensorName).Distinct().ToListAsync();
