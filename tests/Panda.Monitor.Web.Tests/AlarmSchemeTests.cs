@@ -8,7 +8,7 @@ public static class AlarmApi
         return await (await (body == null ? c.GetAsync("/api/" + url) : c.PostAsJsonAsync("/api/" + url, body))).Content.ReadAsStringAsync();
     }
 
-    // per item of the answer (a paged one's list, an object as one item): the fields named, or all values
+    // per item (a paged answer's list; an object is one item): the fields named, or all values
     public static async Task<string> F(this AppFixture app, string url, string fields = null, object body = null)
     {
         var e = JsonDocument.Parse(await app.Call(url, body)).RootElement;
@@ -32,7 +32,7 @@ public class AlarmSchemeTests(AppFixture app)
         detail.UpperLimit = 1;
         Assert.Equal("修改成功", await app.Call("Alarm/UpdateAlarmInfoDetail", detail));
         Assert.Equal("报警策略明细不存在", await app.Call("Alarm/UpdateAlarmInfoDetail", new AlarmInfoDetail()));
-        Assert.Contains("\"upperLimit\":1,", await app.F("Alarm/GetAlarmSchemeList?deviceType=B5-S&devicecodes=B5-S1", "details"));
+        Assert.Contains("\"upperLimit\":1,", await app.F("Alarm/GetAlarmSchemeList?devicecodes=B5-S1", "details"));
         Assert.Equal("[\"T1\"]", await app.Call("Alarm/GetTagNameList", new IndecatorM { DeviceCode = "B5-S1", IndexName = "p" }));
         Assert.Equal("B5 1", await app.F("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p", "schemeName upperLimit"));
         Assert.Equal("50", await app.Call("Alarm/GetSensorPassRate?dateFrom=2025-12-01&dateTo=2026-02-01&deviceCodes=B5-S1&sensorIds=p"));
@@ -50,7 +50,6 @@ public class AlarmSchemeTests(AppFixture app)
         var scheme = new AlarmSchem { DeviceType = "B5-E", State = true };
         app.Seed(new PandaDevice { Code = "B5-E1", DeviceType = "B5-E" }, scheme, new DeviceSensor { DeviceCode = "B5-E1", Name = "h" });
         app.Seed(new AlarmInfoDetail { SchemeID = scheme.ID, SensorName = "h", UpperLimit = 3, Level = 3 });
-        // the levels of the open alarms after the value is written
         int Alarms(double v) => app.Query(db =>
         {
             db.DeviceSensor.Single(s => s.DeviceCode == "B5-E1").Value = v;

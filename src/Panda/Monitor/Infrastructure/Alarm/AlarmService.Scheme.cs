@@ -52,8 +52,8 @@ public partial class AlarmService
     // sensorIds: indicator names
     public async Task<double> GetSensorPassRate(string deviceCodes, string sensorIds, DateTime dateFrom, DateTime dateTo)
     {
-        string[] codes = Split(deviceCodes), names = Split(sensorIds);
-        var values = await _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && names.Contains(h.SensorName) && h.Time >= dateFrom && h.Time <= dateTo).ToListAsync();
+        var codes = Split(deviceCodes);
+        var values = await _db.His(codes, Split(sensorIds), dateFrom, dateTo).ToListAsync();
         var rules = _db.Rules(codes);
         return Rate(values.Count(h => !rules.Any(r => r.Code == h.DeviceCode && r.R.SensorName == h.SensorName && r.R.Out(h.Value))), values.Count);
     }
