@@ -4,23 +4,17 @@ namespace Panda.Monitor.Infrastructure;
 
 public partial class AlarmService
 {
-    private IQueryable<AlarmRecord> Current(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess)
-    {
-        var levels = Pick(level).Select(int.Parse).ToList();
-        string[] types = Pick(type), codes = Split(code);
-        return _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType)
-            .Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Length == 0 || types.Contains(a.Type)) && (codes.Length == 0 || codes.Contains(a.DeviceCode)));
-    }
-
-    public Task<List<AlarmRecord>> GetAlarmRealTime(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess) =>
-        Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).OrderByDescending(a => a.AlarmTime).ToListAsync();
+    public async Task<List<AlarmRecord>> GetAlarmRealTime(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess) =>
+        (await GetAlarmRealTimeV3(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess, false, 1, 0, null, null, false, null, false)).List;
 
     public async Task<PagedList<AlarmRecord>> GetAlarmRealTimeV3(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess, bool isFocus, int pageIndex, int pageSize, string sortFields, string direction, bool isMarks, string name, bool isIgnoreAlertFeedBack)
     {
+        var levels = Pick(level).Select(int.Parse).ToList();
+        string[] types = Pick(type), codes = Split(code);
         var focus = _db.StationAttention.Where(s => s.UserID == userID).Select(s => s.DeviceCode);
         var named = _db.PandaDevice.Where(d => d.Name.Contains(name)).Select(d => d.Code);
-        var query = Current(deviceType, level, type, userID, dateFrom, dateTo, code, userAccess).Where(a => (!isFocus || focus.Contains(a.DeviceCode))
-            && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
+        var query = _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType).Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Length == 0 || types.Contains(a.Type))
+            && (codes.Length == 0 || codes.Contains(a.DeviceCode)) && (!isFocus || focus.Contains(a.DeviceCode)) && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
         var field = typeof(AlarmRecord).GetProperties().FirstOrDefault(p => p.Name.Equals(sortFields, StringComparison.OrdinalIgnoreCase))?.Name ?? "AlarmTime";
         return (direction == "asc" ? query.OrderBy(a => EF.Property<object>(a, field)) : query.OrderByDescending(a => EF.Property<object>(a, field))).ToPagedList(pageIndex, pageSize);
     }
@@ -87,10 +81,9 @@ public partial class AlarmService
         var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);
         var handled = list.Where(a => a.FeedBackTime != null).Select(a => (a.FeedBackTime.Value - a.AlarmTime).TotalHours).ToList();
         var codes = await _db.DevicesOfTypes(userID, userAccess, deviceType).Select(d => d.Code).ToListAsync();
-        var e = new Evaluation { HandledRate = Rate(handled.Count, list.Count), HandleTime = Math.Round(Math.Max(0, 100 - handled.DefaultIfEmpty().Average() * 100 / 24), 2),
-            OnlineRate = Rate(_db.OnlineCodes(codes).Count, codes.Count), RepeatRate = Rate(list.Count - list.DistinctBy(a => (a.DeviceCode, a.SensorName, a.Type)).Count(), list.Count) };
-        e.Score = Math.Round((e.HandledRate + e.HandleTime + e.OnlineRate + 100 - e.RepeatRate) / 4, 2);
-        return e;
+        return new Evaluation { HandledRate = Rate(handled.Count, list.Count), HandleTime = Math.Round(Math.Max(0, 100 - handled.DefaultIfEmpty().Average() * 100 / 24), 2),
+            OnlineRate = Rate(_db.OnlineCodes(codes).Count, codes.Count), RepeatRate = Rate(list.Count - list.DistinctBy(a => (a.DeviceCode, a.SensorName, a.Type)).Count(), list.Count) }
+            .With(e => e.Score = Math.Round((e.HandledRate + e.HandleTime + e.OnlineRate + 100 - e.RepeatRate) / 4, 2));
     }
 
     public async Task<AlarmStatics> GetAlarmTypeStatics(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
