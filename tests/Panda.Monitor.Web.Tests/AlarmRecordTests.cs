@@ -11,15 +11,14 @@ public class AlarmRecordTests(AppFixture app)
     [Fact]
     public async Task RecordsAndCountsFollowFiltersPermissionAndParents()
     {
-        var now = DateTime.Now;
-        var top = A("B5-R1", 3, "f", now.AddHours(-1));
+        var top = A("B5-R1", 3, "f", new(2026, 1, 4));
         app.Seed(D("B5-R1", null, "one"), D("B5-R2", "B5-R1"), D("B5-R3"), new DeviceAccessUser { GroupID = 95, UserID = 95 }, new DeviceAccessDevice { GroupID = 95, DeviceCode = "B5-R3" },
-            new StationAttention { UserID = 95, DeviceCode = "B5-R3" }, top, A("B5-R2", 1, "o", now.AddHours(-2), "w"), A("B5-R3", 2, "o", now.AddHours(-3)), A("B5-R1", 2, "f", now.AddDays(-1), null, now));
+            new StationAttention { UserID = 95, DeviceCode = "B5-R3" }, top, A("B5-R2", 1, "o", new(2026, 1, 3), "w"), A("B5-R3", 2, "o", new(2026, 1, 2)), A("B5-R1", 2, "f", new(2026, 1, 1), null, new(2026, 1, 1)));
         foreach (var (query, codes) in new[] { ("?", "B5-R1,B5-R2,B5-R3"), ("?userID=95&userAccess=true", "B5-R3"), ("V3?isMarks=true", "B5-R2"), ("V3?isIgnoreAlertFeedBack=true", "B5-R1,B5-R3"),
             ("V3?name=on", "B5-R1"), ("V3?isFocus=true&userID=95", "B5-R3"), ("V3?sortFields=level&direction=asc&pageIndex=1&pageSize=2", "B5-R2,B5-R3") })
             Assert.Equal(codes, await app.F("Alarm/GetAlarmRealTime" + query + "&deviceType=B5-R&type=全部&level=全部", "deviceCode"));
         Assert.Equal("one", await app.F("Device/GetAlarmRealTime", "deviceName", new { DeviceTypes = "B5-R", QueryInfo = "on" }));
-        Assert.Equal("2", await app.F("Device/GetAlarmHistoryByPage", "level", new { DeviceTypes = "B5-R", StartTime = now.AddDays(-2).ToString("s") }));
+        Assert.Equal("2", await app.F("Device/GetAlarmHistoryByPage", "level", new { DeviceTypes = "B5-R", StartTime = "2026-01-01" }));
         Assert.Contains("\"B5-R2\"", await app.F($"Device/GetAlarmInfo?deviceType=B5-R&id={top.ID}&IsRealData=true", "relations"));
         Assert.Equal("3,1,0", await app.F("Device/GetAlarmRealLevelInfo", "value", new[] { "B5-R1", "B5-R2", "B5-X" }));
         Assert.Equal("1,1,1", await app.F("Device/GetAlarmListRealTime", "count", new { DeviceTypes = "B5-R" }));

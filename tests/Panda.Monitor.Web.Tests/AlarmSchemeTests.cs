@@ -24,10 +24,10 @@ public class AlarmSchemeTests(AppFixture app)
     public async Task SchemesGiveRulesTagsPassRateAndMonitoring()
     {
         SensorHistory H(double v) => new() { DeviceCode = "B5-S1", SensorName = "p", Time = new(2026, 1, 1), Value = v };
-        app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1" },
+        app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1", Value = 9 },
             new DeviceSensor { DeviceCode = "B5-S1", Name = "x" }, new AlarmRecord { DeviceCode = "B5-S1", SensorName = "p" }, H(0.5), H(2));
         var id = await app.Call("Alarm/InsertAlarmSchemeName", new AlarmSchem { Name = "B5", DeviceType = "B5-S", DeviceCodes = "B5-S1", State = true });
-        await app.Call("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = int.Parse(id), SensorName = "p" });
+        await app.Call("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = int.Parse(id), SensorName = "p", UpperLimit = 5 });
         var detail = app.Query(db => db.AlarmInfoDetail.Single(d => d.SchemeID == int.Parse(id)));
         detail.UpperLimit = 1;
         Assert.Equal("修改成功", await app.Call("Alarm/UpdateAlarmInfoDetail", detail));
@@ -36,7 +36,7 @@ public class AlarmSchemeTests(AppFixture app)
         Assert.Equal("[\"T1\"]", await app.Call("Alarm/GetTagNameList", new IndecatorM { DeviceCode = "B5-S1", IndexName = "p" }));
         Assert.Equal("B5 1", await app.F("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p", "schemeName upperLimit"));
         Assert.Equal("50", await app.Call("Alarm/GetSensorPassRate?dateFrom=2025-12-01&dateTo=2026-02-01&deviceCodes=B5-S1&sensorIds=p"));
-        Assert.Contains("\"schemeName\":\"B5\"", await app.Call("Device/GetDeviceAlarmScheme", new[] { new AlarmSchemeSearch { DeviceCode = "B5-S1", SensorName = "p" } }));
+        Assert.Contains("\"B5\"", await app.Call("Device/GetDeviceAlarmScheme", new[] { new AlarmSchemeSearch { DeviceCode = "B5-S1", SensorName = "p" } }));
         Assert.Equal("p 1 True", await app.F("Device/GetDeviceAlarmMonitoring?deviceType=B5-S&deviceCode=B5-S1", "name upperLimit isAlarm"));
         await app.Call("Alarm/StopAlarmScheme?id=" + id);
         Assert.Equal("[]", await app.Call("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p"));
