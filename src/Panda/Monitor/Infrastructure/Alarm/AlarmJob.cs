@@ -14,9 +14,10 @@ public class AlarmJob(IServiceScopeFactory scopes) : BackgroundService
         (_scopes, Running) = (scopes, true);
         using var timer = new PeriodicTimer(TimeSpan.FromSeconds(10));
         while (await timer.WaitForNextTickAsync(token))
-            try { if (Running) Check(null); } catch (Exception) { }
+            try { if (Running) Check(null); } catch { }
     }
 
+    // sensors null: every current value
     public static void Check(List<DeviceSensor> sensors)
     {
         using var scope = _scopes.CreateScope();

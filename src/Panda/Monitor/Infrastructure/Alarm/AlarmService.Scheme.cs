@@ -108,7 +108,7 @@ public partial class AlarmService
 
     public async Task RegAlarmListener()
     {
-        foreach (var (s, r) in _db.Started()) await Iot<int>(HttpMethod.Put, "listeners/" + r.ID, new { s.DeviceType, s.DeviceCodes, s.GroupNames, Rule = r });
+        foreach (var (s, r) in _db.Started()) await Iot<int>(HttpMethod.Put, "listeners/" + r.ID, new { Scheme = s, Rule = r });
     }
 
     public Task DeleteAlarmListener() => Iot<int>(HttpMethod.Delete, "listeners");
