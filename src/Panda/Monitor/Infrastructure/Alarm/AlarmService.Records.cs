@@ -61,11 +61,8 @@ public partial class AlarmService
         return list;
     }
 
-    public async Task<IEnumerable<AlarmFaultModel>> GetAlarmFaultRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
-    {
-        var faults = (await Span(deviceType, dateFrom, dateTo, userID, userAccess)).Where(a => a.Type == "故障").ToList();
-        return Group(faults, a => a.DeviceCode, c => _db.PandaDevice.First(d => d.Code == c).Name);
-    }
+    public async Task<IEnumerable<AlarmFaultModel>> GetAlarmFaultRank(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess) =>
+        Group((await Span(deviceType, dateFrom, dateTo, userID, userAccess)).FindAll(a => a.Type == "故障"), a => a.DeviceCode, c => _db.PandaDevice.First(d => d.Code == c).Name);
 
     public async Task<IEnumerable<AlarmFaultModel>> GetAlarmRiskFactor(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
