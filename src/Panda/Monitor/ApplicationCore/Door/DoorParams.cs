@@ -1,5 +1,11 @@
 namespace Panda.Monitor.ApplicationCore;
 
+public class PageParam
+{
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
+
 public class PeriodParam
 {
     public DateTime StartTime { get; set; }
@@ -23,19 +29,8 @@ public class QueryStaticsParam
     public int? UnitID { get; set; }
 }
 
-public class AlarmRealTimeParam
+public class AlarmRealTimeParam : PageParam
 {
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
-}
-
-public class DeviceRealInfoParam : QueryDoorInfoParam
-{
-}
-
-public class DoorStatusParam : PeriodParam
-{
-    public string Code { get; set; }
 }
 
 public class CodeParam
@@ -43,32 +38,41 @@ public class CodeParam
     public string Code { get; set; }
 }
 
-// Code：门禁编号，Name：人员
-public class QueryRecodeParam : PeriodParam
+public class DoorStatusParam : PeriodParam
 {
     public string Code { get; set; }
+}
+
+// Code: door code, Name: person
+public class QueryRecodeParam : DoorStatusParam
+{
     public string Name { get; set; }
     public int PageIndex { get; set; }
     public int PageSize { get; set; }
 }
 
-public class QueryDoorInfoParam
+public class QueryDoorTreeParam
+{
+    public string Name { get; set; }
+}
+
+public class QueryDoorInfoParam : PageParam
 {
     public string Name { get; set; }
     public int? UnitID { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
+}
+
+public class DeviceRealInfoParam : QueryDoorInfoParam
+{
 }
 
 public class SaveDoorInfoParam : DoorInfoResult
 {
 }
 
-public class QueryDoorUserParam
+public class QueryDoorUserParam : PageParam
 {
     public string Code { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class BandDoorDeviceParam
@@ -83,21 +87,21 @@ public class SaveDoorUserParam
     public List<int> UserIDs { get; set; }
 }
 
-public class QueryDoorTreeParam
-{
-    public string Name { get; set; }
-}
-
-// GroupBy：Area按区域，其余按单位
+// GroupBy: Area by area, otherwise by unit
 public class QueryDoorNumParam
 {
     public string GroupBy { get; set; }
 }
 
-// ControlType：0常开 1关门 2开门 3常闭
-public class DoorControlParam
+public class DoorControlParam : CodeParam
 {
-    public string Code { get; set; }
     public int ControlType { get; set; }
     public string UserName { get; set; }
+}
+
+public class ISCHostParam
+{
+    public string Host { get; set; }
+    public string AppKey { get; set; }
+    public string AppSecret { get; set; }
 }

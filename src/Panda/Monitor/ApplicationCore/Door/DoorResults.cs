@@ -1,13 +1,41 @@
 namespace Panda.Monitor.ApplicationCore;
 
-public class PersonTrackRecordResult
+public class DoorRow
 {
     public int ID { get; set; }
     public string DoorCode { get; set; }
+}
+
+public class DoorUserResult : DoorRow
+{
+    public string UserCode { get; set; }
+    public string UserName { get; set; }
+}
+
+public class PersonTrackRecordResult : DoorRow
+{
     public string UserCode { get; set; }
     public string UserName { get; set; }
     public string Direction { get; set; }
     public DateTime PassTime { get; set; }
+}
+
+public class DoorStatusResult : DoorRow
+{
+    public int LockState { get; set; }
+    public DateTime Time { get; set; }
+}
+
+public class DoorControlResult : DoorRow
+{
+    public int ControlType { get; set; }
+    public string UserName { get; set; }
+    public DateTime ControlTime { get; set; }
+}
+
+public class DoorDeviceBand : DoorRow
+{
+    public string DeviceCode { get; set; }
 }
 
 public class PersonTrackStaticsResult
@@ -25,10 +53,14 @@ public class OrganNameResult
     public string Name { get; set; }
 }
 
-public class UserInfoResult
+public class CodeNameResult
 {
     public string Code { get; set; }
     public string Name { get; set; }
+}
+
+public class UserInfoResult : CodeNameResult
+{
 }
 
 public class AlarmRealTimeResult : AlarmRecord
@@ -36,7 +68,7 @@ public class AlarmRealTimeResult : AlarmRecord
     public string DoorName { get; set; }
 }
 
-// Platform：ISC或SDK；IndexCode：ISC门禁点编号或SDK门号；LockState：0常开 1关 2开 3常闭
+// Platform: ISC or SDK; IndexCode: ISC door point or SDK door number; LockState as ControlType: 0 always open, 1 closed, 2 open, 3 always closed
 public class DoorInfoResult
 {
     public int ID { get; set; }
@@ -69,44 +101,6 @@ public class DoorDetailResult : DeviceInfoResult
 {
 }
 
-public class DoorStatusResult
-{
-    public int ID { get; set; }
-    public string DoorCode { get; set; }
-    public int LockState { get; set; }
-    public DateTime Time { get; set; }
-}
-
-public class DoorControlResult
-{
-    public int ID { get; set; }
-    public string DoorCode { get; set; }
-    public int ControlType { get; set; }
-    public string UserName { get; set; }
-    public DateTime ControlTime { get; set; }
-}
-
-public class CodeNameResult
-{
-    public string Code { get; set; }
-    public string Name { get; set; }
-}
-
-public class DoorUserResult
-{
-    public int ID { get; set; }
-    public string DoorCode { get; set; }
-    public string UserCode { get; set; }
-    public string UserName { get; set; }
-}
-
-public class DoorDeviceBand
-{
-    public int ID { get; set; }
-    public string DoorCode { get; set; }
-    public string DeviceCode { get; set; }
-}
-
 public class DoorTreeResult
 {
     public string Code { get; set; }
@@ -136,4 +130,37 @@ public class DoorAbilityResult
 
 public class PandaAcsVms : DeviceTotal
 {
+}
+
+public class HKISC_AccessListResult
+{
+    public string PrivilegeGroupId { get; set; }
+    public string PrivilegeGroupName { get; set; }
+}
+
+public class ISCDeviceInfo
+{
+    public string AcsDevIndexCode { get; set; }
+    public string AcsDevName { get; set; }
+    public string AcsDevIp { get; set; }
+}
+
+public class ISCDoorInfo
+{
+    public string DoorIndexCode { get; set; }
+    public string DoorName { get; set; }
+    public string AcsDevIndexCode { get; set; }
+}
+
+public class StatusInfo
+{
+    public string DoorIndexCode { get; set; }
+    public int DoorState { get; set; }
+}
+
+public class DeviceBasicData
+{
+    public string Model { get; set; }
+    public string SerialNumber { get; set; }
+    public string FirmwareVersion { get; set; }
 }

@@ -10,13 +10,12 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Panda.Monitor.Infrastructure;
 
-// 门禁控制与人员下发、ISC平台列表（海康ISC），门禁主机（海康设备SDK、ISAPI）
 public partial class DoorService
 {
     private static readonly HttpClient Http = new();
     private static readonly ConcurrentDictionary<string, int> Logins = new(), Chans = new();
 
-    // ISC调用：HMAC-SHA256签名方法、Accept、Content-Type、x-ca-key与路径；取data（或其field）
+    // ISC signs method, Accept, Content-Type, x-ca-key and path with HMAC-SHA256; answers data (or its field)
     private static async Task<T> Isc<T>(ISCHostParam h, string api, object body = null, string field = "list")
     {
         var path = "/artemis/api" + api;
@@ -35,7 +34,7 @@ public partial class DoorService
 
     private DoorInfoResult Door(string code) => _db.Door.FirstOrDefault(d => d.Code == code) ?? throw new Exception("门禁不存在！");
 
-    // ISC平台的门禁可做与当前锁状态不同的控制
+    // ISC doors can take every command but the current lock state
     public Task<DoorAbilityResult> GetDoorAbilityAsync(string code)
     {
         var d = Door(code);
@@ -49,10 +48,8 @@ public partial class DoorService
         var r = (await Isc<JsonElement[]>(IscHost, "/acs/v1/door/doControl", new { doorIndexCodes = new[] { d.IndexCode }, controlType = t }, null))[0].GetProperty("controlResultCode");
         if (r.GetInt32() != 0) throw new Exception("门禁控制失败：" + r);
         d.LockState = t;
-        _db.DoorStatus.Add(new DoorStatusResult { DoorCode = d.Code, LockState = t, Time = now });
-        _db.DoorControlLog.Add(new DoorControlResult { DoorCode = d.Code, ControlType = t, UserName = p.UserName, ControlTime = now });
-        _db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = d.Code, Content = d.Name + "常开关门开门常闭".Substring(t * 2, 2), UserName = p.UserName, OperateTime = now });
-        await _db.SaveChangesAsync();
+        await _db.Save(new DoorStatusResult { DoorCode = d.Code, LockState = t, Time = now }, new DoorControlResult { DoorCode = d.Code, ControlType = t, UserName = p.UserName, ControlTime = now },
+            new RemoteOperationLog { DeviceCode = d.Code, Content = d.Name + "常开关门开门常闭".Substring(t * 2, 2), UserName = p.UserName, OperateTime = now });
     }
 
     public async Task<string> SyncDoorPerson()
@@ -98,17 +95,16 @@ public partial class DoorService
         return Task.FromResult(Logins.TryRemove(ip, out var id) && CHCNetSDK.NET_DVR_Logout(id));
     }
 
-    // 布防回调：通行事件记为通行记录，其余记为门禁报警
+    // Pass events become pass records, other events door alarms
     private static bool OnAlarm(int command, string ip, CHCNetSDK.NET_DVR_ACS_ALARM_INFO e)
     {
         using var scope = ServiceProviderHelper.ServiceProvider.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<BaseDBContext>();
-        var d = db.Door.FirstOrDefault(d => d.Ip == ip && d.IndexCode == e.dwDoorNo.ToString());
+        var d = db.Door.FirstOrDefault(d => d.Ip == ip && d.IndexCode == e.dwDoorNo + "");
         if (command != CHCNetSDK.COMM_ALARM_ACS || d == null) return false;
-        if (e.dwMajor == CHCNetSDK.MAJOR_EVENT)
-            db.DoorPassRecord.Add(new PersonTrackRecordResult { DoorCode = d.Code, UserCode = e.sEmployeeNo, UserName = e.sName, Direction = e.dwCardReaderNo == 1 ? "进" : "出", PassTime = e.struTime });
-        else
-            db.AlarmRecord.Add(new AlarmRecord { DeviceCode = d.Code, DeviceType = "门禁", Level = 1, Content = $"{d.Name}报警(0x{e.dwMinor:X})", AlarmTime = e.struTime });
+        db.Add(e.dwMajor == CHCNetSDK.MAJOR_EVENT
+            ? new PersonTrackRecordResult { DoorCode = d.Code, UserCode = e.sEmployeeNo, UserName = e.sName, Direction = e.dwCardReaderNo == 1 ? "进" : "出", PassTime = e.struTime }
+            : new AlarmRecord { DeviceCode = d.Code, DeviceType = "门禁", Level = 1, Content = $"{d.Name}报警(0x{e.dwMinor:X})", AlarmTime = e.struTime });
         return db.SaveChanges() > 0;
     }
 }

@@ -1,16 +1,10 @@
-using System.Text.Json;
-
 namespace Panda.Monitor.Infrastructure;
 
-// 门禁服务：人员轨迹、基础数据、记录、统计与实时数据（配置与平台见各partial文件）
 public partial class DoorService : IDoorService
 {
     private readonly BaseDBContext _db;
 
     public DoorService(BaseDBContext db) => _db = db;
-
-    // 由行生成其派生结果（复制同名属性）
-    private static T Ext<T>(object row) => JsonSerializer.Deserialize<T>(JsonSerializer.SerializeToUtf8Bytes(row));
 
     private IQueryable<PersonTrackRecordResult> Passes(PeriodParam p) => _db.DoorPassRecord.Where(r => r.PassTime >= p.StartTime && r.PassTime <= p.EndTime);
 
@@ -36,46 +30,42 @@ public partial class DoorService : IDoorService
         Task.FromResult(_db.DoorControlLog.Where(r => (p.Code == null || r.DoorCode == p.Code) && (p.Name == null || r.UserName.Contains(p.Name))
             && r.ControlTime >= p.StartTime && r.ControlTime <= p.EndTime).OrderByDescending(r => r.ControlTime).ToPagedList(p.PageIndex, p.PageSize));
 
-    // 门禁及单位、在线（门禁主机在线）、最后通行，bands时含绑定设备
+    // Online is the door controller's (DeviceCode) state
     private List<DoorDetailResult> Doors(string name = null, int? unit = null, bool bands = false)
     {
-        var list = _db.Door.Where(d => (name == null || d.Name.Contains(name) || d.Code == name) && (unit == null || d.UnitID == unit)).OrderBy(d => d.Code).ToList().Select(Ext<DoorDetailResult>).ToList();
+        var list = _db.Door.Where(d => (name == null || d.Name.Contains(name) || d.Code == name) && (unit == null || d.UnitID == unit))
+            .OrderBy(d => d.Code).AsEnumerable().Select(d => d.As<DoorDetailResult>()).ToList();
         var codes = list.Select(d => d.Code).ToList();
         var units = _db.DoorUnit.ToDictionary(u => u.ID, u => u.Name);
         var last = _db.DoorPassRecord.Where(r => codes.Contains(r.DoorCode)).GroupBy(r => r.DoorCode).ToDictionary(g => g.Key, g => (DateTime?)g.Max(r => r.PassTime));
         var on = _db.OnlineCodes(list.Select(d => d.DeviceCode ?? ""));
-        var devs = (from b in _db.DoorDeviceBand join c in _db.PandaDevice on b.DeviceCode equals c.Code where bands && codes.Contains(b.DoorCode) select new { b.DoorCode, c.Code, c.Name }).ToList();
+        var devs = (from b in _db.DoorDeviceBand join c in _db.PandaDevice on b.DeviceCode equals c.Code where bands && codes.Contains(b.DoorCode) select new { b.DoorCode, c.Code, c.Name })
+            .ToLookup(b => b.DoorCode, b => new CodeNameResult { Code = b.Code, Name = b.Name });
         foreach (var d in list)
-        {
-            (d.UnitName, d.OnLine, d.LastPass) = (units.GetValueOrDefault(d.UnitID), on.Contains(d.DeviceCode ?? ""), last.GetValueOrDefault(d.Code));
-            if (bands) d.Devices = devs.Where(b => b.DoorCode == d.Code).Select(b => new CodeNameResult { Code = b.Code, Name = b.Name }).ToList();
-        }
+            (d.UnitName, d.OnLine, d.LastPass, d.Devices) = (units.GetValueOrDefault(d.UnitID), on.Contains(d.DeviceCode ?? ""), last.GetValueOrDefault(d.Code), bands ? devs[d.Code].ToList() : null);
         return list;
     }
 
-    private HashSet<string> Alarming() => _db.AlarmRecord.Where(a => a.EndTime == null).Select(a => a.DeviceCode).ToHashSet();
-
-    private static T Total<T>(List<(bool On, bool Alarm)> s) where T : DeviceTotal, new() =>
-        new() { Total = s.Count, OnLine = s.Count(x => x.On), OffLine = s.Count(x => !x.On), Alarm = s.Count(x => x.Alarm) };
-
-    public Task<DeviceTotal> DoorStatisAnalysis(QueryStaticsParam p)
+    // Counts per key: a door controller is alarming when one of its doors is
+    private T Total<T>(IEnumerable<DoorDetailResult> doors, Func<DoorDetailResult, string> key) where T : DeviceTotal, new()
     {
-        var alarm = Alarming();
-        return Task.FromResult(Total<DeviceTotal>(Doors(null, p.UnitID).Select(d => (d.OnLine, alarm.Contains(d.Code))).ToList()));
+        var alarm = _db.AlarmRecord.Where(a => a.EndTime == null).Select(a => a.DeviceCode).ToHashSet();
+        var s = doors.GroupBy(key).Select(g => (On: g.First().OnLine, Alarm: g.Any(d => alarm.Contains(d.Code)))).ToList();
+        return new() { Total = s.Count, OnLine = s.Count(x => x.On), OffLine = s.Count(x => !x.On), Alarm = s.Count(x => x.Alarm) };
     }
 
-    // 用户可见的门禁主机：在线、离线及有门禁报警的台数
+    public Task<DeviceTotal> DoorStatisAnalysis(QueryStaticsParam p) => Task.FromResult(Total<DeviceTotal>(Doors(null, p.UnitID), d => d.Code));
+
     public Task<PandaAcsVms> GetACSDevieSum(int userID, bool userAccess)
     {
-        var (doors, alarm) = (_db.Door.Where(d => _db.VisibleDevices(userID, userAccess).Any(c => c.Code == d.DeviceCode)).ToList(), Alarming());
-        var on = _db.OnlineCodes(doors.Select(d => d.DeviceCode));
-        return Task.FromResult(Total<PandaAcsVms>(doors.GroupBy(d => d.DeviceCode).Select(g => (on.Contains(g.Key), g.Any(d => alarm.Contains(d.Code)))).ToList()));
+        var visible = _db.VisibleDevices(userID, userAccess).Select(c => c.Code).ToList();
+        return Task.FromResult(Total<PandaAcsVms>(Doors().Where(d => visible.Contains(d.DeviceCode)), d => d.DeviceCode));
     }
 
     public Task<DoorBrandResult> GetBoorBrandStatic(QueryStaticsParam p)
     {
         var doors = Doors(null, p.UnitID);
-        return Task.FromResult(new DoorBrandResult { Total = doors.Count, Brands = doors.GroupBy(d => d.Brand).Select(g => new ValueName { Name = g.Key, Value = g.Count().ToString() }).ToList() });
+        return Task.FromResult(new DoorBrandResult { Total = doors.Count, Brands = doors.GroupBy(d => d.Brand).Select(g => new ValueName { Name = g.Key, Value = g.Count() + "" }).ToList() });
     }
 
     public Task<List<DoorNumResult>> GetDoorNumList(QueryDoorNumParam p) =>
@@ -85,8 +75,8 @@ public partial class DoorService : IDoorService
         Task.FromResult(codes.Select(c => new ValueName { Name = c, Value = (_db.AlarmRecord.Where(a => a.EndTime == null && a.DeviceCode == c).Max(a => (int?)a.Level) ?? 0) + "" }).ToList());
 
     public Task<PagedList<AlarmRealTimeResult>> GetDoorAlarmListRealTime(AlarmRealTimeParam p) =>
-        Task.FromResult((from a in _db.AlarmRecord join d in _db.Door on a.DeviceCode equals d.Code where a.EndTime == null orderby a.AlarmTime descending select new { a, d.Name })
-            .ToList().Select(x => { var r = Ext<AlarmRealTimeResult>(x.a); r.DoorName = x.Name; return r; }).ToPagedList(p.PageIndex, p.PageSize));
+        Task.FromResult((from a in _db.AlarmRecord join d in _db.Door on a.DeviceCode equals d.Code where a.EndTime == null orderby a.AlarmTime descending select new { a, d.Name }).AsEnumerable()
+            .Select(x => { var r = x.a.As<AlarmRealTimeResult>(); r.DoorName = x.Name; return r; }).ToPagedList(p.PageIndex, p.PageSize));
 
     public Task<PagedList<DeviceInfoResult>> GetDoorRealInfo(DeviceRealInfoParam p) => Task.FromResult(Doors(p.Name, p.UnitID).ToPagedList<DeviceInfoResult>(p.PageIndex, p.PageSize));
 
@@ -94,4 +84,62 @@ public partial class DoorService : IDoorService
 
     public Task<List<DoorStatusResult>> GetDoorStatusData(DoorStatusParam p) =>
         _db.DoorStatus.Where(s => s.DoorCode == p.Code && s.Time >= p.StartTime && s.Time <= p.EndTime).OrderBy(s => s.Time).ToListAsync();
+
+    public Task<List<DoorInfoResult>> GetDoorInfoByCode(CodeParam p) =>
+        _db.Door.Where(d => d.Code == p.Code || d.DeviceCode == p.Code || d.RoomCode == p.Code).OrderBy(d => d.Code).ToListAsync();
+
+    public Task<PagedList<DoorListResult>> GetDoorInfoList(QueryDoorInfoParam p) => Task.FromResult(Doors(p.Name, p.UnitID).ToPagedList<DoorListResult>(p.PageIndex, p.PageSize));
+
+    public Task<DoorDetailResult> GetDoorDetailByCode(string code) => Task.FromResult(Doors(code, null, true).FirstOrDefault(d => d.Code == code));
+
+    public Task<List<CodeNameResult>> GetDoorListByCode(string code) =>
+        _db.PandaDevice.Where(c => _db.Door.Any(d => d.RoomCode == code && d.DeviceCode == c.Code)).OrderBy(c => c.Code).Select(c => new CodeNameResult { Code = c.Code, Name = c.Name }).ToListAsync();
+
+    // Unit, then machine room, then door
+    public Task<List<DoorTreeResult>> GetDoorTree(QueryDoorTreeParam p)
+    {
+        var doors = Doors(p.Name);
+        var rooms = _db.PandaDevice.Where(r => doors.Select(d => d.RoomCode).Contains(r.Code)).ToDictionary(r => r.Code, r => r.Name);
+        DoorTreeResult N(string code, string name, IEnumerable<DoorTreeResult> children = null) => new() { Code = code, Name = name, Children = children?.ToList() };
+        return Task.FromResult(doors.GroupBy(d => (d.UnitID, d.UnitName)).Select(u => N(u.Key.UnitID + "", u.Key.UnitName,
+            u.GroupBy(d => d.RoomCode ?? "").Select(r => N(r.Key, rooms.GetValueOrDefault(r.Key), r.Select(d => N(d.Code, d.Name)))))).ToList());
+    }
+
+    public Task SaveDoorInfo(SaveDoorInfoParam p) => MultiSaveDoorInfo(new() { p });
+
+    // A known code edits that door
+    public Task MultiSaveDoorInfo(List<SaveDoorInfoParam> list)
+    {
+        list.ForEach(p => p.ID = _db.Door.Where(d => d.Code == p.Code).Select(d => d.ID).FirstOrDefault());
+        return _db.Save(list.Select(p => p.As<DoorInfoResult>()).ToArray());
+    }
+
+    public Task DeleteDoorByCode(string code) =>
+        _db.RemoveWhere(_db.DoorUser.Where(u => u.DoorCode == code), _db.DoorDeviceBand.Where(b => b.DoorCode == code), _db.Door.Where(d => d.Code == code));
+
+    public Task<PagedList<DoorUserResult>> GetDoorUserByCode(QueryDoorUserParam p) =>
+        Task.FromResult(_db.DoorUser.Where(u => u.DoorCode == p.Code).OrderBy(u => u.UserCode).ToPagedList(p.PageIndex, p.PageSize));
+
+    public Task SaveDoorUser(SaveDoorUserParam p)
+    {
+        var have = _db.DoorUser.Where(u => u.DoorCode == p.DoorCode).Select(u => u.UserCode);
+        return _db.Save(_db.PandaUser.Where(u => p.UserIDs.Contains(u.ID) && !have.Contains(u.Account))
+            .Select(u => new DoorUserResult { DoorCode = p.DoorCode, UserCode = u.Account, UserName = u.Name }).ToArray());
+    }
+
+    // codes: DoorUser IDs, comma separated
+    public Task DeleteDoorUserByCodes(string codes)
+    {
+        var ids = codes.Split(',').Select(int.Parse).ToList();
+        return _db.RemoveWhere(_db.DoorUser.Where(u => ids.Contains(u.ID)));
+    }
+
+    public Task BandDoorDevice(BandDoorDeviceParam p)
+    {
+        var have = _db.DoorDeviceBand.Where(b => b.DoorCode == p.DoorCode).Select(b => b.DeviceCode).ToList();
+        return _db.Save(p.DeviceCodes.Except(have).Select(c => new DoorDeviceBand { DoorCode = p.DoorCode, DeviceCode = c }).ToArray());
+    }
+
+    public Task DeleteDeviceDoorBand(BandDoorDeviceParam p) =>
+        _db.RemoveWhere(_db.DoorDeviceBand.Where(b => b.DoorCode == p.DoorCode && p.DeviceCodes.Contains(b.DeviceCode)));
 }
