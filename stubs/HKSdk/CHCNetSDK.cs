@@ -1,5 +1,5 @@
-// Managed stand-in for Hikvision's native device SDK (HCNetSDK): the calls DoorService makes, over HTTP to the
-// door-device host of stubs/PlatformStandIn at ip:port.
+// Stand-in for Hikvision's native device SDK (HCNetSDK): the calls DoorService makes, over HTTP to the door
+// controllers that stubs/PlatformStandIn plays at ip:port.
 using System.Collections.Concurrent;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -39,7 +39,7 @@ public static class CHCNetSDK
 
     public static void NET_DVR_SetDVRMessageCallBack_V31(MSGCallBack callBack) => _callBack = callBack;
 
-    // 布防：轮询设备事件交给回调
+    // Arming polls the controller's events into the callback
     public static int NET_DVR_SetupAlarmChan_V41(int userID)
     {
         if (!Users.TryGetValue(userID, out var a)) return -1;
@@ -49,7 +49,7 @@ public static class CHCNetSDK
             {
                 foreach (var e in Http.GetFromJsonAsync<List<NET_DVR_ACS_ALARM_INFO>>($"http://{a}/SDK/events").Result) _callBack(COMM_ALARM_ACS, a.Split(':')[0], e);
             }
-            catch (Exception) { }
+            catch { }
         }, null, 0, 300);
         return _next;
     }
