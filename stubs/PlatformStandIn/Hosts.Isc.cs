@@ -1,7 +1,5 @@
-// Stands in for Hikvision's ISC platform and the door controllers of ../door-devices.json. ISC: checks the signature,
-// lists devices, doors and groups, keeps door states (closed until controlled), refuses persons without a name.
-// Controllers, found by the address called: SDK login and events for stubs/HKSdk (POST /SDK/events: a swipe or
-// alarm happening), ISAPI device information.
+// Stands in for Hikvision's ISC platform (signed calls; lists, door states, control, person sync) and the door
+// controllers of ../door-devices.json by address (SDK login and events for stubs/HKSdk, ISAPI device information).
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
@@ -50,6 +48,7 @@ public static partial class Hosts
             var (d, b) = (Device(c), await JsonNode.ParseAsync(c.Request.Body));
             return (string)d?["user"] == (string)b["user"] && (string)d?["password"] == (string)b["pass"] ? Results.Ok() : Results.Unauthorized();
         });
+        // a card swipe or alarm happening at the controller
         app.MapPost("/SDK/events", async (HttpContext c) => Queue(c).Enqueue(await JsonNode.ParseAsync(c.Request.Body)));
         app.MapGet("/SDK/events", (HttpContext c) => Enumerable.Range(0, Queue(c).Count).Select(_ => Queue(c).TryDequeue(out var e) ? e : null).ToList());
         app.MapGet("/ISAPI/System/deviceInfo", (HttpContext c) =>

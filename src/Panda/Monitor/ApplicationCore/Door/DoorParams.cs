@@ -43,7 +43,6 @@ public class DoorStatusParam : PeriodParam
     public string Code { get; set; }
 }
 
-// Code: door code, Name: person
 public class QueryRecodeParam : DoorStatusParam
 {
     public string Name { get; set; }
@@ -93,6 +92,7 @@ public class QueryDoorNumParam
     public string GroupBy { get; set; }
 }
 
+// ControlType: 0 always open, 1 close, 2 open, 3 always closed
 public class DoorControlParam : CodeParam
 {
     public int ControlType { get; set; }

@@ -68,7 +68,7 @@ public class AlarmRealTimeResult : AlarmRecord
     public string DoorName { get; set; }
 }
 
-// Platform: ISC or SDK; IndexCode: ISC door point or SDK door number; LockState as ControlType: 0 always open, 1 closed, 2 open, 3 always closed
+// Platform: ISC or SDK; IndexCode: ISC door or SDK door number; LockState as DoorControlParam.ControlType
 public class DoorInfoResult
 {
     public int ID { get; set; }

@@ -21,10 +21,8 @@ public partial class DoorService
         var path = "/artemis/api" + api;
         var req = new HttpRequestMessage(HttpMethod.Post, $"http://{h.Host}{path}") { Content = JsonContent.Create(body ?? new { pageNo = 1, pageSize = 1000 }) };
         var sign = HMACSHA256.HashData(Encoding.UTF8.GetBytes(h.AppSecret), Encoding.UTF8.GetBytes($"POST\n*/*\n{req.Content.Headers.ContentType}\nx-ca-key:{h.AppKey}\n{path}"));
-        req.Headers.Add("Accept", "*/*");
-        req.Headers.Add("X-Ca-Key", h.AppKey);
-        req.Headers.Add("X-Ca-Signature-Headers", "x-ca-key");
-        req.Headers.Add("X-Ca-Signature", Convert.ToBase64String(sign));
+        foreach (var (k, v) in new[] { ("Accept", "*/*"), ("X-Ca-Key", h.AppKey), ("X-Ca-Signature-Headers", "x-ca-key"), ("X-Ca-Signature", Convert.ToBase64String(sign)) })
+            req.Headers.Add(k, v);
         var json = await (await Http.SendAsync(req)).EnsureSuccessStatusCode().Content.ReadFromJsonAsync<JsonElement>();
         var data = json.GetProperty("code").GetString() == "0" ? json.GetProperty("data") : throw new Exception(json.GetProperty("msg").GetString());
         return (field == null ? data : data.GetProperty(field)).Deserialize<T>(JsonSerializerOptions.Web);

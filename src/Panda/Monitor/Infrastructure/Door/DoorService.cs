@@ -30,20 +30,26 @@ public partial class DoorService : IDoorService
         Task.FromResult(_db.DoorControlLog.Where(r => (p.Code == null || r.DoorCode == p.Code) && (p.Name == null || r.UserName.Contains(p.Name))
             && r.ControlTime >= p.StartTime && r.ControlTime <= p.EndTime).OrderByDescending(r => r.ControlTime).ToPagedList(p.PageIndex, p.PageSize));
 
-    // Online is the door controller's (DeviceCode) state
+    // Online is the door controller's (DeviceCode) state; bands adds the bound devices
     private List<DoorDetailResult> Doors(string name = null, int? unit = null, bool bands = false)
     {
-        var list = _db.Door.Where(d => (name == null || d.Name.Contains(name) || d.Code == name) && (unit == null || d.UnitID == unit))
-            .OrderBy(d => d.Code).AsEnumerable().Select(d => d.As<DoorDetailResult>()).ToList();
-        var codes = list.Select(d => d.Code).ToList();
-        var units = _db.DoorUnit.ToDictionary(u => u.ID, u => u.Name);
-        var last = _db.DoorPassRecord.Where(r => codes.Contains(r.DoorCode)).GroupBy(r => r.DoorCode).ToDictionary(g => g.Key, g => (DateTime?)g.Max(r => r.PassTime));
-        var on = _db.OnlineCodes(list.Select(d => d.DeviceCode ?? ""));
-        var devs = (from b in _db.DoorDeviceBand join c in _db.PandaDevice on b.DeviceCode equals c.Code where bands && codes.Contains(b.DoorCode) select new { b.DoorCode, c.Code, c.Name })
-            .ToLookup(b => b.DoorCode, b => new CodeNameResult { Code = b.Code, Name = b.Name });
-        foreach (var d in list)
-            (d.UnitName, d.OnLine, d.LastPass, d.Devices) = (units.GetValueOrDefault(d.UnitID), on.Contains(d.DeviceCode ?? ""), last.GetValueOrDefault(d.Code), bands ? devs[d.Code].ToList() : null);
-        return list;
+        var rows = (from d in _db.Door
+                    where (name == null || d.Name.Contains(name) || d.Code == name) && (unit == null || d.UnitID == unit)
+                    orderby d.Code
+                    select new
+                    {
+                        d,
+                        Unit = _db.DoorUnit.Where(u => u.ID == d.UnitID).Select(u => u.Name).FirstOrDefault(),
+                        Last = _db.DoorPassRecord.Where(r => r.DoorCode == d.Code).Max(r => (DateTime?)r.PassTime),
+                        Devices = (from b in _db.DoorDeviceBand join c in _db.PandaDevice on b.DeviceCode equals c.Code where b.DoorCode == d.Code select new CodeNameResult { Code = c.Code, Name = c.Name }).ToList()
+                    }).ToList();
+        var on = _db.OnlineCodes(rows.Select(r => r.d.DeviceCode ?? ""));
+        return rows.Select(r =>
+        {
+            var d = r.d.As<DoorDetailResult>();
+            (d.UnitName, d.OnLine, d.LastPass, d.Devices) = (r.Unit, on.Contains(d.DeviceCode ?? ""), r.Last, bands ? r.Devices : null);
+            return d;
+        }).ToList();
     }
 
     // Counts per key: a door controller is alarming when one of its doors is
