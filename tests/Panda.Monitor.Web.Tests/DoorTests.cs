@@ -31,6 +31,8 @@ public class DoorTests
     [InlineData("GetACSDevieSum?userID=606&userAccess=true", T, "1 1 0 1")]
     [InlineData("GetDoorRealInfo?Name=6D1", "onLine,lastPass,unitName", "True 2026-01-01T08:00:00 6单位")]
     [InlineData("GetDoorInfoByCode?Code=6R", "code", "6D1;6D2")]
+    [InlineData("GetDoorListByCode?Code=6R", "code", "6C1")]
+    [InlineData("GetDoorAbility?Code=6D2", "open,close", "False False")]
     public async Task Reads(string url, string props, string expected) => Assert.Contains(expected, await J(url, props));
 
     [Fact]
@@ -52,12 +54,11 @@ public class DoorTests
     }
 
     [Fact]
-    public async Task ControlAndSyncThroughIscAndPlatformLists()
+    public async Task ControlSyncAndListsThroughIsc()
     {
         var isc = new { Host, AppKey = "26374819", AppSecret = "Vb3kQ9sLx2Rt7WmN" };
-        Assert.Equal("True False;False False", await J("GetDoorAbility?Code=6D1", "open,close") + ";" + await J("GetDoorAbility?Code=6D2", "open,close"));
         await Ok("ControlDoor?Code=6D1&ControlType=2&UserName=6op");
-        Assert.Equal("False 2 6op 1", await J("GetDoorAbility?Code=6D1", "open") + " " + await J("GetDoorStatusData?Code=6D1", "lockState") + " "
+        Assert.Equal("False True 2 6op 1", await J("GetDoorAbility?Code=6D1", "open,close") + " " + await J("GetDoorStatusData?Code=6D1", "lockState") + " "
             + await J("GetDoorControlLog?Code=6D1", "userName") + " " + _app.Query(db => db.RemoteOperationLog.Count(r => r.Content == "门1开门")));
         Assert.Equal("下发2人，失败1人", await (await Send("SyncDoorPerson")).Content.ReadAsStringAsync());
         Assert.Equal("运维组|127.0.0.1;10.20.1.12|1;2", await J("GetHKISCAccessList", "privilegeGroupName", isc) + "|"
@@ -85,7 +86,7 @@ public class DoorTests
 
     async Task Ok(string url, object body = null) => Assert.True((await Send(url, body)).IsSuccessStatusCode, url);
 
-    // props of each item (of list when paged): space within an item, semicolon between items
+    // props of each item (of list when paged): ' ' within an item, ';' between items
     async Task<string> J(string url, string props = "", object body = null)
     {
         var e = await AppFixture.Json(await Send(url, body));
