@@ -22,47 +22,47 @@ public class DoorTests
     }
 
     [Theory]
-    [InlineData("GetPersonTrackStaticsList", "userCode,count,firstTime,lastTime", "6U 2 2026-01-01T08:00:00 2026-01-01T09:00:00")]
-    [InlineData("GetPersonTrackRecord?UserCode=6U&UnitID=606", "direction", "进;出")]
-    [InlineData("GetMenJinOrganName", "name", "6单位")]
-    [InlineData("GetMenJinUserInfoResult", "code", "6V")]
-    [InlineData("GetDoorAccessLog?Name=6U&StartTime=2026-01-01T08:30:00", "doorCode", "6D2")]
-    [InlineData("DoorStatisAnalysis?UnitID=606", T, "2 1 1 1")]
-    [InlineData("GetACSDevieSum?userID=606&userAccess=true", T, "1 1 0 1")]
-    [InlineData("GetDoorRealInfo?Name=6D1", "onLine,lastPass,unitName", "True 2026-01-01T08:00:00 6单位")]
-    [InlineData("GetDoorInfoByCode?Code=6R", "code", "6D1;6D2")]
-    [InlineData("GetDoorListByCode?Code=6R", "code", "6C1")]
-    [InlineData("GetDoorAbility?Code=6D2", "open,close", "False False")]
-    public async Task Reads(string url, string props, string expected) => Assert.Contains(expected, await J(url, props));
+    [InlineData("GetPersonTrackStaticsList", "userCode:6U,userName:null,count:2,firstTime:2026-01-01T08:00:00,lastTime:2026-01-01T09:00:00")]
+    [InlineData("GetPersonTrackRecord?UserCode=6U&UnitID=606", "进.*出")]
+    [InlineData("GetMenJinOrganName", "6单位")]
+    [InlineData("GetMenJinUserInfoResult", "code:6V")]
+    [InlineData("GetDoorAccessLog?Name=6U&StartTime=2026-01-01T08:30:00", "totalCount:1.*6D2")]
+    [InlineData("DoorStatisAnalysis?UnitID=606", "total:2,onLine:1,offLine:1,alarm:1")]
+    [InlineData("GetACSDevieSum?userID=606&userAccess=true", "total:1,onLine:1,offLine:0,alarm:1")]
+    [InlineData("GetDoorRealInfo?Name=6D1", "onLine:true,lastPass:2026-01-01T08:00:00.*6单位")]
+    [InlineData("GetDoorInfoByCode?Code=6R", "6D1.*6D2")]
+    [InlineData("GetDoorListByCode?Code=6R", "^.{code:6C1,name:null}]$")]
+    [InlineData("GetDoorAbility?Code=6D2", "open:false,close:false")]
+    public async Task Reads(string url, string pattern) => Assert.Matches(pattern, await Get(url));
 
     [Fact]
     public async Task ConfigUsersAndBindings()
     {
         var d3 = new { Code = "6D3", Name = "门3", UnitID = 606, RoomCode = "6R" };
-        await Ok("SaveDoorInfo", d3 with { Name = "X" });
-        await Ok("MultiSaveDoorInfo", new[] { d3 });
-        await Ok("SaveDoorUser", new { DoorCode = "6D3", UserIDs = new[] { 606 } });
-        await Ok("BandDoorDevice", new { DoorCode = "6D3", DeviceCodes = new[] { "6C1", "6R" } });
-        await Ok("DeleteDeviceDoorBand", new { DoorCode = "6D3", DeviceCodes = new[] { "6R" } });
-        Assert.Equal("门3 6单位|6A|[{\"code\":\"6C1\",\"name\":null}]", await J("GetDoorInfoList?Name=6D3", "name,unitName") + "|"
-            + await J("GetDoorUserByCode?Code=6D3", "userCode") + "|" + await J("GetDoorDetailByCode?code=6D3", "devices"));
-        Assert.Matches("6单位 .*6R.*6D3", await J("GetDoorTree?Name=门3", "name,children"));
-        await Ok("DeleteDoorUserByCodes?codes=" + await J("GetDoorUserByCode?Code=6D3", "id"));
-        Assert.Equal("", await J("GetDoorUserByCode?Code=6D3"));
-        await Ok("DeleteDoorByCode?code=6D3");
-        Assert.Equal("0", await J("GetDoorRealInfoNew?Name=6D3") + _app.Query(db => db.DoorDeviceBand.Count(d => d.DoorCode == "6D3")));
+        await Get("SaveDoorInfo", d3 with { Name = "X" });
+        await Get("MultiSaveDoorInfo", new[] { d3 });
+        await Get("SaveDoorUser", new { DoorCode = "6D3", UserIDs = new[] { 606 } });
+        await Get("BandDoorDevice", new { DoorCode = "6D3", DeviceCodes = new[] { "6C1", "6R" } });
+        await Get("DeleteDeviceDoorBand", new { DoorCode = "6D3", DeviceCodes = new[] { "6R" } });
+        Assert.Matches("totalCount:1.*unitName:6单位.*name:门3.*userCode:6A.*devices:.{code:6C1,name:null}],", await Get("GetDoorInfoList?Name=6D3")
+            + await Get("GetDoorUserByCode?Code=6D3") + await Get("GetDoorDetailByCode?code=6D3"));
+        Assert.Matches("6单位.*6房.*6D3", await Get("GetDoorTree?Name=门3"));
+        await Get("DeleteDoorUserByCodes?codes=" + _app.Query(db => db.DoorUser.Single(u => u.DoorCode == "6D3").ID));
+        Assert.Contains("totalCount:0", await Get("GetDoorUserByCode?Code=6D3"));
+        await Get("DeleteDoorByCode?code=6D3");
+        Assert.EndsWith("totalCount:0,list:[]}0", await Get("GetDoorRealInfoNew?Name=6D3") + _app.Query(db => db.DoorDeviceBand.Count(d => d.DoorCode == "6D3")));
     }
 
     [Fact]
     public async Task ControlSyncAndListsThroughIsc()
     {
         var isc = new { Host, AppKey = "26374819", AppSecret = "Vb3kQ9sLx2Rt7WmN" };
-        await Ok("ControlDoor?Code=6D1&ControlType=2&UserName=6op");
-        Assert.Equal("False True 2 6op 1", await J("GetDoorAbility?Code=6D1", "open,close") + " " + await J("GetDoorStatusData?Code=6D1", "lockState") + " "
-            + await J("GetDoorControlLog?Code=6D1", "userName") + " " + _app.Query(db => db.RemoteOperationLog.Count(r => r.Content == "门1开门")));
-        Assert.Equal("下发2人，失败1人", await (await Send("SyncDoorPerson")).Content.ReadAsStringAsync());
-        Assert.Equal("运维组|127.0.0.1;10.20.1.12|1;2", await J("GetHKISCAccessList", "privilegeGroupName", isc) + "|"
-            + await J("GetISCDeviceList", "acsDevIp", isc) + "|" + await J("GetISCDoorStatus", "doorState", isc));
+        await Get("ControlDoor?Code=6D1&ControlType=2&UserName=6op");
+        Assert.Matches("open:false,close:true.*lockState:2.*userName:6op.*下发2人，失败1人", await Get("GetDoorAbility?Code=6D1") + await Get("GetDoorStatusData?Code=6D1")
+            + await Get("GetDoorControlLog?Code=6D1") + await Get("SyncDoorPerson"));
+        Assert.Equal(1, _app.Query(db => db.RemoteOperationLog.Count(r => r.Content == "门1开门")));
+        Assert.Matches("运维组.*127.0.0.1.*10.20.1.12.*doorState:1}.*doorState:2}", await Get("GetHKISCAccessList", isc) + await Get("GetISCDeviceList", isc)
+            + await Get("GetISCDoorStatus", isc));
         Assert.False((await Send("GetISCDoorList", isc with { AppSecret = "x" })).IsSuccessStatusCode);
     }
 
@@ -70,28 +70,23 @@ public class DoorTests
     public async Task DoorControllerThroughSdk()
     {
         var (login, level) = ($"HKSDKDeviceLogin?ip=127.0.0.1&port={Host.Split(':')[1]}&user=admin&pass=", new[] { "6D4" });
-        Assert.Equal("DS-K2604T -1", await J("GetYSDeviceInfo?ip=" + Host, "model") + " " + await J(login + "x"));
-        Assert.NotEqual("-1", await J(login + "hik12345"));
-        Assert.Equal("True", await J("HKSDKSetAlarm?ip=127.0.0.1"));
+        Assert.Matches("model:DS-K2604T.*}-1$", await Get("GetYSDeviceInfo?ip=" + Host) + await Get(login + "x"));
+        Assert.NotEqual("-1", await Get(login + "hik12345"));
+        Assert.Equal("true", await Get("HKSDKSetAlarm?ip=127.0.0.1"));
         foreach (var m in new[] { 5, 1 })
             await new HttpClient().PostAsJsonAsync($"http://{Host}/SDK/events", new { dwMajor = m, dwDoorNo = 1, dwCardReaderNo = 2, sEmployeeNo = "6W" });
-        for (var i = 0; i < 50 && await J("GetDoorAlarmRealLevelInfo", "value", level) == "0"; i++) await Task.Delay(100);
-        Assert.Equal("1 出", await J("GetDoorAlarmRealLevelInfo", "value", level) + " " + await J("GetDoorAccessLog?Name=6W", "direction"));
-        Assert.Equal("True False", await J("HKSDKDeleteDevice?ip=127.0.0.1") + " " + await J("HKSDKDeleteDevice?ip=127.0.0.1"));
+        for (var i = 0; i < 50 && (await Get("GetDoorAlarmRealLevelInfo", level)).Contains("value:0"); i++) await Task.Delay(100);
+        Assert.Matches("value:1.*direction:出", await Get("GetDoorAlarmRealLevelInfo", level) + await Get("GetDoorAccessLog?Name=6W"));
+        Assert.Equal("truefalse", await Get("HKSDKDeleteDevice?ip=127.0.0.1") + await Get("HKSDKDeleteDevice?ip=127.0.0.1"));
     }
-
-    const string T = "total,onLine,offLine,alarm";
 
     Task<HttpResponseMessage> Send(string url, object body = null) => body == null ? _c.GetAsync(url) : _c.PostAsJsonAsync(url, body);
 
-    async Task Ok(string url, object body = null) => Assert.True((await Send(url, body)).IsSuccessStatusCode, url);
-
-    // props of each item (of list when paged): ' ' within an item, ';' between items
-    async Task<string> J(string url, string props = "", object body = null)
+    // the answer without quotes: {name:value,...}
+    async Task<string> Get(string url, object body = null)
     {
-        var e = await AppFixture.Json(await Send(url, body));
-        e = e.ValueKind == JsonValueKind.Object && e.TryGetProperty("list", out var l) ? l : e;
-        return string.Join(";", (e.ValueKind == JsonValueKind.Array ? e.EnumerateArray().ToArray() : new[] { e })
-            .Select(x => props == "" ? x.ToString() : string.Join(" ", props.Split(',').Select(p => x.GetProperty(p)))));
+        var r = await Send(url, body);
+        Assert.True(r.IsSuccessStatusCode, url);
+        return (await r.Content.ReadAsStringAsync()).Replace("\"", "");
     }
 }
