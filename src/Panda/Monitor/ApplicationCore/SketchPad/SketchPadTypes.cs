@@ -80,7 +80,7 @@ public class Q_SketchPad
     public DateTime? EndTime { get; set; }
 }
 
-public class ResourceModel
+public class ResourceModel : IStoredFile
 {
     public int ID { get; set; }
     public string Name { get; set; }

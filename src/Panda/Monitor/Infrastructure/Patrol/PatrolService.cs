@@ -2,103 +2,84 @@ using MiniExcelLibs;
 
 namespace Panda.Monitor.Infrastructure;
 
-public class PatrolService : IPatrolService
+public class PatrolService(BaseDBContext db) : IPatrolService
 {
-    private readonly BaseDBContext _db;
-
-    public PatrolService(BaseDBContext db) => _db = db;
-
-    private async Task SaveDevices(SchemeInfo s)
-    {
-        _db.RemoveRange(_db.PatrolSchemeDevice.Where(d => d.SchemeID == s.ID));
-        _db.AddRange((s.DeviceCodes ?? new()).Select(c => new PatrolSchemeDevice { SchemeID = s.ID, DeviceCode = c }));
-        await _db.SaveChangesAsync();
-    }
+    private IQueryable<PatrolSchemeDevice> SchemeDevices(int id) => db.PatrolSchemeDevice.Where(d => d.SchemeID == id);
 
     public async Task AddInspectionScheme(SchemeAdd edit)
     {
-        var s = StoredFiles.To<SchemeInfo>(edit);
-        _db.Add(s);
-        await _db.SaveChangesAsync();
-        await SaveDevices(s);
+        var s = edit.As<SchemeInfo>();
+        await db.Save(s);
+        await EditInspectionScheme(s);
     }
 
-    public async Task EditInspectionScheme(SchemeInfo info)
+    public Task EditInspectionScheme(SchemeInfo info)
     {
-        _db.Update(info);
-        await SaveDevices(info);
+        db.RemoveRange(SchemeDevices(info.ID));
+        return db.Save([info, .. (info.DeviceCodes ?? []).Select(c => new PatrolSchemeDevice { SchemeID = info.ID, DeviceCode = c })]);
     }
 
     public Task<List<SchemeListResult>> GetInspectionSchemeList(string schemeName) =>
-        Task.FromResult(_db.PatrolScheme.Where(s => s.Name.Contains(schemeName ?? "")).ToList().Select(s => StoredFiles.To<SchemeListResult>(Load(s))).ToList());
+        Task.FromResult(db.PatrolScheme.Where(s => s.Name.Contains(schemeName ?? "")).ToList().Select(s => Load(s).As<SchemeListResult>()).ToList());
 
     private SchemeInfo Load(SchemeInfo s)
     {
-        s.DeviceCodes = _db.PatrolSchemeDevice.Where(d => d.SchemeID == s.ID).Select(d => d.DeviceCode).ToList();
+        s.DeviceCodes = SchemeDevices(s.ID).Select(d => d.DeviceCode).ToList();
         return s;
     }
 
-    private Task<List<PandaDevice>> Devices(int id) => _db.PandaDevice.Where(p => _db.PatrolSchemeDevice.Any(d => d.SchemeID == id && d.DeviceCode == p.Code)).ToListAsync();
-
     public async Task<PatrolDevices> GetSchemeDevices(int schemeId) =>
-        new PatrolDevices { SchemeID = schemeId, SchemeName = (await _db.PatrolScheme.FindAsync(schemeId)).Name, Devices = await Devices(schemeId) };
+        new PatrolDevices { SchemeID = schemeId, SchemeName = (await db.PatrolScheme.FindAsync(schemeId)).Name, Devices = Devices(schemeId) };
 
-    public async Task DelInspectionScheme(int id)
-    {
-        _db.RemoveRange(_db.PatrolSchemeDevice.Where(d => d.SchemeID == id));
-        _db.Remove(await _db.PatrolScheme.FindAsync(id));
-        await _db.SaveChangesAsync();
-    }
+    private List<PandaDevice> Devices(int id) => db.PandaDevice.Where(p => db.PatrolSchemeDevice.Any(d => d.SchemeID == id && d.DeviceCode == p.Code)).ToList();
 
-    public Task<SchemeInfo> GetInspectionSchemeInfo(int id) => Task.FromResult(Load(_db.PatrolScheme.Find(id)));
+    public Task DelInspectionScheme(int id) => db.RemoveWhere(SchemeDevices(id), db.PatrolScheme.Where(s => s.ID == id));
+
+    public Task<SchemeInfo> GetInspectionSchemeInfo(int id) => Task.FromResult(Load(db.PatrolScheme.Find(id)));
 
     public async Task SettingInspectionSchemeState(int id)
     {
-        var s = await _db.PatrolScheme.FindAsync(id);
+        var s = await db.PatrolScheme.FindAsync(id);
         s.IsOpen = !s.IsOpen;
-        await _db.SaveChangesAsync();
+        await db.SaveChangesAsync();
     }
 
     public async Task ExcutePatrolJob(int schemeId, bool isAuto)
     {
-        var s = await _db.PatrolScheme.FindAsync(schemeId);
+        var s = await db.PatrolScheme.FindAsync(schemeId);
         if (isAuto && !s.IsOpen) return;
-        var devices = await Devices(schemeId);
-        var codes = devices.Select(d => d.Code).ToList();
-        var online = _db.OnlineCodes(codes);
-        var alarms = await _db.AlarmRecord.Where(a => a.EndTime == null && codes.Contains(a.DeviceCode)).Select(a => a.DeviceCode).ToListAsync();
-        var sensors = await (from x in _db.DeviceSensor
-                             join d in _db.PandaDevice on x.DeviceCode equals d.Code
-                             join c in _db.DeviceIndicatorConfig on new { d.DeviceType, x.Name } equals new { c.DeviceType, c.Name }
-                             where codes.Contains(x.DeviceCode) && (x.Value < c.MinValue || x.Value > c.MaxValue)
-                             select new { x.DeviceCode, x.Name, x.Value }).ToListAsync();
+        var devices = Devices(schemeId);
+        var online = db.OnlineCodes(devices.Select(d => d.Code));
         var details = devices.SelectMany(d => new[]
         {
             s.CheckOnline ? Detail(d, "在线", online.Contains(d.Code) ? null : "离线") : null,
-            s.CheckAlarm ? Detail(d, "报警", alarms.Contains(d.Code) ? $"{alarms.Count(c => c == d.Code)}条未结束报警" : null) : null,
-            s.CheckIndicator ? Detail(d, "指标", string.Join(",", sensors.Where(x => x.DeviceCode == d.Code).Select(x => $"{x.Name}:{x.Value}"))) : null
-        }).Where(x => x != null).ToList();
-        var failed = details.Where(x => !x.Result).Select(x => x.DeviceCode).Distinct().Count();
+            s.CheckAlarm ? Detail(d, "报警", db.AlarmRecord.Count(a => a.EndTime == null && a.DeviceCode == d.Code) is int n and > 0 ? $"{n}条未结束报警" : null) : null,
+            s.CheckIndicator ? Detail(d, "指标", string.Join(",", OutOfRange(d))) : null
+        }).OfType<PatrolDetail>().ToList();
+        var failed = details.Where(x => !x.Result).DistinctBy(x => x.DeviceCode).Count();
         var record = new PatrolRecord { SchemeID = s.ID, SchemeName = s.Name, Time = DateTime.Now, IsAuto = isAuto, Result = failed == 0, DeviceCount = devices.Count, FailCount = failed };
-        _db.Add(record);
-        await _db.SaveChangesAsync();
+        await db.Save(record);
         details.ForEach(x => x.RecordID = record.ID);
-        _db.AddRange(details);
-        _db.Add(new PatrolJobLog { SchemeID = s.ID, StartTime = DateTime.Now, EndTime = DateTime.Now, Outcome = record.Result ? "通过" : $"{failed}台设备异常" });
-        await _db.SaveChangesAsync();
+        await db.Save([.. details, new PatrolJobLog { SchemeID = s.ID, StartTime = record.Time, EndTime = DateTime.Now, Outcome = record.Result ? "通过" : $"{failed}台设备异常" }]);
     }
 
     private static PatrolDetail Detail(PandaDevice d, string item, string fault) =>
         new PatrolDetail { DeviceCode = d.Code, DeviceName = d.Name, Item = item, Result = string.IsNullOrEmpty(fault), Content = fault };
 
+    private IEnumerable<string> OutOfRange(PandaDevice d) =>
+        (from x in db.DeviceSensor
+         join c in db.DeviceIndicatorConfig on x.Name equals c.Name
+         where x.DeviceCode == d.Code && c.DeviceType == d.DeviceType && (x.Value < c.MinValue || x.Value > c.MaxValue)
+         select x).AsEnumerable().Select(x => $"{x.Name}:{x.Value}");
+
     public async Task<IEnumerable<PatrolJobLog>> GetPatrolJobLogs(string schemeIds)
     {
-        var ids = StoredFiles.Ids(schemeIds);
-        return await _db.PatrolJobLog.Where(l => ids.Contains(l.SchemeID)).OrderByDescending(l => l.StartTime).ToListAsync();
+        var ids = HistoryData.Split(schemeIds);
+        return await db.PatrolJobLog.Where(l => ids.Contains(l.SchemeID.ToString())).OrderByDescending(l => l.StartTime).ToListAsync();
     }
 
-    private IQueryable<PatrolRecord> Records(Q_PatrolRecord q) => _db.PatrolRecord.Where(r => (q.dateFrom == null || r.Time >= q.dateFrom) && (q.dateTo == null || r.Time <= q.dateTo)
-        && r.SchemeName.Contains(q.schemeName ?? "") && (q.result == null || r.Result == q.result)).OrderByDescending(r => r.Time);
+    private IQueryable<PatrolRecord> Records(Q_PatrolRecord q) => db.PatrolRecord.Where(r => (q.dateFrom == null || r.Time >= q.dateFrom) && (q.dateTo == null || r.Time <= q.dateTo)
+        && r.SchemeName.Contains(q.schemeName ?? "") && r.Result == (q.result ?? r.Result)).OrderByDescending(r => r.Time);
 
     public Task<PagedList<PatrolRecord>> GetPartrolRecordList(Q_PatrolRecord q) => Task.FromResult(Records(q).ToPagedList(q.pageIndex, q.pageSize));
 
@@ -111,5 +92,5 @@ public class PatrolService : IPatrolService
     }
 
     public Task<List<PatrolDetail>> GetPatrolRecordDetail(Q_PatrolDetail q) =>
-        _db.PatrolDetail.Where(d => d.RecordID == q.recordId && (q.deviceCode == null || d.DeviceCode == q.deviceCode) && (!q.onlyFailed || !d.Result)).ToListAsync();
+        db.PatrolDetail.Where(d => d.RecordID == q.recordId && (q.deviceCode == null || d.DeviceCode == q.deviceCode) && (!q.onlyFailed || !d.Result)).ToListAsync();
 }

@@ -1,32 +1,17 @@
 using System.Text;
-using Microsoft.AspNetCore.Hosting;
 
 namespace Panda.Monitor.Infrastructure;
 
-public class SketchPadService : ISketchPadService
+public class SketchPadService(BaseDBContext db) : StoredFiles<SketchPad>(db, "sketchpad"), ISketchPadService
 {
-    private readonly BaseDBContext _db;
-    private readonly string _dir;
-    private string ResDir => Path.Combine(_dir, "resource");
-
-    public SketchPadService(BaseDBContext db, IWebHostEnvironment env)
-    {
-        _db = db;
-        _dir = StoredFiles.Dir(env, "sketchpad");
-    }
-
     public PagedList<SketchPadType> GetTypeList(int pageSize, int pageIndex) => _db.SketchPadType.OrderBy(t => t.ID).ToPagedList(pageIndex, pageSize);
 
-    public async Task SaveSketchPadType(SketchPadType sketchPadType)
-    {
-        _db.Update(sketchPadType);
-        await _db.SaveChangesAsync();
-    }
+    public Task SaveSketchPadType(SketchPadType sketchPadType) => _db.Save(sketchPadType);
 
-    private List<T> Named<T>(IQueryable<SketchPad> pads) where T : SketchPadQueryModel
+    private List<T> Named<T>(IQueryable<SketchPad> pads) where T : SketchPadQueryModel, new()
     {
         var types = _db.SketchPadType.ToDictionary(t => t.ID, t => t.Name);
-        var list = pads.OrderByDescending(p => p.ID).AsEnumerable().Select(StoredFiles.To<T>).ToList();
+        var list = pads.OrderByDescending(p => p.ID).AsEnumerable().Select(p => p.As<T>()).ToList();
         list.ForEach(p => p.TypeName = types.GetValueOrDefault(p.TypeID));
         return list;
     }
@@ -37,14 +22,12 @@ public class SketchPadService : ISketchPadService
             && (queryInfo == null || p.Name.Contains(queryInfo) || p.SiteCode.Contains(queryInfo))
             && (siteInfo == null || _db.PandaDevice.Any(d => d.Code == p.SiteCode && (d.Code + d.Name).Contains(siteInfo))))).ToPagedList(pageIndex, pageSize);
 
-    /// <summary>
-    /// 画板文件中以"编码"出现的设备
-    /// </summary>
+    // 画板文件中以"编码"出现的设备
     public async Task<IEnumerable<SketchpadDetailListDTO>> GetPointDetails()
     {
         var devices = await _db.PandaDevice.ToListAsync();
         return from p in await _db.SketchPad.ToListAsync()
-               let path = Path.Combine(_dir, p.FileName ?? "-")
+               let path = FilePath(p.FileName)
                let text = File.Exists(path) ? File.ReadAllText(path) : ""
                from d in devices
                where text.Contains($"\"{d.Code}\"")
@@ -55,29 +38,25 @@ public class SketchPadService : ISketchPadService
     {
         var icons = await _db.IotDeviceTypeConfig.ToListAsync();
         return (await GetPointDetails()).GroupBy(p => p.DeviceType)
-            .Select(g => new DeviceTypeDTO { Name = g.Key, Icon = icons.FirstOrDefault(i => i.Name == g.Key)?.Icon, Count = g.Select(p => p.DeviceCode).Distinct().Count() });
+            .Select(g => new DeviceTypeDTO { Name = g.Key, Icon = icons.FirstOrDefault(i => i.Name == g.Key)?.Icon, Count = g.DistinctBy(p => p.DeviceCode).Count() });
     }
 
     public async Task<string> SaveSketchPad(SketchPadSaveDTO sketchPad)
     {
-        await _db.Upsert<SketchPad>(sketchPad, sketchPad.File, _dir);
+        await Upsert(sketchPad, sketchPad.File);
         return sketchPad.ID > 0 ? "修改成功" : "添加成功";
     }
 
-    public Task DeleteByID(string ids) => _db.Delete<SketchPad>(ids, _dir);
+    public Task DeleteByID(string ids) => Delete(ids);
 
-    public Task<Stream> Export(string Ids) => _db.Zip<SketchPad>(Ids, _dir);
-
-    public Task Import(ImportZip importZip) => _db.Unzip<SketchPad>(importZip.File, _dir);
+    public Task Import(ImportZip importZip) => Import(importZip.File);
 
     public async Task CaseTemplate(int Id)
     {
-        var p = await _db.SketchPad.FindAsync(Id);
-        var copy = StoredFiles.To<SketchPad>(p);
+        var copy = await _db.SketchPad.AsNoTracking().FirstAsync(p => p.ID == Id);
         (copy.ID, copy.IsTemplate) = (0, true);
-        if (p.FileName != null) File.Copy(Path.Combine(_dir, p.FileName), Path.Combine(_dir, copy.FileName = StoredFiles.NewName(p.FileName)));
-        _db.Add(copy);
-        await _db.SaveChangesAsync();
+        if (copy.FileName != null) File.Copy(FilePath(copy.FileName), FilePath(copy.FileName = NewName(copy.FileName)));
+        await _db.Save(copy);
     }
 
     public async Task Edit(int id, string name, string dimension, string threeName, string typeId, string panoramicModel)
@@ -88,33 +67,22 @@ public class SketchPadService : ISketchPadService
         await _db.SaveChangesAsync();
     }
 
-    public async Task<byte[]> GetSketchAsBytes(string dimension, string siteCode, string fileName) =>
-        await File.ReadAllBytesAsync(Path.Combine(_dir, (await _db.SketchPad.FirstAsync(p => p.Dimension == dimension && p.FileName == fileName && (siteCode == null || p.SiteCode == siteCode))).FileName));
+    public Task<byte[]> GetSketchAsBytes(string dimension, string siteCode, string fileName) =>
+        File.ReadAllBytesAsync(FilePath(_db.SketchPad.First(p => p.Dimension == dimension && p.FileName == fileName && (siteCode == null || p.SiteCode == siteCode)).FileName));
 
     public async Task<string> GetSketchAsContent(string dimension, string siteCode, string fileName) => Encoding.UTF8.GetString(await GetSketchAsBytes(dimension, siteCode, fileName));
 
     public Task<List<SketchpadManageDataDto>> SketchpadManageData(string name) => Task.FromResult(Named<SketchpadManageDataDto>(_db.SketchPad.Where(p => p.Name.Contains(name ?? ""))));
 
-    public async Task<bool> SaveSketchPadRecord(SketchPadRecord record)
-    {
-        _db.Add(record);
-        return await _db.SaveChangesAsync() > 0;
-    }
+    public async Task<bool> SaveSketchPadRecord(SketchPadRecord record) => await _db.Save(record) > 0;
 
     public Task<PagedList<SketchPadRecord>> GetSketchPadRecordPages(Q_SketchPad q) => Task.FromResult(_db.SketchPadRecord.Where(r => (q.SketchPadID == null || r.SketchPadID == q.SketchPadID)
         && (q.StartTime == null || r.Time >= q.StartTime) && (q.EndTime == null || r.Time <= q.EndTime))
         .OrderByDescending(r => r.Time).ToPagedList(q.PageIndex, q.PageSize));
 
-    public async Task SaveResource(ResourceModel model)
-    {
-        model.Name ??= model.File.FileName;
-        model.FileName = await StoredFiles.Save(model.File, ResDir);
-        _db.Add(model);
-        await _db.SaveChangesAsync();
-    }
+    public Task SaveResource(ResourceModel model) => Upsert(model, model.File);
 
     public Task<List<ResourceModel>> GetResources(string name) => _db.SketchPadResource.Where(r => r.Name.Contains(name ?? "")).ToListAsync();
 
-    public async Task<byte[]> Preview(string Name) =>
-        await File.ReadAllBytesAsync(Path.Combine(ResDir, (await _db.SketchPadResource.OrderBy(r => r.ID).LastAsync(r => r.Name == Name)).FileName));
+    public Task<byte[]> Preview(string Name) => File.ReadAllBytesAsync(FilePath(_db.SketchPadResource.OrderBy(r => r.ID).Last(r => r.Name == Name).FileName));
 }

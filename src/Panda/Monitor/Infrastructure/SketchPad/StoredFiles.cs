@@ -1,81 +1,70 @@
 using System.IO.Compression;
 using System.Text.Json;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// wwwroot下各行的上传文件：保存、删除、zip导出(含manifest.json)与导入
-/// </summary>
-public static class StoredFiles
+// 行的上传文件存于wwwroot/<area>，随行删除、导出为zip(含manifest.json)与导入
+public class StoredFiles<T>(BaseDBContext db, string area) where T : class, IStoredFile, new()
 {
-    public static string Dir(IWebHostEnvironment env, string area) => Path.Combine(env.WebRootPath ?? Path.Combine(env.ContentRootPath, "wwwroot"), area);
+    protected readonly BaseDBContext _db = db;
+    private readonly string _dir = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", area);
 
-    public static List<int> Ids(string ids) => (ids ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+    protected string FilePath(string name) => Path.Combine(_dir, name ?? "-");
 
-    public static T To<T>(object row) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(row));
+    protected static string NewName(string name) => Guid.NewGuid().ToString("N") + Path.GetExtension(name);
 
-    public static string NewName(string name) => Guid.NewGuid().ToString("N") + Path.GetExtension(name);
-
-    public static async Task<string> Save(IFormFile file, string dir)
+    protected async Task Upsert<R>(R form, IFormFile file) where R : class, IStoredFile, new()
     {
-        Directory.CreateDirectory(dir);
-        var name = NewName(file.FileName);
-        using var fs = File.Create(Path.Combine(dir, name));
-        await file.CopyToAsync(fs);
-        return name;
+        var row = form.ID > 0 ? await _db.FindAsync<R>(form.ID) : _db.Add(new R()).Entity;
+        form.FileName = row.FileName;
+        if (file != null)
+        {
+            Directory.CreateDirectory(_dir);
+            using var fs = File.Create(FilePath(form.FileName = NewName(file.FileName)));
+            await file.CopyToAsync(fs);
+        }
+        _db.Entry(row).CurrentValues.SetValues(form);
+        await _db.SaveChangesAsync();
     }
 
-    public static async Task Upsert<T>(this BaseDBContext db, T form, IFormFile file, string dir) where T : class, IStoredFile, new()
+    private IQueryable<T> ByIds(string ids)
     {
-        var row = form.ID > 0 ? await db.FindAsync<T>(form.ID) : db.Add(new T()).Entity;
-        var old = row.FileName;
-        db.Entry(row).CurrentValues.SetValues(form);
-        row.FileName = file == null ? old : await Save(file, dir);
-        if (file != null && old != null) File.Delete(Path.Combine(dir, old));
-        await db.SaveChangesAsync();
+        var list = HistoryData.Split(ids).Select(int.Parse).ToList();
+        return _db.Set<T>().Where(r => list.Contains(r.ID));
     }
 
-    static Task<List<T>> ByIds<T>(BaseDBContext db, string ids) where T : class, IStoredFile
+    protected Task Delete(string ids)
     {
-        var list = Ids(ids);
-        return db.Set<T>().Where(r => list.Contains(r.ID)).ToListAsync();
+        foreach (var r in ByIds(ids)) File.Delete(FilePath(r.FileName));
+        return _db.RemoveWhere(ByIds(ids));
     }
 
-    public static async Task Delete<T>(this BaseDBContext db, string ids, string dir) where T : class, IStoredFile
+    public async Task<Stream> Export(string ids)
     {
-        var rows = await ByIds<T>(db, ids);
-        rows.ForEach(r => File.Delete(Path.Combine(dir, r.FileName ?? "-")));
-        db.RemoveRange(rows);
-        await db.SaveChangesAsync();
-    }
-
-    public static async Task<Stream> Zip<T>(this BaseDBContext db, string ids, string dir) where T : class, IStoredFile
-    {
-        var rows = await ByIds<T>(db, ids);
+        var rows = await ByIds(ids).ToListAsync();
         var ms = new MemoryStream();
         using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
         {
-            foreach (var r in rows.Where(r => File.Exists(Path.Combine(dir, r.FileName ?? "-")))) zip.CreateEntryFromFile(Path.Combine(dir, r.FileName), r.FileName);
+            foreach (var r in rows.Where(r => File.Exists(FilePath(r.FileName))))
+                zip.CreateEntryFromFile(FilePath(r.FileName), r.FileName);
             await JsonSerializer.SerializeAsync(zip.CreateEntry("manifest.json").Open(), rows);
         }
         ms.Position = 0;
         return ms;
     }
 
-    public static async Task Unzip<T>(this BaseDBContext db, IFormFile file, string dir) where T : class, IStoredFile
+    public Task Import(IFormFile file)
     {
         using var zip = new ZipArchive(file.OpenReadStream());
         var rows = JsonSerializer.Deserialize<List<T>>(zip.GetEntry("manifest.json").Open());
-        Directory.CreateDirectory(dir);
+        Directory.CreateDirectory(_dir);
         foreach (var r in rows)
         {
             var entry = zip.GetEntry(r.FileName ?? "-");
             (r.ID, r.FileName) = (0, entry == null ? null : NewName(r.FileName));
-            entry?.ExtractToFile(Path.Combine(dir, r.FileName));
+            entry?.ExtractToFile(FilePath(r.FileName));
         }
-        db.AddRange(rows);
-        await db.SaveChangesAsync();
+        return _db.Save([.. rows]);
     }
 }
