@@ -1,5 +1,3 @@
-using Microsoft.AspNetCore.Http;
-
 namespace Panda.Monitor.ApplicationCore;
 
 public class ModelType
@@ -15,17 +13,11 @@ public class ModelTypeDTO : ModelType
     public int ModelCount { get; set; }
 }
 
-public class ModelListDTO : IStoredFile
+public class ModelListDTO : StoredFile
 {
-    public int ID { get; set; }
-    public string Name { get; set; }
     public string Dimension { get; set; }
     public string Type { get; set; }
     public string Thumbnail { get; set; }
-    public string FileName { get; set; }
 }
 
-public class ModelUpload : ModelListDTO
-{
-    public IFormFile File { get; set; }
-}
+public class ModelUpload : ModelListDTO { }

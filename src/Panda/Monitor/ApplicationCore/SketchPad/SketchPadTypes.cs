@@ -1,12 +1,17 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Http;
 
 namespace Panda.Monitor.ApplicationCore;
 
-public interface IStoredFile
+// 一行及其存于wwwroot的文件；File只来自上传的表单
+public class StoredFile
 {
-    int ID { get; set; }
-    string FileName { get; set; }
+    public int ID { get; set; }
+    public string Name { get; set; }
+    public string FileName { get; set; }
+    [NotMapped, JsonIgnore]
+    public IFormFile File { get; set; }
 }
 
 public class SketchPadType
@@ -15,17 +20,14 @@ public class SketchPadType
     public string Name { get; set; }
 }
 
-public class SketchPad : IStoredFile
+public class SketchPad : StoredFile
 {
-    public int ID { get; set; }
-    public string Name { get; set; }
     public string SiteCode { get; set; }
     public string Dimension { get; set; }
     public int TypeID { get; set; }
     public string Version { get; set; }
     public bool IsTemplate { get; set; }
     public string Thumbnail { get; set; }
-    public string FileName { get; set; }
     public string ThreeName { get; set; }
     public string PanoramicModel { get; set; }
 }
@@ -33,6 +35,15 @@ public class SketchPad : IStoredFile
 public class SketchPadQueryModel : SketchPad
 {
     public string TypeName { get; set; }
+}
+
+public class SketchpadManageDataDto : SketchPadQueryModel { }
+
+public class SketchPadSaveDTO : SketchPad { }
+
+public class ImportZip
+{
+    public IFormFile File { get; set; }
 }
 
 public class SketchpadDetailListDTO
@@ -49,18 +60,6 @@ public class DeviceTypeDTO
     public string Icon { get; set; }
     public int Count { get; set; }
 }
-
-public class SketchPadSaveDTO : SketchPad
-{
-    public IFormFile File { get; set; }
-}
-
-public class ImportZip
-{
-    public IFormFile File { get; set; }
-}
-
-public class SketchpadManageDataDto : SketchPadQueryModel { }
 
 public class SketchPadRecord
 {
@@ -80,11 +79,4 @@ public class Q_SketchPad
     public DateTime? EndTime { get; set; }
 }
 
-public class ResourceModel : IStoredFile
-{
-    public int ID { get; set; }
-    public string Name { get; set; }
-    public string FileName { get; set; }
-    [NotMapped]
-    public IFormFile File { get; set; }
-}
+public class ResourceModel : StoredFile { }

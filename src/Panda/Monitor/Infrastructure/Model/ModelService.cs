@@ -25,12 +25,12 @@ public class ModelService(BaseDBContext db) : StoredFiles<ModelListDTO>(db, "mod
         _db.ModelFile.Where(m => (dimonsion == null || m.Dimension == dimonsion) && (type == null || m.Type == type) && (name == null || m.Name.Contains(name)))
         .OrderByDescending(m => m.ID).ToListAsync();
 
-    public Task SaveModel(ModelUpload modelUpload) => Upsert(modelUpload, modelUpload.File);
+    public Task SaveModel(ModelUpload modelUpload) => Upsert<ModelListDTO>(modelUpload);
 
     public async Task BatchSaveModel(string type, string dimension, List<IFormFile> files)
     {
         foreach (var f in files)
-            await Upsert(new ModelListDTO { Type = type, Dimension = dimension, Name = Path.GetFileNameWithoutExtension(f.FileName) }, f);
+            await Upsert(new ModelListDTO { Type = type, Dimension = dimension, Name = Path.GetFileNameWithoutExtension(f.FileName), File = f });
     }
 
     public Task DeleteModel(string ids) => Delete(ids);

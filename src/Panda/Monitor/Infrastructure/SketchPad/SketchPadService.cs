@@ -43,7 +43,7 @@ public class SketchPadService(BaseDBContext db) : StoredFiles<SketchPad>(db, "sk
 
     public async Task<string> SaveSketchPad(SketchPadSaveDTO sketchPad)
     {
-        await Upsert(sketchPad, sketchPad.File);
+        await Upsert<SketchPad>(sketchPad);
         return sketchPad.ID > 0 ? "修改成功" : "添加成功";
     }
 
@@ -80,7 +80,7 @@ public class SketchPadService(BaseDBContext db) : StoredFiles<SketchPad>(db, "sk
         && (q.StartTime == null || r.Time >= q.StartTime) && (q.EndTime == null || r.Time <= q.EndTime))
         .OrderByDescending(r => r.Time).ToPagedList(q.PageIndex, q.PageSize));
 
-    public Task SaveResource(ResourceModel model) => Upsert(model, model.File);
+    public Task SaveResource(ResourceModel model) => Upsert(model);
 
     public Task<List<ResourceModel>> GetResources(string name) => _db.SketchPadResource.Where(r => r.Name.Contains(name ?? "")).ToListAsync();
 

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Http;
 namespace Panda.Monitor.Infrastructure;
 
 // 行的上传文件存于wwwroot/<area>，随行删除、导出为zip(含manifest.json)与导入
-public class StoredFiles<T>(BaseDBContext db, string area) where T : class, IStoredFile, new()
+public class StoredFiles<T>(BaseDBContext db, string area) where T : StoredFile, new()
 {
     protected readonly BaseDBContext _db = db;
     private readonly string _dir = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", area);
@@ -14,15 +14,15 @@ public class StoredFiles<T>(BaseDBContext db, string area) where T : class, ISto
 
     protected static string NewName(string name) => Guid.NewGuid().ToString("N") + Path.GetExtension(name);
 
-    protected async Task Upsert<R>(R form, IFormFile file) where R : class, IStoredFile, new()
+    protected async Task Upsert<R>(R form) where R : StoredFile, new()
     {
         var row = form.ID > 0 ? await _db.FindAsync<R>(form.ID) : _db.Add(new R()).Entity;
         form.FileName = row.FileName;
-        if (file != null)
+        if (form.File != null)
         {
             Directory.CreateDirectory(_dir);
-            using var fs = File.Create(FilePath(form.FileName = NewName(file.FileName)));
-            await file.CopyToAsync(fs);
+            using var fs = File.Create(FilePath(form.FileName = NewName(form.File.FileName)));
+            await form.File.CopyToAsync(fs);
         }
         _db.Entry(row).CurrentValues.SetValues(form);
         await _db.SaveChangesAsync();
