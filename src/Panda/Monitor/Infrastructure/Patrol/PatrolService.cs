@@ -6,17 +6,13 @@ public class PatrolService(BaseDBContext db) : IPatrolService
 {
     private IQueryable<PatrolSchemeDevice> SchemeDevices(int id) => db.PatrolSchemeDevice.Where(d => d.SchemeID == id);
 
-    public async Task AddInspectionScheme(SchemeAdd edit)
-    {
-        var s = edit.As<SchemeInfo>();
-        await db.Save(s);
-        await EditInspectionScheme(s);
-    }
+    public Task AddInspectionScheme(SchemeAdd edit) => EditInspectionScheme(edit.As<SchemeInfo>());
 
-    public Task EditInspectionScheme(SchemeInfo info)
+    public async Task EditInspectionScheme(SchemeInfo info)
     {
+        await db.Save(info);
         db.RemoveRange(SchemeDevices(info.ID));
-        return db.Save([info, .. (info.DeviceCodes ?? []).Select(c => new PatrolSchemeDevice { SchemeID = info.ID, DeviceCode = c })]);
+        await db.Save([.. info.DeviceCodes.Select(c => new PatrolSchemeDevice { SchemeID = info.ID, DeviceCode = c })]);
     }
 
     public Task<List<SchemeListResult>> GetInspectionSchemeList(string schemeName) =>
@@ -37,12 +33,7 @@ public class PatrolService(BaseDBContext db) : IPatrolService
 
     public Task<SchemeInfo> GetInspectionSchemeInfo(int id) => Task.FromResult(Load(db.PatrolScheme.Find(id)));
 
-    public async Task SettingInspectionSchemeState(int id)
-    {
-        var s = await db.PatrolScheme.FindAsync(id);
-        s.IsOpen = !s.IsOpen;
-        await db.SaveChangesAsync();
-    }
+    public Task SettingInspectionSchemeState(int id) => db.PatrolScheme.Where(s => s.ID == id).ExecuteUpdateAsync(u => u.SetProperty(s => s.IsOpen, s => !s.IsOpen));
 
     public async Task ExcutePatrolJob(int schemeId, bool isAuto)
     {
@@ -72,11 +63,8 @@ public class PatrolService(BaseDBContext db) : IPatrolService
          where x.DeviceCode == d.Code && c.DeviceType == d.DeviceType && (x.Value < c.MinValue || x.Value > c.MaxValue)
          select x).AsEnumerable().Select(x => $"{x.Name}:{x.Value}");
 
-    public async Task<IEnumerable<PatrolJobLog>> GetPatrolJobLogs(string schemeIds)
-    {
-        var ids = HistoryData.Split(schemeIds);
-        return await db.PatrolJobLog.Where(l => ids.Contains(l.SchemeID.ToString())).OrderByDescending(l => l.StartTime).ToListAsync();
-    }
+    public async Task<IEnumerable<PatrolJobLog>> GetPatrolJobLogs(string schemeIds) =>
+        await db.PatrolJobLog.Where(l => HistoryData.Split(schemeIds).Contains(l.SchemeID.ToString())).OrderByDescending(l => l.StartTime).ToListAsync();
 
     private IQueryable<PatrolRecord> Records(Q_PatrolRecord q) => db.PatrolRecord.Where(r => (q.dateFrom == null || r.Time >= q.dateFrom) && (q.dateTo == null || r.Time <= q.dateTo)
         && r.SchemeName.Contains(q.schemeName ?? "") && r.Result == (q.result ?? r.Result)).OrderByDescending(r => r.Time);

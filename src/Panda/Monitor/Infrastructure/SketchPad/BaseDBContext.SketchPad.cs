@@ -6,4 +6,6 @@ public partial class BaseDBContext
     public DbSet<SketchPad> SketchPad { get; set; }
     public DbSet<SketchPadRecord> SketchPadRecord { get; set; }
     public DbSet<ResourceModel> SketchPadResource { get; set; }
+    public DbSet<ModelType> ModelType { get; set; }
+    public DbSet<ModelListDTO> ModelFile { get; set; }
 }

@@ -8,13 +8,13 @@ public class SketchPadService(BaseDBContext db) : StoredFiles<SketchPad>(db, "sk
 
     public Task SaveSketchPadType(SketchPadType sketchPadType) => _db.Save(sketchPadType);
 
-    private List<T> Named<T>(IQueryable<SketchPad> pads) where T : SketchPadQueryModel, new()
-    {
-        var types = _db.SketchPadType.ToDictionary(t => t.ID, t => t.Name);
-        var list = pads.OrderByDescending(p => p.ID).AsEnumerable().Select(p => p.As<T>()).ToList();
-        list.ForEach(p => p.TypeName = types.GetValueOrDefault(p.TypeID));
-        return list;
-    }
+    private List<T> Named<T>(IQueryable<SketchPad> pads) where T : SketchPadQueryModel, new() =>
+        pads.OrderByDescending(p => p.ID).ToList().Select(p =>
+        {
+            var named = p.As<T>();
+            named.TypeName = _db.SketchPadType.Find(p.TypeID)?.Name;
+            return named;
+        }).ToList();
 
     public PagedList<SketchPadQueryModel> GetSketchPadList(int pageIndex, int pageSize, string siteCode, bool? isTemplate, string name, string dimension, string queryInfo, string siteInfo, int typeID, string version) =>
         Named<SketchPadQueryModel>(_db.SketchPad.Where(p => (siteCode == null || p.SiteCode == siteCode) && (isTemplate == null || p.IsTemplate == isTemplate)
@@ -34,12 +34,12 @@ public class SketchPadService(BaseDBContext db) : StoredFiles<SketchPad>(db, "sk
                select new SketchpadDetailListDTO { SketchPadID = p.ID, DeviceCode = d.Code, DeviceName = d.Name, DeviceType = d.DeviceType };
     }
 
-    public async Task<IEnumerable<DeviceTypeDTO>> SketchpadByDeviceTypeName()
+    public async Task<IEnumerable<DeviceTypeDTO>> SketchpadByDeviceTypeName() => (await GetPointDetails()).GroupBy(p => p.DeviceType).Select(g => new DeviceTypeDTO
     {
-        var icons = await _db.IotDeviceTypeConfig.ToListAsync();
-        return (await GetPointDetails()).GroupBy(p => p.DeviceType)
-            .Select(g => new DeviceTypeDTO { Name = g.Key, Icon = icons.FirstOrDefault(i => i.Name == g.Key)?.Icon, Count = g.DistinctBy(p => p.DeviceCode).Count() });
-    }
+        Name = g.Key,
+        Icon = _db.IotDeviceTypeConfig.FirstOrDefault(i => i.Name == g.Key)?.Icon,
+        Count = g.DistinctBy(p => p.DeviceCode).Count()
+    }).ToList();
 
     public async Task<string> SaveSketchPad(SketchPadSaveDTO sketchPad)
     {

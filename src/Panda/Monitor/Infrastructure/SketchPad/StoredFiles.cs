@@ -8,7 +8,7 @@ namespace Panda.Monitor.Infrastructure;
 public class StoredFiles<T>(BaseDBContext db, string area) where T : StoredFile, new()
 {
     protected readonly BaseDBContext _db = db;
-    private readonly string _dir = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", area);
+    private readonly string _dir = Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", area)).FullName;
 
     protected string FilePath(string name) => Path.Combine(_dir, name ?? "-");
 
@@ -20,7 +20,6 @@ public class StoredFiles<T>(BaseDBContext db, string area) where T : StoredFile,
         form.FileName = row.FileName;
         if (form.File != null)
         {
-            Directory.CreateDirectory(_dir);
             using var fs = File.Create(FilePath(form.FileName = NewName(form.File.FileName)));
             await form.File.CopyToAsync(fs);
         }
@@ -28,11 +27,7 @@ public class StoredFiles<T>(BaseDBContext db, string area) where T : StoredFile,
         await _db.SaveChangesAsync();
     }
 
-    private IQueryable<T> ByIds(string ids)
-    {
-        var list = HistoryData.Split(ids).Select(int.Parse).ToList();
-        return _db.Set<T>().Where(r => list.Contains(r.ID));
-    }
+    private IQueryable<T> ByIds(string ids) => _db.Set<T>().Where(r => HistoryData.Split(ids).Select(int.Parse).Contains(r.ID));
 
     protected Task Delete(string ids)
     {
@@ -58,7 +53,6 @@ public class StoredFiles<T>(BaseDBContext db, string area) where T : StoredFile,
     {
         using var zip = new ZipArchive(file.OpenReadStream());
         var rows = JsonSerializer.Deserialize<List<T>>(zip.GetEntry("manifest.json").Open());
-        Directory.CreateDirectory(_dir);
         foreach (var r in rows)
         {
             var entry = zip.GetEntry(r.FileName ?? "-");
