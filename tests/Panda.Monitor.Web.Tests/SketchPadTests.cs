@@ -40,9 +40,9 @@ public class SketchPadTests(AppFixture app)
         Assert.Equal("False,True,False;b7.png1", Names(await Get("/api/SketchPad/SketchpadManageData?name=B7n"), "isTemplate") + ";" + S(type, "icon") + S(type, "count"));
         await _c.GetAsync($"/SketchPad/DeleteByID?ids={Names(await Get("/SketchPad/List"), "id")}");
         Assert.Empty(app.Query(db => db.SketchPad.ToList()));
-        foreach (var y in new[] { 2026, 2025 }) await _c.PostAsJsonAsync("/api/SketchPad/SaveSketchPadRecord", new { SketchPadID = 7, Time = $"{y}-01-02T00:00:00" });
-        var records = await _c.PostAsJsonAsync("/api/SketchPad/GetSketchPadRecordPages", new { SketchPadID = 7, StartTime = "2026-01-01T00:00:00" });
-        Assert.Equal(1, (await AppFixture.Json(records)).GetProperty("totalCount").GetInt32());
+        foreach (var y in new[] { 2026, 2025 }) await _c.PostAsJsonAsync("/api/SketchPad/SaveSketchPadRecord", new { SketchPadID = 7, Time = $"{y}-01-02" });
+        var records = await _c.PostAsJsonAsync("/api/SketchPad/GetSketchPadRecordPages", new { SketchPadID = 7, StartTime = "2026-01-01" });
+        Assert.Equal("1", S(await AppFixture.Json(records), "totalCount"));
         await _c.PostAsync("/api/SketchPad/SaveResource", Form("File", "<svg/>"u8.ToArray(), "Name", "B7icon.svg"));
         var preview = (await _c.GetAsync("/api/SketchPad/PreviewResource?Name=" + Names(await Get("/api/SketchPad/GetResourceList?name=B7icon"), "name"))).Content;
         Assert.Equal("image/svg+xml<svg/>", preview.Headers.ContentType.MediaType + await preview.ReadAsStringAsync());

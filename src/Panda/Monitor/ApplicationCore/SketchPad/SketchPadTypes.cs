@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Http;
 
 namespace Panda.Monitor.ApplicationCore;
 
-// 一行及其存于wwwroot的文件；File只来自上传的表单
 public class StoredFile
 {
     public int ID { get; set; }

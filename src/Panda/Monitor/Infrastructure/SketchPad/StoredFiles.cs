@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Http;
 
 namespace Panda.Monitor.Infrastructure;
 
-// 行的上传文件存于wwwroot/<area>，随行删除、导出为zip(含manifest.json)与导入
 public class StoredFiles<T>(BaseDBContext db, string area) where T : StoredFile, new()
 {
     protected readonly BaseDBContext _db = db;
