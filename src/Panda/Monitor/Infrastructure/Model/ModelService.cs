@@ -12,12 +12,8 @@ public class ModelService(BaseDBContext db) : StoredFiles<ModelListDTO>(db, "mod
 
     public Task AddModelType(string name, string creator) => _db.Save(new ModelType { Name = name, Creator = creator });
 
-    public async Task UpdateModelType(int id, string name, string editor)
-    {
-        var t = await _db.ModelType.FindAsync(id);
-        (t.Name, t.Editor) = (name, editor);
-        await _db.SaveChangesAsync();
-    }
+    public Task UpdateModelType(int id, string name, string editor) =>
+        _db.ModelType.Where(t => t.ID == id).ExecuteUpdateAsync(u => u.SetProperty(t => t.Name, name).SetProperty(t => t.Editor, editor));
 
     public Task DeleteModelType(int id) => _db.RemoveWhere(_db.ModelType.Where(t => t.ID == id));
 
