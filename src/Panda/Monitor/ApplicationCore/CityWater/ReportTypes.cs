@@ -4,7 +4,7 @@ public class DeviceDataSum
 {
     public double Water { get; set; }
     public double Elect { get; set; }
-    public double DSDH { get; set; }
+    public double DSDH => Water == 0 ? 0 : Elect / Water;
 }
 
 public class CompareModel
@@ -52,7 +52,6 @@ public class RunSituationParam
 
 public class RunSituationStaticParam : RunSituationParam
 {
-    /// <summary>area、water 或 type</summary>
     public string GroupBy { get; set; }
 }
 

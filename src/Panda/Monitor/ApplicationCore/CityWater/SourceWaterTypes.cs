@@ -17,7 +17,7 @@ public class DeviceRuglationSchemeList : DeviceRegulationSchemeSum
     public DateTime StartTime { get; set; }
     public DateTime EndTime { get; set; }
     [JsonIgnore]
-    public Dictionary<string, List<double>> Values { get; set; }
+    public List<SensorHistory> Values { get; set; } = new();
 }
 
 public class SourceDeviceInfoModel
@@ -44,9 +44,7 @@ public class FlowRealTimeResult
     public double MonthRate => MonthPlan == 0 ? 0 : MonthVolume / MonthPlan;
 }
 
-/// <summary>
-/// 流量记录（表FlowRecord）：Type为dayPlan、monthPlan或correct（当日修正量）
-/// </summary>
+// 表FlowRecord：Type为dayPlan、monthPlan或correct（当日修正量）
 public class SaveFlowRealTimeParam
 {
     public int ID { get; set; }
@@ -56,9 +54,6 @@ public class SaveFlowRealTimeParam
     public double Value { get; set; }
 }
 
-/// <summary>
-/// 取水许可证，WaterSourceCode为其水源设备编码（逗号分隔）
-/// </summary>
 public class SourcePermit
 {
     public int ID { get; set; }

@@ -5,7 +5,6 @@ public class RecordScheme
     public int ID { get; set; }
     public string Name { get; set; }
     public string UseScope { get; set; }
-    /// <summary>检测项目，逗号分隔</summary>
     public string Items { get; set; }
 }
 
@@ -45,7 +44,6 @@ public class ReportSettingModel
 public class TestTaskInfo
 {
     public int ID { get; set; }
-    /// <summary>业务类型，如出厂水、管网水</summary>
     public string Business { get; set; }
     public string SampleCode { get; set; }
     public string SamplePoint { get; set; }
@@ -87,7 +85,6 @@ public class WaterStaicDetail
 {
     public string DeviceCode { get; set; }
     public string DeviceName { get; set; }
-    /// <summary>合格、不合格或离线</summary>
     public string Status { get; set; }
     public DateTime? Time { get; set; }
     public string Over { get; set; }
@@ -95,7 +92,6 @@ public class WaterStaicDetail
 
 public class WaterStaticQuery
 {
-    /// <summary>current（当前值）或 today（今日）</summary>
     public string Type { get; set; }
     public string DeviceType { get; set; }
     public string Status { get; set; }

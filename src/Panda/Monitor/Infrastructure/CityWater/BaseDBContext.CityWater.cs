@@ -19,15 +19,4 @@ public partial class BaseDBContext
         new WaterStandard { ID = 4, Name = "色度", Unit = "度", Max = 15, Method = "GB/T 5750.4 铂-钴标准比色法", Instrument = "比色管" },
         new WaterStandard { ID = 5, Name = "耗氧量", Unit = "mg/L", Max = 3, Method = "GB/T 5750.7 酸性高锰酸钾滴定法", Instrument = "滴定管" },
         new WaterStandard { ID = 6, Name = "菌落总数", Unit = "CFU/mL", Max = 100, Method = "GB/T 5750.12 平皿计数法", Instrument = "培养箱" });
-
-    /// <summary>
-    /// 各设备各累计指标在时段内的增量
-    /// </summary>
-    public Dictionary<(string, string), double> Rise(IEnumerable<string> codes, IEnumerable<string> names, DateTime from, DateTime to)
-    {
-        List<string> c = codes.ToList(), n = names.ToList();
-        return SensorHistory.Where(h => c.Contains(h.DeviceCode) && n.Contains(h.SensorName) && h.Time >= from && h.Time <= to)
-            .GroupBy(h => new { h.DeviceCode, h.SensorName }).Select(g => new { g.Key.DeviceCode, g.Key.SensorName, V = g.Max(h => h.Value) - g.Min(h => h.Value) })
-            .ToList().ToDictionary(g => (g.DeviceCode, g.SensorName), g => g.V ?? 0);
-    }
 }

@@ -7,16 +7,14 @@ public class SourceWaterService : ISourceWaterService
     public SourceWaterService(BaseDBContext db) => _db = db;
 
     private static Dictionary<string, double?> Avg(IEnumerable<DeviceRuglationSchemeList> ps, string[] names) =>
-        names.ToDictionary(n => n, n => ps.SelectMany(p => p.Values[n]).Select(v => (double?)v).Average());
+        names.ToDictionary(n => n, n => ps.SelectMany(p => p.Values).Where(h => h.SensorName == n).Average(h => h.Value));
 
     // 调度方案：状态指标（名称以field结尾，去掉field为泵名）等于status的泵的集合；逐段统计时长与names指标均值
     private List<DeviceRuglationSchemeList> Periods(string deviceType, string status, string field, string deviceCode, string dateFrom, string dateTo, int userID, bool userAccess, params string[] names)
     {
-        DateTime from = dateFrom == null ? DateTime.Today : DateTime.Parse(dateFrom), to = dateTo == null ? DateTime.Now : DateTime.Parse(dateTo);
-        var devs = _db.VisibleDevices(userID, userAccess).Where(d => d.DeviceType == deviceType && (deviceCode == null || d.Code == deviceCode)).ToDictionary(d => d.Code, d => d.Name);
-        var codes = devs.Keys.ToList();
-        var rows = _db.SensorHistory.Where(h => codes.Contains(h.DeviceCode) && (h.SensorName.EndsWith(field) || names.Contains(h.SensorName)) && h.Time >= from && h.Time <= to)
-            .OrderBy(h => h.Time).ToList();
+        var devs = _db.Devices(deviceType, userID, userAccess).Where(d => deviceCode == null || d.Code == deviceCode).ToDictionary(d => d.Code, d => d.Name);
+        var rows = _db.His(devs.Keys, null, HistoryData.Time(dateFrom, DateTime.Today), HistoryData.Time(dateTo, DateTime.Now))
+            .Where(h => h.SensorName.EndsWith(field) || names.Contains(h.SensorName)).OrderBy(h => h.Time).ToList();
         var res = new List<DeviceRuglationSchemeList>();
         foreach (var g in rows.GroupBy(h => h.DeviceCode))
         {
@@ -29,9 +27,8 @@ public class SourceWaterService : ISourceWaterService
                 var s = string.Join(",", run);
                 if (cur != null) cur.EndTime = t.Key;
                 if (cur?.Scheme != s)
-                    res.Add(cur = new DeviceRuglationSchemeList { DeviceCode = g.Key, DeviceName = devs[g.Key], Scheme = s, StartTime = t.Key, EndTime = t.Key, Values = names.ToDictionary(n => n, n => new List<double>()) });
-                foreach (var h in t.Where(h => names.Contains(h.SensorName) && h.Value != null))
-                    cur.Values[h.SensorName].Add(h.Value.Value);
+                    res.Add(cur = new DeviceRuglationSchemeList { DeviceCode = g.Key, DeviceName = devs[g.Key], Scheme = s, StartTime = t.Key, EndTime = t.Key });
+                cur.Values.AddRange(t.Where(h => names.Contains(h.SensorName)));
             }
         }
         res.ForEach(p => (p.Hours, p.Targets) = ((p.EndTime - p.StartTime).TotalHours, Avg(new[] { p }, names)));
@@ -60,7 +57,7 @@ public class SourceWaterService : ISourceWaterService
         DateTime now = DateTime.Now, day = now.Date, month = day.AddDays(1 - day.Day);
         var recs = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Time >= month).ToListAsync();
         double V(string type, DateTime t) => recs.Where(r => r.Type == type && r.Time >= t).Sum(r => r.Value);
-        double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, new[] { param.TotalName }, t, now).Values.Sum() + V("correct", t);
+        double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, param.TotalName, t, now).Values.Sum() + V("correct", t);
         return new FlowRealTimeResult
         {
             Flow = await _db.DeviceSensor.Where(s => s.DeviceCode == param.DeviceCode && s.Name == param.FlowName).Select(s => s.Value).FirstOrDefaultAsync() ?? 0,
@@ -71,16 +68,15 @@ public class SourceWaterService : ISourceWaterService
     public async Task SaveFlowRealTimeData(SaveFlowRealTimeParam param)
     {
         param.Time = param.Type == "monthPlan" ? param.Time.Date.AddDays(1 - param.Time.Day) : param.Time.Date;
-        var old = await _db.FlowRecord.FirstOrDefaultAsync(r => r.DeviceCode == param.DeviceCode && r.Type == param.Type && r.Time == param.Time);
-        if (old == null) _db.Add(param); else old.Value = param.Value;
-        await _db.SaveChangesAsync();
+        param.ID = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Type == param.Type && r.Time == param.Time).Select(r => r.ID).FirstOrDefaultAsync();
+        await _db.Save(param);
     }
 
     public async Task<IEnumerable<SourcePermit>> GetPermit(string name, string waterWorksCode, string waterSourceCode, int year)
     {
         var l = await _db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
             && (waterSourceCode == null || p.WaterSourceCode.Contains(waterSourceCode)) && (year == 0 || p.Year == year)).ToListAsync();
-        l.ForEach(p => p.Used = _db.Rise((p.WaterSourceCode ?? "").Split(','), new[] { "累计流量" }, new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
+        l.ForEach(p => p.Used = _db.Rise(HistoryData.Split(p.WaterSourceCode), "累计流量", new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
         return l;
     }
 }

@@ -1,5 +1,3 @@
-using System.Reflection;
-
 namespace Panda.Monitor.Infrastructure;
 
 public class WaterElecUsedService : IWaterElecUsedService
@@ -8,51 +6,40 @@ public class WaterElecUsedService : IWaterElecUsedService
 
     public WaterElecUsedService(BaseDBContext db) => _db = db;
 
-    private static T Calc<T>(T t, double water, double elect) where T : DeviceDataSum
-    {
-        (t.Water, t.Elect, t.DSDH) = (water, elect, water == 0 ? 0 : elect / water);
-        return t;
-    }
-
-    // 各设备时段内用水、用电（names两个累计指标的增量）与吨水电耗，fields为另列的累计指标
+    // 各设备时段内用水、用电（names两个累计指标的增量），fields为另列的累计指标
     private List<T> Used<T>(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string query, string names, string fields = null) where T : WaterElectUsedInfo, new()
     {
         var n = (names ?? "出水累计流量,累计电量").Split(',');
-        var f = fields?.Split(',') ?? [];
+        var f = HistoryData.Split(fields);
         var codes = deviceCode?.Split(',');
-        var devs = _db.VisibleDevices(userID, userAccess).Where(d => (deviceType == null || d.DeviceType == deviceType) && (codes == null || codes.Contains(d.Code))
-            && (query == null || d.Name.Contains(query) || d.Code.Contains(query))).ToList();
-        var rise = _db.Rise(devs.Select(d => d.Code), n.Concat(f), DateTime.Parse(dateFrom), DateTime.Parse(dateTo));
-        double R(string code, string name) => rise.GetValueOrDefault((code, name));
-        return devs.Select(d => Calc(new T
+        var devs = _db.Devices(deviceType, userID, userAccess, query).Where(d => codes == null || codes.Contains(d.Code)).ToList();
+        var rise = n.Union(f).ToDictionary(x => x, x => _db.Rise(devs.Select(d => d.Code), x, DateTime.Parse(dateFrom), DateTime.Parse(dateTo)));
+        double R(string name, PandaDevice d) => rise[name].GetValueOrDefault(d.Code);
+        return devs.Select(d => new T
         {
             DeviceCode = d.Code, DeviceName = d.Name, DeviceType = d.DeviceType, BelongArea = d.BelongArea, BelongWater = d.BelongWater,
-            Fields = f.ToDictionary(x => x, x => R(d.Code, x))
-        }, R(d.Code, n[0]), R(d.Code, n[1]))).ToList();
+            Water = R(n[0], d), Elect = R(n[1], d), Fields = f.ToDictionary(x => x, x => R(x, d))
+        }).ToList();
     }
 
     public Task<DeviceDataSum> GetWaterElectUsedSum(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string querys, string names)
     {
         var l = Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, null, querys, names);
-        return Task.FromResult(Calc(new DeviceDataSum(), l.Sum(x => x.Water), l.Sum(x => x.Elect)));
+        return Task.FromResult(new DeviceDataSum { Water = l.Sum(x => x.Water), Elect = l.Sum(x => x.Elect) });
     }
 
     public Task<List<EnergySection>> GetDeviceEnergyType(string deviceType, float[] En_Total, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string querys, string names)
     {
         var l = Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, null, querys, names);
         var b = En_Total.Order().Select(x => (double?)x).Prepend(null).Append(null).ToArray();
-        return Task.FromResult(b.Skip(1).Select((max, i) => new EnergySection
-        {
-            Min = b[i], Max = max, Count = l.Count(x => !(x.DSDH < b[i]) && !(x.DSDH >= max))
-        }).ToList());
+        return Task.FromResult(b.Skip(1).Select((max, i) => new EnergySection { Min = b[i], Max = max, Count = l.Count(x => !(x.DSDH < b[i]) && !(x.DSDH >= max)) }).ToList());
     }
 
     public Task<PagedList<WaterElectUsedInfo>> GetWaterElectRankReport(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string queryInfo, string sortInfo, string fields, int pageIndex, int pageSize, string names)
     {
         var s = (sortInfo ?? "DSDH desc").Split(' ');
-        var p = typeof(WaterElectUsedInfo).GetProperty(s[0], BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
         var l = Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, deviceCode, queryInfo, names, fields);
-        return Task.FromResult((s[^1] == "desc" ? l.OrderByDescending(p.GetValue) : l.OrderBy(p.GetValue)).ToPagedList(pageIndex, pageSize));
+        return Task.FromResult(l.Sort(s[0], s[^1]).ToPagedList(pageIndex, pageSize));
     }
 
     public Task<List<WaterElectUsedInfo>> WaterElectUsedInfos(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string queryInfo, string names) =>
@@ -62,13 +49,12 @@ public class WaterElecUsedService : IWaterElecUsedService
     private List<RunSituation> Run(RunSituationParam p, string dateFrom, string dateTo)
     {
         var l = Used<RunSituation>(p.DeviceType, dateFrom, dateTo, p.UserID, p.UserAccess, p.DeviceCode, p.Query, p.Names);
-        DateTime from = DateTime.Parse(dateFrom), to = DateTime.Parse(dateTo), end = to < DateTime.Now ? to : DateTime.Now;
-        var c = l.Select(x => x.DeviceCode).ToList();
-        var hs = _db.SensorHistory.Where(h => c.Contains(h.DeviceCode) && h.SensorName == p.RunName && h.Time >= from && h.Time <= to).OrderBy(h => h.Time).ToList();
+        DateTime to = DateTime.Parse(dateTo), end = to < DateTime.Now ? to : DateTime.Now;
+        var hs = _db.His(l.Select(x => x.DeviceCode), new[] { p.RunName }, DateTime.Parse(dateFrom), to).OrderBy(h => h.Time).ToLookup(h => h.DeviceCode);
         foreach (var x in l)
         {
-            var h = hs.Where(r => r.DeviceCode == x.DeviceCode).ToList();
-            x.RunHours = h.Select((r, i) => r.Value > 0 ? ((i + 1 < h.Count ? h[i + 1].Time : end) - r.Time).TotalHours : 0).Sum();
+            var h = hs[x.DeviceCode];
+            x.RunHours = h.Zip(h.Skip(1).Select(r => r.Time).Append(end), (r, next) => r.Value > 0 ? (next - r.Time).TotalHours : 0).Sum();
         }
         return l;
     }
@@ -80,8 +66,8 @@ public class WaterElecUsedService : IWaterElecUsedService
     {
         DateTime from = DateTime.Parse(param.DateFrom), to = DateTime.Parse(param.DateTo);
         var before = Run(param, (from - (to - from)).ToString("s"), param.DateFrom);
-        string G(RunSituation x) => param.GroupBy == "water" ? x.BelongWater : param.GroupBy == "type" ? x.DeviceType : x.BelongArea;
-        RunSituation S(IEnumerable<RunSituation> l) => Calc(new RunSituation { RunHours = l.Sum(x => x.RunHours) }, l.Sum(x => x.Water), l.Sum(x => x.Elect));
+        string G(RunSituation x) => param.GroupBy switch { "water" => x.BelongWater, "type" => x.DeviceType, _ => x.BelongArea };
+        RunSituation S(IEnumerable<RunSituation> l) => new() { RunHours = l.Sum(x => x.RunHours), Water = l.Sum(x => x.Water), Elect = l.Sum(x => x.Elect) };
         return Task.FromResult(Run(param, param.DateFrom, param.DateTo).GroupBy(G).Select(g => new RunSituationStaticResult { Name = g.Key, Now = S(g), Before = S(before.Where(x => G(x) == g.Key)) }).ToList());
     }
 }
