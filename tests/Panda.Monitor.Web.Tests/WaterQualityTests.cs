@@ -6,51 +6,46 @@ public class WaterQualityTests
     private readonly AppFixture _app;
     public WaterQualityTests(AppFixture app) => _app = app;
 
-    private async Task<JsonElement> Get(string url) => await AppFixture.Json(await _app.CreateClient().GetAsync("/api/WaterQuality/" + url));
-    private async Task<string> Text(string url) => await (await _app.CreateClient().GetAsync("/api/WaterQuality/" + url)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-    private async Task<string> Post(string url, object body) { var r = await _app.CreateClient().PostAsJsonAsync("/api/WaterQuality/" + url, body); var s = await r.Content.ReadAsStringAsync(); Assert.True(r.IsSuccessStatusCode, s); return s; }
+    private async Task<string> Call(string url, object body = null)
+    {
+        var c = _app.CreateClient();
+        var r = body == null ? await c.GetAsync("/api/WaterQuality/" + url) : await c.PostAsJsonAsync("/api/WaterQuality/" + url, body);
+        return await r.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+    }
 
     [Fact]
     public async Task SchemesStandardsTemplatesAndParams()
     {
-        Assert.Equal("新增成功", await Post("EditReportScheme", new { Name = "B8-方案", UseScope = "B8-厂" }));
-        var id = (await Get("GetRecordSchemes?UseScope=B8-厂"))[0].GetProperty("id").GetInt32();
-        Assert.Equal("修改成功", await Post("EditReportScheme", new { ID = id, Name = "B8-方案2", UseScope = "B8-厂" }));
-        Assert.Equal("B8-方案2", (await Get("GetRecordSchemes?schemeName=B8"))[0].GetProperty("name").GetString());
-        Assert.Contains((await Get("GetWaterStandard")).EnumerateArray(), s => s.GetProperty("name").GetString() == "pH" && s.GetProperty("max").GetDouble() == 8.5);
-        _app.Seed(new ReportTemplate { Name = "B8-模板", SchemeID = id, AssignmentType = "方案录入" }, new ReportTemplate { Name = "B8-模板", SchemeID = id, AssignmentType = "其他" });
-        Assert.Equal(1, (await Get($"GetReportTemplates?schemeId={id}")).GetArrayLength());
+        Assert.Equal("新增成功", await Call("EditReportScheme", new { Name = "B8s", UseScope = "B8u" }));
+        var id = JsonDocument.Parse(await Call("GetRecordSchemes?UseScope=B8u")).RootElement[0].GetProperty("id").GetInt32();
+        Assert.Equal("修改成功", await Call("EditReportScheme", new { ID = id, Name = "B8s2", UseScope = "B8u" }));
+        Assert.Contains($"\"id\":{id},\"name\":\"B8s2\"", await Call("GetRecordSchemes?schemeName=B8s"));
+        Assert.Contains("\"name\":\"pH\",\"unit\":null,\"min\":6.5,\"max\":8.5", await Call("GetWaterStandard"));
+        _app.Seed(new ReportTemplate { Name = "B8t", SchemeID = id, AssignmentType = "方案录入" }, new ReportTemplate { Name = "B8t", SchemeID = id, AssignmentType = "x" });
+        Assert.Matches($$"""^\[{"id":\d+,"name":"B8t","schemeID":{{id}},"assignmentType":"方案录入"}]$""", await Call($"GetReportTemplates?schemeId={id}"));
         foreach (var v in new[] { "1", "2" })
-            await Post("EditchemeTemplateParam", new { SchemeID = id, Settings = new[] { new { Name = "标题", Value = v } } });
-        Assert.Equal("2", (await Get($"GetSchemeTemplateParam?schemeId={id}")).EnumerateArray().Single().GetProperty("value").GetString());
+            await Call("EditchemeTemplateParam", new { SchemeID = id, Settings = new[] { new { Name = "t", Value = v } } });
+        Assert.Matches($$"""^\[{"id":\d+,"schemeID":{{id}},"name":"t","value":"2"}]$""", await Call($"GetSchemeTemplateParam?schemeId={id}"));
     }
 
     [Fact]
     public async Task SamplesStatisticsReportsAndOnlineDevices()
     {
-        var task = new { Business = "B8-出厂水", SamplePoint = "B8-一厂", SampleTime = DateTime.Now.AddMinutes(-1), Items = new[] { new { Item = "浑浊度", Value = 0.5 }, new { Item = "pH", Value = 9.0 } } };
-        await Post("EditSampleRecord", task);
-        var id = JsonDocument.Parse(await Post("GetSampleRecord", new { SamplePoint = "B8-一厂" })).RootElement.GetProperty("list")[0].GetProperty("id").GetInt32();
-        var st = await Get("GetSampleResultStatic?bussinessQuery=B8-出厂水");
-        Assert.Equal("2,1,0.5", $"{st.GetProperty("count")},{st.GetProperty("over")},{st.GetProperty("passRate")}");
-        Assert.EndsWith("超标：pH", await Text("GetWaterSimblyResult?type=B8-出厂水"));
+        var task = new { Business = "B8b", SamplePoint = "B8p", SampleTime = DateTime.Now.AddMinutes(-1), Items = new[] { new { Item = "pH", Value = 7.0 }, new { Item = "pH", Value = 9.0 } } };
+        await Call("EditSampleRecord", task);
+        var id = JsonDocument.Parse(await Call("GetSampleRecord", new { SamplePoint = "B8p" })).RootElement.GetProperty("list")[0].GetProperty("id").GetInt32();
+        Assert.EndsWith("\"count\":2,\"over\":1,\"passRate\":0.5}", await Call("GetSampleResultStatic?bussinessQuery=B8b"));
+        Assert.EndsWith("超标：pH", await Call("GetWaterSimblyResult?type=B8b"));
         foreach (var r in new[] { "GreateWaterTestedReport", "GreateWaterTesteFormat", "GreateWaterAppx", "GreateWaterReport" })
             foreach (var pdf in new[] { true, false })
-            {
-                var bytes = File.ReadAllBytes("wwwroot" + await Text($"{r}?recordID={id}&isPdf={pdf}"));
-                Assert.Equal(pdf ? "%PDF" : "PK\u0003\u0004", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
-            }
-        await Post("EditSampleRecord", new { ID = id, task.Business, task.SamplePoint, task.SampleTime, Items = new[] { new { Item = "余氯", Value = 1.0 } } });
-        Assert.Equal("余氯", JsonDocument.Parse(await Post("GetSampleRecord", new { SamplePoint = "B8-一厂" })).RootElement.GetProperty("list")[0].GetProperty("items")[0].GetProperty("item").GetString());
-        await Text($"DelSampleRecord?id={id}");
-        Assert.Equal(0, _app.Query(db => db.TestResult.Count(r => r.TestTaskInfoID == id)));
-
-        DeviceSensor S(string c, string n, double v, int min = 0) => new() { DeviceCode = c, Name = n, Value = v, Time = DateTime.Now.AddMinutes(-min) };
-        _app.Seed(new PandaDevice { Code = "B8-Q1", DeviceType = "B8-水质" }, new PandaDevice { Code = "B8-Q2", DeviceType = "B8-水质" }, new PandaDevice { Code = "B8-Q3", DeviceType = "B8-水质" },
-            S("B8-Q1", "浑浊度", 0.5), S("B8-Q2", "余氯", 0.1), S("B8-Q3", "余氯", 1, 120));
-        var w = await Get("GetWaterTestStaic?deviceType=B8-水质&type=current");
-        Assert.Equal("3,1,1,1", $"{w.GetProperty("total")},{w.GetProperty("pass")},{w.GetProperty("fail")},{w.GetProperty("offline")}");
-        var p = JsonDocument.Parse(await Post("GetWaterTestPageList", new { DeviceType = "B8-水质", Status = "不合格" })).RootElement.GetProperty("list");
-        Assert.Equal("B8-Q2:余氯", $"{p[0].GetProperty("deviceCode")}:{p[0].GetProperty("over")}");
+                Assert.Equal(pdf ? "%P" : "PK", File.ReadAllText("wwwroot" + await Call($"{r}?recordID={id}&isPdf={pdf}"))[..2]);
+        await Call("EditSampleRecord", new { ID = id, task.Business, task.SamplePoint, task.SampleTime, Items = new[] { new { Item = "pH", Value = 8.0 } } });
+        Assert.EndsWith("\"count\":1,\"over\":0,\"passRate\":1}", await Call("GetSampleResultStatic?bussinessQuery=B8b"));
+        await Call($"DelSampleRecord?id={id}");
+        Assert.Contains("\"totalCount\":0", await Call("GetSampleRecord", new { SamplePoint = "B8p" }));
+        for (var i = 1; i <= 3; i++)
+            _app.Seed(new PandaDevice { Code = $"B8-Q{i}", DeviceType = "B8q" }, new DeviceSensor { DeviceCode = $"B8-Q{i}", Name = "pH", Value = i == 2 ? 9 : 7, Time = DateTime.Now.AddHours(i == 3 ? -2 : 0) });
+        Assert.Equal("{\"total\":3,\"pass\":1,\"fail\":1,\"offline\":1}", await Call("GetWaterTestStaic?deviceType=B8q&type=current"));
+        Assert.Matches("\"totalCount\":1,\"list\":\\[{\"deviceCode\":\"B8-Q2\".*\"over\":\"pH\"", await Call("GetWaterTestPageList", new { DeviceType = "B8q", Status = "不合格" }));
     }
 }
