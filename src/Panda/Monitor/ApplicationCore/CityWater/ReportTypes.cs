@@ -35,19 +35,23 @@ public class RunSituation : WaterElectUsedInfo
     public double RunHours { get; set; }
 }
 
-public class RunSituationParam
+public class DevicePageQuery
 {
     public string DeviceType { get; set; }
+    public int UserID { get; set; }
+    public bool UserAccess { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
+
+public class RunSituationParam : DevicePageQuery
+{
     public string DeviceCode { get; set; }
     public string Query { get; set; }
     public string DateFrom { get; set; }
     public string DateTo { get; set; }
     public string RunName { get; set; } = "运行状态";
     public string Names { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class RunSituationStaticParam : RunSituationParam

@@ -44,7 +44,7 @@ public class FlowRealTimeResult
     public double MonthRate => MonthPlan == 0 ? 0 : MonthVolume / MonthPlan;
 }
 
-// 表FlowRecord：Type为dayPlan、monthPlan或correct（当日修正量）
+// Type: dayPlan, monthPlan, correct
 public class SaveFlowRealTimeParam
 {
     public int ID { get; set; }

@@ -45,7 +45,6 @@ public class TestTaskInfo
 {
     public int ID { get; set; }
     public string Business { get; set; }
-    public string SampleCode { get; set; }
     public string SamplePoint { get; set; }
     public DateTime SampleTime { get; set; }
     public string Tester { get; set; }
@@ -90,15 +89,10 @@ public class WaterStaicDetail
     public string Over { get; set; }
 }
 
-public class WaterStaticQuery
+public class WaterStaticQuery : DevicePageQuery
 {
     public string Type { get; set; }
-    public string DeviceType { get; set; }
     public string Status { get; set; }
-    public int UserID { get; set; }
-    public bool UserAccess { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class Q_Record

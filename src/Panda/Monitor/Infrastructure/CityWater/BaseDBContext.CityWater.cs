@@ -11,7 +11,7 @@ public partial class BaseDBContext
     public DbSet<TestTaskInfo> TestTaskInfo { get; set; }
     public DbSet<TestResult> TestResult { get; set; }
 
-    // 生活饮用水卫生标准（GB 5749-2022）常规指标
+    // GB 5749-2022
     partial void OnModelCreatingPartial(ModelBuilder b) => b.Entity<WaterStandard>().HasData(
         new WaterStandard { ID = 1, Name = "浑浊度", Unit = "NTU", Max = 1, Method = "GB/T 5750.4 散射法", Instrument = "浊度仪" },
         new WaterStandard { ID = 2, Name = "pH", Min = 6.5, Max = 8.5, Method = "GB/T 5750.4 玻璃电极法", Instrument = "pH计" },

@@ -1,19 +1,15 @@
 namespace Panda.Monitor.Infrastructure;
 
-public class SourceWaterService : ISourceWaterService
+public class SourceWaterService(BaseDBContext db) : ISourceWaterService
 {
-    private readonly BaseDBContext _db;
-
-    public SourceWaterService(BaseDBContext db) => _db = db;
-
     private static Dictionary<string, double?> Avg(IEnumerable<DeviceRuglationSchemeList> ps, string[] names) =>
         names.ToDictionary(n => n, n => ps.SelectMany(p => p.Values).Where(h => h.SensorName == n).Average(h => h.Value));
 
-    // 调度方案：状态指标（名称以field结尾，去掉field为泵名）等于status的泵的集合；逐段统计时长与names指标均值
+    // 方案：状态指标（泵名+field）等于status的泵的集合
     private List<DeviceRuglationSchemeList> Periods(string deviceType, string status, string field, string deviceCode, string dateFrom, string dateTo, int userID, bool userAccess, params string[] names)
     {
-        var devs = _db.Devices(deviceType, userID, userAccess).Where(d => deviceCode == null || d.Code == deviceCode).ToDictionary(d => d.Code, d => d.Name);
-        var rows = _db.His(devs.Keys, null, HistoryData.Time(dateFrom, DateTime.Today), HistoryData.Time(dateTo, DateTime.Now))
+        var devs = db.Devices(deviceType, userID, userAccess).Where(d => deviceCode == null || d.Code == deviceCode).ToDictionary(d => d.Code, d => d.Name);
+        var rows = db.His(devs.Keys, null, HistoryData.Time(dateFrom, DateTime.Today), HistoryData.Time(dateTo, DateTime.Now))
             .Where(h => h.SensorName.EndsWith(field) || names.Contains(h.SensorName)).OrderBy(h => h.Time).ToList();
         var res = new List<DeviceRuglationSchemeList>();
         foreach (var g in rows.GroupBy(h => h.DeviceCode))
@@ -47,20 +43,19 @@ public class SourceWaterService : ISourceWaterService
 
     public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode) => new SourceDeviceInfoModel
     {
-        Device = await _db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode) ?? throw new Exception("设备不存在！"),
-        Sensors = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
+        Device = await db.PandaDevice.FirstOrDefaultAsync(d => d.Code == deviceCode),
+        Sensors = await db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
     };
 
-    // 日、月水量为累计流量的增量加修正量（correct），计划为dayPlan、monthPlan
     public async Task<FlowRealTimeResult> GetFlowRealTimeResult(FlowRealTimeParam param)
     {
         DateTime now = DateTime.Now, day = now.Date, month = day.AddDays(1 - day.Day);
-        var recs = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Time >= month).ToListAsync();
+        var recs = await db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Time >= month).ToListAsync();
         double V(string type, DateTime t) => recs.Where(r => r.Type == type && r.Time >= t).Sum(r => r.Value);
-        double Rise(DateTime t) => _db.Rise(new[] { param.DeviceCode }, param.TotalName, t, now).Values.Sum() + V("correct", t);
+        double Rise(DateTime t) => db.Rise(new[] { param.DeviceCode }, param.TotalName, t, now).Values.Sum() + V("correct", t);
         return new FlowRealTimeResult
         {
-            Flow = await _db.DeviceSensor.Where(s => s.DeviceCode == param.DeviceCode && s.Name == param.FlowName).Select(s => s.Value).FirstOrDefaultAsync() ?? 0,
+            Flow = await db.DeviceSensor.Where(s => s.DeviceCode == param.DeviceCode && s.Name == param.FlowName).Select(s => s.Value).FirstOrDefaultAsync() ?? 0,
             DayVolume = Rise(day), MonthVolume = Rise(month), DayPlan = V("dayPlan", day), MonthPlan = V("monthPlan", month)
         };
     }
@@ -68,15 +63,15 @@ public class SourceWaterService : ISourceWaterService
     public async Task SaveFlowRealTimeData(SaveFlowRealTimeParam param)
     {
         param.Time = param.Type == "monthPlan" ? param.Time.Date.AddDays(1 - param.Time.Day) : param.Time.Date;
-        param.ID = await _db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Type == param.Type && r.Time == param.Time).Select(r => r.ID).FirstOrDefaultAsync();
-        await _db.Save(param);
+        param.ID = await db.FlowRecord.Where(r => r.DeviceCode == param.DeviceCode && r.Type == param.Type && r.Time == param.Time).Select(r => r.ID).FirstOrDefaultAsync();
+        await db.Save(param);
     }
 
     public async Task<IEnumerable<SourcePermit>> GetPermit(string name, string waterWorksCode, string waterSourceCode, int year)
     {
-        var l = await _db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
+        var l = await db.SourcePermit.Where(p => (name == null || p.Name.Contains(name)) && (waterWorksCode == null || p.WaterWorksCode == waterWorksCode)
             && (waterSourceCode == null || p.WaterSourceCode.Contains(waterSourceCode)) && (year == 0 || p.Year == year)).ToListAsync();
-        l.ForEach(p => p.Used = _db.Rise(HistoryData.Split(p.WaterSourceCode), "累计流量", new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
+        l.ForEach(p => p.Used = db.Rise(HistoryData.Split(p.WaterSourceCode), "累计流量", new DateTime(p.Year, 1, 1), new DateTime(p.Year + 1, 1, 1)).Values.Sum());
         return l;
     }
 }

@@ -1,19 +1,14 @@
 namespace Panda.Monitor.Infrastructure;
 
-public class WaterElecUsedService : IWaterElecUsedService
+public class WaterElecUsedService(BaseDBContext db) : IWaterElecUsedService
 {
-    private readonly BaseDBContext _db;
-
-    public WaterElecUsedService(BaseDBContext db) => _db = db;
-
-    // 各设备时段内用水、用电（names两个累计指标的增量），fields为另列的累计指标
     private List<T> Used<T>(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string query, string names, string fields = null) where T : WaterElectUsedInfo, new()
     {
         var n = (names ?? "出水累计流量,累计电量").Split(',');
         var f = HistoryData.Split(fields);
         var codes = deviceCode?.Split(',');
-        var devs = _db.Devices(deviceType, userID, userAccess, query).Where(d => codes == null || codes.Contains(d.Code)).ToList();
-        var rise = n.Union(f).ToDictionary(x => x, x => _db.Rise(devs.Select(d => d.Code), x, DateTime.Parse(dateFrom), DateTime.Parse(dateTo)));
+        var devs = db.Devices(deviceType, userID, userAccess, query).Where(d => codes == null || codes.Contains(d.Code)).ToList();
+        var rise = n.Union(f).ToDictionary(x => x, x => db.Rise(devs.Select(d => d.Code), x, DateTime.Parse(dateFrom), DateTime.Parse(dateTo)));
         double R(string name, PandaDevice d) => rise[name].GetValueOrDefault(d.Code);
         return devs.Select(d => new T
         {
@@ -45,12 +40,12 @@ public class WaterElecUsedService : IWaterElecUsedService
     public Task<List<WaterElectUsedInfo>> WaterElectUsedInfos(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string queryInfo, string names) =>
         Task.FromResult(Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, deviceCode, queryInfo, names));
 
-    // 运行时长：运行状态大于0的记录持续到下一条记录，末条到时段止
+    // 运行状态大于0的记录持续到下一条
     private List<RunSituation> Run(RunSituationParam p, string dateFrom, string dateTo)
     {
         var l = Used<RunSituation>(p.DeviceType, dateFrom, dateTo, p.UserID, p.UserAccess, p.DeviceCode, p.Query, p.Names);
         DateTime to = DateTime.Parse(dateTo), end = to < DateTime.Now ? to : DateTime.Now;
-        var hs = _db.His(l.Select(x => x.DeviceCode), new[] { p.RunName }, DateTime.Parse(dateFrom), to).OrderBy(h => h.Time).ToLookup(h => h.DeviceCode);
+        var hs = db.His(l.Select(x => x.DeviceCode), new[] { p.RunName }, DateTime.Parse(dateFrom), to).OrderBy(h => h.Time).ToLookup(h => h.DeviceCode);
         foreach (var x in l)
         {
             var h = hs[x.DeviceCode];

@@ -5,39 +5,36 @@ using PdfSharp.Pdf;
 
 namespace Panda.Monitor.Infrastructure;
 
-public class WaterQualityService : IWaterQualityService
+public class WaterQualityService(BaseDBContext db) : IWaterQualityService
 {
-    private readonly BaseDBContext _db;
     private Dictionary<string, WaterStandard> _std;
-
-    public WaterQualityService(BaseDBContext db) => _db = db;
 
     public async Task<string> EditReportScheme(RecordScheme scheme)
     {
         var add = scheme.ID == 0;
-        await _db.Save(scheme);
+        await db.Save(scheme);
         return add ? "新增成功" : "修改成功";
     }
 
     public Task<List<RecordScheme>> GetRecordSchemes(string schemeName, string UseScope) =>
-        _db.RecordScheme.Where(s => (schemeName == null || s.Name.Contains(schemeName)) && (UseScope == null || s.UseScope == UseScope)).ToListAsync();
+        db.RecordScheme.Where(s => (schemeName == null || s.Name.Contains(schemeName)) && (UseScope == null || s.UseScope == UseScope)).ToListAsync();
 
-    public Task<List<WaterStandard>> GetWaterStandard() => _db.WaterStandard.ToListAsync();
+    public Task<List<WaterStandard>> GetWaterStandard() => db.WaterStandard.ToListAsync();
 
     public Task<List<ReportTemplate>> GetReportTemplates(string name, int schemeId, string assignmentType) =>
-        _db.ReportTemplate.Where(t => t.SchemeID == schemeId && (name == null || t.Name.Contains(name)) && (assignmentType == null || t.AssignmentType == assignmentType)).ToListAsync();
+        db.ReportTemplate.Where(t => t.SchemeID == schemeId && (name == null || t.Name.Contains(name)) && (assignmentType == null || t.AssignmentType == assignmentType)).ToListAsync();
 
     public Task EditchemeTemplateParam(ReportSettingModel m)
     {
-        _db.RemoveRange(_db.ReportSettings.Where(s => s.SchemeID == m.SchemeID));
+        db.RemoveRange(db.ReportSettings.Where(s => s.SchemeID == m.SchemeID));
         m.Settings.ForEach(s => (s.ID, s.SchemeID) = (0, m.SchemeID));
-        return _db.Save([.. m.Settings]);
+        return db.Save([.. m.Settings]);
     }
 
-    public Task<List<ReportSettings>> GetSchemeTemplateParam(int schemeId) => _db.ReportSettings.Where(s => s.SchemeID == schemeId).ToListAsync();
+    public Task<List<ReportSettings>> GetSchemeTemplateParam(int schemeId) => db.ReportSettings.Where(s => s.SchemeID == schemeId).ToListAsync();
 
     private IQueryable<TestTaskInfo> Tasks(string business, string point, DateTime? from, DateTime? to) =>
-        _db.TestTaskInfo.Where(t => (business == null || t.Business.Contains(business)) && (point == null || t.SamplePoint.Contains(point)) && (from == null || t.SampleTime >= from) && (to == null || t.SampleTime <= to));
+        db.TestTaskInfo.Where(t => (business == null || t.Business.Contains(business)) && (point == null || t.SamplePoint.Contains(point)) && (from == null || t.SampleTime >= from) && (to == null || t.SampleTime <= to));
 
     public Task<PagedList<TestTaskInfo>> GetSampleRecord(Q_Record m) =>
         Task.FromResult(Tasks(m.Business, m.SamplePoint, m.DateFrom, m.DateTo).Where(t => m.Tester == null || t.Tester == m.Tester).Include(t => t.Items)
@@ -45,41 +42,39 @@ public class WaterQualityService : IWaterQualityService
 
     public void EditSampleRecord(TestTaskInfo info)
     {
-        _db.RemoveRange(_db.TestResult.Where(r => r.TestTaskInfoID == info.ID));
+        db.RemoveRange(db.TestResult.Where(r => r.TestTaskInfoID == info.ID));
         info.Items.ForEach(r => r.ID = 0);
-        _db.Update(info);
-        _db.SaveChanges();
+        db.Update(info);
+        db.SaveChanges();
     }
 
-    public Task DelSampleRecord(int id) => _db.RemoveWhere(_db.TestTaskInfo.Where(t => t.ID == id));
+    public Task DelSampleRecord(int id) => db.RemoveWhere(db.TestTaskInfo.Where(t => t.ID == id));
 
-    private Dictionary<string, WaterStandard> Std => _std ??= _db.WaterStandard.ToDictionary(s => s.Name);
+    private Dictionary<string, WaterStandard> Std => _std ??= db.WaterStandard.ToDictionary(s => s.Name);
 
     private bool Over(string item, double? v) => Std.GetValueOrDefault(item) is { } s && (v < s.Min || v > s.Max);
 
     public Task<SampleResultStatic> GetSampleResultStatic(string bussinessQuery, string sampleQuery, DateTime? dateFrom, DateTime? dateTo, int? pageIndex, int? pageSize, bool userAccess, int userID)
     {
         var to = dateTo ?? DateTime.Now;
-        var codes = _db.VisibleDevices(userID, userAccess).Select(d => d.Code);
-        var items = Tasks(bussinessQuery, sampleQuery, dateFrom ?? to.AddDays(-30), to).Where(t => !userAccess || codes.Contains(t.SampleCode)).SelectMany(t => t.Items).ToList()
-            .GroupBy(r => r.Item).Select(g => new ItemStatic { Name = g.Key, Count = g.Count(), Over = g.Count(r => Over(r.Item, r.Value)) }).ToList();
+        var items = Tasks(bussinessQuery, sampleQuery, dateFrom ?? to.AddDays(-30), to).SelectMany(t => t.Items).ToList().GroupBy(r => r.Item).Select(g => new ItemStatic { Name = g.Key, Count = g.Count(), Over = g.Count(r => Over(r.Item, r.Value)) }).ToList();
         return Task.FromResult(new SampleResultStatic { Name = "合计", Count = items.Sum(i => i.Count), Over = items.Sum(i => i.Over), Items = items.ToPagedList(pageIndex ?? 1, pageSize ?? 0) });
     }
 
-    // 设备的水质指标值：day为空取当前值，否则取当日历史值
+    // day为空取当前值
     private List<SensorHistory> Values(List<string> codes, DateTime? day)
     {
         var names = Std.Keys.ToList();
-        var q = day == null ? _db.DeviceSensor.Select(s => new SensorHistory { DeviceCode = s.DeviceCode, SensorName = s.Name, Value = s.Value })
-            : _db.SensorHistory.Where(h => h.Time >= day && h.Time < day.Value.AddDays(1));
+        var q = day == null ? db.DeviceSensor.Select(s => new SensorHistory { DeviceCode = s.DeviceCode, SensorName = s.Name, Value = s.Value })
+            : db.SensorHistory.Where(h => h.Time >= day && h.Time < day.Value.AddDays(1));
         return q.Where(h => codes.Contains(h.DeviceCode) && names.Contains(h.SensorName)).ToList();
     }
 
     private List<WaterStaicDetail> Online(string type, string deviceType, bool userAccess, int userID)
     {
-        var devs = _db.Devices(deviceType, userID, userAccess);
+        var devs = db.Devices(deviceType, userID, userAccess);
         var codes = devs.Select(d => d.Code).ToList();
-        var last = _db.LastTimes(codes);
+        var last = db.LastTimes(codes);
         var over = Values(codes, type == "today" ? DateTime.Today : null).Where(v => Over(v.SensorName, v.Value)).ToLookup(v => v.DeviceCode, v => v.SensorName);
         return devs.Select(d => new WaterStaicDetail
         {
@@ -97,12 +92,11 @@ public class WaterQualityService : IWaterQualityService
     public Task<PagedList<WaterStaicDetail>> GetWaterTestPageList(WaterStaticQuery q) =>
         Task.FromResult(Online(q.Type, q.DeviceType, q.UserAccess, q.UserID).Where(x => q.Status == null || x.Status == q.Status).ToPagedList(q.PageIndex, q.PageSize));
 
-    // 当日该业务类型送检样品与该类型设备的检测值是否超标
     public Task<string> GetWaterSimblyResult(string time, string type)
     {
         var day = HistoryData.Time(time, DateTime.Now).Date;
         var vals = Tasks(type, null, day, day.AddDays(1)).SelectMany(t => t.Items).Select(r => new SensorHistory { SensorName = r.Item, Value = r.Value }).ToList()
-            .Concat(Values(_db.Devices(type, 0, false).Select(d => d.Code).ToList(), day)).ToList();
+            .Concat(Values(db.Devices(type, 0, false).Select(d => d.Code).ToList(), day)).ToList();
         var over = vals.Where(v => Over(v.SensorName, v.Value)).Select(v => v.SensorName).Distinct();
         return Task.FromResult($"{day:yyyy-MM-dd}{type}" + (vals.Count == 0 ? "无检测数据" : $"检测{vals.Count}项次，" + (over.Any() ? $"超标：{string.Join("、", over)}" : "全部合格")));
     }
@@ -127,10 +121,9 @@ public class WaterQualityService : IWaterQualityService
 
     public Task<string> GreateWaterReport(int recordID, bool isPdf) => Write(recordID, isPdf, "水质检测报表", Head, Row, true);
 
-    // 标题、样品信息与逐项表格（transpose时项目为列）写入wwwroot/exports
     private async Task<string> Write(int recordID, bool isPdf, string title, string[] head, Func<TestResult, WaterStandard, string[]> row, bool transpose = false)
     {
-        var t = await _db.TestTaskInfo.Include(x => x.Items).FirstOrDefaultAsync(x => x.ID == recordID) ?? throw new Exception("送检记录不存在！");
+        var t = await db.TestTaskInfo.Include(x => x.Items).FirstOrDefaultAsync(x => x.ID == recordID);
         var table = t.Items.Select(r => row(r, Std.GetValueOrDefault(r.Item))).Prepend(head).ToList();
         if (transpose) table = head.Select((_, i) => table.Select(r => r[i]).ToArray()).ToList();
         table.InsertRange(0, [[title], [$"采样点：{t.SamplePoint}  采样时间：{t.SampleTime:yyyy-MM-dd HH:mm}  检测人：{t.Tester}"]]);
@@ -141,7 +134,7 @@ public class WaterQualityService : IWaterQualityService
         return file;
     }
 
-    // 该字体无ASCII字形，半角字符画作全角；每页34行
+    // 该字体无ASCII字形，半角画作全角
     private static void Pdf(string path, List<string[]> rows)
     {
         GlobalFontSettings.FontResolver ??= new DroidFont();
