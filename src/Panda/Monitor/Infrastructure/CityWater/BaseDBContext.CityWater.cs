@@ -11,12 +11,14 @@ public partial class BaseDBContext
     public DbSet<TestTaskInfo> TestTaskInfo { get; set; }
     public DbSet<TestResult> TestResult { get; set; }
 
-    // GB 5749-2022
-    partial void OnModelCreatingPartial(ModelBuilder b) => b.Entity<WaterStandard>().HasData(
-        new WaterStandard { ID = 1, Name = "浑浊度", Unit = "NTU", Max = 1, Method = "GB/T 5750.4 散射法", Instrument = "浊度仪" },
-        new WaterStandard { ID = 2, Name = "pH", Min = 6.5, Max = 8.5, Method = "GB/T 5750.4 玻璃电极法", Instrument = "pH计" },
-        new WaterStandard { ID = 3, Name = "余氯", Unit = "mg/L", Min = 0.3, Max = 2, Method = "GB/T 5750.11 DPD分光光度法", Instrument = "余氯仪" },
-        new WaterStandard { ID = 4, Name = "色度", Unit = "度", Max = 15, Method = "GB/T 5750.4 铂-钴标准比色法", Instrument = "比色管" },
-        new WaterStandard { ID = 5, Name = "耗氧量", Unit = "mg/L", Max = 3, Method = "GB/T 5750.7 酸性高锰酸钾滴定法", Instrument = "滴定管" },
-        new WaterStandard { ID = 6, Name = "菌落总数", Unit = "CFU/mL", Max = 100, Method = "GB/T 5750.12 平皿计数法", Instrument = "培养箱" });
+    // GB 5749-2022 常规指标，检验方法GB/T 5750
+    partial void OnModelCreatingPartial(ModelBuilder b)
+    {
+        var id = 0;
+        WaterStandard S(string name, string unit, double? min, double max, string method, string instrument) =>
+            new() { ID = ++id, Name = name, Unit = unit, Min = min, Max = max, Method = "GB/T 5750." + method, Instrument = instrument };
+        b.Entity<WaterStandard>().HasData(S("浑浊度", "NTU", null, 1, "4 散射法", "浊度仪"), S("pH", null, 6.5, 8.5, "4 玻璃电极法", "pH计"),
+            S("余氯", "mg/L", 0.3, 2, "11 DPD分光光度法", "余氯仪"), S("色度", "度", null, 15, "4 铂-钴标准比色法", "比色管"),
+            S("耗氧量", "mg/L", null, 3, "7 酸性高锰酸钾滴定法", "滴定管"), S("菌落总数", "CFU/mL", null, 100, "12 平皿计数法", "培养箱"));
+    }
 }

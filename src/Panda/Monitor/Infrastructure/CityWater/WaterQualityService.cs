@@ -62,13 +62,9 @@ public class WaterQualityService(BaseDBContext db) : IWaterQualityService
     }
 
     // day为空取当前值
-    private List<SensorHistory> Values(List<string> codes, DateTime? day)
-    {
-        var names = Std.Keys.ToList();
-        var q = day == null ? db.DeviceSensor.Select(s => new SensorHistory { DeviceCode = s.DeviceCode, SensorName = s.Name, Value = s.Value })
-            : db.SensorHistory.Where(h => h.Time >= day && h.Time < day.Value.AddDays(1));
-        return q.Where(h => codes.Contains(h.DeviceCode) && names.Contains(h.SensorName)).ToList();
-    }
+    private List<SensorHistory> Values(List<string> codes, DateTime? day) => day == null
+        ? db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).Select(s => new SensorHistory { DeviceCode = s.DeviceCode, SensorName = s.Name, Value = s.Value }).ToList()
+        : db.His(codes, null, day.Value, day.Value.AddDays(1)).ToList();
 
     private List<WaterStaicDetail> Online(string type, string deviceType, bool userAccess, int userID)
     {
@@ -98,7 +94,7 @@ public class WaterQualityService(BaseDBContext db) : IWaterQualityService
         var vals = Tasks(type, null, day, day.AddDays(1)).SelectMany(t => t.Items).Select(r => new SensorHistory { SensorName = r.Item, Value = r.Value }).ToList()
             .Concat(Values(db.Devices(type, 0, false).Select(d => d.Code).ToList(), day)).ToList();
         var over = vals.Where(v => Over(v.SensorName, v.Value)).Select(v => v.SensorName).Distinct();
-        return Task.FromResult($"{day:yyyy-MM-dd}{type}" + (vals.Count == 0 ? "无检测数据" : $"检测{vals.Count}项次，" + (over.Any() ? $"超标：{string.Join("、", over)}" : "全部合格")));
+        return Task.FromResult($"{day:yyyy-MM-dd}{type}" + (vals.Count == 0 ? "无检测数据" : over.Any() ? "超标：" + string.Join("、", over) : "全部合格"));
     }
 
     private class DroidFont : IFontResolver
