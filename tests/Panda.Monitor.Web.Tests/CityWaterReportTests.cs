@@ -43,7 +43,7 @@ public class CityWaterReportTests
     public async Task FlowPlanCorrectionsAndPermit()
     {
         var now = DateTime.Now;
-        _app.Seed([new PandaDevice { Code = "B8-F1" }, new DeviceSensor { DeviceCode = "B8-F1", Name = "f", Value = 50, Time = now }, .. H("B8-F1", "t", now, -1, 1000, 0, 1600),
+        _app.Seed([new PandaDevice { Code = "B8-F1" }, new DeviceSensor { DeviceCode = "B8-F1", Name = "f", Value = 50, Time = now }, .. H("B8-F1", "t", now, -0.001, 1000, 0, 1600),
             .. H("B8-P1", "累计流量", new(now.Year, 1, 1), 0, 0, 9, 1200), new SourcePermit { Name = "B8L", WaterSourceCode = "B8-F0,B8-P1", Year = now.Year, Volume = 2400 }]);
         foreach (var s in new[] { "dayPlan&value=1000", "dayPlan&value=1200", "correct&value=600" })
             (await Call("SourceWater/SaveFlowRealTimeData?deviceCode=B8-F1&type=" + s)).EnsureSuccessStatusCode();
