@@ -38,6 +38,18 @@ public class AppFixture : WebApplicationFactory<Program>
         return read(scope.ServiceProvider.GetRequiredService<BaseDBContext>());
     }
 
+    /// <summary>
+    /// The answer's text, with ' for ", of a GET of url (under /api/ unless it starts with /), or of a POST of body
+    /// (JSON, or the HttpContent given); fails unless it succeeds.
+    /// </summary>
+    public async Task<string> Api(string url, object body = null)
+    {
+        var c = CreateClient();
+        url = url.StartsWith('/') ? url : "/api/" + url;
+        var r = body == null ? await c.GetAsync(url) : await c.PostAsync(url, body as HttpContent ?? JsonContent.Create(body));
+        return (await r.EnsureSuccessStatusCode().Content.ReadAsStringAsync()).Replace('"', '\'');
+    }
+
     public static async Task<JsonElement> Json(HttpResponseMessage response)
     {
         Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
