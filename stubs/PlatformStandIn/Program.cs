@@ -1,6 +1,5 @@
-// Stand-in for the outside hosts that this machine lacks (the IoT platform, Hikvision's ISC platform and the
-// door controllers' information page). Not the real hosts: a small program on loopback with in-memory state
-// whose answers are computed from what it was sent and from the data file beside it. Each host has its own
+// Stand-in for the IoT platform, which this machine lacks. Not the real host: a small program on loopback with
+// in-memory state whose answers are computed from what it was sent. Each part of the platform has its own
 // Hosts.*.cs file.
 var app = WebApplication.CreateBuilder(args).Build();
 app.MapGet("/", () => "PlatformStandIn");
@@ -13,12 +12,8 @@ public static partial class Hosts
     {
         MapHistory(app);
         MapAlarm(app);
-        MapIsc(app);
-        MapDoorDevice(app);
     }
 
     static partial void MapHistory(WebApplication app);
     static partial void MapAlarm(WebApplication app);
-    static partial void MapIsc(WebApplication app);
-    static partial void MapDoorDevice(WebApplication app);
 }

@@ -1,35 +1,32 @@
 namespace Panda.Monitor.ApplicationCore;
 
-public class PageParam
+public class QueryPersonTrackParam
 {
     public int PageIndex { get; set; }
     public int PageSize { get; set; }
 }
 
-public class PeriodParam
+public class QueryPersonTrackRecordParam
 {
-    public DateTime StartTime { get; set; }
-    public DateTime EndTime { get; set; } = DateTime.MaxValue.Date;
-}
-
-public class QueryPersonTrackParam : PeriodParam
-{
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
-}
-
-public class QueryPersonTrackRecordParam : PeriodParam
-{
-    public string UserCode { get; set; }
-    public int UnitID { get; set; }
 }
 
 public class QueryStaticsParam
 {
-    public int? UnitID { get; set; }
 }
 
-public class AlarmRealTimeParam : PageParam
+public class AlarmRealTimeParam
+{
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
+
+public class DeviceRealInfoParam
+{
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+}
+
+public class DoorStatusParam
 {
 }
 
@@ -38,70 +35,45 @@ public class CodeParam
     public string Code { get; set; }
 }
 
-public class DoorStatusParam : PeriodParam
+public class QueryRecodeParam
 {
-    public string Code { get; set; }
-}
-
-public class QueryRecodeParam : DoorStatusParam
-{
-    public string Name { get; set; }
     public int PageIndex { get; set; }
     public int PageSize { get; set; }
 }
 
-public class QueryDoorTreeParam
+public class QueryDoorInfoParam
 {
-    public string Name { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
 }
 
-public class QueryDoorInfoParam : PageParam
-{
-    public string Name { get; set; }
-    public int? UnitID { get; set; }
-}
-
-public class DeviceRealInfoParam : QueryDoorInfoParam
+public class SaveDoorInfoParam
 {
 }
 
-public class SaveDoorInfoParam : DoorInfoResult
-{
-}
-
-public class QueryDoorUserParam : PageParam
+public class QueryDoorUserParam
 {
     public string Code { get; set; }
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
 }
 
 public class BandDoorDeviceParam
 {
-    public string DoorCode { get; set; }
-    public List<string> DeviceCodes { get; set; }
 }
 
 public class SaveDoorUserParam
 {
-    public string DoorCode { get; set; }
-    public List<int> UserIDs { get; set; }
 }
 
-// GroupBy: Area by area, otherwise by unit
+public class QueryDoorTreeParam
+{
+}
+
 public class QueryDoorNumParam
 {
-    public string GroupBy { get; set; }
 }
 
-// ControlType: 0 always open, 1 close, 2 open, 3 always closed
-public class DoorControlParam : CodeParam
+public class DoorControlParam
 {
-    public int ControlType { get; set; }
-    public string UserName { get; set; }
-}
-
-public class ISCHostParam
-{
-    public string Host { get; set; }
-    public string AppKey { get; set; }
-    public string AppSecret { get; set; }
 }
