@@ -13,6 +13,6 @@ public class VideoTests(AppFixture app)
         foreach (var id in new[] { 9201, 9202 }) await app.Api("Video/SaveDeviceVideoRelationship", new { DeviceCode = "B2V-1", VideoID = id });
         Assert.Matches("'channel':1.*'channel':2", await app.Api("Video/GetVideoPlayListByDeviceCode?DeviceCode=B2V-1"));
         Assert.Contains("{'name':'B2V','count':2}", await app.Api("Video/GetVideoNumList?Type=DeviceType"));
-        Assert.Contains("'total':2,'onLine':1", await app.Api("FenmeViaServer/DeviceRealInfoNew", new { accountFieldParams = new[] { new { accountName = "B2V" } } }));
+        Assert.Contains("'total':2,'onLine':1", await app.Api("FenmeViaServer/DeviceRealInfoNew", new { accountFieldParams = new[] { new { accountName = "B2V" } }, pageSize = 1 }));
     }
 }
