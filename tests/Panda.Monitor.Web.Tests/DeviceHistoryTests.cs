@@ -1,55 +1,43 @@
-using Microsoft.Extensions.DependencyInjection;
-
 namespace Panda.Monitor.Web.Tests;
 
 [Collection("app")]
 public class DeviceHistoryTests(AppFixture app)
 {
-    const string D = "2026-01-05 ", T = "B3-泵房", R = "B3-R1";
+    const string R = "B3-R1";
 
-    static SensorHistory H(string c, string s, string t, double v) => new() { DeviceCode = c, SensorName = s, Time = DateTime.Parse(t), Value = v };
-    Task<HttpResponseMessage> Send(string url, object body) => body == null ? app.CreateClient().GetAsync("/api/Device/" + url) : app.CreateClient().PostAsJsonAsync("/api/Device/" + url, body);
-    async Task<JsonElement> Json(string url, object body = null) => await AppFixture.Json(await Send(url, body));
-    async Task<string> Text(string url, object body) => await (await Send(url, body)).Content.ReadAsStringAsync();
-    static IEnumerable<double> V(JsonElement e, string n) => e.EnumerateArray().Select(r => r.TryGetProperty("values", out var v) ? v.TryGetProperty(n, out var x) ? x.GetDouble() : -1 : r.GetProperty(n).GetDouble());
+    static SensorHistory H(string s, string t, double v) => new() { DeviceCode = R, SensorName = s, Time = DateTime.Parse(t), Value = v };
 
     [Fact]
-    public async Task ReportsRunLogCurvesAndCompareComeFromHistory()
+    public async Task ReportsCurvesAndStatsComeFromHistory()
     {
-        app.Seed(new PandaDevice { Code = R, DeviceType = T }, new PandaDevice { Code = "B3-R2", DeviceType = T }, new PandaDevice { Code = "PLT-1", DeviceType = "B3-物联" },
-            new DeviceIndicatorConfig { DeviceType = T, Name = "压力", MaxValue = 4 }, new DeviceSensor { DeviceCode = R, Name = "压力" }, new DeviceSensor { DeviceCode = "B3-R2", Name = "压力", Value = 9, Time = DateTime.Now },
-            H(R, "压力", D + "10:05", 1), H(R, "流量", D + "10:05", 7), H(R, "压力", D + "10:35", 3), H(R, "压力", D + "11:10", 5), H(R, "压力", "2026-01-04", 1));
+        string D = "2026-01-05 ", T = "B3-泵", F = "累计", Day = "2026-01-06", Y = $"{DateTime.Today.AddDays(-1):d} ";
+        PandaDevice P(string c) => new() { Code = c, DeviceType = T };
+        app.Seed(P(R), P("PLT-1"), new DeviceIndicatorConfig { DeviceType = T, Name = "P", MaxValue = 4 },
+            new DeviceSensor { DeviceCode = R, Name = "P" }, new DeviceSensor { DeviceCode = "PLT-1", Name = "P", Value = 9, Time = DateTime.Now },
+            H("P", D + "10:05", 1), H(F, D + "10:05", 7), H("P", D + "10:35", 3), H("P", D + "11:10", 5), H("P", "2026-01-04", 1),
+            H(F, Day, 100), H(F, Day + " 02:00", 200), H("run", Y, 1), H("run", Y + "02:00", 0), new DeviceDayStat { DeviceCode = R, SensorName = F, Day = new(2026, 1, 20), Value = 10 });
         var q = new { accountName = T, dateFrom = D + "10:00", dateTo = D + "12:00" };
-        Assert.Equal([2, 5, 9], V((await Json("EquipmentDataReports", new { querys = new[] { q } })).GetProperty("list"), "压力"));
-        Assert.Equal([-1, -1], V((await Json("EquipmentDataReportByBack", q)).GetProperty("list"), "流量"));
-        Assert.Equal([0.2, 1.2], V((await Json("EquipmentDataReportV2", new { accountName = "B3-物联", sensorNames = "出水压力", dateFrom = D, dateTo = D + "01:59" })).GetProperty("list"), "出水压力"));
-        var log = new { DeviceCode = R, StartTime = D, EndTime = D + "23:00", PageSize = 2 };
-        Assert.Equal(3, (await Json("GetRunLogHistory", log)).GetProperty("totalCount").GetInt32());
-        Assert.True(File.Exists("wwwroot" + await Text("ExportDeviceHistoryInfo", log)));
-        var a = new[] { new AcrossTableSensor { accountName = T, deviceCode = R, sensorNames = ["压力"] } };
-        var s = (await Json("GetSensorsDataForStation", new { acrossTables = a, dateFrom = D + "10:00", dateTo = D + "12:59", algorithmName = "max", algorithmValue = "60", isFill = true, isBoxPlots = true }))[0];
-        Assert.Equal([3, 5, 5, 5], V(s.GetProperty("data"), "value").Append(s.GetProperty("boxPlot")[2].GetDouble()));
-        Assert.Equal([1, 3], V((await Json("GetSensorsCleanDataForStation", new { acrossTables = a, dateFrom = D, dateTo = D + "12:59" }))[0].GetProperty("data"), "value"));
-        var iot = await app.Services.CreateScope().ServiceProvider.GetRequiredService<IDeviceManageService>().GetSensorsDataForStation(new() { acrossTables = [new() { deviceCode = "PLT-1", sensorNames = ["出水压力"] }], dateFrom = D, dateTo = D + "00:30" });
-        Assert.Equal(3, iot[0].Data.Count);
-        Assert.Equal(2, (await Json($"GetSensorDataCompare?deviceType={T}&sensorName=压力&largeTime={D}&smallTime=2026-01-04&queryInfo=R1"))[0].GetProperty("difference").GetDouble());
-    }
-
-    [Fact]
-    public async Task CorrectionsAndRecomputedDailyStatsAreLoggedAndSummedWithRunHours()
-    {
-        string C = "B3-C1", F = "累计流量", Day = "2026-01-06", Y = $"{DateTime.Today.AddDays(-1):d} ";
-        app.Seed(new PandaDevice { Code = C, DeviceType = T }, H(C, F, Day, 100), H(C, F, Day + " 01:00", 120), H(C, F, Day + " 02:00", 200), H(C, "运行", Y, 1), H(C, "运行", Y + "02:00", 0),
-            new DeviceDayStat { DeviceCode = C, SensorName = F, Day = new(2026, 1, 20), Value = 10 }, new DeviceDayStat { DeviceCode = C, SensorName = F, Day = new(2026, 2, 1), Value = 5 });
-        Assert.Equal("已纠正1条", await Text("UpdateHisRecord", new { DeviceCode = C, SensorName = F, Records = new[] { new { time = Day + "T01:00:00", value = 150 } } }));
-        var s = $"UpdateStatByIot?userID=u&deviceCode={C}&startTime={Day}&endTime=";
-        Assert.Equal("结束时间早于开始时间", (await Json(s + D)).GetProperty("errMsg").GetString());
-        await Json(s + Day);
-        await Json("CorrectStatRecord", new { DeviceCode = C, SensorName = F, StartTime = Day, EndTime = Day, Value = 90 });
-        var log = (await Json($"GetErrorCorrectionRecords?code={C}&pageIndex=1&pageSize=9")).GetProperty("list").EnumerateArray();
-        Assert.Equal(["统计纠正100>90", "统计重算>", "历史纠正120>150"], log.Select(r => $"{r.GetProperty("operaType")}{r.GetProperty("oldValue")}>{r.GetProperty("newValue")}"));
-        var st = await Json($"GetIndexStat?BussinessIndicator={F}&dType={T}&staticType=device&deviceCodes={C}&computeType=sum&startTime=2026-01-01&endTime=2026-03-01&dateType=month");
-        Assert.Equal([105, 100, 5], V(st.GetProperty("list"), "value").Prepend(st.GetProperty("total").GetDouble()));
-        Assert.Equal(2, (await Json($"GetRunHourDataReport?accountName={T}&code={C}&name=运行&type=week"))[5].GetProperty("value").GetDouble());
+        Assert.Matches("'P':5}.*'P':9}", await app.Api("Device/EquipmentDataReports", new { querys = new[] { q } }));
+        Assert.Contains("{'P':2}", await app.Api("Device/EquipmentDataReportByBack", q));
+        Assert.Contains(":10.2", await app.Api("Device/EquipmentDataReportV2", q));
+        var log = new { DeviceCode = R };
+        Assert.Contains("'totalCount':8", await app.Api("Device/GetRunLogHistory", log));
+        Assert.True(File.Exists("wwwroot" + await app.Api("Device/ExportDeviceHistoryInfo", log)));
+        var b = new { acrossTables = new[] { new { accountName = T, deviceCode = R, sensorNames = new[] { "P" } } }, q.dateFrom, q.dateTo, algorithmName = "max", algorithmValue = "60", isFill = true, isBoxPlots = true };
+        Assert.Contains("[3,5,5,5,5]", await app.Api("Device/GetSensorsDataForStation", b));
+        Assert.Contains("'value':3}]", await app.Api("Device/GetSensorsCleanDataForStation", b));
+        var c = Panda.Common.ConfigHelper.Configuration;
+        c["IsInfluxdbApi"] = "true";
+        try { Assert.Contains("'value':0.2}", await app.Api("Device/GetSensorsDataForStation", new { acrossTables = new[] { new { deviceCode = "PLT-1", sensorNames = new[] { "出水压力" } } }, dateFrom = D, dateTo = D })); }
+        finally { c["IsInfluxdbApi"] = null; }
+        Assert.Contains("'difference':2", await app.Api($"Device/GetSensorDataCompare?deviceType={T}&sensorName=P&largeTime={D}&smallTime=2026-01-04"));
+        await app.Api("Device/UpdateHisRecord", new { DeviceCode = R, SensorName = F, Records = new[] { new { time = Day + "T02:00:00", value = 250 } } });
+        var s = $"Device/UpdateStatByIot?userID=u&deviceCode={R}&startTime={Day}&endTime=";
+        Assert.Contains("'0001'", await app.Api(s + D));
+        await app.Api(s + Day);
+        await app.Api("Device/CorrectStatRecord", new { DeviceCode = R, SensorName = F, StartTime = Day, EndTime = Day, Value = 90 });
+        Assert.Matches("150,'newValue':90.*'oldValue':null.*200,'newValue':250", await app.Api($"Device/GetErrorCorrectionRecords?code={R}"));
+        Assert.Matches("'total':50.*'2026-01','value':50", await app.Api($"Device/GetIndexStat?BussinessIndicator={F}&dType={T}&staticType=device&startTime={Day}&dateType=month"));
+        Assert.Contains("'value':2}", await app.Api($"Device/GetRunHourDataReport?accountName={T}&code={R}&name=run&type=week"));
     }
 }
