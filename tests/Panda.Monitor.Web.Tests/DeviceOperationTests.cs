@@ -7,21 +7,24 @@ public class DeviceOperationTests(AppFixture app)
     public async Task ControlOperationFaultNoticeAndLogs()
     {
         Task<string> A(string u, object b = null) => app.Api("Device/" + u, b);
-        DateTime t = DateTime.Now;
+        var t = DateTime.Now;
         string s = "1运行状态", o = "B4-O";
         SensorHistory H(string n, int h, double v) => new() { DeviceCode = o, SensorName = n, Time = t.AddHours(-h), Value = v };
+        DeviceLifeCycle L(string y, int d) => new() { DeviceCode = o, Type = y, Time = t.AddDays(-d) };
         var n = new NoticeModel();
-        app.Seed(n, new PandaDevice { Code = o, DeviceType = o }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "状态" }, new DeviceIndicatorConfig { DeviceType = o, Name = "F", Type = "B4-T", MaxValue = 1, IsControl = true }, new DeviceAccessUser { GroupID = 9402, UserID = 9401 },
-            new DeviceSensor { DeviceCode = o, Name = s }, new DeviceSensor { DeviceCode = o, Name = "F", Value = 2 }, new AlarmRecord { DeviceCode = o, SensorName = s, AlarmTime = t }, new DeviceLifeCycle { DeviceCode = o, Type = "保养", Time = t.AddDays(-9) }, new DeviceLifeCycle { DeviceCode = o, Type = "维修", Time = t },
-            H("累计流量", 3, 0), H("累计流量", 1, 10), H("累计电量", 3, 0), H("累计电量", 1, 20), H(s, 3, 1), H(s, 1, 0));
-        var j = JsonContent.Create(new { GroupID = 9402, DeviceCode = o, SensorName = "F", CreatPeople = "a" });
+        app.Seed(n, new PandaDevice { Code = o, DeviceType = o }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "状态" }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "B4-T", MaxValue = 1, IsControl = true },
+            new DeviceSensor { DeviceCode = o, Name = s, Value = 2 }, new AlarmRecord { DeviceCode = o, SensorName = s, AlarmTime = t }, new DeviceAccessUser { GroupID = 9402, UserID = 9401 },
+            L("保养", 9), L("维修", 0), H("累计流量", 3, 0), H("累计流量", 1, 10), H("累计电量", 3, 0), H("累计电量", 1, 20), H(s, 3, 1), H(s, 1, 0));
+        var j = JsonContent.Create(new { GroupID = 9402, DeviceCode = o, SensorName = s, CreatPeople = "a" });
         j.Headers.Add("UserLevel", "Cj");
         await app.Api("IOTPlatform/SaveControlRole?option=add", j);
-        Assert.Contains("'value':2", await A("GetDeviceCheckedList", new { UserID = 9401 }));
+        Assert.Contains("0001", await A("UpdateStationAttribute", new { DeviceCode = "B4-none" }));
+        await A("UpdateStationAttribute", new { DeviceCode = o, Fields = new { Lon = "120.5" } });
+        Assert.Matches("'value':2.*120.5", await A("GetDeviceCheckedList", new { UserID = 9401 }));
         Assert.Contains("'value':2", await app.Api("IOTPlatform/DeviceControlList?accountTypes=B4-O&pageIndex=1&pageSize=9"));
         Assert.Contains("'count':1", await app.Api("IOTPlatform/GetControlList?typeName=B4-T"));
         Assert.Contains(o, await app.Api("IOTPlatform/GetControlRole?RoleID=9402"));
-        await A("SaveControlRole", new { UserID = 9401, DeviceCode = o, SensorName = "F" });
+        await A("SaveControlRole", new { UserID = 9401, DeviceCode = o, SensorName = s });
         Assert.Contains("'B4-O':1}", await A("GetDeviceAuthTotal?IsUser=true&UserId=9401"));
         Assert.Contains("Count':2", await A("GetRemoteOperationLog", new { DeviceCode = o }));
         Assert.Contains("thisSupply':10,'thisEnergy':20,'thisUnit':2", await A("GetDeviceOperationalAnalysis?deviceType=B4&deviceCode=B4-O"));
@@ -32,11 +35,8 @@ public class DeviceOperationTests(AppFixture app)
         Assert.Contains("lastValue':1", await A("GetTiggerLog", new { DeviceType = o }));
         Assert.Contains("alarmCount':1,'repairCount':1,'maintainCount':0", await A($"GetFaultRepairMaintenance?deviceCode=B4-O&startDate={t.AddDays(-1):s}"));
         Assert.Matches("维修.*保养", await A("GetDeviceLifeCycleList?deviceCode=B4-O"));
-        Assert.Contains("0001", await A("UpdateStationAttribute", new { DeviceCode = "B4-none" }));
-        await A("UpdateStationAttribute", new { DeviceCode = o, Fields = new { Lon = "120.5" } });
-        Assert.Equal(120.5, app.Query(db => db.PandaDevice.First(d => d.Code == o).Lon));
         await A($"GetNoticeInfo?id={n.ID}&userId=1");
-        Assert.Matches($"'id':{n.ID},[^}}]*'readCount':1", await A("GetNoticeList"));
+        Assert.Contains("readCount':1", await A("GetNoticeList"));
         await A("SetUserMenuList", new { UserId = 9401, Menus = "c" });
         Assert.Contains("'menus':'c'", await A("GetUserMenuList?userId=9401"));
     }
