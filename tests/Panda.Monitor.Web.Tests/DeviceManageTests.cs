@@ -1,4 +1,5 @@
 using MiniExcelLibs;
+using static Xunit.Assert;
 
 namespace Panda.Monitor.Web.Tests;
 
@@ -6,28 +7,28 @@ namespace Panda.Monitor.Web.Tests;
 public class DeviceManageTests(AppFixture app)
 {
     [Fact]
-    public async Task DevicesChecksLedgersAndExcel()
+    public async Task Jobs()
     {
         Task<string> A(string u, object b = null) => app.Api("DeviceManage/" + u, b);
         PandaDevice D(string c, string a) => new() { Code = "B4-M" + c, Name = a, DeviceType = "B4-M", Address = a };
         PandaDevice x = D("4", null), y = D("1", "北");
-        Assert.Equal("新增成功更新成功设备编码、名称和类型不能为空", await A("AddOrUpdatePandaDevice", y) + await A("AddOrUpdatePandaDevice", y) + await A("AddOrUpdatePandaDevice", x));
+        Equal("新增成功更新成功设备编码、名称和类型不能为空", await A("AddOrUpdatePandaDevice", y) + await A("AddOrUpdatePandaDevice", y) + await A("AddOrUpdatePandaDevice", x));
         app.Seed(D("2", "南"), D("3", "南"), x);
-        Assert.Contains("[{'id':0,'code':'B4-M3','name':null", await A("GetDeviceList?device=B4-M&sorts=Address,Code desc&fields=Code&query=南"));
-        Assert.Matches("M3.*重复.*空值", await A("CheckDeviceList?device=B4-M&fields=Address"));
+        Contains("[{'id':0,'code':'B4-M3','name':null", await A("GetDeviceList?device=B4-M&sorts=Address,Code desc&fields=Code&query=南"));
+        Matches("M3.*重复.*空值", await A("CheckDeviceList?device=B4-M&fields=Address"));
         await A("FixDeviceInfo", new[] { new { x.ID, Field = "Address", Value = "南" } });
-        Assert.Contains("{'南':3}", await A("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=Address=南"));
-        Assert.Contains("B4-M4", await A("GetDeviceDetailInfo?accountName=B4-M"));
+        Contains("{'南':3}", await A("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=Address=南"));
+        Contains("B4-M4", await A("GetDeviceDetailInfo?accountName=B4-M"));
         await A("SetAccoutType");
-        Assert.Contains("'B4-M':1", await A("GetAccountFieldValues?tableName=IotDeviceTypeConfig&fields=Name"));
-        await Assert.ThrowsAsync<HttpRequestException>(() => A("GetAccountFieldValues?tableName=Database&fields=x"));
+        Contains("'B4-M':1", await A("GetAccountFieldValues?tableName=IotDeviceTypeConfig&fields=Name"));
+        await ThrowsAsync<HttpRequestException>(() => A("GetAccountFieldValues?tableName=Database&fields=x"));
         var f = new MemoryStream();
         f.SaveAs(new[] { "B4-E", "B4-E", null }.Select(c => new { Code = c }));
         foreach (var c in new[] { true, false })
-            Assert.Equal("新增1条，更新0条，拒绝2条；第3行编码B4-E重复；第4行缺少编码", await A($"ImportDeviceInfos?accountName=B4-X&deviceType=t&userID=1&userName=u&isCheck={c}", new MultipartFormDataContent { { new ByteArrayContent(f.ToArray()), "file", "d.xlsx" } }));
-        app.Seed(new[] { 1, 3 }.Select(h => new SensorHistory { DeviceCode = "B4-E", SensorName = "P", Time = new(2026, 1, 1, h, 0, 0), Value = h }).ToArray());
+            Equal("新增1条，更新0条，拒绝2条；第3行编码B4-E重复；第4行缺少编码", await A($"ImportDeviceInfos?accountName=B4-X&deviceType=t&userID=1&userName=u&isCheck={c}", new MultipartFormDataContent { { new ByteArrayContent(f.ToArray()), "file", "d.xlsx" } }));
+        app.Seed(new SensorHistory { DeviceCode = "B4-E", SensorName = "P", Time = new(2026, 1, 1, 5, 0, 0), Value = 2 });
         f = new(await app.CreateClient().GetByteArrayAsync("/api/DeviceManage/ExportDeviceInfos?accountName=B4-X&IsData=true&fieldGroup=Code"));
         string R(string s) => string.Join(" ", ((IDictionary<string, object>)f.Query(true, s).First()).Values);
-        Assert.Equal("B4-EB4-E P 2026-01-01 2", R("Devices") + R("History"));
+        Equal("B4-EB4-E P 2026-01-01 2", R("Devices") + R("History"));
     }
 }

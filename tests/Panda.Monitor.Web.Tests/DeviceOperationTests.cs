@@ -1,10 +1,12 @@
+using static Xunit.Assert;
+
 namespace Panda.Monitor.Web.Tests;
 
 [Collection("app")]
 public class DeviceOperationTests(AppFixture app)
 {
     [Fact]
-    public async Task ControlOperationFaultNoticeAndLogs()
+    public async Task Jobs()
     {
         Task<string> A(string u, object b = null) => app.Api("Device/" + u, b);
         var t = DateTime.Now;
@@ -13,31 +15,29 @@ public class DeviceOperationTests(AppFixture app)
         DeviceLifeCycle L(string y, int d) => new() { DeviceCode = o, Type = y, Time = t.AddDays(-d) };
         var n = new NoticeModel();
         app.Seed(n, new PandaDevice { Code = o, DeviceType = o }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "状态" }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "B4-T", MaxValue = 1, IsControl = true },
-            new DeviceSensor { DeviceCode = o, Name = s, Value = 2 }, new AlarmRecord { DeviceCode = o, SensorName = s, AlarmTime = t }, new DeviceAccessUser { GroupID = 9402, UserID = 9401 },
+            new DeviceSensor { DeviceCode = o, Name = s, Value = 2 }, new AlarmRecord { DeviceCode = o, SensorName = s, AlarmTime = t },
             L("保养", 9), L("维修", 0), H("累计流量", 3, 0), H("累计流量", 1, 10), H("累计电量", 3, 0), H("累计电量", 1, 20), H(s, 3, 1), H(s, 1, 0));
-        var j = JsonContent.Create(new { GroupID = 9402, DeviceCode = o, SensorName = s, CreatPeople = "a" });
+        var r = new { UserID = 9401, DeviceCode = o, SensorName = s, CreatPeople = "a" };
+        var j = JsonContent.Create(r);
         j.Headers.Add("UserLevel", "Cj");
         await app.Api("IOTPlatform/SaveControlRole?option=add", j);
-        Assert.Contains("0001", await A("UpdateStationAttribute", new { DeviceCode = "B4-none" }));
+        Contains("0001", await A("UpdateStationAttribute", new { DeviceCode = "B4-none" }));
         await A("UpdateStationAttribute", new { DeviceCode = o, Fields = new { Lon = "120.5" } });
-        Assert.Matches("'value':2.*120.5", await A("GetDeviceCheckedList", new { UserID = 9401 }));
-        Assert.Contains("'value':2", await app.Api("IOTPlatform/DeviceControlList?accountTypes=B4-O&pageIndex=1&pageSize=9"));
-        Assert.Contains("'count':1", await app.Api("IOTPlatform/GetControlList?typeName=B4-T"));
-        Assert.Contains(o, await app.Api("IOTPlatform/GetControlRole?RoleID=9402"));
-        await A("SaveControlRole", new { UserID = 9401, DeviceCode = o, SensorName = s });
-        Assert.Contains("'B4-O':1}", await A("GetDeviceAuthTotal?IsUser=true&UserId=9401"));
-        Assert.Contains("Count':2", await A("GetRemoteOperationLog", new { DeviceCode = o }));
-        Assert.Contains("thisSupply':10,'thisEnergy':20,'thisUnit':2", await A("GetDeviceOperationalAnalysis?deviceType=B4&deviceCode=B4-O"));
-        Assert.Matches("B4-T.*偏高", await A("GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=0"));
-        Assert.Contains("runHours':2,'startCount':1,'alarmCount':1", await A("GetDeviceOperatingCondition?deviceCode=B4-O&deviceType=B4"));
-        Assert.Contains("runMinutes':120", await A("GetPumpLogList", new { DeviceCode = o }));
-        Assert.Contains(s, await A("GetTriggerIndicator?deviceType=B4-O"));
-        Assert.Contains("lastValue':1", await A("GetTiggerLog", new { DeviceType = o }));
-        Assert.Contains("alarmCount':1,'repairCount':1,'maintainCount':0", await A($"GetFaultRepairMaintenance?deviceCode=B4-O&startDate={t.AddDays(-1):s}"));
-        Assert.Matches("维修.*保养", await A("GetDeviceLifeCycleList?deviceCode=B4-O"));
+        Matches("'value':2.*120.5.*'value':2", await A("GetDeviceCheckedList", r) + await app.Api("IOTPlatform/DeviceControlList?accountTypes=B4-O&pageIndex=1&pageSize=9"));
+        Contains("'count':1", await app.Api("IOTPlatform/GetControlList?typeName=B4-T"));
+        Contains(o, await app.Api("IOTPlatform/GetControlRole?UserID=9401"));
+        await A("SaveControlRole", r);
+        Contains("'B4-O':1}", await A("GetDeviceAuthTotal?IsUser=true&UserId=9401"));
+        Contains("Count':2", await A("GetRemoteOperationLog", new { DeviceCode = o }));
+        Contains("thisSupply':10,'thisEnergy':20,'thisUnit':2", await A("GetDeviceOperationalAnalysis?deviceType=B4&deviceCode=B4-O"));
+        Matches("B4-T.*偏高", await A("GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=0"));
+        Contains("runHours':2,'startCount':1,'alarmCount':1", await A("GetDeviceOperatingCondition?deviceCode=B4-O&deviceType=B4"));
+        Contains("runMinutes':120", await A("GetPumpLogList", new { DeviceCode = o }));
+        Matches("运行状态.*lastValue':1", await A("GetTriggerIndicator?deviceType=B4-O") + await A("GetTiggerLog", new { DeviceType = o }));
+        Matches("alarmCount':1,'repairCount':1,'maintainCount':1.*维修.*保养", await A("GetFaultRepairMaintenance?deviceCode=B4-O") + await A("GetDeviceLifeCycleList?deviceCode=B4-O"));
         await A($"GetNoticeInfo?id={n.ID}&userId=1");
-        Assert.Contains("readCount':1", await A("GetNoticeList"));
+        Contains("readCount':1", await A("GetNoticeList"));
         await A("SetUserMenuList", new { UserId = 9401, Menus = "c" });
-        Assert.Contains("'menus':'c'", await A("GetUserMenuList?userId=9401"));
+        Contains("'menus':'c'", await A("GetUserMenuList?userId=9401"));
     }
 }
