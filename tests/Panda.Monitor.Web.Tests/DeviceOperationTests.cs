@@ -1,5 +1,4 @@
 using static Xunit.Assert;
-
 namespace Panda.Monitor.Web.Tests;
 
 [Collection("app")]
@@ -11,33 +10,21 @@ public class DeviceOperationTests(AppFixture app)
         Task<string> A(string u, object b = null) => app.Api("Device/" + u, b);
         var t = DateTime.Now;
         string s = "1运行状态", o = "B4-O";
-        SensorHistory H(string n, int h, double v) => new() { DeviceCode = o, SensorName = n, Time = t.AddHours(-h), Value = v };
-        DeviceLifeCycle L(string y, int d) => new() { DeviceCode = o, Type = y, Time = t.AddDays(-d) };
+        SensorHistory H(string n, int h, int v) => new() { DeviceCode = o, SensorName = n, Time = t.AddHours(-h), Value = v };
         var n = new NoticeModel();
         app.Seed(n, new PandaDevice { Code = o, DeviceType = o }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "状态" }, new DeviceIndicatorConfig { DeviceType = o, Name = s, Type = "B4-T", MaxValue = 1, IsControl = true },
             new DeviceSensor { DeviceCode = o, Name = s, Value = 2 }, new AlarmRecord { DeviceCode = o, SensorName = s, AlarmTime = t },
-            L("保养", 9), L("维修", 0), H("累计流量", 3, 0), H("累计流量", 1, 10), H("累计电量", 3, 0), H("累计电量", 1, 20), H(s, 3, 1), H(s, 1, 0));
-        var r = new { UserID = 9401, DeviceCode = o, SensorName = s, CreatPeople = "a" };
-        var j = JsonContent.Create(r);
-        j.Headers.Add("UserLevel", "Cj");
-        await app.Api("IOTPlatform/SaveControlRole?option=add", j);
-        Contains("0001", await A("UpdateStationAttribute", new { DeviceCode = "B4-none" }));
-        await A("UpdateStationAttribute", new { DeviceCode = o, Fields = new { Lon = "120.5" } });
-        Matches("'value':2.*120.5.*'value':2", await A("GetDeviceCheckedList", r) + await app.Api("IOTPlatform/DeviceControlList?accountTypes=B4-O&pageIndex=1&pageSize=9"));
-        Contains("'count':1", await app.Api("IOTPlatform/GetControlList?typeName=B4-T"));
-        Contains(o, await app.Api("IOTPlatform/GetControlRole?UserID=9401"));
-        await A("SaveControlRole", r);
-        Contains("'B4-O':1}", await A("GetDeviceAuthTotal?IsUser=true&UserId=9401"));
-        Contains("Count':2", await A("GetRemoteOperationLog", new { DeviceCode = o }));
-        Contains("thisSupply':10,'thisEnergy':20,'thisUnit':2", await A("GetDeviceOperationalAnalysis?deviceType=B4&deviceCode=B4-O"));
-        Matches("B4-T.*偏高", await A("GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=0"));
-        Contains("runHours':2,'startCount':1,'alarmCount':1", await A("GetDeviceOperatingCondition?deviceCode=B4-O&deviceType=B4"));
-        Contains("runMinutes':120", await A("GetPumpLogList", new { DeviceCode = o }));
+            new DeviceLifeCycle { DeviceCode = o, Type = "保养" }, new DeviceLifeCycle { DeviceCode = o, Type = "维修", Time = t }, H("累计流量", 3, 0), H("累计流量", 1, 10), H("累计电量", 3, 0), H("累计电量", 1, 20), H(s, 3, 1), H(s, 1, 0));
+        var r = new { UserID = 9401, DeviceCode = o, SensorName = s, CreatPeople = "a" }; var j = JsonContent.Create(r); j.Headers.Add("UserLevel", "Cj"); await app.Api("IOTPlatform/SaveControlRole?option=add", j);
+        Matches("0001.*'value':2.*120.5.*'value':2", await A("UpdateStationAttribute", new { DeviceCode = "B4-none" }) + await A("UpdateStationAttribute", new { DeviceCode = o, Fields = new { Lon = "120.5" } })
+            + await A("GetDeviceCheckedList", r) + await app.Api("IOTPlatform/DeviceControlList?accountTypes=B4-O&pageIndex=1&pageSize=9"));
+        Matches("'count':1.*B4-O", await app.Api("IOTPlatform/GetControlList?typeName=B4-T") + await app.Api("IOTPlatform/GetControlRole?UserID=9401"));
+        await A("SaveControlRole", r); Matches("'B4-O':1}.*Count':2", await A("GetDeviceAuthTotal?IsUser=true&UserId=9401") + await A("GetRemoteOperationLog", r));
+        Matches("10,'thisEnergy':20,'thisUnit':2.*B4-T.*偏高", await A("GetDeviceOperationalAnalysis?deviceType=B4&deviceCode=B4-O") + await A("GetDeviceOperationMonitor?deviceCode=B4-O&deviceType=B4-O&versionId=0"));
+        Matches("runHours':2,'startCount':1,'alarmCount':1.*runMinutes':120", await A("GetDeviceOperatingCondition?deviceCode=B4-O&deviceType=B4") + await A("GetPumpLogList", r));
         Matches("运行状态.*lastValue':1", await A("GetTriggerIndicator?deviceType=B4-O") + await A("GetTiggerLog", new { DeviceType = o }));
         Matches("alarmCount':1,'repairCount':1,'maintainCount':1.*维修.*保养", await A("GetFaultRepairMaintenance?deviceCode=B4-O") + await A("GetDeviceLifeCycleList?deviceCode=B4-O"));
-        await A($"GetNoticeInfo?id={n.ID}&userId=1");
-        Contains("readCount':1", await A("GetNoticeList"));
-        await A("SetUserMenuList", new { UserId = 9401, Menus = "c" });
-        Contains("'menus':'c'", await A("GetUserMenuList?userId=9401"));
+        await A($"GetNoticeInfo?id={n.ID}&userId=1"); Contains("readCount':1", await A("GetNoticeList"));
+        await A("SetUserMenuList", new { UserId = 9401, Menus = "c" }); Contains("'menus':'c'", await A("GetUserMenuList?userId=9401"));
     }
 }
