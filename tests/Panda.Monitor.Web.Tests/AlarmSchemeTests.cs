@@ -4,10 +4,12 @@ namespace Panda.Monitor.Web.Tests;
 public class AlarmSchemeTests(AppFixture app)
 {
     [Fact]
-    public async Task SchemesAndRules()
+    public async Task SchemesRulesAndAlarmSources()
     {
         SensorHistory H(double v) => new() { DeviceCode = "B5-S1", SensorName = "p", Time = new(2026, 1, 1), Value = v };
-        app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1", Value = 9 }, new AlarmRecord { DeviceCode = "B5-S1", SensorName = "p" }, H(0.5), H(2));
+        app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1" }, H(0.5), H(2));
+        int Alarms(double v) => app.Query(db => { db.DeviceSensor.Single(s => s.DeviceCode == "B5-S1").Value = v; db.SaveChanges(); return db.AlarmRecord.Count(a => a.DeviceCode == "B5-S1" && a.EndTime == null); });
+        Task<string> Change() => app.CreateClient().GetAsync("/api/Alarm/ChangeToIOTAlarm").Result.Content.ReadAsStringAsync();
         var id = await app.Api("Alarm/InsertAlarmSchemeName", new AlarmSchem { Name = "B5", DeviceType = "B5-S", DeviceCodes = "B5-S1", State = true });
         await app.Api("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = int.Parse(id), SensorName = "p", UpperLimit = 5 });
         var d = app.Query(db => db.AlarmInfoDetail.Single(d => d.SchemeID == int.Parse(id)));
@@ -18,22 +20,8 @@ public class AlarmSchemeTests(AppFixture app)
         Assert.Equal("['T1']", await app.Api("Alarm/GetTagNameList", new IndecatorM { DeviceCode = "B5-S1", IndexName = "p" }));
         Assert.Equal("50", await app.Api("Alarm/GetSensorPassRate?dateFrom=2025-12-01&dateTo=2026-02-01&deviceCodes=B5-S1&sensorIds=p"));
         Assert.Contains("'B5'", await app.Api("Device/GetDeviceAlarmScheme", new[] { new AlarmSchemeSearch { DeviceCode = "B5-S1", SensorName = "p" } }));
+        Assert.Equal(1, Alarms(3));
         Assert.Matches("'upperLimit':1,.+'isAlarm':true", await app.Api("Device/GetDeviceAlarmMonitoring?deviceType=B5-S&deviceCode=B5-S1"));
-        await app.Api("Alarm/StopAlarmScheme?id=" + id);
-        Assert.Equal("[]", await app.Api("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p"));
-        await app.Api("Alarm/DeleteAlarmScheme?id=" + id);
-        Assert.Equal("[]", await app.Api("Alarm/GetAlarmSchemeDetail?id=" + id));
-    }
-
-    [Fact]
-    public async Task DatabaseJobAndSources()
-    {
-        var s = new AlarmSchem { DeviceType = "B5-E", State = true };
-        app.Seed(new PandaDevice { Code = "B5-E1", DeviceType = "B5-E" }, s, new DeviceSensor { DeviceCode = "B5-E1", Name = "h" });
-        app.Seed(new AlarmInfoDetail { SchemeID = s.ID, SensorName = "h", UpperLimit = 3 });
-        int Alarms(double v) => app.Query(db => { db.DeviceSensor.Single(s => s.DeviceCode == "B5-E1").Value = v; db.SaveChanges(); return db.AlarmRecord.Count(a => a.DeviceCode == "B5-E1" && a.EndTime == null); });
-        Task<string> Change() => app.CreateClient().GetAsync("/api/Alarm/ChangeToIOTAlarm").Result.Content.ReadAsStringAsync();
-        Assert.Equal(1, Alarms(5));
         Assert.Equal(0, Alarms(1));
         Assert.Equal("true", await app.Api("Alarm/CheckAlarmListener"));
         await app.Api("Alarm/DeleteAlarmListener");
@@ -44,6 +32,10 @@ public class AlarmSchemeTests(AppFixture app)
         await app.Api("Alarm/EndAlarm");
         Assert.Contains("数据库报警任务未运行", await Change());
         Assert.Equal("false", await app.Api("Alarm/CheckAlarmListener"));
+        await app.Api("Alarm/StopAlarmScheme?id=" + id);
+        Assert.Equal("[]", await app.Api("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p"));
+        await app.Api("Alarm/DeleteAlarmScheme?id=" + id);
+        Assert.Equal("[]", await app.Api("Alarm/GetAlarmSchemeDetail?id=" + id));
     }
 
     [Fact]
