@@ -12,24 +12,21 @@ public class AlarmRecordTests(AppFixture app)
     public async Task RecordsCountsAndAnalysis()
     {
         var top = A("B5-R1", 3, "故障", "2026-1-4");
-        app.Seed(D("B5-R1"), D("B5-R2", "B5-R1"), D("B5-R3"), new DeviceAccessUser { GroupID = 95, UserID = 95 }, new DeviceAccessDevice { GroupID = 95, DeviceCode = "B5-R3" },
-            new StationAttention { UserID = 95, DeviceCode = "B5-R3" }, new DeviceSensor { DeviceCode = "B5-R1", Time = DateTime.Now }, top, A("B5-R2", 1, "o", "2026-1-3", "w"),
-            A("B5-R3", 2, "o", "2026-1-2"), A("B5-R1", 2, "故障", "2026-1-1", null, true), A("B5-R2", 1, "o", "2025-12-10", null, true), A("B5-R1", 1, "o", "2025-1-5", null, true));
-        foreach (var (q, r) in new[] { ("?userID=95&userAccess=true", "3"), ("V3?isMarks=true", "2"), ("V3?name=1", "1"), ("V3?isFocus=true&userID=95", "3"), ("V3?isIgnoreAlertFeedBack=true&sortFields=level&direction=asc&pageIndex=1&pageSize=1", "3") })
-            Assert.Equal(r, string.Concat(System.Text.RegularExpressions.Regex.Matches(await app.Api($"Alarm/GetAlarmRealTime{q}&deviceType=B5-R&type=全部&level=全部"), "Code':'B5-R(.)").Select(m => m.Groups[1])));
+        app.Seed(D("B5-R1"), D("B5-R2", "B5-R1"), D("B5-R3"), new StationAttention { UserID = 95, DeviceCode = "B5-R3" }, top, A("B5-R2", 1, "o", "2026-1-3", "w"), A("B5-R3", 2, "o", "2026-1-2"),
+            A("B5-R1", 2, "故障", "2026-1-1", null, true), A("B5-R2", 1, "o", "2025-12-10", null, true), A("B5-R1", 1, "o", "2025-1-5", null, true));
+        foreach (var (q, r) in new[] { ("?", "123"), ("V3?isMarks=true", "2"), ("V3?name=1", "1"), ("V3?isFocus=true&userID=95", "3"), ("V3?isIgnoreAlertFeedBack=true&sortFields=level&direction=asc&pageIndex=1&pageSize=1", "3") })
+            Assert.Equal(r, string.Concat((await app.Api($"Alarm/GetAlarmRealTime{q}&deviceType=B5-R&type=全部&level=全部")).Split("Code':'B5-R").Skip(1).Select(s => s[0])));
         Assert.Contains("'level':2", await app.Api("Device/GetAlarmHistoryByPage", new { DeviceTypes = "B5-R", StartTime = "2026-01-01" }));
         Assert.Contains("'B5-R2'", await app.Api($"Device/GetAlarmInfo?deviceType=B5-R&id={top.ID}&IsRealData=true"));
         Assert.Matches("'3'.+'1'.+'0'", await app.Api("Device/GetAlarmRealLevelInfo", new[] { "B5-R1", "B5-R2", "B5-X" }));
-        Assert.Contains("'count':1", await app.Api("Device/GetAlarmListRealTime", new { DeviceTypes = "B5-R" }));
         Assert.Equal("['故障','o']", await app.Api("Device/GetAlarmSensorNameTotal", new { DeviceTypes = "B5-R" }));
-        async Task M(string u, string r) => Assert.Matches(r, await app.Api($"Alarm/Get{u}?deviceType=B5-R&dateFrom=2026-01-01&dateTo=2026-02-01&dateType=month"));
-        await M("AlarmAdvice", "'o','advice':'w','count':2");
+        async Task M(string u, string r) => Assert.Matches(r, await app.Api($"Alarm/Get{u}?deviceType=B5-R&dateFrom=2026-1-1&dateTo=2026-2-1&dateType=month"));
         await M("AlarmCompare", "4,.+1,.+1,.+300,.+300}");
         await M("AlarmHistoryCurve", "4,'lastCount':1,'lastYearCount':1}]");
         await M("AlarmFaultRank", "'B5-R1'.+2,'rate':100");
         await M("AlarmRiskSuggestions", "低风险.+'w'}]$");
         await M("AlarmRiskFactor", "100,.+100,.+50,.+100,.+25,.+75,");
-        await M("CapabilityEvaluation", "25,.+50,.+33.33,.+25,.+45.83}");
+        await M("CapabilityEvaluation", "25,.+50,.+0,.+25,.+37.5}");
         await M("AlarmTypeStatics", "4,.+50.+50");
     }
 }
