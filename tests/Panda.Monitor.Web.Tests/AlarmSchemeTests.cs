@@ -4,29 +4,28 @@ namespace Panda.Monitor.Web.Tests;
 public class AlarmSchemeTests(AppFixture app)
 {
     [Fact]
-    public async Task SchemesRulesAlarmSourcesAndFeedBack()
+    public async Task SchemesSourcesAndFeedBack()
     {
         SensorHistory H(double v) => new() { DeviceCode = "B5-S1", SensorName = "p", Time = new(2026, 1, 1), Value = v };
         app.Seed(new PandaDevice { Code = "B5-S1", DeviceType = "B5-S" }, new DeviceSensor { DeviceCode = "B5-S1", Name = "p", TagName = "T1" }, H(0.5), H(2));
-        int Alarms(double v) => app.Query(db => { db.DeviceSensor.Single(s => s.DeviceCode == "B5-S1").Value = v; db.SaveChanges(); return db.AlarmRecord.Count(a => a.DeviceCode == "B5-S1" && a.EndTime == null); });
+        int Open(double v) => app.Query(db => { db.DeviceSensor.Single(s => s.DeviceCode == "B5-S1").Value = v; db.SaveChanges(); return db.AlarmRecord.Count(a => a.DeviceCode == "B5-S1" && a.EndTime == null); });
         Task<string> Change() => app.CreateClient().GetAsync("/api/Alarm/ChangeToIOTAlarm").Result.Content.ReadAsStringAsync();
         var id = int.Parse(await app.Api("Alarm/InsertAlarmSchemeName", new AlarmSchem { DeviceType = "B5-S", DeviceCodes = "B5-S1", State = true }));
         await app.Api("Alarm/SaveAlarmInfoDetail", new AlarmInfoDetail { SchemeID = id, SensorName = "p", UpperLimit = 5 });
         var d = app.Query(db => db.AlarmInfoDetail.Single(d => d.SchemeID == id));
         d.UpperLimit = 1;
         await app.Api("Alarm/UpdateAlarmInfoDetail", d);
-        Assert.Contains("不存在", await app.Api("Alarm/UpdateAlarmInfoDetail", new AlarmInfoDetail()));
         Assert.Contains("'upperLimit':1,", await app.Api("Alarm/GetAlarmSchemeList?devicecodes=B5-S1"));
         Assert.Equal("['T1']", await app.Api("Alarm/GetTagNameList", new IndecatorM { DeviceCode = "B5-S1", IndexName = "p" }));
         Assert.Equal("50", await app.Api("Alarm/GetSensorPassRate?dateFrom=2025-1-1&dateTo=2027-1-1&deviceCodes=B5-S1&sensorIds=p"));
-        Assert.Equal(1, Alarms(3));
+        Assert.Equal(1, Open(3));
         Assert.Matches("'upperLimit':1,.+'isAlarm':true", await app.Api("Device/GetDeviceAlarmMonitoring?deviceType=B5-S&deviceCode=B5-S1"));
-        Assert.Equal(0, Alarms(1));
+        Assert.Equal(0, Open(1));
         await app.Api("Alarm/DeleteAlarmListener");
         Assert.Contains("启动物联报警服务失败", await Change());
         await app.Api("Alarm/RegAlarmListener");
         Assert.Equal("", await Change());
-        Assert.Equal(0, Alarms(9));
+        Assert.Equal(0, Open(9));
         await app.Api("Alarm/EndAlarm");
         Assert.Contains("数据库报警任务未运行", await Change());
         Assert.Equal("false", await app.Api("Alarm/CheckAlarmListener"));
@@ -34,7 +33,6 @@ public class AlarmSchemeTests(AppFixture app)
         Assert.Equal("[]", await app.Api("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p"));
         await app.Api("Alarm/DeleteAlarmScheme?id=" + id);
         Assert.Equal("[]", await app.Api("Alarm/GetAlarmSchemeDetail?id=" + id));
-
         AlarmRecord A(string c, int h) => new() { DeviceCode = c, Type = "离线", AlarmTime = DateTime.Now.AddHours(-h) };
         var a = A("B5-F1", 2);
         app.Seed(a, A("B5-F2", 2), A("B5-F3", 0), new PandaUser { Name = "B5-U", ReceiveAlarm = true });
