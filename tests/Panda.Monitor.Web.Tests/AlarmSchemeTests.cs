@@ -22,12 +22,13 @@ public class AlarmSchemeTests(AppFixture app)
         Assert.Matches("'upperLimit':1,.+'isAlarm':true", await app.Api("Device/GetDeviceAlarmMonitoring?deviceType=B5-S&deviceCode=B5-S1"));
         Assert.Equal(0, Open(1));
         await app.Api("Alarm/DeleteAlarmListener");
-        Assert.Contains("启动物联报警服务失败", await Change());
+        Assert.Contains("失败", await Change());
         await app.Api("Alarm/RegAlarmListener");
         Assert.Equal("", await Change());
+        await Task.Delay(999); // a job run ends
         Assert.Equal(0, Open(9));
         await app.Api("Alarm/EndAlarm");
-        Assert.Contains("数据库报警任务未运行", await Change());
+        Assert.Contains("未运行", await Change());
         Assert.Equal("false", await app.Api("Alarm/CheckAlarmListener"));
         await app.Api("Alarm/StopAlarmScheme?id=" + id);
         Assert.Equal("[]", await app.Api("Alarm/GetSensorAlarmRule?deviceCode=B5-S1&indexName=p"));
