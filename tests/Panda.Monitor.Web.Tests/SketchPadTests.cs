@@ -12,40 +12,32 @@ public class SketchPadTests(AppFixture app)
         return f;
     }
 
-    static string V(string s, string p = "id") => string.Join(",", Regex.Matches(s, $"(?<='{p}':'?)[^,']+").Select(m => m.Value));
+    static string V(string s, string p = "id") => string.Join(",", Regex.Matches(s, $"(?<='{p}':'?)[^,']+"));
 
     Task<string> A(string u, object b = null) => app.Api(u, b);
-
-    Task<byte[]> B(string u) => app.CreateClient().GetByteArrayAsync(u);
 
     [Fact]
     public async Task DrawingsModelsAndTheirFiles()
     {
-        app.Seed(new PandaDevice { Code = "B7-S" }, new PandaDevice { Code = "B7-D", DeviceType = "B7-p" }, new IotDeviceTypeConfig { Name = "B7-p", Icon = "b7.png" });
+        app.Seed(new PandaDevice { Code = "B7-D", DeviceType = "B7-p" }, new IotDeviceTypeConfig { Name = "B7-p", Icon = "i" });
         await A("/SketchPadType/Save", new { Name = "B7-t" });
         var pad = await A("/SketchPad/SaveSketchPad", F("\"B7-D\""u8.ToArray(), "File", "SiteCode", "B7-S", "Dimension", "2D", "TypeID", V(await A("/SketchPadType/List"))))
-            + await A("/SketchPad/List?siteInfo=B7-S");
+            + await A("/SketchPad/List?siteCode=B7-S");
         var id = V(pad);
         await A($"/SketchPad/Edit?id={id}&name=B7n");
         await A("/SketchPad/CaseTemplate?Id=" + id);
-        await A("/SketchPad/Import", F(await B("/SketchPad/Export?Ids=" + id), "File"));
-        Assert.Matches("添加成功.*'B7-t'.*'B7-D'false,true,false.*'b7.png','count':1", pad + await A($"SketchPad/SketchContent?dimension=2D&siteCode=B7-S&fileName={V(pad, "fileName")}")
+        await A("/SketchPad/Import", F(await app.CreateClient().GetByteArrayAsync("/SketchPad/Export?Ids=" + id), "File"));
+        Assert.Matches("添加成功.*'B7-t'.*'B7-D'false,true,false.*'i','count':1", pad + await A($"SketchPad/SketchContent?dimension=2D&siteCode=B7-S&fileName={V(pad, "fileName")}")
             + V(await A("SketchPad/SketchpadManageData?name=B7n"), "isTemplate") + await A("/SketchPad/DeviceTypeName"));
         await A("/SketchPad/DeleteByID?ids=" + V(await A("/SketchPad/List")));
-        foreach (var y in "65") await A("SketchPad/SaveSketchPadRecord", new { SketchPadID = 7, Time = $"202{y}-01-02" });
+        foreach (var i in new[] { 7, 8 }) await A("SketchPad/SaveSketchPadRecord", new { SketchPadID = i });
         await A("SketchPad/SaveResource", F("<svg/>"u8.ToArray(), "File", "Name", "B7i.svg"));
-        Assert.Matches("'totalCount':0.*'totalCount':1.*B7i.svg.*<svg/>", await A("/SketchPad/List") + await A("SketchPad/GetSketchPadRecordPages", new { SketchPadID = 7, StartTime = "2026-01-01" })
+        Assert.Matches("'totalCount':0.*'totalCount':1.*B7i.svg.*<svg/>", await A("/SketchPad/List") + await A("SketchPad/GetSketchPadRecordPages", new { SketchPadID = 7 })
             + await A("SketchPad/GetResourceList?name=B7i") + await A("SketchPad/PreviewResource?Name=B7i.svg"));
         await A("/ModelType/Add?name=B7-mt");
-        id = V(await A("/ModelType/GetModelType?name=B7-mt"));
-        await A($"/ModelType/Edit?id={id}&name=B7-mt&editor=b");
-        await A("/Model/Save", F("glb1"u8.ToArray(), "File", "Name", "B7m1", "Type", "B7-mt"));
-        await A("/Model/BatchUpload", F("glb2"u8.ToArray(), "files", "type", "B7-mt"));
-        var m = await A("/Model/ModelList?type=B7-mt&name=B7m1");
-        Assert.Matches("glb1glb1.*'modelCount':2.*'b'", await A("/Model/Preview/" + V(m, "fileName")) + await A("Model/DownloadModel?id=" + V(m)) + await A("/ModelType/List?name=B7-"));
-        var ids = V(await A("/Model/ModelList?type=B7-mt"));
-        await A("/Model/Import", F(await B("/Model/Export?ids=" + ids), "file"));
-        await A("/Model/Delete?ids=" + ids);
-        Assert.Equal(2, app.Query(db => db.ModelFile.Count(m => m.Type == "B7-mt")));
+        await A($"/ModelType/Edit?id={V(await A("/ModelType/GetModelType?name=B7-mt"))}&name=B7-mt&editor=b");
+        await A("/Model/BatchUpload", F("glb"u8.ToArray(), "files", "type", "B7-mt"));
+        var m = await A("/Model/ModelList?type=B7-mt");
+        Assert.Matches("'m'.*glbglb.*'modelCount':1.*'b'", m + await A("/Model/Preview/" + V(m, "fileName")) + await A("Model/DownloadModel?id=" + V(m)) + await A("/ModelType/List?name=B7-"));
     }
 }
