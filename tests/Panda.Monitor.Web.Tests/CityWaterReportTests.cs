@@ -17,7 +17,7 @@ public class CityWaterReportTests(AppFixture app)
         var q = "Report/GetDeviceEnergyType?deviceType=B8P&dateType=day&dateFrom=2025-3-1&dateTo=2025-3-2&names=w,e&";
         Assert.Matches("A2.*'dsdh':0}.*'e':50},'water':200,.*0.25}]}.+'count':1},.+'count':1}]", await app.Api(q.Replace("DeviceEnergyType", "WaterElectRankReport") + "sortInfo=DSDH&fields=e") + await app.Api(q + "energyType=0.1"));
         await Bad(q + "energyType=a");
-        Assert.Matches("b8','now':{'runHours':23,.*'before':{'runHours':0,", await app.Api("Report/GetRunSituationStaticResult", new { DeviceType = "B8P", DateFrom = "2025-3-1", DateTo = "2025-3-2", Names = "w,e", RunName = "r" }));
+        Assert.Matches("b8','now':{'runHours':23,.*'before':{'runHours':0,", await app.Api("Report/GetRunSituationStaticResult", new { DeviceCode = "B8-A1", DateFrom = "2025-3-1", DateTo = "2025-3-2", Names = "w,e", RunName = "r" }));
         q = "SourceWater/GetDeviceRegulationSchemeList?deviceType=B8P&status=1&field=s&dateFrom=2025-3-1&dateTo=2025-3-2&minFlow=200&targetName=f,b";
         Assert.Matches("'totalCount':1,.*'1,2','hours':2,'targets':{'f':300", await app.Api(q + ",c,d"));
         await Bad(q);
