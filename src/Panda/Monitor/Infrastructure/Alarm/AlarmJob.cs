@@ -27,19 +27,17 @@ public class AlarmJob(IServiceScopeFactory scopes) : BackgroundService
 
 public static class AlarmRules
 {
-    public static string[] Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-
     public static DateTime? Time(string s) => DateTime.TryParse(s, out var t) ? t : null;
 
     public static string LevelText(int level) => level switch { 0 => "正常", 1 => "低风险", 2 => "中风险", _ => "高风险" };
 
     // 含“全部”时不筛选
-    public static string[] Pick(string s) => Split(s).Contains("全部") ? [] : Split(s);
+    public static List<string> Pick(string s) => HistoryData.Split(s).Contains("全部") ? [] : HistoryData.Split(s);
 
     public static IQueryable<PandaDevice> DevicesOfTypes(this BaseDBContext db, int userID, bool userAccess, string deviceTypes)
     {
         var types = Pick(deviceTypes);
-        return db.VisibleDevices(userID, userAccess).Where(d => types.Length == 0 || types.Contains(d.DeviceType));
+        return db.VisibleDevices(userID, userAccess).Where(d => types.Count == 0 || types.Contains(d.DeviceType));
     }
 
     // current: true open, false ended, null all
@@ -57,15 +55,15 @@ public static class AlarmRules
         .Select(x => (x.s, x.d.As<SensorAlarmInfo>().With(r => r.SchemeName = x.s.Name))).ToList();
 
     // a scheme naming no devices or groups covers its whole device type
-    public static List<(string Code, AlarmSchem S, SensorAlarmInfo R)> Rules(this BaseDBContext db, string[] codes)
+    public static List<(string Code, AlarmSchem S, SensorAlarmInfo R)> Rules(this BaseDBContext db, IList<string> codes)
     {
         var devices = db.PandaDevice.Where(d => codes.Contains(d.Code)).ToList();
         var groups = (from g in db.DeviceAccessGroup join d in db.DeviceAccessDevice on g.ID equals d.GroupID where codes.Contains(d.DeviceCode) select new { g.Name, d.DeviceCode }).ToList();
         return (from x in db.Started()
                 from p in devices
-                let c = Split(x.S.DeviceCodes)
-                let n = Split(x.S.GroupNames)
-                where x.S.DeviceType == p.DeviceType && (c.Length + n.Length == 0 || c.Contains(p.Code) || groups.Any(g => g.DeviceCode == p.Code && n.Contains(g.Name)))
+                let c = HistoryData.Split(x.S.DeviceCodes)
+                let n = HistoryData.Split(x.S.GroupNames)
+                where x.S.DeviceType == p.DeviceType && (c.Count + n.Count == 0 || c.Contains(p.Code) || groups.Any(g => g.DeviceCode == p.Code && n.Contains(g.Name)))
                 select (p.Code, x.S, x.R)).ToList();
     }
 

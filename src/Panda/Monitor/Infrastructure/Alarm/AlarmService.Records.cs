@@ -10,11 +10,11 @@ public partial class AlarmService
     public async Task<PagedList<AlarmRecord>> GetAlarmRealTimeV3(string deviceType, string level, string type, int userID, string dateFrom, string dateTo, string code, bool userAccess, bool isFocus, int pageIndex, int pageSize, string sortFields, string direction, bool isMarks, string name, bool isIgnoreAlertFeedBack)
     {
         var levels = Pick(level).Select(int.Parse).ToList();
-        string[] types = Pick(type), codes = Split(code);
+        List<string> types = Pick(type), codes = HistoryData.Split(code);
         var focus = _db.StationAttention.Where(s => s.UserID == userID).Select(s => s.DeviceCode);
         var named = _db.PandaDevice.Where(d => d.Name.Contains(name)).Select(d => d.Code);
-        var query = _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType).Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Length == 0 || types.Contains(a.Type))
-            && (codes.Length == 0 || codes.Contains(a.DeviceCode)) && (!isFocus || focus.Contains(a.DeviceCode)) && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
+        var query = _db.Alarms(userID, userAccess, true, Time(dateFrom), Time(dateTo), deviceType).Where(a => (levels.Count == 0 || levels.Contains(a.Level)) && (types.Count == 0 || types.Contains(a.Type))
+            && (codes.Count == 0 || codes.Contains(a.DeviceCode)) && (!isFocus || focus.Contains(a.DeviceCode)) && (!isMarks || a.FeedBack != null) && (!isIgnoreAlertFeedBack || a.FeedBack == null) && (name == null || named.Contains(a.DeviceCode)));
         var field = typeof(AlarmRecord).GetProperties().FirstOrDefault(p => p.Name.Equals(sortFields, StringComparison.OrdinalIgnoreCase))?.Name ?? "AlarmTime";
         return (direction == "asc" ? query.OrderBy(a => EF.Property<object>(a, field)) : query.OrderByDescending(a => EF.Property<object>(a, field))).ToPagedList(pageIndex, pageSize);
     }

@@ -31,17 +31,17 @@ public partial class AlarmService
 
     public async Task<IEnumerable<AlarmSchemeInfo>> GetAlarmSchemeList(string deviceType, string alarmType, string name, string devicecodes, string groupNames)
     {
-        string[] codes = Split(devicecodes), groups = Split(groupNames);
+        List<string> codes = HistoryData.Split(devicecodes), groups = HistoryData.Split(groupNames);
         var details = await _db.AlarmInfoDetail.ToListAsync();
         return (await _db.AlarmSchem.Where(s => (deviceType == null || s.DeviceType == deviceType) && (alarmType == null || s.AlarmType == alarmType) && (name == null || s.Name.Contains(name))).ToListAsync())
-            .Where(s => (codes.Length == 0 || Split(s.DeviceCodes).Intersect(codes).Any()) && (groups.Length == 0 || Split(s.GroupNames).Intersect(groups).Any()))
+            .Where(s => (codes.Count == 0 || HistoryData.Split(s.DeviceCodes).Intersect(codes).Any()) && (groups.Count == 0 || HistoryData.Split(s.GroupNames).Intersect(groups).Any()))
             .Select(s => s.As<AlarmSchemeInfo>().With(i => i.Details = details.FindAll(d => d.SchemeID == s.ID)));
     }
 
     public Task<List<AlarmInfoDetail>> GetAlarmSchemeDetail(int id) => _db.AlarmInfoDetail.Where(d => d.SchemeID == id).ToListAsync();
 
     public Task<List<string>> GetTagNameList(IndecatorM model) =>
-        _db.DeviceSensor.Where(s => Split(model.DeviceCode).Contains(s.DeviceCode) && s.Name == model.IndexName && s.TagName != null).Select(s => s.TagName).Distinct().ToListAsync();
+        _db.DeviceSensor.Where(s => HistoryData.Split(model.DeviceCode).Contains(s.DeviceCode) && s.Name == model.IndexName && s.TagName != null).Select(s => s.TagName).Distinct().ToListAsync();
 
     public async Task<IEnumerable<SensorAlarmInfo>> GetSensorAlarmRule(string deviceCode, string indexName) =>
         _db.Rules([deviceCode]).Where(x => x.R.SensorName == indexName).Select(x => x.R);
@@ -52,8 +52,8 @@ public partial class AlarmService
     // sensorIds: indicator names
     public async Task<double> GetSensorPassRate(string deviceCodes, string sensorIds, DateTime dateFrom, DateTime dateTo)
     {
-        var codes = Split(deviceCodes);
-        var values = await _db.His(codes, Split(sensorIds), dateFrom, dateTo).ToListAsync();
+        var codes = HistoryData.Split(deviceCodes);
+        var values = await _db.His(codes, HistoryData.Split(sensorIds), dateFrom, dateTo).ToListAsync();
         var rules = _db.Rules(codes);
         return Rate(values.Count(h => !rules.Any(r => r.Code == h.DeviceCode && r.R.SensorName == h.SensorName && r.R.Out(h.Value))), values.Count);
     }
