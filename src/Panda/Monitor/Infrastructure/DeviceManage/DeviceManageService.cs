@@ -2,19 +2,14 @@ using System.Net.Http;
 
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// 设备管理服务（按业务拆分为多个partial文件）
-/// </summary>
 public partial class DeviceManageService : IDeviceManageService
 {
     private readonly BaseDBContext _db;
     private readonly IHttpClientFactory _httpClientFactory;
-    private readonly ICacheService _cache;
 
-    public DeviceManageService(BaseDBContext db, IHttpClientFactory httpClientFactory, ICacheService cache)
+    public DeviceManageService(BaseDBContext db, IHttpClientFactory httpClientFactory)
     {
         _db = db;
         _httpClientFactory = httpClientFactory;
-        _cache = cache;
     }
 }
