@@ -22,9 +22,6 @@ public static class DeviceScope
 
     public static bool IsOnline(DateTime? lastTime) => lastTime.HasValue && lastTime.Value >= DateTime.Now.AddMinutes(-OfflineMinutes);
 
-    /// <summary>
-    /// 各设备最新数据时间
-    /// </summary>
     public static Dictionary<string, DateTime?> LastTimes(this BaseDBContext db, IEnumerable<string> codes)
     {
         var list = codes.Distinct().ToList();
