@@ -94,11 +94,11 @@ public partial class DeviceManageService
         _db.PandaDevice.Where(d => (accountName == null || d.DeviceType == accountName) && (name == null || d.Name.Contains(name))
             && (deviceType == null || _db.IotDeviceTypeConfig.Any(t => t.Name == d.DeviceType && t.ParentName == deviceType))).Select(d => d.As<DeviceDetailInfo>()).ToListAsync();
 
-    public async Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
+    public Task<List<FieldValues>> GetDeviceFieldGroup(string accountName, string fields, string querys)
     {
         var match = Split(querys).Select(c => c.Split('='));
-        var devices = await _db.PandaDevice.Where(d => d.DeviceType == accountName).ToListAsync();
-        return Count(devices.Where(d => match.All(c => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1])), DeviceFields.List(fields));
+        var devices = _db.Devices(accountName, 0, false);
+        return Task.FromResult(Count(devices.Where(d => match.All(c => DeviceFields.Field(c[0]).GetValue(d)?.ToString() == c[1])), DeviceFields.List(fields)));
     }
 
     // 只接受BaseDBContext的DbSet，表名和字段名只用于反射
