@@ -5,11 +5,7 @@ public class DeviceControlInfo : PandaDevice
     public List<DeviceSensor> Sensors { get; set; }
 }
 
-public class TypeInfo
-{
-    public string Name { get; set; }
-    public int Count { get; set; }
-}
+public class TypeInfo : DeviceGroupNum { }
 
 public class ControllerRole : ControllerConf { }
 

@@ -64,8 +64,4 @@ public class BandVideoResult : SaveVideoAttentionParam
     public string Type { get; set; }
 }
 
-public class VideoNumResult
-{
-    public string Name { get; set; }
-    public int Count { get; set; }
-}
+public class VideoNumResult : DeviceGroupNum { }
