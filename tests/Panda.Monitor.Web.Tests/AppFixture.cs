@@ -16,21 +16,18 @@ public class AppFixture : WebApplicationFactory<Program>
         Environment.SetEnvironmentVariable("WorkflowDbType", "MySql");
         Environment.SetEnvironmentVariable("WorkflowConnectionString",
             $"Server=127.0.0.1;Port=3306;Database={Database};Uid=monitor;Pwd=monitor;SslMode=Disabled;AllowPublicKeyRetrieval=true");
-        using var db = Services.CreateScope().ServiceProvider.GetRequiredService<BaseDBContext>();
-        db.Database.EnsureDeleted();
-        db.Database.EnsureCreated();
+        Query(db =>
+        {
+            db.Database.EnsureDeleted();
+            return db.Database.EnsureCreated();
+        });
     }
 
-    /// <summary>
-    /// Writes rows through BaseDBContext.
-    /// </summary>
-    public void Seed(params object[] rows)
+    public void Seed(params object[] rows) => Query(db =>
     {
-        using var scope = Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<BaseDBContext>();
         db.AddRange(rows);
-        db.SaveChanges();
-    }
+        return db.SaveChanges();
+    });
 
     public T Query<T>(Func<BaseDBContext, T> read)
     {
@@ -48,12 +45,6 @@ public class AppFixture : WebApplicationFactory<Program>
         url = url.StartsWith('/') ? url : "/api/" + url;
         var r = body == null ? await c.GetAsync(url) : await c.PostAsync(url, body as HttpContent ?? JsonContent.Create(body));
         return (await r.EnsureSuccessStatusCode().Content.ReadAsStringAsync()).Replace('"', '\'');
-    }
-
-    public static async Task<JsonElement> Json(HttpResponseMessage response)
-    {
-        Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
-        return await response.Content.ReadFromJsonAsync<JsonElement>();
     }
 }
 

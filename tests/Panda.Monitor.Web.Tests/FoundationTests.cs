@@ -28,7 +28,7 @@ public class FoundationTests
         var client = _app.CreateClient();
         foreach (var (doc, own) in Docs)
         {
-            var paths = (await AppFixture.Json(await client.GetAsync($"/swagger/{doc}/swagger.json"))).GetProperty("paths")
+            var paths = (await client.GetFromJsonAsync<JsonElement>($"/swagger/{doc}/swagger.json")).GetProperty("paths")
                 .EnumerateObject().Select(p => p.Name.Replace("/api/", "/").Split('/')[1]).ToHashSet();
             Assert.Equal(own.OrderBy(c => c), paths.OrderBy(c => c));
         }
