@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Net.Http.Json;
-using static Panda.Monitor.Infrastructure.AlarmRules;
 
 namespace Panda.Monitor.Infrastructure;
 
