@@ -72,7 +72,6 @@ public partial class AlarmService
             .Select(x => new AlarmFaultModel { Name = x.Item1, Count = x.Item2, Rate = Rate(x.Item2, x.Item3) });
     }
 
-    // HandleTime: 100 - mean handling hours * 100 / 24
     public async Task<Evaluation> GetCapabilityEvaluation(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
     {
         var list = await Span(deviceType, dateFrom, dateTo, userID, userAccess);

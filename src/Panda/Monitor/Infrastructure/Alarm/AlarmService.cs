@@ -2,9 +2,6 @@ using System.Net.Http;
 
 namespace Panda.Monitor.Infrastructure;
 
-/// <summary>
-/// 报警服务（按业务拆分为多个partial文件）
-/// </summary>
 public partial class AlarmService : IAlarmService
 {
     private readonly BaseDBContext _db;
