@@ -18,11 +18,7 @@ public class PatrolService(BaseDBContext db) : IPatrolService
     public Task<List<SchemeListResult>> GetInspectionSchemeList(string schemeName) =>
         Task.FromResult(db.PatrolScheme.Where(s => s.Name.Contains(schemeName ?? "")).ToList().Select(s => Load(s).As<SchemeListResult>()).ToList());
 
-    private SchemeInfo Load(SchemeInfo s)
-    {
-        s.DeviceCodes = SchemeDevices(s.ID).Select(d => d.DeviceCode).ToList();
-        return s;
-    }
+    private SchemeInfo Load(SchemeInfo s) => s.With(x => x.DeviceCodes = SchemeDevices(x.ID).Select(d => d.DeviceCode).ToList());
 
     public async Task<PatrolDevices> GetSchemeDevices(int schemeId) =>
         new PatrolDevices { SchemeID = schemeId, SchemeName = (await db.PatrolScheme.FindAsync(schemeId)).Name, Devices = Devices(schemeId) };

@@ -9,12 +9,7 @@ public class SketchPadService(BaseDBContext db) : StoredFiles<SketchPad>(db, "sk
     public Task SaveSketchPadType(SketchPadType sketchPadType) => _db.Save(sketchPadType);
 
     private List<T> Named<T>(IQueryable<SketchPad> pads) where T : SketchPadQueryModel, new() =>
-        pads.OrderByDescending(p => p.ID).ToList().Select(p =>
-        {
-            var named = p.As<T>();
-            named.TypeName = _db.SketchPadType.Find(p.TypeID)?.Name;
-            return named;
-        }).ToList();
+        pads.OrderByDescending(p => p.ID).ToList().Select(p => p.As<T>().With(n => n.TypeName = _db.SketchPadType.Find(p.TypeID)?.Name)).ToList();
 
     public PagedList<SketchPadQueryModel> GetSketchPadList(int pageIndex, int pageSize, string siteCode, bool? isTemplate, string name, string dimension, string queryInfo, string siteInfo, int typeID, string version) =>
         Named<SketchPadQueryModel>(_db.SketchPad.Where(p => (siteCode == null || p.SiteCode == siteCode) && (isTemplate == null || p.IsTemplate == isTemplate)
