@@ -58,7 +58,7 @@ public partial class DeviceService
     {
         var rules = _db.Rules([deviceCode]).Where(r => r.S.DeviceType == deviceType).OrderBy(r => r.R.Level).Select(r => r.R).ToList();
         var open = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && a.EndTime == null).Select(a => a.SensorName).ToListAsync();
-        return (from s in await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync()
+        return (from s in Sensors(deviceCode)
                 let r = rules.Find(x => x.SensorName == s.Name)
                 where r != null
                 select s.As<AlarmMonitoringModel>().With(m => (m.UpperLimit, m.LowerLimit, m.IsAlarm) = (r.UpperLimit, r.LowerLimit, open.Contains(s.Name)))).ToList();

@@ -34,7 +34,7 @@ public partial class DeviceService
 
     public async Task<List<OperationMonitor>> GetDeviceOperationMonitor(string deviceCode, string deviceType, int versionId)
     {
-        var now = await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToListAsync();
+        var now = Sensors(deviceCode);
         return (await _db.Quotas<Quota>(deviceType, versionId, false).ToListAsync()).GroupBy(c => c.Type).Select(g => new OperationMonitor
         {
             Type = g.Key,
@@ -48,7 +48,7 @@ public partial class DeviceService
         var from = DateTime.Now.AddDays(-30);
         var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= from).OrderBy(h => h.Time).ToListAsync();
         var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && a.AlarmTime >= from).Select(a => a.SensorName).ToListAsync();
-        return (await _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).Select(s => s.Name).ToListAsync()).Select(n =>
+        return Sensors(deviceCode).Select(s => s.Name).Select(n =>
         {
             var runs = Runs(his.Where(h => h.SensorName == n)).ToList();
             return new OperatingCondition { SensorName = n, RunHours = Math.Round(runs.Sum(r => r.RunMinutes) / 60, 2), StartCount = runs.Count, AlarmCount = alarms.Count(a => a == n) };
@@ -111,7 +111,7 @@ public partial class DeviceService
     public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
         (await Logged(s, _db.SensorHistory.Where(h => h.SensorName.Contains("运行状态")))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
 
-    private static (DateTime?, DateTime?) Span(OperationLogSearch s) => (DateTime.TryParse(s.StartTime, out var f) ? f : null, DateTime.TryParse(s.EndTime, out var t) ? t : null);
+    private static (DateTime, DateTime) Span(OperationLogSearch s) => (HistoryData.Time(s.StartTime), HistoryData.Time(s.EndTime, DateTime.MaxValue));
 
     private async Task<List<SensorHistory>> Logged(PumpLogSearch s, IQueryable<SensorHistory> rows)
     {

@@ -11,7 +11,7 @@ public partial class DeviceService
         var devs = _db.Devices(null, userID, userAccess, text).Where(d => (ts.Count == 0 || ts.Contains(d.DeviceType))
             && (string.IsNullOrEmpty(area) || d.BelongArea == area) && (string.IsNullOrEmpty(water) || d.BelongWater == water)).OrderBy(d => d.Code).ToList();
         var codes = devs.Select(d => d.Code).ToList();
-        var sensors = _db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToLookup(s => s.DeviceCode);
+        var sensors = _db.Current(codes);
         var alarms = _db.AlarmRecord.Where(a => codes.Contains(a.DeviceCode) && a.EndTime == null).Select(a => a.DeviceCode).ToList();
         return devs.Select(d =>
         {
