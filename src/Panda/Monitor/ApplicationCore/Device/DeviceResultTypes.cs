@@ -15,7 +15,7 @@ public class EquipmentDataCompare
     public string DeviceName { get; set; }
     public double? LargeValue { get; set; }
     public double? SmallValue { get; set; }
-    public double? Difference { get; set; }
+    public double? Difference => LargeValue - SmallValue;
 }
 public class IndexStatSum
 {

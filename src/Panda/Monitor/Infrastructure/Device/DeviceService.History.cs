@@ -36,9 +36,8 @@ public partial class DeviceService
         foreach (var c in devs.Keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
         var cur = _db.DeviceSensor.Where(s => devs.Keys.Contains(s.DeviceCode)).ToList();
         if (byBack) pts.RemoveAll(p => !cur.Any(s => s.DeviceCode == p.DeviceCode && s.Name == p.SensorName));
-        var rows = Pivot<T>(pts, devs, from, h.interval, h.statType).Concat(cur.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).GroupBy(s => s.DeviceCode)
+        return Pivot<T>(pts, devs, from, h.interval, h.statType).Concat(cur.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).GroupBy(s => s.DeviceCode)
             .Select(g => new T { DeviceCode = g.Key, DeviceName = devs[g.Key], Time = g.Max(s => s.Time) ?? to, Values = g.ToDictionary(s => s.Name, s => s.Value) })).ToList();
-        return rows;
     }
 
     static List<T> Pivot<T>(IEnumerable<SensorHistory> pts, Dictionary<string, string> names, DateTime from, int interval, string stat) where T : EquipmentData, new() =>
@@ -62,7 +61,7 @@ public partial class DeviceService
     public async Task<IEnumerable<OneSensorValue>> GetDeviceHisData(DeviceHisSearch search) => await Station<OneSensorValue>(new()
     {
         dateFrom = search.StartTime?.ToString("s"), dateTo = search.EndTime?.ToString("s"),
-        acrossTables = new() { new() { accountName = search.DeviceType, deviceCode = search.DeviceCode, sensorNames = search.SensorName != null ? Split(search.SensorName) : _db.DeviceSensor.Where(s => s.DeviceCode == search.DeviceCode).Select(s => s.Name).ToList() } }
+        acrossTables = new() { new() { accountName = search.DeviceType, deviceCode = search.DeviceCode, sensorNames = search.SensorName != null ? Split(search.SensorName) : Sensors(search.DeviceCode).Select(s => s.Name).ToList() } }
     });
 
     public Task<List<SensorsCleanDataModel>> GetSensorsCleanDataForStation(SensorsStationCleanSearch search) =>
@@ -92,7 +91,7 @@ public partial class DeviceService
         var codes = devs.Select(d => d.Code).ToList();
         var l = Period(codes, sensorName, large, Math.Max(days, 1));
         var s = Period(codes, sensorName, small, Math.Max(days, 1));
-        return Task.FromResult(devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code), Difference = l.GetValueOrDefault(d.Code) - s.GetValueOrDefault(d.Code) })
+        return Task.FromResult(devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code) })
             .Sort(orderField ?? "DeviceCode", direction));
     }
 
