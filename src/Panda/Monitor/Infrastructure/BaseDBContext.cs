@@ -1,3 +1,5 @@
+using Microsoft.Extensions.Caching.Memory;
+
 namespace Panda.Monitor.Infrastructure;
 
 /// <summary>
@@ -35,11 +37,11 @@ public class DbUpdateService : IDbUpdateService
 
 public class CacheService : ICacheService
 {
-    private readonly Microsoft.Extensions.Caching.Memory.IMemoryCache _cache;
+    private readonly IMemoryCache _cache;
 
-    public CacheService(Microsoft.Extensions.Caching.Memory.IMemoryCache cache) => _cache = cache;
+    public CacheService(IMemoryCache cache) => _cache = cache;
 
-    public T Get<T>(string key) => Microsoft.Extensions.Caching.Memory.CacheExtensions.Get<T>(_cache, key);
+    public T Get<T>(string key) => _cache.Get<T>(key);
 
-    public void Set(string key, object value) => Microsoft.Extensions.Caching.Memory.CacheExtensions.Set(_cache, key, value);
+    public void Set(string key, object value) => _cache.Set(key, value);
 }

@@ -85,9 +85,9 @@ public class DeviceAccessGroup
     public string Name { get; set; }
     public int CreateUserID { get; set; }
     [System.ComponentModel.DataAnnotations.Schema.NotMapped]
-    public System.Collections.Generic.List<int> UserIDs { get; set; }
+    public List<int> UserIDs { get; set; }
     [System.ComponentModel.DataAnnotations.Schema.NotMapped]
-    public System.Collections.Generic.List<string> DeviceCodes { get; set; }
+    public List<string> DeviceCodes { get; set; }
 }
 
 public class DeviceAccessUser
