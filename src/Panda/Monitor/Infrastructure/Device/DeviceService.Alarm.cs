@@ -10,10 +10,10 @@ public partial class DeviceService
         return search.Select(s => s.As<AlarmSchemeModel>().With(m => m.Rules = rules.Where(r => r.Code == s.DeviceCode && r.R.SensorName == s.SensorName).Select(r => r.R).ToList())).ToList();
     }
 
-    public async Task<List<ValueName>> GetAlarmRealLevelInfo(List<string> deviceCodes)
+    public Task<List<ValueName>> GetAlarmRealLevelInfo(List<string> deviceCodes)
     {
-        var levels = await _db.AlarmRecord.Where(a => a.EndTime == null && deviceCodes.Contains(a.DeviceCode)).GroupBy(a => a.DeviceCode).ToDictionaryAsync(g => g.Key, g => g.Max(a => a.Level));
-        return deviceCodes.Select(c => levels.GetValueOrDefault(c)).Select(l => new ValueName { Value = l.ToString(), Name = LevelText(l) }).ToList();
+        var levels = _db.OpenLevels(deviceCodes);
+        return Task.FromResult(deviceCodes.Select(c => levels.GetValueOrDefault(c)).Select(l => new ValueName { Value = l.ToString(), Name = LevelText(l) }).ToList());
     }
 
     // AlarmHistorySearch: ended alarms in its period; otherwise open ones

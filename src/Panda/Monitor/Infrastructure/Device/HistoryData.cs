@@ -39,6 +39,10 @@ public static class HistoryData
     // A cumulative indicator's value over a period is its rise, else the mean
     public static double? DayValue(string sensor, IEnumerable<double?> v) => sensor.Contains("累计") ? v.Max() - v.Min() : v.Agg("avg");
 
+    // Highest level of each device's open alarms
+    public static Dictionary<string, int> OpenLevels(this BaseDBContext db, List<string> codes) =>
+        db.AlarmRecord.Where(a => a.EndTime == null && codes.Contains(a.DeviceCode)).GroupBy(a => a.DeviceCode).ToDictionary(g => g.Key, g => g.Max(a => a.Level));
+
     public static Dictionary<string, double> Rise(this BaseDBContext db, IEnumerable<string> codes, string sensor, DateTime from, DateTime to) =>
         db.His(codes, new[] { sensor }, from, to).GroupBy(h => h.DeviceCode).Select(g => new { g.Key, V = g.Max(h => h.Value) - g.Min(h => h.Value) }).ToDictionary(g => g.Key, g => g.V ?? 0);
 

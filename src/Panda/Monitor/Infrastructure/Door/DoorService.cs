@@ -73,8 +73,11 @@ public partial class DoorService(BaseDBContext db) : IDoorService
     public Task<List<DoorNumResult>> GetDoorNumList(QueryDoorNumParam p) =>
         Task.FromResult(Doors().GroupBy(d => p.GroupBy == "Area" ? d.Area : d.UnitName).Select(g => new DoorNumResult { Name = g.Key, Count = g.Count() }).ToList());
 
-    public Task<List<ValueName>> GetDoorAlarmRealLevelInfo(List<string> codes) =>
-        Task.FromResult(codes.Select(c => new ValueName { Name = c, Value = (db.AlarmRecord.Where(a => a.EndTime == null && a.DeviceCode == c).Max(a => (int?)a.Level) ?? 0) + "" }).ToList());
+    public Task<List<ValueName>> GetDoorAlarmRealLevelInfo(List<string> codes)
+    {
+        var levels = db.OpenLevels(codes);
+        return Task.FromResult(codes.Select(c => new ValueName { Name = c, Value = levels.GetValueOrDefault(c) + "" }).ToList());
+    }
 
     public Task<PagedList<AlarmRealTimeResult>> GetDoorAlarmListRealTime(AlarmRealTimeParam p) =>
         Task.FromResult((from a in db.AlarmRecord join d in db.Door on a.DeviceCode equals d.Code where a.EndTime == null orderby a.AlarmTime descending select new { a, d.Name }).AsEnumerable()
