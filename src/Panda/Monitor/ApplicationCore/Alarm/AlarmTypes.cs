@@ -60,5 +60,4 @@ public class RepairOrder
     public string Content { get; set; }
     public string Creator { get; set; }
     public DateTime CreateTime { get; set; }
-    public string State { get; set; } = "待处理";
 }

@@ -35,13 +35,11 @@ public class RunSituation : WaterElectUsedInfo
     public double RunHours { get; set; }
 }
 
-public class DevicePageQuery
+public class DevicePageQuery : PageParam
 {
     public string DeviceType { get; set; }
     public int UserID { get; set; }
     public bool UserAccess { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class RunSituationParam : DevicePageQuery

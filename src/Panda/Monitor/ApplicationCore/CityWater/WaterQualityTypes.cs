@@ -95,13 +95,11 @@ public class WaterStaticQuery : DevicePageQuery
     public string Status { get; set; }
 }
 
-public class Q_Record
+public class Q_Record : PageParam
 {
     public string Business { get; set; }
     public string SamplePoint { get; set; }
     public string Tester { get; set; }
     public DateTime? DateFrom { get; set; }
     public DateTime? DateTo { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }

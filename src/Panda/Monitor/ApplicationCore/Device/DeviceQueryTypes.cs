@@ -117,13 +117,11 @@ public class Q_DeviceReports : Q_Paging
     public List<Q_DeviceReport> querys { get; set; }
 }
 
-public class OperationLogSearch
+public class OperationLogSearch : PageParam
 {
     public string DeviceCode { get; set; }
     public string StartTime { get; set; }
     public string EndTime { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class QueryRunLog : OperationLogSearch

@@ -6,17 +6,13 @@ public class PageParam
     public int PageSize { get; set; }
 }
 
-public class PeriodParam
+public class PeriodParam : PageParam
 {
     public DateTime StartTime { get; set; }
     public DateTime EndTime { get; set; } = DateTime.MaxValue.Date;
 }
 
-public class QueryPersonTrackParam : PeriodParam
-{
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
-}
+public class QueryPersonTrackParam : PeriodParam { }
 
 public class QueryPersonTrackRecordParam : PeriodParam
 {
@@ -46,8 +42,6 @@ public class DoorStatusParam : PeriodParam
 public class QueryRecodeParam : DoorStatusParam
 {
     public string Name { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class QueryDoorTreeParam

@@ -69,10 +69,8 @@ public class SketchPadRecord
     public DateTime Time { get; set; } = DateTime.Now;
 }
 
-public class Q_SketchPad
+public class Q_SketchPad : PageParam
 {
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
     public int? SketchPadID { get; set; }
     public DateTime? StartTime { get; set; }
     public DateTime? EndTime { get; set; }

@@ -37,12 +37,10 @@ public class QueryVideoNumParam
     public string Type { get; set; }
 }
 
-public class QueryVideoParam
+public class QueryVideoParam : PageParam
 {
     public string QueryInfo { get; set; }
     public string Area { get; set; }
-    public int PageIndex { get; set; }
-    public int PageSize { get; set; }
 }
 
 public class DeviceTreeResult
