@@ -11,9 +11,9 @@ public class DeviceHistoryTests(AppFixture app)
     public async Task ReportsCurvesAndStatsComeFromHistory()
     {
         string D = "2026-01-05 ", T = "B3-泵", F = "累计", Day = "2026-01-06", Y = $"{DateTime.Today.AddDays(-1):d} ";
-        PandaDevice P(string c) => new() { Code = c, DeviceType = T };
+        PandaDevice P(string c) => new() { Code = c, DeviceType = T, VersionID = 93 };
         app.Seed(P(R), P("PLT-1"), new DeviceIndicatorConfig { DeviceType = T, Name = "P", MaxValue = 4 },
-            new DeviceSensor { DeviceCode = R, Name = "P" }, new DeviceSensor { DeviceCode = "PLT-1", Name = "P", Value = 9, Time = DateTime.Now },
+            new PointAddressEntry { VersionID = 93, SensorName = "P" }, new DeviceSensor { DeviceCode = "PLT-1", Name = "P", Value = 9, Time = DateTime.Now },
             H("P", D + "10:05", 1), H(F, D + "10:05", 7), H("P", D + "10:35", 3), H("P", D + "11:10", 5), H("P", "2026-01-04", 1),
             H(F, Day, 100), H(F, Day + " 02:00", 200), H("run", Y, 1), H("run", Y + "02:00", 0), new DeviceDayStat { DeviceCode = R, SensorName = F, Day = new(2026, 1, 20), Value = 10 });
         var q = new { accountName = T, dateFrom = D + "10:00", dateTo = D + "12:00" };

@@ -13,7 +13,7 @@ public class DeviceManageTests(AppFixture app)
         PandaDevice x = D("4", null), y = D("1", "北");
         Matches("新增成功更新成功.*空", await A("AddOrUpdatePandaDevice", y) + await A("AddOrUpdatePandaDevice", y) + await A("AddOrUpdatePandaDevice", x));
         app.Seed(D("2", "南"), D("3", "南"), x);
-        Matches("\\[{'id':0,'code':'B4-M3','name':null.*重复.*空值", await A("GetDeviceList?device=B4-M&sorts=Code desc&fields=Code&query=南") + await A("CheckDeviceList?device=B4-M&fields=Address"));
+        Matches("\\[{'id':[1-9]\\d*,'code':'B4-M3','name':null.*重复.*空值", await A("GetDeviceList?device=B4-M&sorts=Code desc&fields=Code&query=南") + await A("CheckDeviceList?device=B4-M&fields=Address"));
         await A("FixDeviceInfo", new[] { new { x.ID, Field = "Address", Value = "南" } }); Matches("'南':3}.*B4-M4", await A("GetDeviceFieldGroup?accountName=B4-M&fields=Address&querys=Address=南") + await A("GetDeviceDetailInfo?accountName=B4-M"));
         await A("SetAccoutType"); Contains("'B4-M':1", await A("GetAccountFieldValues?tableName=IotDeviceTypeConfig&fields=Name"));
         await ThrowsAsync<HttpRequestException>(() => A("GetAccountFieldValues?tableName=Database&fields=x"));

@@ -12,7 +12,7 @@ public class MonitorViewTests(AppFixture app)
             .Concat(new[] { ("O", 0, 100), ("O", 23, 340), ("I", 0, 100), ("I", 23, 400), ("N", 2, 5), ("N", 3, 7), ("N", 12, 1) }
                 .Select(h => new SensorHistory { DeviceCode = S, SensorName = h.Item1, Time = DateTime.Parse(Day).AddHours(h.Item2), Value = h.Item3 }))
             .Append(new DeviceIndicatorConfig { DeviceType = T, Name = "P", MaxValue = 4 }).ToArray());
-        var (states, p) = ("'offLine':1,'alarm':0,'normal':1,'over':1", new { DeviceType = T, SensorName = "P" });
+        var (states, p) = ("'onLine':2,'offLine':1,'alarm':1,'normal':1,'over':1", new { DeviceType = T, SensorName = "P" });
         Assert.True(File.Exists("wwwroot" + await app.Api("AcrossTable/ExportDeviceRealInfo", new { AccountName = T })));
         foreach (var (url, body, part) in new (string, object, string)[] {
             ("AcrossTable/DevicesStatisAnalysis", new { DeviceTypes = T }, states), ("MobileDevice/DeviceStatusStatics", p, states),

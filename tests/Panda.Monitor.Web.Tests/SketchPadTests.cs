@@ -35,9 +35,9 @@ public class SketchPadTests(AppFixture app)
         Assert.Matches("'totalCount':0.*'totalCount':1.*B7i.svg.*<svg/>", await A("/SketchPad/List") + await A("SketchPad/GetSketchPadRecordPages", new { SketchPadID = 7 })
             + await A("SketchPad/GetResourceList?name=B7i") + await A("SketchPad/PreviewResource?Name=B7i.svg"));
         await A("/ModelType/Add?name=B7-mt");
-        await A($"/ModelType/Edit?id={V(await A("/ModelType/GetModelType?name=B7-mt"))}&name=B7-mt&editor=b");
         await A("/Model/BatchUpload", F("glb"u8.ToArray(), "files", "type", "B7-mt"));
-        var m = await A("/Model/ModelList?type=B7-mt");
+        await A($"/ModelType/Edit?id={V(await A("/ModelType/GetModelType?name=B7-mt"))}&name=B7-mu&editor=b");
+        var m = await A("/Model/ModelList?type=B7-mu");
         Assert.Matches("'m'.*glbglb.*'modelCount':1.*'b'", m + await A("/Model/Preview/" + V(m, "fileName")) + await A("Model/DownloadModel?id=" + V(m)) + await A("/ModelType/List?name=B7-"));
     }
 }

@@ -75,7 +75,7 @@ public class ExceptionFilter : IExceptionFilter
 {
     public void OnException(ExceptionContext context)
     {
-        context.Result = new ObjectResult(new JSONResult.Status { statusCode = "9999", errMsg = context.Exception.Message }) { StatusCode = StatusCodes.Status500InternalServerError };
+        context.Result = new ObjectResult(new JSONResult.Status { statusCode = "9999", errMsg = context.Exception.Message }) { StatusCode = StatusCodes.Status500InternalServerError, ContentTypes = { "application/json" } };
         context.ExceptionHandled = true;
     }
 }

@@ -101,7 +101,7 @@ namespace Panda.Monitor.Web
         }
 
         [HttpGet]
-        [ResponseCache(Duration = 60)]
+        [ResponseCache(Duration = 60, VaryByQueryKeys = new[] { "id" })]
         public async Task<IActionResult> DownloadModel([Required] int id) {
             var model = await _modelService.GetModelAsId(id);
             return File(model.bytes, "application/octet-stream", model.fileName);

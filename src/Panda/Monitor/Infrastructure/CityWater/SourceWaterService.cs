@@ -39,7 +39,7 @@ public class SourceWaterService(BaseDBContext db) : ISourceWaterService
 
     public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] arArray, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess) =>
         Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray[..4])
-            .Where(p => p.Targets[arArray[0]] is double f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
+            .Where(p => p.Targets[arArray[0]] is var f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
 
     public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode) => new SourceDeviceInfoModel
     {

@@ -26,15 +26,14 @@ public class WaterElecUsedService(BaseDBContext db) : IWaterElecUsedService
     public Task<List<EnergySection>> GetDeviceEnergyType(string deviceType, float[] En_Total, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string querys, string names)
     {
         var l = Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, null, querys, names);
-        var b = En_Total.Order().Select(x => (double?)x).Prepend(null).Append(null).ToArray();
+        var b = En_Total.Order().Select(x => (double?)(decimal)x).Prepend(null).Append(null).ToArray();
         return Task.FromResult(b.Skip(1).Select((max, i) => new EnergySection { Min = b[i], Max = max, Count = l.Count(x => !(x.DSDH < b[i]) && !(x.DSDH >= max)) }).ToList());
     }
 
     public Task<PagedList<WaterElectUsedInfo>> GetWaterElectRankReport(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string queryInfo, string sortInfo, string fields, int pageIndex, int pageSize, string names)
     {
-        var s = (sortInfo ?? "DSDH desc").Split(' ');
         var l = Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, deviceCode, queryInfo, names, fields);
-        return Task.FromResult(l.Sort(s[0], s[^1]).ToPagedList(pageIndex, pageSize));
+        return Task.FromResult(l.Sort(sortInfo ?? "DSDH desc").ToPagedList(pageIndex, pageSize));
     }
 
     public Task<List<WaterElectUsedInfo>> WaterElectUsedInfos(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string deviceCode, string queryInfo, string names) =>

@@ -35,7 +35,11 @@ public partial class DeviceService
         var pts = _db.His(devs.Keys.Where(c => !online.Contains(c) && !served.Contains(c)), sensors, from, to).ToList();
         foreach (var c in devs.Keys.Where(served.Contains)) pts.AddRange(await IotPlatformClient.History(_httpClientFactory, c, sensors, from, to));
         var cur = _db.DeviceSensor.Where(s => devs.Keys.Contains(s.DeviceCode)).ToList();
-        if (byBack) pts.RemoveAll(p => !cur.Any(s => s.DeviceCode == p.DeviceCode && s.Name == p.SensorName));
+        if (byBack)
+        {
+            var ver = _db.PandaDevice.Where(d => devs.Keys.Contains(d.Code)).SelectMany(d => _db.PointAddressEntry.Where(e => e.VersionID == d.VersionID), (d, e) => new { d.Code, e.SensorName }).ToList();
+            pts.RemoveAll(p => !ver.Contains(new { Code = p.DeviceCode, p.SensorName }));
+        }
         return Pivot<T>(pts, devs, from, h.interval, h.statType).Concat(cur.Where(s => online.Contains(s.DeviceCode) && (sensors.Count == 0 || sensors.Contains(s.Name))).GroupBy(s => s.DeviceCode)
             .Select(g => new T { DeviceCode = g.Key, DeviceName = devs[g.Key], Time = g.Max(s => s.Time) ?? to, Values = g.ToDictionary(s => s.Name, s => s.Value) })).ToList();
     }
@@ -92,7 +96,7 @@ public partial class DeviceService
         var l = Period(codes, sensorName, large, Math.Max(days, 1));
         var s = Period(codes, sensorName, small, Math.Max(days, 1));
         return Task.FromResult(devs.Select(d => new EquipmentDataCompare { DeviceCode = d.Code, DeviceName = d.Name, LargeValue = l.GetValueOrDefault(d.Code), SmallValue = s.GetValueOrDefault(d.Code) })
-            .Sort(orderField ?? "DeviceCode", direction));
+            .Sort($"{orderField ?? "DeviceCode"} {direction}"));
     }
 
     public Task<IndexStatSum> GetIndexStat(string BussinessIndicator, string dType, string deviceCodes, string computeType, string startTime, string endTime, string dateType, string staticType, int userID, bool userAccess)

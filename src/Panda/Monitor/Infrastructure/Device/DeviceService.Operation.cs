@@ -22,13 +22,9 @@ public partial class DeviceService
     {
         var m = DateTime.Today.AddDays(1 - DateTime.Today.Day);
         var his = await _db.SensorHistory.Where(h => h.DeviceCode == deviceCode && h.Time >= m.AddMonths(-2)).OrderBy(h => h.Time).ToListAsync();
-        // 累计值在月初前的末值之差，无更早值时取首值
-        double Use(string kind, int month)
-        {
-            var v = his.Where(h => h.SensorName.Contains(kind)).ToList();
-            double At(DateTime t) => (v.LastOrDefault(h => h.Time < t) ?? v.FirstOrDefault())?.Value ?? 0;
-            return At(m.AddMonths(month + 1)) - At(m.AddMonths(month));
-        }
+        // 各表累计值在月初前的末值之差（无更早值时取首值）之和
+        static double At(IEnumerable<SensorHistory> v, DateTime t) => (v.LastOrDefault(h => h.Time < t) ?? v.FirstOrDefault())?.Value ?? 0;
+        double Use(string kind, int month) => his.Where(h => h.SensorName.Contains(kind)).GroupBy(h => h.SensorName).Sum(v => At(v, m.AddMonths(month + 1)) - At(v, m.AddMonths(month)));
         return new OperationalAnalysis { ThisSupply = Use("累计流量", 0), ThisEnergy = Use("累计电量", 0), LastSupply = Use("累计流量", -1), LastEnergy = Use("累计电量", -1) };
     }
 
@@ -74,7 +70,8 @@ public partial class DeviceService
     {
         var alarms = await _db.AlarmRecord.Where(a => a.DeviceCode == deviceCode && !(a.AlarmTime < startDate) && !(a.AlarmTime > endDate)).OrderByDescending(a => a.AlarmTime).ToListAsync();
         var events = (await Events(deviceCode).Where(e => !(e.Time < startDate) && !(e.Time > endDate)).ToListAsync()).ToLookup(e => e.Type);
-        return new FaultRepairModel { Alarms = alarms, Repairs = events["维修"].ToList(), Maintains = events["保养"].ToList() };
+        var orders = await _db.RepairOrder.Where(o => o.DeviceCode == deviceCode && !(o.CreateTime < startDate) && !(o.CreateTime > endDate)).Select(o => new DeviceLifeCycle { DeviceCode = o.DeviceCode, Type = "维修", Content = o.Content, Time = o.CreateTime }).ToListAsync();
+        return new FaultRepairModel { Alarms = alarms, Repairs = events["维修"].Concat(orders).ToList(), Maintains = events["保养"].ToList() };
     }
 
     private IQueryable<DeviceLifeCycle> Events(string deviceCode) => _db.DeviceLifeCycle.Where(e => e.DeviceCode == deviceCode).OrderByDescending(e => e.Time);
@@ -95,6 +92,7 @@ public partial class DeviceService
 
     public async Task<NoticeInfo> GetNoticeInfo(int id, int userId)
     {
+        await _db.Notice.FirstAsync(n => n.ID == id);
         if (!await _db.NoticeRead.AnyAsync(r => r.NoticeID == id && r.UserID == userId)) await _db.Save(new NoticeRead { NoticeID = id, UserID = userId });
         return (await GetNoticeList()).First(n => n.ID == id).As<NoticeInfo>();
     }
@@ -108,16 +106,17 @@ public partial class DeviceService
 
     public async Task<UserMenuModel> GetUserMenuList(int userId) => await _db.UserMenu.FirstOrDefaultAsync(m => m.UserId == userId) ?? new UserMenuModel { UserId = userId };
 
-    public async Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) =>
-        (await Logged(s, _db.SensorHistory.Where(h => h.SensorName.Contains("运行状态")))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(Runs).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
+    public Task<PagedList<PumpLogModel>> GetPumpLogList(PumpLogSearch s) => Logged(s, _db.SensorHistory.Where(h => h.SensorName.Contains("运行状态")), Runs, p => p.StopTime);
 
     private static (DateTime, DateTime) Span(OperationLogSearch s) => (HistoryData.Time(s.StartTime), HistoryData.Time(s.EndTime, DateTime.MaxValue));
 
-    private async Task<List<SensorHistory>> Logged(PumpLogSearch s, IQueryable<SensorHistory> rows)
+    // 在全部历史上配对，留下与时段相交的
+    private async Task<PagedList<T>> Logged<T>(PumpLogSearch s, IQueryable<SensorHistory> rows, Func<IEnumerable<SensorHistory>, IEnumerable<T>> pair, Func<T, DateTime?> end) where T : SensorHistory
     {
         var (from, to) = Span(s);
-        return await rows.Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName) && !(h.Time < from) && !(h.Time > to)
-            && (s.DeviceType == null || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync();
+        return (await rows.Where(h => (s.DeviceCode == null || h.DeviceCode == s.DeviceCode) && (s.SensorName == null || h.SensorName == s.SensorName)
+            && (s.DeviceType == null || _db.PandaDevice.Any(d => d.Code == h.DeviceCode && d.DeviceType == s.DeviceType))).OrderBy(h => h.Time).ToListAsync())
+            .GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(pair).Where(p => !(p.Time > to) && !(end(p) < from)).OrderByDescending(p => p.Time).ToPagedList(s.PageIndex, s.PageSize);
     }
 
     public Task<PagedList<RemoteOperationLog>> GetRemoteOperationLog(OperationLogSearch s)
@@ -131,10 +130,10 @@ public partial class DeviceService
 
     public Task<List<DeviceRunLog>> GetTriggerIndicator(string deviceType) => Triggers(deviceType).Select(c => c.As<DeviceRunLog>()).ToListAsync();
 
-    public async Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
+    public Task<PagedList<DeviceRunLogs>> GetTiggerLog(DeviceRunLogSearch s)
     {
         var names = Triggers(s.DeviceType).Select(c => c.Name);
-        return (await Logged(s, _db.SensorHistory.Where(h => names.Contains(h.SensorName)))).GroupBy(h => (h.DeviceCode, h.SensorName)).SelectMany(g => g.Zip(g.Skip(1)))
-            .Where(p => p.First.Value != p.Second.Value).Select(p => p.Second.As<DeviceRunLogs>().With(x => x.LastValue = p.First.Value)).OrderByDescending(x => x.Time).ToPagedList(s.PageIndex, s.PageSize);
+        return Logged(s, _db.SensorHistory.Where(h => names.Contains(h.SensorName)), g => g.Zip(g.Skip(1)).Where(p => p.First.Value != p.Second.Value)
+            .Select(p => p.Second.As<DeviceRunLogs>().With(x => x.LastValue = p.First.Value)), x => x.Time);
     }
 }

@@ -23,27 +23,8 @@ public partial class DeviceService
         }).Where(r => string.IsNullOrEmpty(online) || r.Online == online is "1" or "在线").ToList();
     }
 
-    // "字段 方向,字段 方向"：字段为指标名或设备属性
-    static IEnumerable<T> Sort<T>(IEnumerable<T> rows, string spec) where T : NDevice
-    {
-        var o = rows.OrderBy(r => 0);
-        foreach (var f in Split(spec).Select(p => p.Split(' ')))
-        {
-            object Key(T r) => r.Sensors.FirstOrDefault(s => s.Name == f[0])?.Value ?? typeof(T).GetProperties().FirstOrDefault(p => p.Name.ToLower() == f[0].ToLower())?.GetValue(r);
-            o = f[^1].ToLower() == "desc" ? o.ThenByDescending(Key) : o.ThenBy(Key);
-        }
-        return o;
-    }
-
-    public static T Stat<T>(IEnumerable<NDevice> rows, string type = null) where T : DeviceTotal, new() => new T
-    {
-        DeviceType = type,
-        Total = rows.Count(),
-        OnLine = rows.Count(r => r.Online),
-        OffLine = rows.Count(r => !r.Online),
-        Alarm = rows.Count(r => r.AlarmCount > 0),
-        Types = type == null ? rows.GroupBy(r => r.DeviceType).Select(g => Stat<DeviceTotal>(g, g.Key ?? "")).ToList() : null
-    };
+    public static T Stat<T>(IEnumerable<NDevice> rows, string type = null) where T : DeviceTotal, new() => new T { DeviceType = type,
+        Types = type == null ? rows.GroupBy(r => r.DeviceType).Select(g => Stat<DeviceTotal>(g, g.Key ?? "")).ToList() : null }.Count(rows.Select(r => r.Online ? "" : "离线")).With(t => t.Alarm = rows.Count(r => r.AlarmCount > 0));
 
     List<DeviceSensor> Sensors(string deviceCode) => _db.DeviceSensor.Where(s => s.DeviceCode == deviceCode).ToList();
 
@@ -55,7 +36,7 @@ public partial class DeviceService
     }
 
     public Task<PagedList<NDevice>> DeviceRealInfo(Q_DeviceRealInfo q) =>
-        Task.FromResult(Sort(q.accountFieldParams.SelectMany(a => Real<NDevice>(q.userID, q.userAccess, a.accountName, q.queryInfo, a.fields)), $"{q.orderField} {q.direction}").ToPagedList(q.pageIndex, q.pageSize));
+        Task.FromResult(q.accountFieldParams.SelectMany(a => Real<NDevice>(q.userID, q.userAccess, a.accountName, q.queryInfo, a.fields)).Sort($"{q.orderField} {q.direction}").ToPagedList(q.pageIndex, q.pageSize));
 
     public Task<PagedList<DeviceInfo>> GetDeviceRealInfo(DeviceRealInfoSearch s) =>
         Task.FromResult(Real<DeviceInfo>(s.UserID, s.UserAccess, s.DeviceType, s.QueryInfo, null, s.OnlineState).ToPagedList(s.PageIndex, s.PageSize));
@@ -93,11 +74,11 @@ public partial class DeviceService
     public Task<DeviceTotal> RealStatAnalyBySensorType(Q_RealDataBySensor q) => Task.FromResult(Stat<DeviceTotal>(Real<NDevice>(q.UserID, q.UserAccess, q.DeviceType, q.QueryInfo)));
 
     public Task<PagedList<DeviceState>> GetDeviceStateReport(Q_DeviceState q) =>
-        Task.FromResult(Sort(Real<DeviceState>(q.userID, q.userAccess, q.deviceType, q.queryInfo, Split(q.fields), q.onlineState, q.belongArea, q.belongWater), q.sortFieldsAndDirection).ToPagedList(q.pageIndex, q.pageSize));
+        Task.FromResult(Real<DeviceState>(q.userID, q.userAccess, q.deviceType, q.queryInfo, Split(q.fields), q.onlineState, q.belongArea, q.belongWater).Sort(q.sortFieldsAndDirection).ToPagedList(q.pageIndex, q.pageSize));
 
     public async Task<Stream> ExportDeviceStateReport(string deviceType, int userID, bool userAccess, string queryInfo, string fields, string onlineState, int pageIndex, int pageSize, string sortFieldsAndDirection, bool isAll, string belongArea, string belongWater)
     {
-        var rows = Sort(Real<DeviceState>(userID, userAccess, deviceType, queryInfo, Split(fields), onlineState, belongArea, belongWater), sortFieldsAndDirection).ToPagedList(pageIndex, isAll ? 0 : pageSize).List;
+        var rows = Real<DeviceState>(userID, userAccess, deviceType, queryInfo, Split(fields), onlineState, belongArea, belongWater).Sort(sortFieldsAndDirection).ToPagedList(pageIndex, isAll ? 0 : pageSize).List;
         var ms = new MemoryStream();
         await ms.SaveAsAsync(rows.Select(r =>
         {
@@ -125,6 +106,6 @@ public partial class DeviceService
             if (cur?.DeviceCode == h.DeviceCode) (cur.EndTime, cur.Duration) = (h.Time, (h.Time - cur.StartTime).TotalMinutes);
             if (cur?.DeviceCode != h.DeviceCode || cur.Status != h.Value) res.Add(new() { DeviceCode = h.DeviceCode, DeviceName = devs[h.DeviceCode], SensorName = sensorName, Status = h.Value, StartTime = h.Time, EndTime = h.Time });
         }
-        return Task.FromResult(res.Where(p => startStatus == null || p.Status == startStatus).Sort("StartTime", direction));
+        return Task.FromResult(res.Where(p => startStatus == null || p.Status == startStatus).Sort("StartTime " + direction));
     }
 }

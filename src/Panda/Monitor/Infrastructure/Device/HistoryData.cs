@@ -4,7 +4,7 @@ namespace Panda.Monitor.Infrastructure;
 
 public static class HistoryData
 {
-    public static DateTime Time(string s, DateTime def = default) => DateTime.TryParse(s, out var t) ? t : def;
+    public static DateTime Time(string s, DateTime def = default) => DateTime.TryParse(s?.Length == 4 ? s + "-1-1" : s, out var t) ? t : def;
 
     public static List<string> Split(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
 
@@ -24,10 +24,16 @@ public static class HistoryData
     public static ILookup<string, DeviceSensor> Current(this BaseDBContext db, List<string> codes) =>
         db.DeviceSensor.Where(s => codes.Contains(s.DeviceCode)).ToList().ToLookup(s => s.DeviceCode);
 
-    public static List<T> Sort<T>(this IEnumerable<T> rows, string field, string direction)
+    // "字段 方向,字段 方向"：字段为属性名或设备的指标名
+    public static List<T> Sort<T>(this IEnumerable<T> rows, string spec)
     {
-        var p = typeof(T).GetProperties().First(x => x.Name.Equals(field, StringComparison.OrdinalIgnoreCase));
-        return (direction == "desc" ? rows.OrderByDescending(r => p.GetValue(r)) : rows.OrderBy(r => p.GetValue(r))).ToList();
+        var o = rows.OrderBy(r => 0);
+        foreach (var f in Split(spec).Select(p => p.Split(' ')))
+        {
+            object Key(T r) => (r as NDevice)?.Sensors.FirstOrDefault(s => s.Name == f[0])?.Value ?? typeof(T).GetProperties().FirstOrDefault(p => p.Name.Equals(f[0], StringComparison.OrdinalIgnoreCase))?.GetValue(r);
+            o = f[^1].ToLower() == "desc" ? o.ThenByDescending(Key) : o.ThenBy(Key);
+        }
+        return o.ToList();
     }
 
     public static double? Agg(this IEnumerable<double?> v, string f)
@@ -51,8 +57,8 @@ public static class HistoryData
 
     public static string State(double? v, DeviceIndicatorConfig c, bool online) => !online ? "离线" : v > c?.MaxValue ? "超上限" : v < c?.MinValue ? "超下限" : "正常";
 
-    public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal => t.With(t =>
-        (t.Total, t.Normal, t.Over, t.Under, t.OffLine) = (states.Count(), states.Count("正常".Equals), states.Count("超上限".Equals), states.Count("超下限".Equals), states.Count("离线".Equals)));
+    public static T Count<T>(this T t, IEnumerable<string> states) where T : DeviceTotal => t.With(t => (t.Total, t.Normal, t.Over, t.Under, t.OffLine, t.OnLine, t.Alarm) = (states.Count(),
+        states.Count("正常".Equals), states.Count("超上限".Equals), states.Count("超下限".Equals), states.Count("离线".Equals), states.Count(s => s != "离线"), states.Count(s => s.StartsWith("超"))));
 
     public static List<T> Real<T>(this BaseDBContext db, IndicatorStatusStatic q) where T : IndicatorDevice, new()
     {

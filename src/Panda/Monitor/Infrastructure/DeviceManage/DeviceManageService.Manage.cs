@@ -20,13 +20,8 @@ public partial class DeviceManageService
 
     public Task<PagedList<DeviceManageModel>> GetDeviceList(string device, int pageSize, int pageIndex, string sorts, string fields, string dataSource, string query, int userID, bool userAccess)
     {
-        var list = _db.Devices(device, userID, userAccess, query).Where(d => dataSource == null || d.DataSource == dataSource).OrderBy(d => 0);
-        foreach (var s in Split(sorts).Select(s => s.Split(' ')))
-        {
-            var p = DeviceFields.Field(s[0]);
-            list = s.Last().ToLower() == "desc" ? list.ThenByDescending(p.GetValue) : list.ThenBy(p.GetValue);
-        }
-        var props = DeviceFields.List(fields);
+        var list = _db.Devices(device, userID, userAccess, query).Where(d => dataSource == null || d.DataSource == dataSource).Sort(sorts);
+        var props = DeviceFields.List(fields?.Insert(0, "ID,CreateTime,"));
         return Task.FromResult(list.Select(d => new DeviceManageModel().With(m => Array.ForEach(props, p => p.SetValue(m, p.GetValue(d))))).ToPagedList(pageIndex, pageSize));
     }
 

@@ -12,8 +12,11 @@ public class ModelService(BaseDBContext db) : StoredFiles<ModelListDTO>(db, "mod
 
     public Task AddModelType(string name, string creator) => _db.Save(new ModelType { Name = name, Creator = creator });
 
-    public Task UpdateModelType(int id, string name, string editor) =>
-        _db.ModelType.Where(t => t.ID == id).ExecuteUpdateAsync(u => u.SetProperty(t => t.Name, name).SetProperty(t => t.Editor, editor));
+    public async Task UpdateModelType(int id, string name, string editor)
+    {
+        await _db.ModelFile.Where(m => _db.ModelType.Any(t => t.ID == id && t.Name == m.Type)).ExecuteUpdateAsync(u => u.SetProperty(m => m.Type, name));
+        await _db.ModelType.Where(t => t.ID == id).ExecuteUpdateAsync(u => u.SetProperty(t => t.Name, name).SetProperty(t => t.Editor, editor));
+    }
 
     public Task DeleteModelType(int id) => _db.RemoveWhere(_db.ModelType.Where(t => t.ID == id));
 

@@ -20,7 +20,7 @@ public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
 
     internal static async Task SaveRight(BaseDBContext db, string option, ControllerConf conf)
     {
-        if (option == "edit") db.Entry(await db.ControllerConf.FindAsync(conf.ID) ?? throw new Exception("控制权限不存在")).CurrentValues.SetValues(conf);
+        if (option == "edit") db.Entry(await db.ControllerConf.FindAsync(conf.ID) ?? throw new Exception("控制权限不存在")).With(e => conf.CreatPeople = e.Entity.CreatPeople).CurrentValues.SetValues(conf);
         else db.Add(option == "add" ? conf.As<ControllerConf>() : throw new Exception($"未知操作{option}"));
         db.RemoteOperationLog.Add(new RemoteOperationLog { DeviceCode = conf.DeviceCode, Content = $"控制权限{option}:{conf.SensorName}", UserName = conf.EditPeople ?? conf.CreatPeople, OperateTime = DateTime.Now });
         await db.SaveChangesAsync();

@@ -43,8 +43,7 @@ public class LeakageService(BaseDBContext db) : ILeakageService
     // Night flow: the mean of each day's least flow between 02:00 and 04:00
     (List<LeakageData>, double) Rows(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string queryInfo, string totalFlowName, string instanceFlowName)
     {
-        DateTime P(string s) => s.Length == 4 ? new(int.Parse(s), 1, 1) : DateTime.Parse(s);
-        DateTime from = P(dateFrom), to = P(dateTo);
+        DateTime from = Time(dateFrom), to = Time(dateTo);
         to = dateType == "year" ? to.AddYears(1) : dateType == "month" ? to.AddMonths(1) : to.AddDays(1);
         var devs = db.Devices(deviceType, userID, userAccess, queryInfo);
         var codes = devs.Select(d => d.Code).ToList();
@@ -61,11 +60,8 @@ public class LeakageService(BaseDBContext db) : ILeakageService
         return Task.FromResult(Rate(new TotalLeakage(), rows.Sum(r => r.Supply), rows.Sum(r => r.NightFlow), days));
     }
 
-    public Task<PagedList<LeakageData>> GetDeviceLeakageAnalysis(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string queryInfo, string sortFields, int pageIndex, int pageSize, string totalFlowName, string instanceFlowName)
-    {
-        var sort = (sortFields ?? "LeakageRate desc").Split(' ');
-        return Task.FromResult(Rows(deviceType, dateType, dateFrom, dateTo, userID, userAccess, queryInfo, totalFlowName, instanceFlowName).Item1.Sort(sort[0], sort.ElementAtOrDefault(1)).ToPagedList(pageIndex, pageSize));
-    }
+    public Task<PagedList<LeakageData>> GetDeviceLeakageAnalysis(string deviceType, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string queryInfo, string sortFields, int pageIndex, int pageSize, string totalFlowName, string instanceFlowName) =>
+        Task.FromResult(Rows(deviceType, dateType, dateFrom, dateTo, userID, userAccess, queryInfo, totalFlowName, instanceFlowName).Item1.Sort(sortFields ?? "LeakageRate desc").ToPagedList(pageIndex, pageSize));
 }
 
 public class MobileDeviceService(BaseDBContext db) : IMobileDeviceService
@@ -87,8 +83,7 @@ public class MobileDeviceService(BaseDBContext db) : IMobileDeviceService
 
 public class PipeManageService(BaseDBContext db) : IPipeManageService
 {
-    public Task<object> GetRealPressureInfo(Q_Pressure query) =>
-        Task.FromResult<object>(db.Real<IndicatorDevice>(query).ToPagedList(query.PageIndex, query.PageSize));
+    public async Task<object> GetRealPressureInfo(Q_Pressure query) => await new MobileDeviceService(db).RealIndicatorDevice(query);
 
     // Bands 0.1 wide
     static List<PressureStaticResult> Bands(IEnumerable<IndicatorDevice> devs) => devs.GroupBy(d => d.Value == null ? "无数据" : $"{Math.Floor(d.Value.Value * 10) / 10:0.0}-{Math.Floor(d.Value.Value * 10) / 10 + .1:0.0}")
@@ -152,8 +147,8 @@ public class UnifiedAccessService(BaseDBContext db) : IUnifiedAccessService
         var m = File.ReadLines("/proc/meminfo").Select(l => l.Split(':')).ToDictionary(l => l[0], l => Math.Round(long.Parse(l[1].Trim().Split(' ')[0]) / 1048576.0, 2));
         var disk = new DriveInfo("/");
         const double G = 1 << 30;
-        return new PerformaceMonitor { Cpu = Math.Round(100 - 100.0 * (d[3] + d[4]) / Math.Max(1, d.Sum()), 2), MemoryTotal = m["MemTotal"], MemoryUsed = m["MemTotal"] - m["MemAvailable"],
-            DiskTotal = Math.Round(disk.TotalSize / G, 2), DiskUsed = Math.Round((disk.TotalSize - disk.AvailableFreeSpace) / G, 2) };
+        return new PerformaceMonitor { Cpu = Math.Round(100 - 100.0 * (d[3] + d[4]) / Math.Max(1, d.Sum()), 2), MemoryTotal = m["MemTotal"], MemoryUsed = Math.Round(m["MemTotal"] - m["MemAvailable"], 2),
+            DiskTotal = Math.Round(disk.TotalSize / G, 2), DiskUsed = Math.Round((disk.TotalSize - disk.TotalFreeSpace) / G, 2) };
     }
 
     public Task<PagedList<DeviceReceiveLog>> GetDeviceReciveLog(string type, string subclass, DateTime? dateFrom, DateTime? dateTo, string name, int userID, bool userAccess, int pageIndex, int pageSize)
