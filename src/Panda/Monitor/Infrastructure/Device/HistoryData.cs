@@ -30,7 +30,8 @@ public static class HistoryData
         var o = rows.OrderBy(r => 0);
         foreach (var f in Split(spec).Select(p => p.Split(' ')))
         {
-            object Key(T r) => (r as NDevice)?.Sensors.FirstOrDefault(s => s.Name == f[0])?.Value ?? typeof(T).GetProperties().FirstOrDefault(p => p.Name.Equals(f[0], StringComparison.OrdinalIgnoreCase))?.GetValue(r);
+            var p = typeof(T).GetProperties().FirstOrDefault(x => x.Name.Equals(f[0], StringComparison.OrdinalIgnoreCase));
+            object Key(T r) => (r as NDevice)?.Sensors.FirstOrDefault(s => s.Name == f[0])?.Value ?? p?.GetValue(r);
             o = f[^1].ToLower() == "desc" ? o.ThenByDescending(Key) : o.ThenBy(Key);
         }
         return o.ToList();
