@@ -145,6 +145,10 @@ namespace Panda.Monitor.Web
             }
             //开启缓存
             app.UseResponseCaching();
+            app.UseCookiePolicy(new CookiePolicyOptions()
+            {
+                MinimumSameSitePolicy = SameSiteMode.Lax
+            });
             app.UseEndpoints(endpoints =>
             {
                 endpoints.MapControllers();
@@ -153,10 +157,6 @@ namespace Panda.Monitor.Web
             app.UseStaticFiles(new StaticFileOptions()
             {
                 ServeUnknownFileTypes = true
-            });
-            app.UseCookiePolicy(new CookiePolicyOptions()
-            {
-                MinimumSameSitePolicy = SameSiteMode.Lax
             });
 
             dbUpdateService.DataBaseUpgrade();
