@@ -80,8 +80,9 @@ public class DeviceAccessService(BaseDBContext db) : IDeviceAccessService
         var q = (groupID > 0 ? db.PandaDevice.Where(d => db.DeviceAccessDevice.Any(a => a.GroupID == groupID && a.DeviceCode == d.Code))
             : db.VisibleDevices(userID, true)).Where(d => deviceType == null || d.DeviceType == deviceType);
         q = query == null || queryField == null ? q.Where(d => query == null || d.Code.Contains(query) || d.Name.Contains(query)) : q.Where(d => EF.Property<string>(d, queryField).Contains(query));
-        var online = db.OnlineCodes(q.Select(d => d.Code));
-        return q.OrderBy(d => d.Code).AsEnumerable().Select(d => d.As<GroupDeviceInfo>().With(g => g.Online = online.Contains(d.Code))).ToList();
+        var list = q.OrderBy(d => d.Code).ToList();
+        var online = db.OnlineCodes(list.Select(d => d.Code));
+        return list.Select(d => d.As<GroupDeviceInfo>().With(g => g.Online = online.Contains(d.Code))).ToList();
     }
 
     private static bool Is(GroupDeviceInfo d, string state) => state == null || d.Online == (state == "在线");

@@ -32,7 +32,7 @@ public static class AlarmRules
     public static string LevelText(int level) => level switch { 0 => "正常", 1 => "低风险", 2 => "中风险", _ => "高风险" };
 
     // 含“全部”时不筛选
-    public static List<string> Pick(string s) => HistoryData.Split(s).Contains("全部") ? [] : HistoryData.Split(s);
+    public static List<string> Pick(string s) => HistoryData.Split(s) is var l && l.Contains("全部") ? [] : l;
 
     public static IQueryable<PandaDevice> DevicesOfTypes(this BaseDBContext db, int userID, bool userAccess, string deviceTypes)
     {

@@ -40,12 +40,8 @@ public partial class DoorService(BaseDBContext db) : IDoorService
                         Devices = (from b in db.DoorDeviceBand join c in db.PandaDevice on b.DeviceCode equals c.Code where b.DoorCode == d.Code select new CodeNameResult { Code = c.Code, Name = c.Name }).ToList()
                     }).ToList();
         var on = db.OnlineCodes(rows.Select(r => r.d.DeviceCode ?? ""));
-        return rows.Select(r =>
-        {
-            var d = r.d.As<DoorDetailResult>();
-            (d.UnitName, d.OnLine, d.LastPass, d.Devices) = (r.Unit, on.Contains(d.DeviceCode ?? ""), r.Last, bands ? r.Devices : null);
-            return d;
-        }).ToList();
+        return rows.Select(r => r.d.As<DoorDetailResult>().With(d =>
+            (d.UnitName, d.OnLine, d.LastPass, d.Devices) = (r.Unit, on.Contains(d.DeviceCode ?? ""), r.Last, bands ? r.Devices : null))).ToList();
     }
 
     // Counts per key: a door controller is alarming when one of its doors is
@@ -81,7 +77,7 @@ public partial class DoorService(BaseDBContext db) : IDoorService
 
     public Task<PagedList<AlarmRealTimeResult>> GetDoorAlarmListRealTime(AlarmRealTimeParam p) =>
         Task.FromResult((from a in db.AlarmRecord join d in db.Door on a.DeviceCode equals d.Code where a.EndTime == null orderby a.AlarmTime descending select new { a, d.Name }).AsEnumerable()
-            .Select(x => { var r = x.a.As<AlarmRealTimeResult>(); r.DoorName = x.Name; return r; }).ToPagedList(p.PageIndex, p.PageSize));
+            .Select(x => x.a.As<AlarmRealTimeResult>().With(r => r.DoorName = x.Name)).ToPagedList(p.PageIndex, p.PageSize));
 
     public Task<PagedList<DeviceInfoResult>> GetDoorRealInfo(DeviceRealInfoParam p) => Task.FromResult(Doors(p.Name, p.UnitID).ToPagedList<DeviceInfoResult>(p.PageIndex, p.PageSize));
 
