@@ -33,8 +33,9 @@ public class IOTPlatformService(BaseDBContext db) : IIOTPlatformService
     internal static PagedList<T> ControlPage<T>(BaseDBContext db, IEnumerable<PandaDevice> devices, int pageIndex, int pageSize, Func<PandaDevice, IEnumerable<string>> names) where T : DeviceControlInfo, new()
     {
         var page = devices.OrderBy(d => d.Code).Where(d => names(d).Any()).Select(d => d.As<T>()).ToPagedList(pageIndex, pageSize);
+        var cur = db.Current(page.List.Select(d => d.Code).ToList());
         foreach (var d in page.List)
-            d.Sensors = names(d).Distinct().Select(n => db.DeviceSensor.FirstOrDefault(s => s.DeviceCode == d.Code && s.Name == n) ?? new DeviceSensor { DeviceCode = d.Code, Name = n }).ToList();
+            d.Sensors = names(d).Distinct().Select(n => cur[d.Code].FirstOrDefault(s => s.Name == n) ?? new DeviceSensor { DeviceCode = d.Code, Name = n }).ToList();
         return page;
     }
 }
