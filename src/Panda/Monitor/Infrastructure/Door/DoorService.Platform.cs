@@ -1,6 +1,6 @@
 namespace Panda.Monitor.Infrastructure;
 
-// Not done yet (issue 10): the calls to Hikvision's ISC platform and the door controllers' SDK answer an error
+// Not done yet: the calls to Hikvision's ISC platform and the door controllers' SDK answer an error
 public partial class DoorService
 {
     static Exception NotConnected => new NotSupportedException("门禁平台尚未接入");
