@@ -86,8 +86,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet]
         public async Task<IEnumerable<AlarmSchemeInfo>> GetAlarmSchemeList(string deviceType, string alarmType, string name, string devicecodes,string groupNames)
         {
-            var list = await _alarmService.GetAlarmSchemeList(deviceType, alarmType, name, devicecodes, groupNames);
-            return list;
+            return await _alarmService.GetAlarmSchemeList(deviceType, alarmType, name, devicecodes, groupNames);
 
         }
 
@@ -101,8 +100,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet]
         public async Task<IEnumerable<SensorAlarmInfo>> GetSensorAlarmRule([Required]string deviceCode, [Required]string indexName)
         {
-            var list = await _alarmService.GetSensorAlarmRule(deviceCode, indexName);
-            return list;
+            return await _alarmService.GetSensorAlarmRule(deviceCode, indexName);
         }
 
         /// <summary>
@@ -111,8 +109,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet]
         public async Task<List<AlarmReturnInfo>> GetDeviceAlarmRule(string deviceType)
         {
-            var list = await _alarmService.GetDeviceAlarmRule(deviceType);
-            return list;
+            return await _alarmService.GetDeviceAlarmRule(deviceType);
         }
 
         /// <summary>

@@ -39,8 +39,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet("/SketchPadType/List")]
         public PagedList<SketchPadType> GetTypeList(int pageSize, int pageIndex)
         {
-            var PagedList = _sketchPadService.GetTypeList(pageSize, pageIndex);
-            return PagedList;
+            return _sketchPadService.GetTypeList(pageSize, pageIndex);
         }
 
 
@@ -73,8 +72,7 @@ namespace Panda.Monitor.Web.Controllers
                     }
                 }
             }
-            var PagedList = _sketchPadService.GetSketchPadList(pageIndex, pageSize, siteCode, isTemplate, name, dimension,queryInfo, siteInfo,typeID,version);
-            return PagedList;
+            return _sketchPadService.GetSketchPadList(pageIndex, pageSize, siteCode, isTemplate, name, dimension,queryInfo, siteInfo,typeID,version);
         }
         /// <summary>
         /// 获取所有点位信息
@@ -83,8 +81,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet("/SketchPad/PointDetails")]
         public async Task<IEnumerable<SketchpadDetailListDTO>> GetPointDetails()
         {
-            var PagedList =await  _sketchPadService.GetPointDetails();
-            return PagedList;
+            return await _sketchPadService.GetPointDetails();
         }
         /// <summary>
         /// 获取设备类型名称
@@ -93,8 +90,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet("/SketchPad/DeviceTypeName")]
         public async Task<IEnumerable<DeviceTypeDTO>> SketchpadByDeviceTypeName()
         {
-            var PagedList =await _sketchPadService.SketchpadByDeviceTypeName();
-            return PagedList;
+            return await _sketchPadService.SketchpadByDeviceTypeName();
         }
 
         /// <summary>
@@ -221,8 +217,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet]
         public async Task<List<SketchpadManageDataDto>> SketchpadManageData(string name)
         {
-            var result =await _sketchPadService.SketchpadManageData(name);
-            return result;
+            return await _sketchPadService.SketchpadManageData(name);
         }
         /// <summary>
         /// 保存画板记录
@@ -267,8 +262,7 @@ namespace Panda.Monitor.Web.Controllers
         [HttpGet]
         public async Task<List<ResourceModel>> GetResourceList(string name)
         {
-            var result =await _sketchPadService.GetResources(name);
-            return result;
+            return await _sketchPadService.GetResources(name);
         }
 
         /// <summary>
