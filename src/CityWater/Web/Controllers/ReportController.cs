@@ -87,18 +87,18 @@ namespace CityWater.Web.Controllers
         {
            
             var energyTypeNum = energyType.Split(',');
-            var En_Total = new float[energyTypeNum.Length];
+            var bounds = new float[energyTypeNum.Length];
             for (var i = 0; i < energyTypeNum.Length; ++i)
             {
-                float EnerryVal;
-                if (!float.TryParse(energyTypeNum[i], out EnerryVal))
+                float value;
+                if (!float.TryParse(energyTypeNum[i], out value))
                 {
                     throw new Exception("参数energyType必须是以逗号分隔的十进制数字！");
                 }
                 else
-                    En_Total[i] = EnerryVal;
+                    bounds[i] = value;
             }
-            return await _waterElecUsedService.GetDeviceEnergyType(deviceType, En_Total, dateType, dateFrom, dateTo,
+            return await _waterElecUsedService.GetDeviceEnergyType(deviceType, bounds, dateType, dateFrom, dateTo,
                 userID, userAccess, querys, names);
         }
         [HttpGet]

@@ -55,11 +55,11 @@ namespace CityWater.Web.Controllers
         [HttpGet]
         public async Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList([Required] string deviceType, [Required] string status, [Required]string field, [Required] string targetName,string deviceCode,string dateFrom,string dateTo,string minFlow,string maxFlow,int pageIndex,int pageSize,int userID,bool userAccess)
         {
-            var arArray = targetName.Split(',');
-            if (arArray.Length < 4)
+            var targets = targetName.Split(',');
+            if (targets.Length < 4)
                 throw new Exception($"展示指标参数不完善：{targetName}。");
 
-            return await _sourceWaterService.GetDeviceRegulationSchemeList(deviceType, status, field, arArray, deviceCode, dateFrom, dateTo, minFlow, maxFlow, pageIndex, pageSize,userID,userAccess);
+            return await _sourceWaterService.GetDeviceRegulationSchemeList(deviceType, status, field, targets, deviceCode, dateFrom, dateTo, minFlow, maxFlow, pageIndex, pageSize,userID,userAccess);
         }
 
         [HttpGet]

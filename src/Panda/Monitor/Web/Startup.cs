@@ -22,7 +22,7 @@ namespace Panda.Monitor.Web
 {
     public class Startup
     {
-        private readonly string Cosr = "AllowSpecificOrigins";
+        private readonly string Cors = "AllowSpecificOrigins";
 
         private IWebHostEnvironment _environment;
 
@@ -92,7 +92,7 @@ namespace Panda.Monitor.Web
             //允许跨域
             if (ConfigPath.IsAllowCores)
             {
-                MiddlewareCollection.AddCores(services, Cosr);
+                MiddlewareCollection.AddCores(services, Cors);
             }
             //允许文件上传大小
             MiddlewareCollection.AddFileLimit(services);
@@ -141,7 +141,7 @@ namespace Panda.Monitor.Web
             app.UseRouting();
             if (ConfigPath.IsAllowCores)
             {
-                app.UseCors(Cosr);
+                app.UseCors(Cors);
             }
             //开启缓存
             app.UseResponseCaching();

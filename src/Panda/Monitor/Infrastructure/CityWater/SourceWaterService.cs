@@ -37,9 +37,9 @@ public class SourceWaterService(BaseDBContext db) : ISourceWaterService
             .Select(g => new DeviceRegulationSchemeSum { DeviceCode = g.Key.DeviceCode, DeviceName = g.Key.DeviceName, Scheme = g.Key.Scheme, Hours = g.Sum(p => p.Hours), Targets = Avg(g, [field1, field2]) })
             .ToPagedList(pageIndex, pageSize));
 
-    public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] arArray, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess) =>
-        Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, arArray[..4])
-            .Where(p => p.Targets[arArray[0]] is var f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
+    public Task<PagedList<DeviceRuglationSchemeList>> GetDeviceRegulationSchemeList(string deviceType, string status, string field, string[] targets, string deviceCode, string dateFrom, string dateTo, string minFlow, string maxFlow, int pageIndex, int pageSize, int userID, bool userAccess) =>
+        Task.FromResult(Periods(deviceType, status, field, deviceCode, dateFrom, dateTo, userID, userAccess, targets[..4])
+            .Where(p => p.Targets[targets[0]] is var f && (minFlow == null || f >= double.Parse(minFlow)) && (maxFlow == null || f <= double.Parse(maxFlow))).ToPagedList(pageIndex, pageSize));
 
     public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode) => new SourceDeviceInfoModel
     {

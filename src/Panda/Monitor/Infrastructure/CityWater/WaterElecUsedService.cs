@@ -23,10 +23,10 @@ public class WaterElecUsedService(BaseDBContext db) : IWaterElecUsedService
         return Task.FromResult(new DeviceDataSum { Water = l.Sum(x => x.Water), Elect = l.Sum(x => x.Elect) });
     }
 
-    public Task<List<EnergySection>> GetDeviceEnergyType(string deviceType, float[] En_Total, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string querys, string names)
+    public Task<List<EnergySection>> GetDeviceEnergyType(string deviceType, float[] bounds, string dateType, string dateFrom, string dateTo, int userID, bool userAccess, string querys, string names)
     {
         var l = Used<WaterElectUsedInfo>(deviceType, dateFrom, dateTo, userID, userAccess, null, querys, names);
-        var b = En_Total.Order().Select(x => (double?)(decimal)x).Prepend(null).Append(null).ToArray();
+        var b = bounds.Order().Select(x => (double?)(decimal)x).Prepend(null).Append(null).ToArray();
         return Task.FromResult(b.Skip(1).Select((max, i) => new EnergySection { Min = b[i], Max = max, Count = l.Count(x => !(x.DSDH < b[i]) && !(x.DSDH >= max)) }).ToList());
     }
 
